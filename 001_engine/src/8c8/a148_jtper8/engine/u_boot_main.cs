@@ -1,0 +1,550 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Xml;
+using PXMLPackager3;
+using System.Windows.Forms;
+//       Program boot_main
+//     ***************************************************
+//      MAIN SUBROUTINE FOR ZENRARA BOOSTRAPPING AND POSTERIOR PREDICTIVE DISTRIBUTION ANALYSIS
+//     ***************************************************
+internal partial class Module1
+{
+	internal unsafe static void ajz(XmlElement SectionNode, bool BiasCorrected, group_record ThisGroup, int groupNumber1, int ConfidenceIntervalType, int nrep, int mp, int mm, int mac, int mc, int mv, int msmc, int me, int mf, int mu, int mo, thing_to_bootstrap* ttboots, int* lp_L, int* lm_L, int* lac_L, int* lc_L, int* lv_L, int* lsmc_L, int* le_L, int* lf_L, int* lu_L, int* lo_L, int* lmumo_L, int* ipathl_L, int* ipathr_L, int* icovl_L, int* icovr_L, ref List<ZenraraVariable> vnam_L, int longn, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, CEngine ce)
+	{
+		int j;
+		//      BootstrapMeaningfulNumbers for individual  group ...
+		int j1;
+		XmlElement xt;
+		XmlOutputter xo;
+		int jp;
+		CXMLPackager3 packager;
+		XmlElement PageNode0 = default; 
+		XmlElement ScalarsNodeL12;
+		XmlOutputter xo1;
+		int* pint_x1, pint_x3, pint_x4, pint_x5;
+		XmlElement PageNode;
+		XmlElement TableBodyNode = default;
+		PageNode = null;
+
+		xo1 = ce.xo;
+		xo = xo1;
+		packager = xo.packager;
+		pint_x5 = lm_L - 1;
+		pint_x4 = lv_L - 1;
+		pint_x3 = lac_L - 1;
+		pint_x1 = lsmc_L - 1;
+		ScalarsNodeL12 = xo1.Xml_ScalarsChildOf(SectionNode);
+		//C     ..................parameters
+		if ((ttboots + 16)->e > 0)
+		{
+			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("567_Model parameters:"), "same", 567);
+			ajy(PageNode0, xo);
+			for (j = 1; j <= (ttboots + 16)->e; j++)
+			{
+				ajs(xt, new ZenraraVariable(make_label(ClassLibrary1.rr.xr("568_Parameter"), j)), new ZenraraVariable(""), 3/*type_of_stats*/, longn, ttboots + 16, j, nrep, xo);
+			}
+		}
+		//C     ................... regression weights
+		if (mp > 0)
+		{
+			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("569_Regression Weights:"), "same", 569);
+			ajy(PageNode0, xo);
+			for (j1 = 1; j1 <= mp; j1++)
+			{
+				jp = lp_L[j1 - 1];
+				ajt(xt, ipathl_L[jp - 1], ipathr_L[jp - 1], ref vnam_L, 1, longn, ttboots, j1, nrep, xo);
+			}
+		}
+		if (ce.got[32] != 0)
+		{
+			if (mp > 0)
+			{
+				//C     -----------------------standardized weights-----------------------
+				xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("813_Standardized Regression Weights:"), "same", 813);
+				ajy(PageNode0, xo);
+				for (j1 = 1; j1 <= mp; j1++)
+				{
+					jp = lp_L[j1 - 1];
+					ajt(xt, ipathl_L[jp - 1], ipathr_L[jp - 1], ref vnam_L, 1, longn, ttboots + 2, j1, nrep, xo);
+				}
+			}
+		}
+		//C     .............means
+		if (mm > 0)
+		{
+			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("571_Means:"), "same", 571);
+			ajy(PageNode0, xo);
+			for (j1 = 1; j1 <= mm; j1++)
+			{
+				j = ipathl_L[pint_x5[j1] - 1];
+				ajt(xt, j, j, ref vnam_L, 3/*type_of_stats*/, longn, ttboots, j1 + mp, nrep, xo);
+			}
+		}
+		//C     .............intercepts
+		if (mac > 0)
+		{
+			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("572_Intercepts:"), "same", 572);
+			ajy(PageNode0, xo);
+			for (j1 = 1; j1 <= mac; j1++)
+			{
+				j = ipathl_L[pint_x3[j1] - 1];
+				ajt(xt, j, j, ref vnam_L, 3/*type_of_stats*/, longn, ttboots, j1 + mm + mp, nrep, xo);
+			}
+		}
+		//C     -------------------------covariances
+		if (mc > 0)
+		{
+			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("573_Covariances:"), "same", 573);
+			ajy(PageNode0, xo);
+			for (j1 = 1; j1 <= mc; j1++)
+			{
+				jp = lc_L[j1 - 1];
+				ajt(xt, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 2/*type_of_stats*/, longn, ttboots + 1, j1, nrep, xo);
+			}
+		}
+		if (ce.got[32] != 0)
+		{
+			if (mc > 0)
+			{
+				//C     -------------------------correlations
+				xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("574_Correlations:"), "same", 574);
+				ajy(PageNode0, xo);
+				for (j1 = 1; j1 <= mc; j1++)
+				{
+					jp = lc_L[j1 - 1];
+					ajt(xt, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 2/*type_of_stats*/, longn, ttboots + 3, j1, nrep, xo);
+				}
+			}
+		}
+		//C     -------------------------variances
+		if (mv > 0)
+		{
+			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("575_Variances:"), "same", 575);
+			ajy(PageNode0, xo);
+			for (j1 = 1; j1 <= mv; j1++)
+			{
+				jp = pint_x4[j1];
+				ajt(xt, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 3/*type_of_stats*/, longn, ttboots + 1, j1 + mc, nrep, xo);
+			}
+		}
+		//C     ------------------------------squared multiple correlations
+		if (ce.got[47] != 0 && msmc > 0)
+		{
+			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("576_Squared Multiple Correlations:"), "same", 576);
+			ajy(PageNode0, xo);
+			for (j1 = 1; j1 <= msmc; j1++)
+			{
+				jp = pint_x1[j1];
+				ajt(xt, jp, jp, ref vnam_L, 3/*type_of_stats*/, longn, ttboots + 4, j1, nrep, xo);
+			}
+		}
+		//C     ------------------------------for user estimands as scalars
+		if ((ttboots + 17)->e > 0)
+		{
+			if (BootUserCallBack_EstimandLabel != null)
+			{
+				xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, UserEstimandName(BootUserCallBack_EstimandLabel), "same", 577);
+				ajy(PageNode0, xo);
+				for (j = 1; j <= FirstCallToBootUser->WEK * FirstCallToBootUser->VAL; j++)
+				{
+					string est_Label1 = xLabelForEstimandScalar(j, groupNumber1, BootUserCallBack_EstimandLabel);
+					if (est_Label1.Length > 0)
+					{
+						ajs(xt, new ZenraraVariable(est_Label1), new ZenraraVariable(""), 3/*type_of_stats*/, longn, ttboots + 17, FirstCallToBootUser->NT1TI + j, nrep, xo);
+					}
+				}
+			}
+		}
+		//C     -------------------------covariance type ConfidenceIntervalType
+		ajx(SectionNode, BiasCorrected, ThisGroup, 7, ConfidenceIntervalType, ttboots + 7, mo + mu, mo + mu, ref vnam_L, lmumo_L, lmumo_L, -1, ce);
+		//C     -------------------------variance    type ConfidenceIntervalType
+		ajx(SectionNode, BiasCorrected, ThisGroup, 8, ConfidenceIntervalType, ttboots + 8, mo + mu, mo + mu, ref vnam_L, lmumo_L, lmumo_L, -1, ce);
+		ajx(SectionNode, BiasCorrected, ThisGroup, 9, ConfidenceIntervalType, ttboots + 9, 1, mo + mu, ref vnam_L, lmumo_L, lmumo_L, 0, ce);
+		//C     -------mean & intercept & residual variance type ConfidenceIntervalType
+		ajx(SectionNode, BiasCorrected, ThisGroup, 10, ConfidenceIntervalType, ttboots + 10, mo, mo, ref vnam_L, lo_L, lo_L, -1, ce);
+		//C     -------mean & intercept & residual variance type ConfidenceIntervalType
+		ajx(SectionNode, BiasCorrected, ThisGroup, 11, ConfidenceIntervalType, ttboots + 11, mo, mo, ref vnam_L, lo_L, lo_L, -1, ce);
+		ajx(SectionNode, BiasCorrected, ThisGroup, 12, ConfidenceIntervalType, ttboots + 12, 1, mo, ref vnam_L, lo_L, lo_L, 0, ce);
+		//C     -------mean & intercept & residual variance type ConfidenceIntervalType
+		ajx(SectionNode, BiasCorrected, ThisGroup, 13, ConfidenceIntervalType, ttboots + 13, mo, mo, ref vnam_L, lo_L, lo_L, -1, ce);
+		//C     -------mean & intercept & residual variance type ConfidenceIntervalType
+		ajx(SectionNode, BiasCorrected, ThisGroup, 14, ConfidenceIntervalType, ttboots + 14, mo, mo, ref vnam_L, lo_L, lo_L, -1, ce);
+		ajx(SectionNode, BiasCorrected, ThisGroup, 15, ConfidenceIntervalType, ttboots + 15, 1, mo, ref vnam_L, lo_L, lo_L, 0, ce);
+		//C       -------regrwts type ConfidenceIntervalType + inv inc means' type_of_stats
+		ajx(SectionNode, BiasCorrected, ThisGroup, 6, ConfidenceIntervalType, ttboots + 6, mu, mo, ref vnam_L, lu_L, lo_L, 0, ce);
+		//C       -------- cov, var, & resid covariances' type_of_stats
+		ajx(SectionNode, BiasCorrected, ThisGroup, 5, ConfidenceIntervalType, ttboots + 5, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		//C       -------- MI Value
+		ajx(SectionNode, BiasCorrected, ThisGroup, 21, ConfidenceIntervalType, ttboots + 21, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		//C       -------- D
+		ajx(SectionNode, BiasCorrected, ThisGroup, 19, ConfidenceIntervalType, ttboots + 19, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		//C       -------- ppp
+		ajx(SectionNode, BiasCorrected, ThisGroup, 22, ConfidenceIntervalType, ttboots + 22, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		//C       -------- EAPE
+		ajx(SectionNode, BiasCorrected, ThisGroup, 20, ConfidenceIntervalType, ttboots + 20, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		//C       -------- skewness
+		ajx(SectionNode, BiasCorrected, ThisGroup, 23, ConfidenceIntervalType, ttboots + 23, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		//C     ------------------------------for user estimands as matrices
+		if (BootUserCallBack_EstimandLabel != null)
+		{
+			string est_Label2 = xLabelForEstimandMatrix(groupNumber1, BootUserCallBack_EstimandLabel);
+			if (est_Label2.Length > 0)
+			{
+				SetCurrentCallToAddin((CAddins*)FirstCallToBootUser); // data for PrintEstimand_forDLL
+				XmlElement PageNode2 = ce.xo.Xml_MatricesChildOf(SectionNode);
+				PageNode2 = packager.StartSection(PageNode2, "matrix", est_Label2, "same", 0);
+				xDisplayEstimandMatrix(PageNode2, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->pointp, ClassLibrary1.rr.xr(ajv(BiasCorrected)), ClassLibrary1.rr.xr(ajv(BiasCorrected)), ajv(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
+				xDisplayEstimandMatrix(PageNode2, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->nrep, ClassLibrary1.rr.xr(aju(BiasCorrected)), ClassLibrary1.rr.xr(aju(BiasCorrected)), aju(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
+				xDisplayEstimandMatrix(PageNode2, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->nsub, ClassLibrary1.rr.xr(ajw(BiasCorrected)), ClassLibrary1.rr.xr(ajw(BiasCorrected)), ajw(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
+			}
+		}
+	}
+	internal unsafe static void akb(int k, thing_to_bootstrap* ttboots, thing_to_bootstrap* ttbootsPathDiagram, int mp, int mm, int mc)
+	{
+		//   build bootstrap-relevant structures for drawing path diagram
+		int j;
+		if(k == 1)
+		{
+			j = 0;
+			if(ttboots->e != -1)
+            {
+				thing_to_bootstrap* pthingp2 = ttboots;
+				do
+				{
+					pthingp2->ccp = pthingp2->pointp;
+					j = j + 1;
+					pthingp2 = ttboots + j;
+				} while(pthingp2->e != -1);
+			}
+		} else if(k == 2)
+		{
+            j = 0;
+			if(ttboots->e != -1)
+			{
+				thing_to_bootstrap* pthingp1 = ttboots;
+				do
+				{
+					pthingp1->ccp = pthingp1->nrep;
+					j = j + 1;
+					pthingp1 = ttboots + j;
+				} while(pthingp1->e != -1);
+			}
+		}
+		ttbootsPathDiagram->ccp = ttboots->ccp;
+		(ttbootsPathDiagram + 1)->ccp = mp * 8 + ttboots->ccp;
+		(ttbootsPathDiagram + 2)->ccp = (mp + mm) * 8 + ttboots->ccp;
+		(ttbootsPathDiagram + 3)->ccp = (ttboots + 1)->ccp;
+		(ttbootsPathDiagram + 4)->ccp = mc * 8 + (ttboots + 1)->ccp;
+	}
+	internal unsafe static void akf(double* corr, double* covar, int n)
+	{
+		int iup;
+		int j, i;
+		//        ...........................calculates the correlations from a covariance matrix
+		double* ftemp2vec = (double*)malloc((uint)n << 3);
+		int jp = 0;
+		for(i = 0; i < n; i++)
+		{
+			ftemp2vec[i] = 1.0 / Math.Sqrt(covar[jp]);
+			jp = jp + i + 2;
+		}
+		iup = 0;
+		for(j = 0; j < n; j++)
+		{
+			for(i = 0; i <= j; i++)
+			{
+				*(corr + iup) = covar[iup] * ftemp2vec[j] * ftemp2vec[i];
+				iup++;
+            }
+		}
+		free(ftemp2vec);
+		return;
+	}
+	internal unsafe static void akg(string text, double* scov_L, int n, int dac, double* covar, double* mean, double* corr, CEngine ce)
+	{
+		double* pd;
+		uint jp;
+		int par6;
+		List<ZenraraVariable> var_3, vnam_L;
+		vnam_L = new List<ZenraraVariable>();
+		var_3 = vnam_L;
+		if(ce.punch_point != null && ce.gotflags_BootMoments)
+		{
+			par6 = 1;
+		} else
+		{
+			par6 = 0;
+		}
+		if(dac == 0)
+		{
+			int isampliy = (n + 1) * n / 2;
+			if (isampliy > 0)
+			{
+				pd = covar;
+				int distanceFromPdToScov = (int)(scov_L - pd);
+				jp = (uint)isampliy;
+				do
+				{
+					*pd = *(pd + distanceFromPdToScov);
+					pd += 1;
+					jp = jp - 1;
+				} while (jp > 0);
+			}
+			if (par6 != 0)
+			{
+				puml(n, n, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+			}
+			if (ce.got[32] != 0)
+			{
+				akf(corr, covar, n);
+				if (par6 != 0)
+				{
+					puml(n, n, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+				}
+			}
+			return;
+		}
+		mom_to_covmean(n, scov_L, mean, covar);
+		if (par6 != 0)
+		{
+			puml(n, n, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+			puml(1, n, mean, wsTypeOfMoments(text,                                "means"), "", 0, ref var_3, ref var_3, 0, 0, 0, ce);
+		}
+		if (ce.got[32] != 0)
+		{
+			akf(corr, covar, n - 1);
+			if (par6 != 0)
+			{
+				puml(n, n, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+			}
+		}
+		return;
+	}
+	//        .........................separate covariances from variances
+	unsafe internal static void ClassifyCovariancesAndVariances(int ncov, int* icclas_L, int* icovl_L, int* icovr_L, int* mv, int* mc, int* ivtype_L)
+	{
+		int j;
+		int* piv, picov, picov2;
+		int* pickla;
+		int jp7, jp6;
+		int jp3;
+		int jend;
+		picov = icovl_L - 1;
+		pickla = icclas_L - 1;
+		piv = ivtype_L - 1;
+		picov2 = icovr_L - 1;
+		*mv = 0;
+		*mc = 0;
+		j = 0;
+		//....for covarinaces:
+		jp6 = 1;
+		if (1 <= ncov)
+		{
+			int* pp1 = picov + 1;
+			jend = (int)(picov2 - picov);
+			do
+			{
+				if (*pp1 != *(pp1 + jend))
+				{
+					j = j + 1;
+					pickla[j] = jp6;
+				}
+				jp6 = jp6 + 1;
+				pp1 = pp1 + 1;
+			} while (jp6 <= ncov);
+		}
+		*mc = j;
+		jp3 = 1;
+		//....for Variances:
+		if (1 <= ncov)
+		{
+			int* pp2 = picov + 1;
+			jend = (int)(picov2 - picov);
+			do
+			{
+				jp7 = *pp2;
+				if (jp7 == *(pp2 + jend) && piv[jp7] != 1)
+				{
+					j = j + 1;
+					pickla[j] = jp3;
+				}
+				jp3 = jp3 + 1;
+				pp2 = pp2 + 1;
+			} while (jp3 <= ncov);
+		}
+		*mv = j - *mc;
+		return;
+	}
+	//helper procedure to copy parameters to work array
+	unsafe internal static void akh(double* theta_L, int* ith_L, int* list_L, int nlist, double* xout_L)
+	{
+		int i;
+		double* ptheta, pout;
+		int* pith, plist;
+		ptheta = theta_L - 1;
+		pith = ith_L - 1;
+		plist = list_L - 1;
+		pout = xout_L - 1;
+		for (i = 1; i <= nlist; i++)
+		{
+			pout[i] = ptheta[pith[plist[i]]];
+		}
+	}
+	unsafe internal static void akk(int nsigma, int nrow, int ncol, int* isel_L, int* jsel_L, double* vv2_KK, double* xout_KK)
+	{
+		int i, j;
+		double* po, pov2;
+		int jend;
+		int* pjsel, pisel;
+		pjsel = jsel_L - 1;
+		pisel = isel_L - 1;
+		j = 1;
+		if (1 <= ncol)
+		{
+			po = xout_KK;
+			do
+			{
+				i = 1;
+				if (1 <= nrow)
+				{
+					jend = ncol;
+					pov2 = po;
+					do
+					{
+						*pov2 = *(vv2_KK + ((pisel[i] - 1) * nsigma + pjsel[j]) - 1);
+						i = i + 1;
+						pov2 = pov2 + jend;
+					} while (i <= nrow);
+				}
+				j = j + 1;
+				po = po + 1;
+			} while (j <= ncol);
+		}
+		return;
+	}
+	//helper procedure to compute squared multiple correlagions, which are not calculated in the same procedure that calculates them for the sample.
+	unsafe internal static void akl(int* iupnt_L, double* theta_L, double* swork_L, int* ipathl_L, int* ipathr_L, int* ithp_L, int* ipfrom_L, int* list_L, int nlist, double* xout_L)
+	{
+		int i, j, k, num, np;
+		double pdouble_right, sum, pathvar;
+		int* pipath;
+		int* picto;
+		int* piright;
+		int* pifrom;
+		int* pilist;
+		int* piupnt;
+		int* pithp;
+		double* ptheta;
+		double* pswork;
+		double* pxout;
+		picto = ipathr_L - 1;
+		piright = ipathl_L - 1;
+		pifrom = ipfrom_L - 1;
+		pilist = list_L - 1;
+		piupnt = iupnt_L - 1;
+		pithp = ithp_L - 1;
+		ptheta = theta_L - 1;
+		pswork = swork_L - 1;
+		pxout = xout_L - 1;
+		i = 1;
+		if (1 <= nlist)
+		{
+			int* pp1 = pilist + 1;
+			do
+			{
+				// find variable index (after reordering according to iupnt)
+				np = *pp1;
+				num = piupnt[np];
+				if (num > 0)
+				{
+					pathvar = ptheta[num];
+				} else
+				{
+					//find loading (only of exogenous vars)
+					k = -num;
+					pdouble_right = ptheta[pithp[k]];
+					pathvar = pswork[picto[k]] * (pdouble_right * pdouble_right);
+					//find error term (which is "from" var for loading)
+					pipath = piright + k;
+					// find index for "from" variable (after reordering)
+					j = *pipath;
+					if (j != np)
+					{
+						// multiply by error term
+						pathvar = ptheta[pithp[pifrom[j]]] * pathvar;
+					}
+				}
+				// r^2 = 1 - ss(&err.trms)/ss(total)
+				sum = pswork[np];
+				if (sum != 0)
+				{
+					pxout[i] = 1 - pathvar / sum;
+				} else
+				{
+					pxout[i] = 1;
+				}
+				i = i + 1;
+				pp1 = pp1 + 1;
+			} while (i <= nlist);
+		}
+	}
+	//helper procedure for calculating standardized estimates
+	unsafe internal static void akm(group_record ThisGroup, int me, int mf, int* RowSubset, int* ColumnSubset, double* sd, double* unstandardized, double* standardized)
+	{
+		int i;
+		int count = me * mf;
+		for (i = 0; i < count; i++)
+		{
+			standardized[i] = unstandardized[i];
+		}
+		StandardizeWeights(ThisGroup, me, mf, RowSubset, ColumnSubset, sd, standardized);
+	}
+	//helper procedure for calculating the direct and indirect effects
+	unsafe internal static void CootDirectAndIndirect(int nsigma, int me, int mf, int* RowSubset, int* ColumnSubset, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L, int npath, int dac, double* total, double* direct, double* indirect)
+	{
+		int i;
+		int dacFlag;
+		if (dac == 0)
+		{
+			dacFlag = 0;
+		} else
+		{
+			dacFlag = 1;
+		}
+		DirectEffectsFromPaths(nsigma, me, mf, RowSubset, ColumnSubset, ipathl_L, ipathr_L, ithp_L, theta_L, npath, dacFlag, direct);
+		int count = me * mf;
+		for (i = 0; i < count; i++)
+		{
+			indirect[i] = total[i] - direct[i];
+		}
+	}
+	unsafe internal static void ako(XmlElement TableBodyNode, int ivn1, int ivn2, ref List<ZenraraVariable> vnam_L, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, CEngine ce)
+	{
+		akn(TableBodyNode, vnam_L[ivn1 - 1], vnam_L[ivn2 - 1], itype, longn, ttboots, indexp1, nrep, ce);
+	}
+	//helper procedure to scale an array by a factor
+	unsafe internal static void akr(double* x, int n, double f, CEngine ce)
+	{
+		int i;
+		for (i = 0; i < n; i++)
+		{
+			x[i] = x[i] * f;
+		}
+	}
+	unsafe internal static void aks(XmlElement ParentNode, group_record ThisGroup, int MatrixType, thing_to_bootstrap* bb, int nrows, int ncols, ref List<ZenraraVariable> vnam_L, int* l1, int* l2, int nbootf, int nbig, CEngine ce)
+	{
+		double scale;
+		string matrixName;
+		XmlOutputter xo = ce.xo;
+		if (bb->e > 0)
+		{
+			matrixName = CEngine.MatrixNames[MatrixType];
+			scale = Math.Sqrt((double)nbootf);
+			akr(bb->values, bb->e, scale, ce);
+			ppml(xo.Xml_MatricesChildOf(ParentNode), nrows, ncols, bb->values, matrixName, "641_Standard Errors", nbig, ref vnam_L, ref vnam_L, l1, l2, 1, ce);
+			ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_STANDARDERRORS, nbig, nrows, ncols, bb->values, l1, l2);
+			akr(bb->values, bb->e, 1.0 / scale, ce);
+		}
+	}
+}

@@ -1,0 +1,978 @@
+using System;
+using System.Security.Permissions;
+using ClassLibrary1;
+using PXMLPackager3;
+using System.Xml;
+
+internal partial class Module1
+{
+    internal static string wsTypeOfMoments(string sri, string ccm)
+    {
+        string result;
+        if (string.Equals(sri, "Sample", StringComparison.OrdinalIgnoreCase))
+        {
+            if (string.Equals(ccm, "Covariances", StringComparison.OrdinalIgnoreCase))
+            {
+                result = CEngine.MatrixNames[13];
+            }
+            else if (string.Equals(ccm, "Correlations", StringComparison.OrdinalIgnoreCase))
+            {
+                result = CEngine.MatrixNames[14];
+            }
+            else if (string.Equals(ccm, "Means", StringComparison.OrdinalIgnoreCase))
+            {
+                result = CEngine.MatrixNames[15];
+            }
+            else
+            {
+                result = "";
+            }
+        }
+        else if (string.Equals(sri, "Residual", StringComparison.OrdinalIgnoreCase))
+        {
+            if (string.Equals(ccm, "Covariances", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "614_Residual Covariances";
+            }
+            else if (string.Equals(ccm, "Correlations", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "615_Residual Correlations";
+            }
+            else if (string.Equals(ccm, "Means", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "616_Residual Means";
+            }
+            else
+            {
+                result = "";
+            }
+        }
+        else if (string.Equals(sri, "Implied", StringComparison.OrdinalIgnoreCase))
+        {
+            if (string.Equals(ccm, "Covariances", StringComparison.OrdinalIgnoreCase))
+            {
+                result = CEngine.MatrixNames[10];
+            }
+            else if (string.Equals(ccm, "Correlations", StringComparison.OrdinalIgnoreCase))
+            {
+                result = CEngine.MatrixNames[11];
+            }
+            else if (string.Equals(ccm, "Means", StringComparison.OrdinalIgnoreCase))
+            {
+                result = CEngine.MatrixNames[12];
+            }
+            else
+            {
+                result = "";
+            }
+        }
+        else if (string.Equals(sri, "Implied (for all variables)", StringComparison.OrdinalIgnoreCase))
+        {
+            if (string.Equals(ccm, "Covariances", StringComparison.OrdinalIgnoreCase))
+            {
+                result = CEngine.MatrixNames[7];
+            }
+            else if (string.Equals(ccm, "Correlations", StringComparison.OrdinalIgnoreCase))
+            {
+                result = CEngine.MatrixNames[8];
+            }
+            else if (string.Equals(ccm, "Means", StringComparison.OrdinalIgnoreCase))
+            {
+                result = CEngine.MatrixNames[9];
+            }
+            else
+            {
+                result = "";
+            }
+        }
+        else if (string.Equals(sri, "Bootstrap Implied", StringComparison.OrdinalIgnoreCase))
+        {
+            if (string.Equals(ccm, "Covariances", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "620_Bootstrap Implied Covariances";
+            }
+            else if (string.Equals(ccm, "Correlations", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "621_Bootstrap Implied Correlations";
+            }
+            else if (string.Equals(ccm, "Means", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "622_Bootstrap Implied Means";
+            }
+            else
+            {
+                result = "";
+            }
+        }
+        else if (string.Equals(sri, "Bootstrap Sample", StringComparison.OrdinalIgnoreCase))
+        {
+            if (string.Equals(ccm, "Covariances", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "623_Bootstrap Sample Covariances";
+            }
+            else if (string.Equals(ccm, "Correlations", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "624_Bootstrap Sample Correlations";
+            }
+            else if (string.Equals(ccm, "Means", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "625_Bootstrap Sample Means";
+            }
+            else
+            {
+                result = "";
+            }
+        }
+        else if (string.Equals(sri, "Bootstrap Implied (for all variables)", StringComparison.OrdinalIgnoreCase))
+        {
+            if (string.Equals(ccm, "Covariances", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "626_Bootstrap Implied (for all variables) Covariances";
+            }
+            else if (string.Equals(ccm, "Correlations", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "627_Bootstrap Implied (for all variables) Correlations";
+            }
+            else if (string.Equals(ccm, "Means", StringComparison.OrdinalIgnoreCase))
+            {
+                result = "628_Bootstrap Implied (for all variables) Means";
+            }
+            else
+            {
+                result = "";
+            }
+        }
+        else
+        {
+            result = "";
+        }
+        return result;
+    }
+    unsafe static internal void anb(int nsigma, int* nleft, int ndone, int* iwork_L, double* work_L, int itarg, double targ)
+    {
+        int i;
+        for (i = ndone; i <= nsigma; i++)
+        {
+            if (iwork_L[i - 1] == itarg)
+            {
+                return;
+            }
+        }
+        for (i = 1; i <= *nleft; i++)
+        {
+            if (iwork_L[i - 1] == itarg)
+            {
+                return;
+            }
+        }
+        *nleft = *nleft + 1;
+        iwork_L[*nleft - 1] = itarg;
+        work_L[*nleft - 1] = targ;
+    }
+    unsafe static internal void anf(double* scov_L, int ns, double* wmeans_L, double* work_L, System.Collections.Generic.List<ZenraraVariable> vnam_L)
+    {
+        int i;
+        int k;
+        int m;
+        if (vnam_L[0].sname() == "%")
+        {
+            k = 1;
+            for (i = 2; i <= ns; i++)
+            {
+                m = k + 1;
+                k = k + i;
+                wmeans_L[i - 1] = scov_L[m - 1];
+                work_L[i - 1] = scov_L[k - 1] - scov_L[m - 1] * scov_L[m - 1];
+            }
+            wmeans_L[0] = 0.0;
+            work_L[0] = 1.0;
+        }
+        else
+        {
+            k = 0;
+            for (i = 1; i <= ns; i++)
+            {
+                k = k + i;
+                work_L[i - 1] = scov_L[k - 1];
+            }
+        }
+    }
+    unsafe static internal void anh(XmlElement ParentNode, int n, double* s, bool bStandardized, XmlOutputter xo)
+    {
+        XmlElement lineNode = null;
+        CXMLPackager3 packager = xo.packager;
+        int i;
+        int helpId;
+        uint packedSize = (uint)(n * (n + 1) / 2 * 8);
+        double* packed_L = (double*)malloc(packedSize);
+        double* eigen_L = (double*)malloc((uint)(n * 8));
+        double* work1_L = (double*)malloc((uint)(n * 8));
+        double* work2_L = (double*)malloc((uint)(n * 8));
+        double* work3_L = (double*)malloc((uint)(n * 8));
+        double* work4_L = (double*)malloc((uint)(n * 8));
+        memmove((void*)packed_L, (void*)s, packedSize);
+        eigenvalues(n, packed_L, eigen_L, work1_L, work2_L, work3_L, work4_L);
+        if (eigen_L[0] > 0.0)
+        {
+            lineNode = packager.AddLine(ParentNode, " ", 0);
+            if (bStandardized)
+            {
+                helpId = 7603;
+            }
+            else
+            {
+                helpId = 7604;
+            }
+            packager.FPrintMacro1(lineNode, rr.xr("45_Condition number = %1"), eigen_L[n - 1] / eigen_L[0], helpId);
+            xo.Xml_SpaceVertical(lineNode);
+        }
+        if (bStandardized)
+        {
+            helpId = 7601;
+        }
+        else
+        {
+            helpId = 7602;
+        }
+        lineNode = packager.AddLine(ParentNode, rr.xr("40_Eigenvalues"), helpId);
+        xo.Xml_SpaceVertical(lineNode);
+        lineNode = packager.AddLine(ParentNode, " ", 0);
+        for (i = n - 1; i >= 0; i--)
+        {
+            packager.FPrintMacro1(lineNode, "  %1", eigen_L[i], 0);
+        }
+        free((void*)eigen_L);
+        free((void*)packed_L);
+        free((void*)work1_L);
+        free((void*)work2_L);
+        free((void*)work3_L);
+        free((void*)work4_L);
+    }
+    unsafe static internal void mom_to_covmean(int n, double* s1_L, double* xmean_L, double* s_L)
+    {
+        int row;
+        int col;
+        int k = 1;
+        int m = 0;
+        for (row = 2; row <= n; row++)
+        {
+            for (col = 1; col <= row; col++)
+            {
+                k = k + 1;
+                if (col == 1)
+                {
+                    xmean_L[row - 2] = s1_L[k - 1];
+                }
+                else
+                {
+                    m = m + 1;
+                    s_L[m - 1] = s1_L[k - 1] - xmean_L[row - 2] * xmean_L[col - 2];
+                }
+            }
+        }
+    }
+    unsafe static internal void covmean_to_mom(int n, double* s1_L, double* xmean_L, double* s_L)
+    {
+        int row;
+        int col;
+        int k = 1;
+        int m = 0;
+        s1_L[0] = 1.0;
+        for (row = 2; row <= n; row++)
+        {
+            for (col = 1; col <= row; col++)
+            {
+                k = k + 1;
+                if (col == 1)
+                {
+                    s1_L[k - 1] = xmean_L[row - 2];
+                }
+                else
+                {
+                    m = m + 1;
+                    s1_L[k - 1] = s_L[m - 1] + xmean_L[row - 2] * xmean_L[col - 2];
+                }
+            }
+        }
+    }
+    unsafe static internal void ank(double* scale_L, int n, double* x_L, double* f, double* g_L, int* ind, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    {
+        int i;
+        int j;
+        int k;
+        for (i = 0; i < n; i++)
+        {
+            x_L[i] = scale_L[i] * x_L[i];
+        }
+        fctgr_TransformedF(n, x_L, f, g_L, ind, passValue, ce);
+        for (i = 0; i < n; i++)
+        {
+            x_L[i] = x_L[i] / scale_L[i];
+        }
+        if (*ind == 0 && ce.glo_iorder != 0)
+        {
+            for (i = 0; i < n; i++)
+            {
+                g_L[i] = scale_L[i] * g_L[i];
+            }
+            if (ce.glo_iorder != 1)
+            {
+                k = n;
+                for (i = 1; i <= n; i++)
+                {
+                    for (j = 1; j <= i; j++)
+                    {
+                        k = k + 1;
+                        g_L[k - 1] = scale_L[j - 1] * (scale_L[i - 1] * g_L[k - 1]);
+                    }
+                }
+            }
+        }
+    }
+    unsafe static internal void anl(double* scale_L, int n, double* x_L, double* f, double* g_L, int* ind, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    {
+        ank(scale_L, n, x_L, f, g_L, ind, passValue, ce);
+    }
+    unsafe static internal void mkscal(double* theta_L, double* scale_L, int n, CEngine ce)
+    {
+        int i;
+        bool tooSmall = false;
+        if (ce.got[45] != 0)
+        {
+            for (i = 0; i < n; i++)
+            {
+                scale_L[i] = 1.0;
+            }
+        }
+        else
+        {
+            ang(theta_L, scale_L, (int*)ce.fw_w1_L, ce.fw_w2_L, ce);
+        }
+        for (i = 0; i < n; i++)
+        {
+            if (scale_L[i] <= 1e-14)
+            {
+                tooSmall = true;
+                break;
+            }
+        }
+        if (tooSmall)
+        {
+            for (i = 0; i < n; i++)
+            {
+                scale_L[i] = 1.0;
+            }
+        }
+    }
+    unsafe static internal void scalit(double* sscale_L, double* xx_L, int n)
+    {
+        int i;
+        for (i = 0; i < n; i++)
+        {
+            xx_L[i] = xx_L[i] / sscale_L[i];
+        }
+    }
+    unsafe static internal void unscit(double* sscale_L, double* xx_L, int n)
+    {
+        int i;
+        for (i = 0; i < n; i++)
+        {
+            xx_L[i] = sscale_L[i] * xx_L[i];
+        }
+    }
+    static internal bool SpecialContains(string s, CEngine ce)
+    {
+        return ce.stringSpecial1.Contains(s);
+    }
+
+    unsafe static internal void anm(char* TempPath, char* FileName, char* Prefix)
+    {
+        GetTempFileNameW(TempPath, Prefix, 0, FileName);
+    }
+    internal static void SetExportCurrentGroup(group_record g, CEngine ce)
+    {
+        ce.currentGroup = g;
+    }
+    internal static group_record GetExportCurrentGroup(CEngine ce)
+    {
+        return ce.currentGroup;
+    }
+    internal static int NumberOfGroups(CEngine ce)
+    {
+        return ce.glo_ngroup;
+    }
+    unsafe internal static int MatrixOut(XmlElement SectionNode, int NRows, int NColumns, double* matrix, string untranslatedTitle1, string untranslatedTitle2, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, int groupNumber1, CEngine ce)
+    {
+        System.Collections.Generic.List<ZenraraVariable> ar = null;
+        ar = ce.currentGroup.VariableVector;
+        ppml(SectionNode, NRows, NColumns, matrix, untranslatedTitle1, untranslatedTitle2, 0, ref ar, ref ar, 0, 0, 1, BootUserCallBack_EstimandLabel, groupNumber1, ce);
+        return 0;
+    }
+    unsafe internal static int SymmetricMatrixOut(XmlElement SectionNode, int n, double* matrix, string untranslatedTitle1, string untranslatedTitle2, int* labels, CEngine ce)
+    {
+        System.Collections.Generic.List<ZenraraVariable> ar = null;
+        ar = ce.currentGroup.VariableVector;
+        ppml(SectionNode, n, n, matrix, untranslatedTitle1, untranslatedTitle2, -1, ref ar, ref ar, labels, labels, 1, ce);
+        return 0;
+    }
+
+    static internal group_record GroupRecordFromGroupNumber(int GroupNumber, CEngine ce)
+    {
+        group_record g;
+        g = ce.first_group;
+        int i = 0;
+        int j = GroupNumber - 1;
+        if (j > 0)
+        {
+            while (true)
+            {
+                g = g.next;
+                if (g == null)
+                {
+                    throw new QError(2, rr.xr("718_There is no such group."), ce.xo);
+                }
+                i = i + 1;
+                if (i >= j)
+                {
+                    break;
+                }
+            }
+        }
+        return g;
+    }
+    static internal void ann(double Value, string Message, CEngine ce)
+    {
+        try
+        {
+            if (Value <= 0.0)
+            {
+                throw new QError(1, su.Macro(rr.xr("671_%1 must be positive."), Message), ce.xo);
+            }
+        }
+        catch (QError) { }
+    }
+
+    unsafe static internal double ano(double* a, double* b, int n)
+    {
+        double result;
+        int j;
+        int k;
+        int i;
+        double capaalpha_L;
+        double suml1_L;
+        double sum_L;
+        double sum2_L;
+        double sum1_L;
+        double aValue_L;
+        double bValue_L;
+        capaalpha_L = 0.0;
+        suml1_L = 0.0;
+        for (i = 0; i < n; i++)
+        {
+            for (k = 0; k < i; k++)
+            {
+                sum_L = 0.0;
+                for (j = 0; j < n; j++)
+                {
+                    if (i > j)
+                    {
+                        aValue_L = a[(i + 1) * i / 2 + j];
+                    }
+                    else
+                    {
+                        aValue_L = a[(j + 1) * j / 2 + i];
+                    }
+                    if (j > k)
+                    {
+                        bValue_L = b[(j + 1) * j / 2 + k];
+                    }
+                    else
+                    {
+                        bValue_L = b[(k + 1) * k / 2 + j];
+                    }
+                    sum_L = bValue_L * aValue_L + sum_L;
+                }
+                sum2_L = 0.0;
+                for (j = 0; j < n; j++)
+                {
+                    if (i > j)
+                    {
+                        bValue_L = b[(i + 1) * i / 2 + j];
+                    }
+                    else
+                    {
+                        bValue_L = b[(j + 1) * j / 2 + i];
+                    }
+                    if (j > k)
+                    {
+                        aValue_L = a[(j + 1) * j / 2 + k];
+                    }
+                    else
+                    {
+                        aValue_L = a[(k + 1) * k / 2 + j];
+                    }
+                    sum2_L = aValue_L * bValue_L + sum2_L;
+                }
+                capaalpha_L = sum2_L * sum_L + capaalpha_L;
+            }
+            sum1_L = 0.0;
+            for (k = 0; k < n; k++)
+            {
+                if (i > k)
+                {
+                    aValue_L = a[(i + 1) * i / 2 + k];
+                }
+                else
+                {
+                    aValue_L = a[(k + 1) * k / 2 + i];
+                }
+                if (k > i)
+                {
+                    bValue_L = b[(k + 1) * k / 2 + i];
+                }
+                else
+                {
+                    bValue_L = b[(i + 1) * i / 2 + k];
+                }
+                sum1_L = bValue_L * aValue_L + sum1_L;
+            }
+            suml1_L = sum1_L * sum1_L + suml1_L;
+        }
+        result = capaalpha_L * 2.0 + suml1_L;
+        return result;
+    }
+    static internal void histogram_init(CHistogram x, double smallest, double largest)
+    {
+        x.n = 0;
+        x.s2 = 0.0;
+        x.xbar = 0.0;
+        x.d = 0.0;
+        double smallish;
+        double range;
+        double case1;
+        smallish = 1.0E-06;
+        double case2;
+        case1 = Math.Abs(smallest) * smallish + smallest;
+        if (largest > case1)
+        {
+            case2 = largest;
+        }
+        else
+        {
+            case2 = case1;
+        }
+        double k;
+        k = smallest + smallish;
+        if (case2 > k)
+        {
+            range = case2;
+        }
+        else
+        {
+            range = k;
+        }
+        double delta;
+        delta = (range - smallest) / (15 - 1);
+        x.step = delta;
+        x.start = smallest - delta * 0.5;
+        int Station;
+        Station = 0;
+        do
+        {
+            x.count[Station] = 0;
+            Station = Station + 1;
+        }
+        while (!(Station >= 15));
+    }
+    static internal void histogram_add(CHistogram x, double value)
+    {
+        int Station;
+        double delta;
+        double n_L;
+        double newbar_L;
+        double currentBar;
+        int[] pArrayAnonymous1=null;
+        int pArrayAnonymous1Station;
+        double step_L;
+        step_L = x.step;
+        if (step_L != 0.0)
+        {
+            pArrayAnonymous1Station = (int)((value - x.start) / step_L);
+            pArrayAnonymous1=x.count;
+            pArrayAnonymous1[pArrayAnonymous1Station] = (pArrayAnonymous1[pArrayAnonymous1Station]) + (1);
+            Station = x.n + 1;
+            x.n = Station;
+            if (Station == 1)
+            {
+                x.xbar = value;
+                x.d = value;
+                x.s2 = 0.0;
+            }
+            else
+            {
+                currentBar = x.xbar;
+                delta = value - currentBar;
+                x.d = delta;
+                n_L = Station;
+                newbar_L = delta / n_L + currentBar;
+                x.xbar = newbar_L;
+                x.s2 = x.d * (value - newbar_L) + x.s2;
+            }
+        }
+    }
+
+    static internal void histogram_show(XmlElement ParentNode, CHistogram x, string stringTitle1, string stringTitle2, int helptitle, int helpuseit, CEngine ce)
+    {
+        int i;
+        int[] pArrayAnonymous1=null;
+        int pArrayAnonymous1Station;
+        int pArrayAnonymous1Station2;
+        System.Xml.XmlElement MyrowNode;
+        System.Xml.XmlElement seNode;
+        int maxcount_L;
+        int i2_L;
+        XmlElement tableNode;
+        int temp_L;
+        int uselevel_L;
+        XmlElement Mynode;
+        double count_L;
+        double pow_L;
+        int ModeAnonymous1;
+        string stringtitle2;
+        string bar;
+        bar = "|*******************************************************";
+        stringtitle2 = stringTitle1 + " " + stringTitle2;
+        tableNode = (ce.xo.packager.LittleStartTable(ParentNode, 3, stringtitle2, stringtitle2, helptitle));
+        if ((int)(x.n) != 0 && x.step != 0.0)
+        {
+            maxcount_L = 0;
+            pArrayAnonymous1 = x.count;
+            pArrayAnonymous1Station2 = 0;
+            do
+            {
+                i2_L = pArrayAnonymous1[pArrayAnonymous1Station2];
+                if (maxcount_L <= i2_L)
+                {
+                    maxcount_L = i2_L;
+                }
+                pArrayAnonymous1Station2 = pArrayAnonymous1Station2 + (1);
+            }
+            while (!(pArrayAnonymous1Station2 >= 15));
+            uselevel_L = (maxcount_L - 1) / 20 + 1;
+            pArrayAnonymous1=x.count;
+            pArrayAnonymous1Station = 0;
+            temp_L = uselevel_L - 1;
+            do
+            {
+                pArrayAnonymous1[pArrayAnonymous1Station] = (pArrayAnonymous1[pArrayAnonymous1Station]+temp_L) / uselevel_L;
+                pArrayAnonymous1Station = pArrayAnonymous1Station + (1);
+            }
+            while (!(pArrayAnonymous1Station >= 15));
+            MyrowNode = (ce.xo.packager.StartRow(tableNode, ""));
+            ce.xo.packager.Sprint(MyrowNode, "", 0);
+            ce.xo.packager.Sprint(MyrowNode, "", 0);
+            ce.xo.packager.SprintLeft(MyrowNode, "|--------------------", 0);
+            i = 0;
+            do
+            {
+                MyrowNode = (ce.xo.packager.StartRow(tableNode, ""));
+                ModeAnonymous1 = i;
+                if (ModeAnonymous1 == 7)
+                { ce.xo.packager.SprintLeft(MyrowNode, su.Macro("N = %1", x.n), 7609); }
+                else if (ModeAnonymous1 == 8)
+                {
+                    Mynode = (ce.xo.packager.SprintLeft(MyrowNode, "", 0));
+                    ce.xo.packager.FPrintMacro1(Mynode, rr.xr("46_Mean = %1"), x.xbar, helpuseit);
+                }
+                else if (ModeAnonymous1 == 9)
+                {
+                    count_L = x.n;
+                    seNode = (ce.xo.packager.SprintLeft(MyrowNode, "", 0));
+                    ce.xo.packager.FPrintMacro1(seNode, rr.xr("47_S. e. = %1"), Math.Sqrt(x.s2 / ((count_L - 1.0) * count_L)), 7610);
+                }
+                else
+                { ce.xo.packager.Sprint(MyrowNode, "", 0); }
+                pow_L = x.step;
+                ce.xo.packager.FPrint(MyrowNode, x.start + pow_L * 0.5 + (i) * pow_L, 0);
+                ce.xo.packager.SprintLeft(MyrowNode, bar.Substring(0, (x.count[i]) + 1), 0);
+                i = i + (1);
+            }
+            while (!(i >= 15));
+            MyrowNode = (ce.xo.packager.StartRow(tableNode, ""));
+            ce.xo.packager.SprintLeft(MyrowNode, "", 0);
+            ce.xo.packager.SprintLeft(MyrowNode, "", 0);
+            ce.xo.packager.SprintLeft(MyrowNode, "|--------------------", 0);
+        }
+    }
+
+    unsafe static internal double CovFromMom(int needmo, double* mom, int ii, int jj)
+    {
+        int i;
+        int j;
+        if (ii > jj)
+        {
+            j = ii;
+            i = jj;
+        }
+        else
+        {
+            j = jj;
+            i = ii;
+        }
+        if (needmo != 0)
+        {
+            int k = (j + 1) * j / 2;
+            return mom[k + i] - mom[(i + 1) * i / 2] * mom[k];
+        }
+        return mom[(j - 1) * j / 2 + i - 1];
+    }
+
+    unsafe static internal double MeanFromMom(int needmo, double* mom, int i)
+    {
+        if (needmo != 0)
+        {
+            return mom[(i + 1) * i / 2];
+        }
+        return 0.0;
+    }
+    unsafe static internal void dmom(double* s, group_record g, int GroupNumber, CEngine.F_PassValueDelegate passValue)
+    {
+        if (passValue != null)
+        {
+            int j;
+            int i;
+            double temp;
+            int n;
+            n = g.nobsvm;
+            int kind;
+            kind = g.needmo;
+            if (kind != 0)
+            {
+                for (j = 1; j <= n - 1; j++)
+                {
+                    for (i = 1; i <= j; i++)
+                    {
+                        temp = CovFromMom(kind, s, j, i);
+                        passValue(1, GroupNumber, j, i, temp);
+                    }
+                }
+                for (i = 1; i <= n - 1; i++)
+                {
+                    temp = MeanFromMom(kind, s, i);
+                    passValue(2, GroupNumber, i, i, temp);
+                }
+            }
+            else
+            {
+                for (j = 1; j <= n; j++)
+                {
+                    for (i = 1; i <= j; i++)
+                    {
+                        temp = CovFromMom(0, s, j, i);
+                        passValue(1, GroupNumber, j, i, temp);
+                    }
+                }
+            }
+        }
+    }
+    unsafe static internal int anp(CEngine ce)
+    {
+        return ce.use_dde;
+    }
+    unsafe static internal void interact_show_sig(double* sig, group_record agroup, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    {
+        if (anp(ce) != 0)
+        {
+            group_record g;
+            int GroupNumber;
+            GroupNumber = 0;
+            g = ce.first_group;
+            while (g != null)
+            {
+                GroupNumber = GroupNumber + 1;
+                if (object.ReferenceEquals(g, agroup))
+                {
+                    dmom(sig, g, GroupNumber, passValue);
+                    break;
+                }
+                g = g.next;
+            }
+        }
+    }
+
+    static internal void interact_send_parametermap(CEngine ce)
+    {
+        return;
+    }
+
+    static internal void StartDebuggingHeap()
+    {
+    }
+
+    static internal void set_windows_kbd_stop(int k)
+    {
+        tt = k;
+    }
+
+    unsafe static internal CHugeBuffer* anv(CHugeBuffer* a, int size)
+    {
+        uint i;
+        int k;
+        k = size + 5;
+        if ((uint)k <= 2147483647u)
+        {
+            i = (((UInt32)(k)) << 1);
+        }
+        else
+        {
+            i = (4294967295u);
+        }
+        a->p = (void*)(ayn(i));
+        a->size = size;
+        return a;
+    }
+    unsafe static internal void anw(CHugeBuffer* a)
+    {
+        ayh(a->p);
+    }
+    static internal model anx(string cand, CEngine ce)
+    {
+        model ptr2_L;
+        ptr2_L = ce.first_model;
+        while (ptr2_L != null)
+        {
+            if (string.Equals(ptr2_L.name, cand, StringComparison.OrdinalIgnoreCase))
+            {
+                return ptr2_L;
+            }
+            ptr2_L = ptr2_L.next;
+        }
+        return null;
+    }
+
+    static internal constraint any(model m)
+    {
+        constraint ptr;
+        ptr = new constraint();
+        ptr.next = null;
+        constraint last_constraint = m.last_constraint;
+        if (last_constraint == null)
+        {
+            m.last_constraint = ptr;
+            m.first_constraint = ptr;
+        }
+        else
+        {
+            last_constraint.next = ptr;
+            m.last_constraint = ptr;
+        }
+        return ptr;
+    }
+
+    static internal void rmsr_gfi_initialize(model ptr)
+    {
+        ptr.rmsr_n = 0.0;
+        ptr.rmsr_d = 0.0;
+        ptr.gfi_n = 0.0;
+        ptr.gfi_d = 0.0;
+    }
+    static internal void anz(model m)
+    {
+        m.NoncentralityHasBeenAttempted = 0;
+    }
+    unsafe static internal model model_create(string stringCand_L, CEngine ce)
+    {
+        model result;
+        model ptr2_L;
+        model last_model;
+        ptr2_L = new model();
+        ptr2_L.next = null;
+        ptr2_L.first_constraint = null;
+        ptr2_L.last_constraint = null;
+        last_model = ce.last_model;
+        if (last_model == null)
+        {
+            ptr2_L.index = 0;
+            ce.last_model = ptr2_L;
+            ce.first_model = ptr2_L;
+        }
+        else
+        {
+            ptr2_L.index = last_model.index + 1;
+            ce.last_model.next = ptr2_L;
+            ce.last_model = ptr2_L;
+        }
+        ptr2_L.name = string.Copy(stringCand_L);
+        rmsr_gfi_initialize(ptr2_L);
+        ptr2_L.probability = double.MinValue;
+        ptr2_L.nparams = -1;
+        ptr2_L.f = 0.0;
+        ptr2_L.is_defined = 0;
+        ptr2_L.AddinFitMeasures = (double*)malloc((uint)(NAddinFitMeasures << 3));
+        anz(ptr2_L);
+        result = ptr2_L;
+        return result;
+    }
+    static internal model aoa(string cand_L, CEngine ce)
+    {
+        model result;
+        model ptr2_L;
+        ptr2_L = anx(cand_L, ce);
+        if (ptr2_L == null)
+        {
+            ptr2_L = model_create(cand_L, ce);
+        }
+        result = ptr2_L;
+        return result;
+    }
+    unsafe static internal void aod(char* s)
+    {
+        char c;
+        char* buf;
+        char* ptr2_L;
+        bool skip;
+        buf = s;
+        ptr2_L = s;
+        if (*s != '\0')
+        {
+            do
+            {
+                c = *ptr2_L;
+                skip = false;
+                if (c == ' ' || c == '\t')
+                {
+                    if (buf == s)
+                    {
+                        skip = true;
+                    }
+                    else
+                    {
+                        char next = ptr2_L[1];
+                        if (next == '\0' || next == '=' || buf[-1] == '=')
+                        {
+                            do
+                            {
+                                char previous = buf[-1];
+                                if (previous != ' ' && previous != '\t')
+                                {
+                                    break;
+                                }
+                                buf = buf - 1;
+                            }
+                            while (buf != s);
+                            skip = true;
+                        }
+                    }
+                }
+                if (!skip)
+                {
+                    *buf = c;
+                    buf = buf + 1;
+                }
+                ptr2_L = ptr2_L + 1;
+            }
+            while (*ptr2_L != '\0');
+        }
+        *buf = '\0';
+    }
+}

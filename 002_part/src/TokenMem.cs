@@ -1,0 +1,57 @@
+using System;
+
+public unsafe class TokenMem : IDisposable {
+	protected char * itsText;
+	protected char * * itsTokens;
+	protected int nchars;
+	protected int itsNtokens;
+	void ReleaseMemory()
+	{
+		C.ZenraraLib.free( itsTokens );
+		C.ZenraraLib.free( itsText );
+	}
+	public char * AddToken(char * s)
+	{
+		/* add token s[] to our lists, return pointer to the token. */
+		ushort ch;
+		char * result = (char *)( nchars * 2 + (long)itsText ) ;
+
+		* (int*) ((long) ( itsNtokens * 4 ) + (long)  itsTokens ) = (int) result;
+		itsNtokens++;
+		
+		ch = * s;
+		while ( ch != 0 )
+		{
+			* (ushort*)(long) ((char*) ( nchars * 2 + (long)itsText ) ) = ch;
+			nchars++;
+			s ++;
+			ch = * s;
+		}
+		* (ushort*)((long) (nchars*2 +(long) itsText )) = 0;
+		nchars ++;
+		return result;
+	}
+	public char * * PointerToNextAddedToken()
+	{
+		return (char * *) ( itsNtokens * 4 + (long)itsTokens );
+	}
+	public int KeyChar()
+	{
+		return '\\';
+	}
+	public char * token(int i)
+	{
+		return (char *) * (int*) ((long) i * 4 + (long) itsTokens);
+	}
+	protected virtual void Dispose(bool disposing)
+	{
+		if (disposing) {
+			this.ReleaseMemory();
+		}
+	}
+	public void Dispose()
+	{
+		this.Dispose(true);
+		System.GC.SuppressFinalize(this);
+	}
+}

@@ -1,0 +1,38 @@
+using System;
+using ClassLibrary1;
+public class AnyWidthString : IDisposable {
+	protected unsafe char* m_WideString;
+	protected unsafe sbyte* m_MultiByteString;
+	private unsafe void ReleaseStrings() {
+		char* wideString = this.m_WideString;
+		if (wideString != null) {
+			Module1.delete((void*)wideString);
+		}
+		sbyte* multiByteString = this.m_MultiByteString;
+		if (multiByteString != null) {
+			Module1.delete((void*)multiByteString);
+		}
+	}
+
+	public unsafe char* wide() {
+		return m_WideString;
+	}
+
+	public unsafe sbyte* multi() {
+		return m_MultiByteString;
+	}
+
+	public unsafe string GetString() {
+		return new string(m_WideString);
+	}
+
+	protected virtual void Dispose(bool disposing) {
+		if (disposing) {
+			ReleaseStrings();
+		}
+	}
+	public void Dispose() {
+		Dispose(true);
+		GC.SuppressFinalize(this);
+	}
+}
