@@ -177,6 +177,38 @@ public class MonteCarloTests
         Assert.Equal(0, ce.SaveBaselineModel(null));
         Assert.NotEqual(0, ce.FitAllModels(null, null, null, null, null));
         Assert.StartsWith("Bootstrapping needs the raw data of", ce.GetQErrorDescription());
+
+        // Monte Carlo samples have no raw data for an ADF weight: Bootadf needs ADF estimation
+        ce = Summary(true);
+        ce.zz_Bootadf(1);
+        Assert.Equal(0, ce.SaveBaselineModel(null));
+        Assert.Equal(2, ce.FitAllModels(null, null, null, null, null));
+        Assert.Equal("With Monte Carlo samples, the ADF discrepancy of Group Number 1 needs ADF estimation.", ce.GetQErrorDescription());
+    }
+}
+
+public class BootverifyTests
+{
+    // z, missing in 3 of the 11 cases, is not in the model: every case is drawn, and Bootverify
+    // lists how often each of the 11 is in a sample (11 draws).
+    [Fact]
+    public void CasesMissingOnlyAVariableOutsideTheModelAreDrawn()
+    {
+        var ce = new CEngine();
+        ce.zz_Missing();
+        ce.MeansAndIntercepts();
+        ce.zz_InputvariablesW("x y z");
+        ce.RawdataCommand();
+        foreach (var line in new[] { "1 2 .", "2 1.5 1", "3 4 .", "4 3.5 2", "5 6 3", "2.5 3 .", "3.5 3 1", "6 5 2", "1 2.5 3", "1.5 2.5 4", "4.5 5 1" })
+            Assert.Equal(0, ce.zz_DataW(line));
+        foreach (var line in new[] { "y = (a) + (b) x + (1) e", "x = (mx)", "x (vx)", "e (ve)" }) ce.zz_StructureW(line);
+        ce.zz_Bootverify(1);
+        ce.NeedMatrix(16, CMatrixArchiver.xxtype.MC_STANDARDERRORS);
+        ce.punchpath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "zenrara-bootverify.xml");
+        var line1 = BootstrapTestsData.Fit(ce).SelectSingleNode("//line[starts-with(., 'Bootstrap sample 1, group 1:')]").InnerText;
+        var counts = line1.Substring(line1.IndexOf(':') + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
+        Assert.Equal(11, counts.Length);
+        Assert.Equal(11, counts.Sum());
     }
 }
 

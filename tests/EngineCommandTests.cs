@@ -25,6 +25,10 @@ public class EngineCommandTests
         Assert.Equal(1, ce.zz_Bootfactor(0));
         Assert.Equal("Argument must be positive.", ce.GetQErrorDescription());
         Assert.Equal(0, ce.zz_Bootfactor(2));
+        // Xinc takes its increment once Fyckma lets the method be forced
+        Assert.Equal(0, ce.zz_Fyckma());
+        Assert.Equal(0, ce.zz_Xinc(0.25));
+        Assert.Equal(0.25, ce.fgot[43]);
     }
 
     [Fact]

@@ -173,7 +173,7 @@ public class FitTests
     }
 
     // FitModelByNumber and FitModelByNameW (any case) fit the model they name; an unknown number is
-    // refused with its message, and an unknown name throws the QError (FitModelByNameW catches nothing).
+    // refused with its message, and so is an unknown name.
     [Fact]
     public void ModelsAreFoundByNumberAndName()
     {
@@ -185,7 +185,7 @@ public class FitTests
         Assert.Equal(1.322747, ce.cmin(), 5);
         Assert.Equal(1, ce.FitModelByNumber(null, 3, null, null, null, null));
         Assert.Equal("There is no model with this number.", ce.GetQErrorDescription());
-        Assert.Equal(1, Assert.Throws<QError>(() => ce.FitModelByNameW("other", null, null, null, null)).QErrorLevel);
+        Assert.Equal(1, ce.FitModelByNameW("other", null, null, null, null));
         Assert.Equal("There is no model with this name.", ce.GetQErrorDescription());
     }
 

@@ -585,8 +585,9 @@ public partial class CEngine : IDisposable
 
     public int zz_Sls() {
         try {
-            glo_kftype = 3;
-            return Module1.aqw(41, this);
+            int args = Module1.aqw(41, this);
+            if (0 == args) glo_kftype = 3;
+            return args;
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -597,7 +598,7 @@ public partial class CEngine : IDisposable
             if (0 == got[62])
                 return 0;
             else
-                return Module1.aqw(43, this);
+                return Module1.ArgumentDouble(43, x, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -1897,18 +1898,22 @@ public partial class CEngine : IDisposable
         model zi;
         int qErr = 0;
         int nth = nth_baseline;
-        for (zi = first_model; true; zi = zi.next) {
-            if (null == zi) throw new QError(1, ClassLibrary1.rr.xr("712_There is no model with this name."), xo);
-            if (zi != saturated_model && zi != null_model) {
-                if (String.Equals(zi.name, sModelName, StringComparison.OrdinalIgnoreCase)) {
-                    break;
+        try {
+            for (zi = first_model; true; zi = zi.next) {
+                if (null == zi) throw new QError(1, ClassLibrary1.rr.xr("712_There is no model with this name."), xo);
+                if (zi != saturated_model && zi != null_model) {
+                    if (String.Equals(zi.name, sModelName, StringComparison.OrdinalIgnoreCase)) {
+                        break;
+                    }
                 }
             }
-        }
 
-        MostRecentModel = zi;
-        qErr = Module1.aqd(zi, nth, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
-        return -qErr;
+            MostRecentModel = zi;
+            qErr = Module1.aqd(zi, nth, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            return -qErr;
+        } catch (QError qe) {
+            return this.UsualCatch(qe);
+        }
     }
 
 

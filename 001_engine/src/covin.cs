@@ -183,20 +183,21 @@ partial class Module1
         }
     }
 
-    // The complete cases of the group's raw data, variable by variable in model order (q of them):
+    // The cases of the group's raw data with none of the q variables of the model missing, variable by variable in model order:
     // x[i][k] is variable i of case k; ncases gets their number.
     internal static unsafe double** complete_cases(CEngine.GroupInput gi, int q, int* ncases)
     {
         *ncases = 0;
+        Func<double[], bool> complete = c => Array.TrueForAll(gi.DataColumn, j => c[j] != dbGetZenraraMissingValue());
         foreach (double[] c in gi.Cases)
         {
-            if (Array.IndexOf(c, dbGetZenraraMissingValue()) < 0) (*ncases)++;
+            if (complete(c)) (*ncases)++;
         }
         double** x = make_array(q, *ncases);
         int k = 0;
         foreach (double[] c in gi.Cases)
         {
-            if (Array.IndexOf(c, dbGetZenraraMissingValue()) >= 0) continue;
+            if (!complete(c)) continue;
             for (int i = 0; i < q; i++) x[i][k] = c[gi.DataColumn[i]];
             k++;
         }
@@ -218,6 +219,7 @@ partial class Module1
         }
         double* zc = (double*)malloc((uint)(ns * 8));
         double* gam = (double*)malloc((uint)((ns + 1) * ns / 2 * 8));
+        for (int a = 0; a < (ns + 1) * ns / 2; a++) gam[a] = 0.0;
         double* v = (double*)malloc((uint)((p + 1) * 8));
         for (int k = 0; k < ncases; k++)
         {

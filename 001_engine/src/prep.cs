@@ -106,6 +106,7 @@ partial class Module1
     internal static unsafe void ama(int nv, int* u_L, int* e_L, int* d_L, int* w_L, int* a_L, int npath, int* ipathl_L, int* ipathr_L)
     {
         int* reach = (int*)malloc((uint)(nv * nv * 4));
+        for (int i = 0; i < nv * nv; i++) reach[i] = 0;
         for (int v = 1; v <= nv; v++)
         {
             d_L[v - 1] = 0;

@@ -40,6 +40,7 @@ partial class Module1
         char* p = (char*)malloc((uint)(s.Length + 1) * 2);
         for (int i = 0; i < s.Length; i++)
             p[i] = s[i];
+        p[s.Length] = '\0';
         return p;
     }
 

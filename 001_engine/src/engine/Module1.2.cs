@@ -241,6 +241,10 @@ public class CMatrixArchiver : IDisposable
     }
     private void Release()
     {
+        foreach (CArchivedMatrix matrix in m_ArchivedMatrices)
+        {
+            matrix.Dispose();
+        }
     }
     public unsafe void stow(int MatrixCode, CMatrixArchiver.xxtype MatrixContents, int shape, int nrows, int ncolumns, double* x, int* RowMap, int* ColumnMap)
     {
@@ -359,7 +363,7 @@ public class CMatrixArchiver : IDisposable
                         {
                             do
                             {
-                                *(double*)(position * 8 + (byte*)buffer) = *(double*)(*(int*)(columnPos * 4 + (byte*)ColumnMap) * 8 + (byte*)x - 8);
+                                *(double*)(position * 8 + (byte*)buffer) = *(double*)(((RowMap[nrows - rowsLeft] - 1) * shape + *(int*)(columnPos * 4 + (byte*)ColumnMap)) * 8 + (byte*)x - 8);
                                 position++;
                                 columnPos++;
                             }
@@ -412,6 +416,10 @@ public class CMatrixArchiver : IDisposable
     }
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
+        if (disposing)
+        {
+            Release();
+        }
     }
     public void Dispose()
     {

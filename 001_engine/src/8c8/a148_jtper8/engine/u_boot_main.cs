@@ -308,15 +308,15 @@ internal partial class Module1
 		mom_to_covmean(n, scov_L, mean, covar);
 		if (par6 != 0)
 		{
-			puml(n, n, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
-			puml(1, n, mean, wsTypeOfMoments(text,                                "means"), "", 0, ref var_3, ref var_3, 0, 0, 0, ce);
+			puml(n - 1, n - 1, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+			puml(1, n - 1, mean, wsTypeOfMoments(text,                                "means"), "", 0, ref var_3, ref var_3, 0, 0, 0, ce);
 		}
 		if (ce.got[32] != 0)
 		{
 			akf(corr, covar, n - 1);
 			if (par6 != 0)
 			{
-				puml(n, n, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+				puml(n - 1, n - 1, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
 			}
 		}
 		return;

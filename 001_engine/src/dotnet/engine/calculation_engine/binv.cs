@@ -165,6 +165,7 @@ internal partial class Module1
                 *kbad = 1;
                 return;
             }
+            *y_KK = 1.0 / *y_KK;
         }
         else
         {

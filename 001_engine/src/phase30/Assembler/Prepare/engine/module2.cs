@@ -63,6 +63,7 @@ internal partial class Module1
 		if (num2 != 0.0)
 		{
 			double num12 = num3 * 0.05 / num2;
+			num4 = 0.0;
 			if (n > 0)
 			{
 				ptr = g;
