@@ -7,10 +7,12 @@ public partial class AnyWidthString : IDisposable {
 		char* wideString = this.m_WideString;
 		if (wideString != null) {
 			Module1.delete((void*)wideString);
+			this.m_WideString = null;
 		}
 		sbyte* multiByteString = this.m_MultiByteString;
 		if (multiByteString != null) {
 			Module1.delete((void*)multiByteString);
+			this.m_MultiByteString = null;
 		}
 	}
 

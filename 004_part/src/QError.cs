@@ -7,7 +7,7 @@ public class QError : ApplicationException, IDisposable
     public int QErrorNumber; //Nov15/03
     public string ShowReason;
     //-----  OOOOOO XERROR OOOOOOOOOOOOO --------------
-    public QError(int QELevel, string stringMessage, XmlOutputter xo)
+    public QError(int QELevel, string stringMessage, XmlOutputter xo) : base(stringMessage)
     {
         this.QErrorLevel = QELevel; //Oct10'06
         this.QErrorNumber = 0;  //Nov15/03
@@ -18,7 +18,7 @@ public class QError : ApplicationException, IDisposable
     }
 
     //-------  OOOOOO XERROR OOOOOOOOO---------------------
-    public QError(int QELevel, string stringMessage, int QENumber, XmlOutputter xo)
+    public QError(int QELevel, string stringMessage, int QENumber, XmlOutputter xo) : base(stringMessage)
     {
         this.QErrorLevel = QELevel; //Oct10'06
         this.QErrorNumber = QENumber; //Nov15/03
