@@ -13,27 +13,27 @@ public unsafe partial class TokenMem : IDisposable {
 	public char * AddToken(char * s)
 	{
 		/* add token s[] to our lists, return pointer to the token. */
-		ushort ch;
-		char * result = (char *)( nchars * 2 + (long)itsText ) ;
+		char ch;
+		char * result = itsText + nchars ;
 
-		* (char**) ((long) ( itsNtokens * sizeof(char*) ) + (long)  itsTokens ) = result;
+		itsTokens[ itsNtokens ] = result;
 		itsNtokens++;
 		
 		ch = * s;
 		while ( ch != 0 )
 		{
-			* (ushort*)(long) ((char*) ( nchars * 2 + (long)itsText ) ) = ch;
+			itsText[ nchars ] = ch;
 			nchars++;
 			s ++;
 			ch = * s;
 		}
-		* (ushort*)((long) (nchars*2 +(long) itsText )) = 0;
+		itsText[ nchars ] = '\0';
 		nchars ++;
 		return result;
 	}
 	public char * * PointerToNextAddedToken()
 	{
-		return (char * *) ( itsNtokens * sizeof(char*) + (long)itsTokens );
+		return itsTokens + itsNtokens;
 	}
 	public int KeyChar()
 	{
@@ -41,7 +41,7 @@ public unsafe partial class TokenMem : IDisposable {
 	}
 	public char * token(int i)
 	{
-		return * (char**) ((long) i * sizeof(char*) + (long) itsTokens);
+		return itsTokens[ i ];
 	}
 	protected virtual void Dispose(bool disposing)
 	{
