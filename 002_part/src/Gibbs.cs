@@ -14,9 +14,7 @@ public unsafe partial class Gibbs {
 	public void DS_SetMixtureModeling(int value)
 	{
 		zenraraLib.g_FlagMixtureModeling = value;
-		if (value == 0)
-			zenraraLib.currentGroupNumber = zenraraLib.currentGroupNumber;
-		else
+		if (value != 0)
 			zenraraLib.currentGroupNumber = 1;
 	}
 
@@ -61,9 +59,8 @@ public unsafe partial class Gibbs {
 			i = 0;
 			if (i < GroupNumber - 1) {
 				do {
-					AmyReader b = amy.next;
-					amy = b;
-					if (b == null)
+					amy = amy.next;
+					if (amy == null)
 						return 1;
 					i++;
 				} while (i < GroupNumber - 1);
@@ -356,20 +353,16 @@ public unsafe partial class Gibbs {
 
 			zenraraLib.CloseAmyReader();
 
-		CXPrinter *expr_45;
-		CXPrinter *tmp = zenraraLib.xlog;
 		if ( zenraraLib.xlog != null )
 		{
 		zenraraLib.cxprinter_dtor( zenraraLib.xlog );
-		zenraraLib.delete( tmp );
+		zenraraLib.delete( zenraraLib.xlog );
 		}
-
-		expr_45 = zenraraLib.xdefault;
 
 		if ( zenraraLib.xdefault != null )
 		{
 		zenraraLib.cxprinter_dtor( zenraraLib.xdefault );
-		zenraraLib.delete( expr_45 );
+		zenraraLib.delete( zenraraLib.xdefault );
 		}
 		return 0;
 	}
