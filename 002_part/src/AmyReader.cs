@@ -87,7 +87,6 @@ public unsafe partial class AmyReader : IDisposable {
 		double *Array1, xp;
 		long nn, n1; int c;
 		double *m;
-		double SampleSizeMinusOne, ssize;
 		bool allCases;
 		allCases = (flagMixtureModeling==0);
 		c = 0;
@@ -128,8 +127,7 @@ public unsafe partial class AmyReader : IDisposable {
 		}
 
 
-		ssize = SampleSize;
-		h = 1.0 / ssize;
+		h = 1.0 / SampleSize;
 
 
 
