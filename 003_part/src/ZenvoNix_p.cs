@@ -18,16 +18,7 @@ namespace ZenvoNix
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         private static bool IsInitialized(int NVariables)
         {
-            int initialized;
-            if (NVariables != 0)
-            {
-                initialized = 1;
-            }
-            else
-            {
-                initialized = 0;
-            }
-            return initialized != 0;
+            return NVariables != 0;
         }
 
         private static void CopyDoubleArray(double[] dest, double[] source, int n)
