@@ -36,9 +36,9 @@ namespace PXMLPackager3
             return e;
         }
 
-        private static string Same(string s2, string caption)
+        private static string Same(string caption, string nodeCaption)
         {
-            return s2 == "same" ? caption : s2;
+            return caption == "same" ? nodeCaption : caption;
         }
 
         public static string Format(double x)
@@ -60,7 +60,7 @@ namespace PXMLPackager3
         }
 
         // A table: page is the table, body takes the rows, header the heading rows. Returns the body.
-        public XmlElement StartTableH(XmlElement parent, ref XmlElement page, ref XmlElement body, ref XmlElement header, int ncols, string caption, string s2, int helpId)
+        public XmlElement StartTableH(XmlElement parent, ref XmlElement page, ref XmlElement body, ref XmlElement header, int ncols, string nodeCaption, string caption, int helpId)
         {
             page = Child(parent, "table", helpId);
             if (page == null)
@@ -69,23 +69,23 @@ namespace PXMLPackager3
                 return null;
             }
             page.SetAttribute("columns", ncols.ToString(CultureInfo.InvariantCulture));
-            if (!string.IsNullOrEmpty(caption))
-                Text(page, "caption", Same(s2, caption), 0, null);
+            if (!string.IsNullOrEmpty(nodeCaption))
+                Text(page, "caption", Same(caption, nodeCaption), 0, null);
             header = Child(page, "thead", 0);
             body = Child(page, "tbody", 0);
             return body;
         }
 
-        public XmlElement StartTable(XmlElement parent, ref XmlElement page, ref XmlElement body, int ncols, string caption, string s2, int helpId)
+        public XmlElement StartTable(XmlElement parent, ref XmlElement page, ref XmlElement body, int ncols, string nodeCaption, string caption, int helpId)
         {
             XmlElement header = null;
-            return StartTableH(parent, ref page, ref body, ref header, ncols, caption, s2, helpId);
+            return StartTableH(parent, ref page, ref body, ref header, ncols, nodeCaption, caption, helpId);
         }
 
-        public XmlElement LittleStartTable(XmlElement parent, int ncols, string caption, string s2, int helpId)
+        public XmlElement LittleStartTable(XmlElement parent, int ncols, string nodeCaption, string caption, int helpId)
         {
             XmlElement page = null, body = null;
-            return StartTable(parent, ref page, ref body, ncols, caption, s2, helpId);
+            return StartTable(parent, ref page, ref body, ncols, nodeCaption, caption, helpId);
         }
 
         public XmlElement StartRow(XmlElement parent, string cls)
