@@ -88,37 +88,28 @@ namespace Sweeper
 
             //  that is, record what patttern is being swept
             //  (1=new subject. 2=same as last sweep, =3 differs)
-            int retVal0, retVal1, retVal2, retVal3;
-            retVal0 = 1; retVal1 = 2; retVal2 = 3; retVal3 = 0;
-            if (key == retVal0)
+            if (key == 1)
             {
                 for (j = 0; j < NVariables; ++j)
                 {
-                    if (x[j] == MissingValueCode)
-                        retVal0 = 1;
-                    else retVal0 = 0;
-                    ValueIsMissing[j] = (retVal0 != 0);
+                    ValueIsMissing[j] = (x[j] == MissingValueCode);
                 }
             }
-            else if (key == retVal1)
-                return retVal3;
-            else if (key == retVal2)
+            else if (key == 2)
+                return 0;
+            else if (key == 3)
             {
                 diff = false;
                 for (j = 0; j < NVariables; ++j)
                 {
-                    if (x[j] == MissingValueCode)
-                        retVal0 = 1;
-                    else retVal0 = 0;
                     value = ValueIsMissing[j];
-                    if (retVal0 != (value ? 1 : 0))
+                    if ((x[j] == MissingValueCode) != value)
                     {
                         diff = true;
-                        retVal1 = !value ? 1 : 0;
-                        ValueIsMissing[j] = (retVal1 != 0);
+                        ValueIsMissing[j] = !value;
                     }
                 }
-                if (diff == false) return retVal3;           // same as last pattern
+                if (diff == false) return 0;           // same as last pattern
             }
             n = 0;
             for (j = 0; j < NVariables; ++j)
@@ -138,11 +129,9 @@ namespace Sweeper
                 }
 
             // Reset SweptMatrix to OriginalSweep Matrix: i.e. Critical Path
-            retVal0 = retVal2 = 0;
-            retVal1 = NVariables;
-            for (retVal0 = 0; retVal0 < retVal1 * retVal1; ++retVal0)
+            for (j = 0; j < NVariables * NVariables; ++j)
             {
-                SweptMatrix[retVal0] = OriginalCovariances[retVal0];
+                SweptMatrix[j] = OriginalCovariances[j];
             }
             return (sweep1(NVariables, SweptMatrix, NObserved, VariableList));
         }
@@ -200,7 +189,7 @@ namespace Sweeper
             int
                 j, n, nerr;
             double r;
-            int retVal0, retVal1, retVal2;
+            int missing, observed;
             nerr = MakePattern(1, x);
             for (j = 0; j < NVariables; ++j)
             {
@@ -209,16 +198,15 @@ namespace Sweeper
 
             for (n = 0; n < NUnobserved; ++n)
             {
-                retVal0 = NObserved;
-                retVal1 = VariableList[retVal0 + n];
+                missing = VariableList[NObserved + n];
                 r = 0.0;
-                for (j = 0; j < retVal0; ++j)
+                for (j = 0; j < NObserved; ++j)
                 {
-                    retVal2 = (VariableList[j]);
-                    r += SweptMatrix[NVariables * retVal1 + retVal2]
-                        * DeviationScores[retVal2];
+                    observed = VariableList[j];
+                    r += SweptMatrix[NVariables * missing + observed]
+                        * DeviationScores[observed];
                 }
-                x[retVal1] = OriginalMeans[retVal1] + r;
+                x[missing] = OriginalMeans[missing] + r;
             }
             return nerr;
         }
