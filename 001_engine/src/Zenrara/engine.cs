@@ -7,47 +7,47 @@ partial class Module1
 // Subroutine
     internal unsafe static void arq(_iobuf* fp, int KuciFilePosition, int n, int nvars, double* sample_est, int* nbelow, int* nabove, int* nbelow0, int* nabove0, double* pwork, double* pja0, double* pjb0, int* nabovepja0, int* nbelowpjb0, int* ntiespja0, int* ntiespjb0, int* nties0, double* maxdev, XmlOutputter xo)
     {
-        fseek(fp, (int)KuciFilePosition, (int)0);
+        fseek(fp, KuciFilePosition, 0);
         Module1.arp(fp, nvars, sample_est, xo);
         {
-            int ui = (int)1;
-            int vi = (int)nvars;
-            int di = (int)1;
+            int ui = 1;
+            int vi = nvars;
+            int di = 1;
             while ((di > 0 && ui <= vi) || (di < 0 && ui >= vi))
             {
                 int i = ui;
                 {
-                    nabove[i - 1] = (int)0;
-                    nbelow[i - 1] = (int)0;
-                    nbelow0[i - 1] = (int)0;
-                    nabove0[i - 1] = (int)0;
+                    nabove[i - 1] = 0;
+                    nbelow[i - 1] = 0;
+                    nbelow0[i - 1] = 0;
+                    nabove0[i - 1] = 0;
                 }
                 {
                     pja0[i - 1] = +1.7E+307;
                     pjb0[i - 1] = -1.7E+307;
-                    nabovepja0[i - 1] = (int)0;
-                    nbelowpjb0[i - 1] = (int)0;
-                    ntiespja0[i - 1] = (int)0;
-                    ntiespjb0[i - 1] = (int)0;
-                    nties0[i - 1] = (int)0;
+                    nabovepja0[i - 1] = 0;
+                    nbelowpjb0[i - 1] = 0;
+                    ntiespja0[i - 1] = 0;
+                    ntiespjb0[i - 1] = 0;
+                    nties0[i - 1] = 0;
                     maxdev[i - 1] = 0e0;
                 }
                 ui += di;
             }
         }
         {
-            int ui = (int)1;
-            int vi = (int)n;
-            int di = (int)1;
+            int ui = 1;
+            int vi = n;
+            int di = 1;
             while ((di > 0 && ui <= vi) || (di < 0 && ui >= vi))
             {
                 int group = ui;
                 {
                     Module1.arp(fp, nvars, pwork, xo);
                     {
-                        int uj = (int)1;
-                        int vj = (int)nvars;
-                        int dj = (int)1;
+                        int uj = 1;
+                        int vj = nvars;
+                        int dj = 1;
                         while ((dj > 0 && uj <= vj) || (dj < 0 && uj >= vj))
                         {
                             int i = uj;
@@ -771,7 +771,7 @@ partial class Module1
 
     internal unsafe static int iglen(char* x, uint n1, uint n2)
     {
-        char* string1 = (char*)(x + n1 - 1);
+        char* string1 = x + n1 - 1;
         int i;
         int len1 = (int)(n2 - n1) + 1;
         /* C	Find trailing blanks */
