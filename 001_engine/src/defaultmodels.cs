@@ -201,7 +201,7 @@ partial class Module1
             sum = Math.Log(diagonal[i] - mean * mean) + sum;
         }
         *nparams = 2 * (n - 1);
-        return ((double)n + sum) * 0.5;
+        return (n + sum) * 0.5;
     }
 
     // The GLS and ADF/WLS independence models take the Gaussian (ML) estimate, diag(S).

@@ -125,9 +125,9 @@ partial class Module1
     {
         double p;
         if (nties0 > 0) /* That is, there is a dedicated 0 on the x-axis */
-            p = (double)nbelow0 / Convert.ToDouble(n);
+            p = nbelow0 / Convert.ToDouble(n);
         else if (nbelow0 == 0) /* i.e. no var's to the left of zero */
-            p = (double)(n - nabovepja0 + ntiespja0) / Convert.ToDouble(n);
+            p = (n - nabovepja0 + ntiespja0) / Convert.ToDouble(n);
         else if (nbelowpjb0 == 0)
             p = nbelow0 / Convert.ToDouble(n);
         else
@@ -714,7 +714,7 @@ partial class Module1
             {
                 int nstot = ce.glo_nstot;
                 nst = nstot - ce.igot[61];
-                de = ce.detsuc_detsuf * nst / (double)nstot;
+                de = ce.detsuc_detsuf * nst / nstot;
             }
             disp = (f + f) * nst - de;
         }
