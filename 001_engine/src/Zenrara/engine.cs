@@ -52,8 +52,7 @@ partial class Module1
                         {
                             int i = uj;
                             {
-                                double deviate = 0e0;
-                                deviate = pwork[i - 1] - sample_est[i - 1];
+                                double deviate = pwork[i - 1] - sample_est[i - 1];
                                 if (System.Math.Abs(deviate) > maxdev[i - 1])
                                     maxdev[i - 1] = System.Math.Abs(deviate);
                                 if (pwork[i - 1] <= sample_est[i - 1])
@@ -391,7 +390,6 @@ partial class Module1
         int k;
         int ithr;
         int itL, itR;
-        string holds;
         for (i = 1; i<= npath; i++)
         {
             ithr = ithp_L[i - 1];
@@ -399,8 +397,7 @@ partial class Module1
             itR = ipathr_L[i - 1];
             role_l = vnam_L[itL - 1].role();
             role_r = vnam_L[itR - 1].role();
-            holds = "%";
-            if (string.Equals(vnam_L[itR - 1].sname(), holds, StringComparison.OrdinalIgnoreCase)) // CompareIgnoreCase
+            if (string.Equals(vnam_L[itR - 1].sname(), "%", StringComparison.OrdinalIgnoreCase)) // CompareIgnoreCase
             {
                 if (role_l == 2)
                 {
@@ -673,13 +670,12 @@ partial class Module1
     internal static string parnam(int k, CEngine ce)
     {
         string Nam;
-        int[] hold = ce.got;
 
         if ((ce.resou_parnam_user == false) && k <= ce.ParameterVector.Count)
             Nam = ce.ParameterVector[k - 1].label();
         else if (k <= ce.glo_ntheta)
         {
-            if (hold[35] == 0 && hold[36] == 0 && hold[37] == 0)
+            if (ce.got[35] == 0 && ce.got[36] == 0 && ce.got[37] == 0)
                 Nam = "";
             else if (ce.resou_parnam_user)
                 Nam = "usr-" + Module1.itostring(k);
@@ -702,10 +698,9 @@ partial class Module1
         double disp;       
         double nst;
         double de;
-        int[] hold = ce.got;
         if (ce.glo_kftype == 0)
         {
-            if (hold[58] != 0)
+            if (ce.got[58] != 0)
             {
                 nst = ce.glo_nstot - ce.glo_ngroup;
                 de = ce.detsuc_detsuf;
@@ -720,13 +715,13 @@ partial class Module1
         }
         else
         {
-            if (hold[58] != 0)
+            if (ce.got[58] != 0)
                 nst = ce.glo_nstot - ce.glo_ngroup;
             else
                 nst = ce.glo_nstot - ce.igot[61];
             disp = (f + f) * nst;
         }
-        if (hold[60] != 0 && SaturatedOK(ce) == true)
+        if (ce.got[60] != 0 && SaturatedOK(ce) == true)
             disp = disp - SaturatedFit(ce);
         return disp;
     }
@@ -735,11 +730,7 @@ partial class Module1
     internal static double second()
     {
 /* C======================================================= 28 JAN 1992 == */
-        double sptime;
-
-        sptime = clock() / 1000.0;
-
-        return sptime;
+        return clock() / 1000.0;
     }
 
 
