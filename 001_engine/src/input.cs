@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Xml;
 using ClassLibrary1;
 
 partial class Module1
