@@ -367,7 +367,7 @@ partial class Module1
         free(cov);
     }
 
-    // A line of the result notes (the listbox remark of the original is not kept).
+    // A line of the result notes; the remark level and the second text are not used.
     internal static unsafe void alj(int remark_level, string StringForAmo, string StringForAmp, int HelpID, CEngine ce)
     {
         ali(StringForAmo, HelpID, ce);
