@@ -7,53 +7,52 @@ partial class Module1
 // Subroutine
     internal unsafe static void arq(_iobuf* fp, int KuciFilePosition, int n, int nvars, double* sample_est, int* nbelow, int* nabove, int* nbelow0, int* nabove0, double* pwork, double* pja0, double* pjb0, int* nabovepja0, int* nbelowpjb0, int* ntiespja0, int* ntiespjb0, int* nties0, double* maxdev, XmlOutputter xo)
     {
-        fseek(fp, (int)KuciFilePosition, (int)0);
+        fseek(fp, KuciFilePosition, 0);
         Module1.arp(fp, nvars, sample_est, xo);
         {
-            int ui = (int)1;
-            int vi = (int)nvars;
-            int di = (int)1;
+            int ui = 1;
+            int vi = nvars;
+            int di = 1;
             while ((di > 0 && ui <= vi) || (di < 0 && ui >= vi))
             {
                 int i = ui;
                 {
-                    nabove[i - 1] = (int)0;
-                    nbelow[i - 1] = (int)0;
-                    nbelow0[i - 1] = (int)0;
-                    nabove0[i - 1] = (int)0;
+                    nabove[i - 1] = 0;
+                    nbelow[i - 1] = 0;
+                    nbelow0[i - 1] = 0;
+                    nabove0[i - 1] = 0;
                 }
                 {
                     pja0[i - 1] = +1.7E+307;
                     pjb0[i - 1] = -1.7E+307;
-                    nabovepja0[i - 1] = (int)0;
-                    nbelowpjb0[i - 1] = (int)0;
-                    ntiespja0[i - 1] = (int)0;
-                    ntiespjb0[i - 1] = (int)0;
-                    nties0[i - 1] = (int)0;
+                    nabovepja0[i - 1] = 0;
+                    nbelowpjb0[i - 1] = 0;
+                    ntiespja0[i - 1] = 0;
+                    ntiespjb0[i - 1] = 0;
+                    nties0[i - 1] = 0;
                     maxdev[i - 1] = 0e0;
                 }
                 ui += di;
             }
         }
         {
-            int ui = (int)1;
-            int vi = (int)n;
-            int di = (int)1;
+            int ui = 1;
+            int vi = n;
+            int di = 1;
             while ((di > 0 && ui <= vi) || (di < 0 && ui >= vi))
             {
                 int group = ui;
                 {
                     Module1.arp(fp, nvars, pwork, xo);
                     {
-                        int uj = (int)1;
-                        int vj = (int)nvars;
-                        int dj = (int)1;
+                        int uj = 1;
+                        int vj = nvars;
+                        int dj = 1;
                         while ((dj > 0 && uj <= vj) || (dj < 0 && uj >= vj))
                         {
                             int i = uj;
                             {
-                                double deviate = 0e0;
-                                deviate = pwork[i - 1] - sample_est[i - 1];
+                                double deviate = pwork[i - 1] - sample_est[i - 1];
                                 if (System.Math.Abs(deviate) > maxdev[i - 1])
                                     maxdev[i - 1] = System.Math.Abs(deviate);
                                 if (pwork[i - 1] <= sample_est[i - 1])
@@ -125,9 +124,9 @@ partial class Module1
     {
         double p;
         if (nties0 > 0) /* That is, there is a dedicated 0 on the x-axis */
-            p = (double)nbelow0 / Convert.ToDouble(n);
+            p = nbelow0 / Convert.ToDouble(n);
         else if (nbelow0 == 0) /* i.e. no var's to the left of zero */
-            p = (double)(n - nabovepja0 + ntiespja0) / Convert.ToDouble(n);
+            p = (n - nabovepja0 + ntiespja0) / Convert.ToDouble(n);
         else if (nbelowpjb0 == 0)
             p = nbelow0 / Convert.ToDouble(n);
         else
@@ -391,7 +390,6 @@ partial class Module1
         int k;
         int ithr;
         int itL, itR;
-        string holds;
         for (i = 1; i<= npath; i++)
         {
             ithr = ithp_L[i - 1];
@@ -399,8 +397,7 @@ partial class Module1
             itR = ipathr_L[i - 1];
             role_l = vnam_L[itL - 1].role();
             role_r = vnam_L[itR - 1].role();
-            holds = "%";
-            if (string.Equals(vnam_L[itR - 1].sname(), holds, StringComparison.OrdinalIgnoreCase)) // CompareIgnoreCase
+            if (string.Equals(vnam_L[itR - 1].sname(), "%", StringComparison.OrdinalIgnoreCase)) // CompareIgnoreCase
             {
                 if (role_l == 2)
                 {
@@ -673,13 +670,12 @@ partial class Module1
     internal static string parnam(int k, CEngine ce)
     {
         string Nam;
-        int[] hold = ce.got;
 
         if ((ce.resou_parnam_user == false) && k <= ce.ParameterVector.Count)
             Nam = ce.ParameterVector[k - 1].label();
         else if (k <= ce.glo_ntheta)
         {
-            if (hold[35] == 0 && hold[36] == 0 && hold[37] == 0)
+            if (ce.got[35] == 0 && ce.got[36] == 0 && ce.got[37] == 0)
                 Nam = "";
             else if (ce.resou_parnam_user)
                 Nam = "usr-" + Module1.itostring(k);
@@ -702,10 +698,9 @@ partial class Module1
         double disp;       
         double nst;
         double de;
-        int[] hold = ce.got;
         if (ce.glo_kftype == 0)
         {
-            if (hold[58] != 0)
+            if (ce.got[58] != 0)
             {
                 nst = ce.glo_nstot - ce.glo_ngroup;
                 de = ce.detsuc_detsuf;
@@ -714,19 +709,19 @@ partial class Module1
             {
                 int nstot = ce.glo_nstot;
                 nst = nstot - ce.igot[61];
-                de = ce.detsuc_detsuf * nst / (double)nstot;
+                de = ce.detsuc_detsuf * nst / nstot;
             }
             disp = (f + f) * nst - de;
         }
         else
         {
-            if (hold[58] != 0)
+            if (ce.got[58] != 0)
                 nst = ce.glo_nstot - ce.glo_ngroup;
             else
                 nst = ce.glo_nstot - ce.igot[61];
             disp = (f + f) * nst;
         }
-        if (hold[60] != 0 && SaturatedOK(ce) == true)
+        if (ce.got[60] != 0 && SaturatedOK(ce) == true)
             disp = disp - SaturatedFit(ce);
         return disp;
     }
@@ -735,11 +730,7 @@ partial class Module1
     internal static double second()
     {
 /* C======================================================= 28 JAN 1992 == */
-        double sptime;
-
-        sptime = clock() / 1000.0;
-
-        return sptime;
+        return clock() / 1000.0;
     }
 
 
@@ -771,7 +762,7 @@ partial class Module1
 
     internal unsafe static int iglen(char* x, uint n1, uint n2)
     {
-        char* string1 = (char*)(x + n1 - 1);
+        char* string1 = x + n1 - 1;
         int i;
         int len1 = (int)(n2 - n1) + 1;
         /* C	Find trailing blanks */
