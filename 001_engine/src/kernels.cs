@@ -1,4 +1,4 @@
-// Numeric kernels of the fitting code (issue "Fit models").
+// Numeric kernels of the fitting code.
 using System;
 
 partial class Module1
