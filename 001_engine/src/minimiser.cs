@@ -45,7 +45,7 @@ partial class Module1
     internal static unsafe void fctgr_TransformedF(int n, double* y_L, double* f, double* h_L, int* ind, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
         double* theta_L = ce.fctgr_theta_L;
-        int i, j, s, t, a, b, k, ierr;
+        int i, j, s, t, ierr;
         int nh = ce.glo_iorder == 0 ? 0 : ce.glo_iorder == 1 ? n : n + (n + 1) * n / 2;
         for (i = 0; i < n; i++)
         {
