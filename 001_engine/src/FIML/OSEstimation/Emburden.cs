@@ -107,11 +107,10 @@ internal partial class Module1
     }
     internal static unsafe char* fgetwsRemoveNewline(char* buf, int buflen, _iobuf* infile)
     {
-        char* fg = fgetws(buf, buflen, infile);
-        if (fg == null)
+        if (fgetws(buf, buflen, infile) == null)
             return null;
         var ptr = buf;
-        while (*((short*)ptr) != 0)
+        while (*ptr != 0)
             ptr++;
         // now take the difference of the 2 pointers, subtract 1, and see if the char is new line
         var diff = (int)(ptr - buf);
