@@ -164,19 +164,15 @@ internal partial class Module1
                 iwork_pC9[ipathr_pC10[j]] += 1;
             }
         }
-        var items_pC9 = o_pC6;
-        var io_pC9 = orphan_pC8;
-        var ii_pC9 = iwork_pC9;
-        var ie_pC9 = e_pC7;
         // Search list of variables and set orphans to 1, else set to 0.
         for (j = 1; j <= nv; ++j)
         {
-            var enda = ie_pC9[j];
-            if (items_pC9[j] == 0 && io_pC9[j] != 0 && enda != 0 && ii_pC9[j] < 2)
+            var enda = e_pC7[j];
+            if (o_pC6[j] == 0 && orphan_pC8[j] != 0 && enda != 0 && iwork_pC9[j] < 2)
                 k = 1;
             else
                 k = 0;
-            items_pC9[j] = k;
+            o_pC6[j] = k;
         }
     }
     internal static unsafe int alz(int* x_L, int n)
