@@ -367,8 +367,7 @@ internal partial class Module1
         this_group.nxsiz0 = nxsiz0;
         this_group.nlevel = nlevel;
         this_group.nsigma = nsigma_val(this_group);
-        var ncount = *ncsiz0;
-        if (ncount > 0)
+        if (*ncsiz0 > 0)
         {
             var icovx_pC12 = icovx_L - 1;
             for (i = 1; i <= *ncsiz0; i++)
@@ -421,7 +420,7 @@ internal partial class Module1
         else
             ce.xo.GroupNote(rr.xr("610_The model is recursive."), 610);
 
-        free((void*)x);
+        free(x);
     }
     internal static unsafe void amo(int n, int* ka_L, int* kb_L)
     {
