@@ -462,15 +462,14 @@ internal partial class Module1
             double dval = (i > npivot) ?
                 s_pC2[(i2 + npivot)] : s_pC2[(npivot - 1) * npivot / 2 + i];
             int j;
-            var L = s_pC2;
             for (j = 1; j <= i; j++)
             {
                 ++i3;
                 if (j == npivot)
                     continue;
                 var t_val = (j > npivot) ?
-                    L[((j - 1) * j / 2 + npivot)] : L[((npivot - 1) * npivot / 2 + j)];
-                L[((i3))] += t_val * dval;
+                    s_pC2[(j - 1) * j / 2 + npivot] : s_pC2[(npivot - 1) * npivot / 2 + j];
+                s_pC2[i3] += t_val * dval;
             }
         }
     }
