@@ -478,7 +478,6 @@ internal partial class Module1
         var pc1 = s;
         while (*pc1 != 0)
             pc1++;
-        pc1 = (sbyte*)((long)pc1 - (long)s + (long)s);
         if (pc1 == s)
             return;
         while (true)
