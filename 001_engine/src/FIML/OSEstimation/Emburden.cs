@@ -627,8 +627,7 @@ internal partial class Module1
     }
     internal static unsafe int vswprintf(char* _String, char* _Format, sbyte* _Ap)
     {
-        var ret = _vswprintf(_String, _Format, _Ap);
-        return ret;
+        return _vswprintf(_String, _Format, _Ap);
     }
     internal static unsafe void ana(CAutoInt* a)
     {
