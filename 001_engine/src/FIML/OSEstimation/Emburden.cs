@@ -107,11 +107,10 @@ internal partial class Module1
     }
     internal static unsafe char* fgetwsRemoveNewline(char* buf, int buflen, _iobuf* infile)
     {
-        char* fg = fgetws(buf, buflen, infile);
-        if (fg == null)
+        if (fgetws(buf, buflen, infile) == null)
             return null;
         var ptr = buf;
-        while (*((short*)ptr) != 0)
+        while (*ptr != 0)
             ptr++;
         // now take the difference of the 2 pointers, subtract 1, and see if the char is new line
         var diff = (int)(ptr - buf);
@@ -165,19 +164,15 @@ internal partial class Module1
                 iwork_pC9[ipathr_pC10[j]] += 1;
             }
         }
-        var items_pC9 = o_pC6;
-        var io_pC9 = orphan_pC8;
-        var ii_pC9 = iwork_pC9;
-        var ie_pC9 = e_pC7;
         // Search list of variables and set orphans to 1, else set to 0.
         for (j = 1; j <= nv; ++j)
         {
-            var enda = ie_pC9[j];
-            if (items_pC9[j] == 0 && io_pC9[j] != 0 && enda != 0 && ii_pC9[j] < 2)
+            var enda = e_pC7[j];
+            if (o_pC6[j] == 0 && orphan_pC8[j] != 0 && enda != 0 && iwork_pC9[j] < 2)
                 k = 1;
             else
                 k = 0;
-            items_pC9[j] = k;
+            o_pC6[j] = k;
         }
     }
     internal static unsafe int alz(int* x_L, int n)
@@ -372,8 +367,7 @@ internal partial class Module1
         this_group.nxsiz0 = nxsiz0;
         this_group.nlevel = nlevel;
         this_group.nsigma = nsigma_val(this_group);
-        var ncount = *ncsiz0;
-        if (ncount > 0)
+        if (*ncsiz0 > 0)
         {
             var icovx_pC12 = icovx_L - 1;
             for (i = 1; i <= *ncsiz0; i++)
@@ -426,7 +420,7 @@ internal partial class Module1
         else
             ce.xo.GroupNote(rr.xr("610_The model is recursive."), 610);
 
-        free((void*)x);
+        free(x);
     }
     internal static unsafe void amo(int n, int* ka_L, int* kb_L)
     {
@@ -468,15 +462,14 @@ internal partial class Module1
             double dval = (i > npivot) ?
                 s_pC2[(i2 + npivot)] : s_pC2[(npivot - 1) * npivot / 2 + i];
             int j;
-            var L = s_pC2;
             for (j = 1; j <= i; j++)
             {
                 ++i3;
                 if (j == npivot)
                     continue;
                 var t_val = (j > npivot) ?
-                    L[((j - 1) * j / 2 + npivot)] : L[((npivot - 1) * npivot / 2 + j)];
-                L[((i3))] += t_val * dval;
+                    s_pC2[(j - 1) * j / 2 + npivot] : s_pC2[(npivot - 1) * npivot / 2 + j];
+                s_pC2[i3] += t_val * dval;
             }
         }
     }
@@ -485,7 +478,6 @@ internal partial class Module1
         var pc1 = s;
         while (*pc1 != 0)
             pc1++;
-        pc1 = (sbyte*)((long)pc1 - (long)s + (long)s);
         if (pc1 == s)
             return;
         while (true)
@@ -635,8 +627,7 @@ internal partial class Module1
     }
     internal static unsafe int vswprintf(char* _String, char* _Format, sbyte* _Ap)
     {
-        var ret = _vswprintf(_String, _Format, _Ap);
-        return ret;
+        return _vswprintf(_String, _Format, _Ap);
     }
     internal static unsafe void ana(CAutoInt* a)
     {
