@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using ClassLibrary1;
 
 partial class Module1
 {

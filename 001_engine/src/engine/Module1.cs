@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
-using System.Windows.Forms;
-using PXMLPackager3;
-using System.Reflection.Emit;
 using ClassLibrary1;
-using Feb;
 
 partial class Module1
 {                

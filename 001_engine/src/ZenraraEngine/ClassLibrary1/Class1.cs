@@ -1,5 +1,4 @@
 using System;
-using System.Security.Permissions;
 using ClassLibrary1;
 using PXMLPackager3;
 using System.Xml;
