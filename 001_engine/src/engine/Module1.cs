@@ -175,8 +175,8 @@ partial class Module1
         ithp_p = (ithp_L - 1);
         iclass_p = (iclass_L - 1);
         icov_p = (ithc_p + 1);
-        da = (long)(icovr_p - icovl_p);
-        n = (long)(icovl_p - ithc_p);
+        da = icovr_p - icovl_p;
+        n = icovl_p - ithc_p;
         n1 = ncov;
         if (String.Equals(vnam_L[0].sname(), d_l_t_a, StringComparison.OrdinalIgnoreCase))
         {
@@ -205,7 +205,7 @@ partial class Module1
         if (npath >= 1)
         {
             i = npath;
-            j = (long)(ipathr_p - ithp_p);
+            j = ipathr_p - ithp_p;
             ithp_p++;
             do
             {
@@ -273,7 +273,7 @@ partial class Module1
 
         xo = ce.xo;
         ind77 = 1;
-        work1_KKfo = (double*)work1_KK;
+        work1_KKfo = work1_KK;
         if (n == 0)
         {
             return (1);
@@ -293,7 +293,7 @@ partial class Module1
                 nerrel = n;
                 do
                 {
-                    *kb_K = (double)(0.0);
+                    *kb_K = 0.0;
                     kb_K = kb_K + k1;
                 } while (--nerrel > 0);
                 ksave_K = ksave_K + 1;
@@ -306,7 +306,7 @@ partial class Module1
             for (ipath = 1; ipath <= npath; ipath++)
             {
                 kb_K = (b_KK + ((*(indxfr_p + ipath) - nofset - 1) * n + *(indxfp_p + ipath) - nofset - 1));
-                *kb_K = (double)(*(theta_LMFO + *(inthp_p + ipath)));
+                *kb_K = *(theta_LMFO + *(inthp_p + ipath));
             }
         }
 
@@ -373,7 +373,7 @@ partial class Module1
         double* aik_KK;
 
         kk = ((k - 1) * n);
-        akk_KK = (double*)(a_KK + ((kk + k) - 1));
+        akk_KK = a_KK + ((kk + k) - 1);
         if (*akk_KK < eps)
         {
             *ierr = 1;
@@ -564,10 +564,10 @@ partial class Module1
     {
         double* f_p;
         long k1;
-        double pro = (double)(0.0);
+        double pro = 0.0;
 
         f_p = y;
-        k1 = (long)(x - y);
+        k1 = x - y;
         if (0 < n)
         {
             do
@@ -638,8 +638,8 @@ partial class Module1
         int ir, ic, ipath;
         int jr, jc;
 
-        RowMapping = (int*)(ayn((uint)((((nsigma + 1))) * 4)));
-        ColumnMapping = (int*)(ayn((uint)((((nsigma + 1))) * 4)));
+        RowMapping = (int*)ayn((uint)((nsigma + 1) * 4));
+        ColumnMapping = (int*)ayn((uint)((nsigma + 1) * 4));
         MakeVariableMapping(RowMapping, nsigma + 1, RowSubset, me);
         MakeVariableMapping(ColumnMapping, nsigma + 1, ColumnSubset, mf);
         mtotal = (me - 1) * mf + mf - 1 + 1;
@@ -723,9 +723,9 @@ partial class Module1
         int ise;
 
         mtotal = me * mf;
-        direct = (double*)(ayn((uint)((((mtotal))) * 8)));
-        indirect = (double*)(ayn((uint)((((mtotal))) * 8)));
-        temp = (double*)(ayn((uint)((((mtotal))) * 8)));
+        direct = (double*)ayn((uint)(mtotal * 8));
+        indirect = (double*)ayn((uint)(mtotal * 8));
+        temp = (double*)ayn((uint)(mtotal * 8));
         ise = 0;
         for (ir = 0; ir < me; ir++)
         {
@@ -744,7 +744,7 @@ partial class Module1
             i = 0;
             do
             {
-                indirect[i] = (double)(temp[i]) - (double)(direct[i]);
+                indirect[i] = temp[i] - direct[i];
                 i++;
             } while (i < mtotal);
 
@@ -1005,11 +1005,11 @@ partial class Module1
         temp = (double**)malloc((uint)((nvariables) * sizeof(double*)));
         if (0 < nvariables)
         {
-            x = (uint)((ncases) * 8);
+            x = (uint)(ncases * 8);
             i = 0;
             do
             {
-                temp[i] = (double*)(malloc(x));
+                temp[i] = (double*)malloc(x);
                 i++;
             } while (i < nvariables);
         }

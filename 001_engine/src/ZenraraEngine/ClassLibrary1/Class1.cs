@@ -209,7 +209,7 @@ internal partial class Module1
         double* work2_L = (double*)malloc((uint)(n * 8));
         double* work3_L = (double*)malloc((uint)(n * 8));
         double* work4_L = (double*)malloc((uint)(n * 8));
-        memmove((void*)packed_L, (void*)s, packedSize);
+        memmove(packed_L, s, packedSize);
         eigenvalues(n, packed_L, eigen_L, work1_L, work2_L, work3_L, work4_L);
         if (eigen_L[0] > 0.0)
         {
@@ -240,12 +240,12 @@ internal partial class Module1
         {
             packager.FPrintMacro1(lineNode, "  %1", eigen_L[i], 0);
         }
-        free((void*)eigen_L);
-        free((void*)packed_L);
-        free((void*)work1_L);
-        free((void*)work2_L);
-        free((void*)work3_L);
-        free((void*)work4_L);
+        free(eigen_L);
+        free(packed_L);
+        free(work1_L);
+        free(work2_L);
+        free(work3_L);
+        free(work4_L);
     }
     unsafe static internal void mom_to_covmean(int n, double* s1_L, double* xmean_L, double* s_L)
     {
@@ -642,7 +642,7 @@ internal partial class Module1
         bar = "|*******************************************************";
         stringtitle2 = stringTitle1 + " " + stringTitle2;
         tableNode = (ce.xo.packager.LittleStartTable(ParentNode, 3, stringtitle2, stringtitle2, helptitle));
-        if ((int)(x.n) != 0 && x.step != 0.0)
+        if (x.n != 0 && x.step != 0.0)
         {
             maxcount_L = 0;
             pArrayAnonymous1 = x.count;
@@ -820,13 +820,13 @@ internal partial class Module1
         k = size + 5;
         if ((uint)k <= 2147483647u)
         {
-            i = (((UInt32)(k)) << 1);
+            i = (uint)k << 1;
         }
         else
         {
             i = (4294967295u);
         }
-        a->p = (void*)(ayn(i));
+        a->p = ayn(i);
         a->size = size;
         return a;
     }
