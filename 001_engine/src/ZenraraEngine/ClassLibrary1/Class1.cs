@@ -824,7 +824,7 @@ internal partial class Module1
         }
         else
         {
-            i = (4294967295u);
+            i = uint.MaxValue;
         }
         a->p = ayn(i);
         a->size = size;
