@@ -264,7 +264,7 @@ partial class Module1
         double rho;
         XmlElement nd;
 
-        int ind77, ipath, iv;
+        int ind77, ipath;
         double* work1_KKfo;
         double* kb_K, ksave_K;
         int* indxfp_p, indxfr_p, inthp_p;
@@ -348,7 +348,7 @@ partial class Module1
     }
     internal static unsafe void mvrdxs(double* x_KK, int n, int nbig, int* map_L, double* s_L)
     {
-        int ir, iq, i;
+        int ir, iq;
         int* map_p;
         int ka;
         double* ss_L;
@@ -479,10 +479,10 @@ partial class Module1
     internal static unsafe void aui(int nobsvm, int nsigma, double* deriv_L, double* gamma_L, int icl, int icr)
     {
         int ic1, ic2, n;
-        int s, r, l;
+        int r, l;
 
         double* gr_p;
-        double* gl_p, gjr_p, gjl_p, gpl_p;
+        double* gl_p, gjr_p;
 
         //derm: derv(i) = gamma(i,ip)*gamma(i,is)
         //derp: derv(i) = gamma(i,ip)*gamma(i,is) + gamma(i,ips)*gamma(i,ib)
@@ -527,7 +527,7 @@ partial class Module1
         int ipl1, ipr1, r, r1, l;
 
         double* gr_p, gir_p;
-        double* gl_p, gil_p, gjr_p, gpgl_p, gpgjl_p1, gpgjr_p;
+        double* gl_p, gil_p;
 
         //der2m: derv(i) = gamma(i,ips)*gamgm(i,ib) + gpg(i,ips)*gamma(i,ib); ips,ib>0
         //der2p: derv(i) = gamma(i,ips)*gamma(i,ib) + gpg(i,ips)*gamma(i,ib)
@@ -635,7 +635,7 @@ partial class Module1
         int mtotal, i;
         int* RowMapping;
         int* ColumnMapping;
-        int ir, ic, ipath;
+        int ir, ic;
         int jr, jc;
 
         RowMapping = (int*)ayn((uint)((nsigma + 1) * 4));
@@ -680,7 +680,6 @@ partial class Module1
         int ir, jr;
         int ic, jc;
         int ise;
-        int kr, kc;
         double ratio;
         double denominator;
         ise = 0;
@@ -718,8 +717,8 @@ partial class Module1
         int i;
         double* indirect, temp;
         int ic, ir;
-        int jc, kr;
-        int jr, kc;
+        int jc;
+        int jr;
         int ise;
 
         mtotal = me * mf;
@@ -851,9 +850,7 @@ partial class Module1
     {
         double* temp;
         double** vecp;
-        double* vecpos;
-        double dum;
-        int im1,ij;
+        int ij;
         int i, j;
         i=0;
         if (0<nvariables)
@@ -891,7 +888,7 @@ partial class Module1
     internal static unsafe void product_moment_correlation(int* ipick, double** x, int nvariables, int ncases, double* corr, double* means)
     {
         int ij, i, j;
-        double* diag, vecpos;        
+        double* diag;
         double dum1;
         double* covar, coveri, covark;
 
