@@ -80,8 +80,7 @@ partial class Module1
     }
     internal static double dbGetZenraraMissingValue()
     {
-        double x = 1.7E+308;
-        return (x);
+        return 1.7E+308;
     }
     internal static unsafe int spValidateVarname(sbyte* varName)
     {
@@ -163,7 +162,6 @@ partial class Module1
         long da; //delta(as pointer) between icovr and icovl
         int* icov_p;
         int* icovl_p, icovr_p, ithc_p, ipathr_p, ithp_p, iclass_p;
-        string d_l_t_a = "%";
         int indac;
         long n;
         int n1;
@@ -178,7 +176,7 @@ partial class Module1
         da = icovr_p - icovl_p;
         n = icovl_p - ithc_p;
         n1 = ncov;
-        if (String.Equals(vnam_L[0].sname(), d_l_t_a, StringComparison.OrdinalIgnoreCase))
+        if (String.Equals(vnam_L[0].sname(), "%", StringComparison.OrdinalIgnoreCase))
         {
             indac = 1;
         }
@@ -224,10 +222,7 @@ partial class Module1
     internal static void summa9(ref int longest_vname_length, ref int indac, ref List<ZenraraVariable> vnam_L, int nv)
     {
         longest_vname_length = 0;
-        int iv, jv, p, x;
-
-        string dlta;
-        string vname;
+        int iv, jv, x;
 
         if (nv >= 1)
         {
@@ -238,17 +233,14 @@ partial class Module1
                 if (varconst(vnam_L[iv]) == 0)
                 {
                     x = vnam_L[iv].sname().Length;
-                    p = longest_vname_length;
-                    longest_vname_length = Math.Max(p, x);
+                    longest_vname_length = Math.Max(longest_vname_length, x);
                 }
                 iv++;
             } while (--jv > 0);
         }
         longest_vname_length++;
 
-        dlta = "%";
-        vname = vnam_L[0].sname();
-        if (String.Equals(vname, dlta, StringComparison.OrdinalIgnoreCase))
+        if (String.Equals(vnam_L[0].sname(), "%", StringComparison.OrdinalIgnoreCase))
         {
             indac = 1;
         }
@@ -260,12 +252,10 @@ partial class Module1
     internal static unsafe int aue(double* b_KK, int n, double* theta_L, int* ipathl_L, int* ipathr_L, int* ithp_L, int npath, int nofset, double* work1_KK, ref List<ZenraraVariable> vnam_L, int printing, CEngine ce)
     {
         XmlOutputter xo; 
-        const string r_a_t_8 = " ";
         double rho;
         XmlElement nd;
 
         int ind77, ipath;
-        double* work1_KKfo;
         double* kb_K, ksave_K;
         int* indxfp_p, indxfr_p, inthp_p;
         int k1, ncoll, nerrel, nsemob;
@@ -273,7 +263,6 @@ partial class Module1
 
         xo = ce.xo;
         ind77 = 1;
-        work1_KKfo = work1_KK;
         if (n == 0)
         {
             return (1);
@@ -310,7 +299,7 @@ partial class Module1
             }
         }
 
-        rho = stability_index(n, b_KK, work1_KKfo);
+        rho = stability_index(n, b_KK, work1_KK);
 
         if (rho >= 1.0)
         {
@@ -325,7 +314,7 @@ partial class Module1
         {
             //Hanging print: Stability index for the following variables is %1
             
-            xo.packager.FPrintMacro1(xo.ModelGroupNote(r_a_t_8, 0), rr.xr("773_Stability index for the following variables is %1"), rho, 773);
+            xo.packager.FPrintMacro1(xo.ModelGroupNote(" ", 0), rr.xr("773_Stability index for the following variables is %1"), rho, 773);
             if (n >= 1)
             {
                 nsemob = 1;

@@ -453,7 +453,6 @@ internal partial class Module1
 
     unsafe static internal double ano(double* a, double* b, int n)
     {
-        double result;
         int j;
         int k;
         int i;
@@ -537,8 +536,7 @@ internal partial class Module1
             }
             suml1_L = sum1_L * sum1_L + suml1_L;
         }
-        result = capaalpha_L * 2.0 + suml1_L;
-        return result;
+        return capaalpha_L * 2.0 + suml1_L;
     }
     static internal void histogram_init(CHistogram x, double smallest, double largest)
     {
@@ -587,18 +585,15 @@ internal partial class Module1
     {
         int Station;
         double delta;
-        double n_L;
         double newbar_L;
         double currentBar;
-        int[] pArrayAnonymous1=null;
         int pArrayAnonymous1Station;
         double step_L;
         step_L = x.step;
         if (step_L != 0.0)
         {
             pArrayAnonymous1Station = (int)((value - x.start) / step_L);
-            pArrayAnonymous1=x.count;
-            pArrayAnonymous1[pArrayAnonymous1Station] = (pArrayAnonymous1[pArrayAnonymous1Station]) + (1);
+            x.count[pArrayAnonymous1Station] = x.count[pArrayAnonymous1Station] + 1;
             Station = x.n + 1;
             x.n = Station;
             if (Station == 1)
@@ -612,8 +607,7 @@ internal partial class Module1
                 currentBar = x.xbar;
                 delta = value - currentBar;
                 x.d = delta;
-                n_L = Station;
-                newbar_L = delta / n_L + currentBar;
+                newbar_L = delta / Station + currentBar;
                 x.xbar = newbar_L;
                 x.s2 = x.d * (value - newbar_L) + x.s2;
             }
@@ -623,7 +617,6 @@ internal partial class Module1
     static internal void histogram_show(XmlElement ParentNode, CHistogram x, string stringTitle1, string stringTitle2, int helptitle, int helpuseit, CEngine ce)
     {
         int i;
-        int[] pArrayAnonymous1=null;
         int pArrayAnonymous1Station;
         int pArrayAnonymous1Station2;
         System.Xml.XmlElement MyrowNode;
@@ -634,9 +627,6 @@ internal partial class Module1
         int temp_L;
         int uselevel_L;
         XmlElement Mynode;
-        double count_L;
-        double pow_L;
-        int ModeAnonymous1;
         string stringtitle2;
         string bar;
         bar = "|*******************************************************";
@@ -645,11 +635,10 @@ internal partial class Module1
         if (x.n != 0 && x.step != 0.0)
         {
             maxcount_L = 0;
-            pArrayAnonymous1 = x.count;
             pArrayAnonymous1Station2 = 0;
             do
             {
-                i2_L = pArrayAnonymous1[pArrayAnonymous1Station2];
+                i2_L = x.count[pArrayAnonymous1Station2];
                 if (maxcount_L <= i2_L)
                 {
                     maxcount_L = i2_L;
@@ -658,12 +647,11 @@ internal partial class Module1
             }
             while (!(pArrayAnonymous1Station2 >= 15));
             uselevel_L = (maxcount_L - 1) / 20 + 1;
-            pArrayAnonymous1=x.count;
             pArrayAnonymous1Station = 0;
             temp_L = uselevel_L - 1;
             do
             {
-                pArrayAnonymous1[pArrayAnonymous1Station] = (pArrayAnonymous1[pArrayAnonymous1Station]+temp_L) / uselevel_L;
+                x.count[pArrayAnonymous1Station] = (x.count[pArrayAnonymous1Station] + temp_L) / uselevel_L;
                 pArrayAnonymous1Station = pArrayAnonymous1Station + (1);
             }
             while (!(pArrayAnonymous1Station >= 15));
@@ -675,24 +663,21 @@ internal partial class Module1
             do
             {
                 MyrowNode = (ce.xo.packager.StartRow(tableNode, ""));
-                ModeAnonymous1 = i;
-                if (ModeAnonymous1 == 7)
+                if (i == 7)
                 { ce.xo.packager.SprintLeft(MyrowNode, su.Macro("N = %1", x.n), 7609); }
-                else if (ModeAnonymous1 == 8)
+                else if (i == 8)
                 {
                     Mynode = (ce.xo.packager.SprintLeft(MyrowNode, "", 0));
                     ce.xo.packager.FPrintMacro1(Mynode, rr.xr("46_Mean = %1"), x.xbar, helpuseit);
                 }
-                else if (ModeAnonymous1 == 9)
+                else if (i == 9)
                 {
-                    count_L = x.n;
                     seNode = (ce.xo.packager.SprintLeft(MyrowNode, "", 0));
-                    ce.xo.packager.FPrintMacro1(seNode, rr.xr("47_S. e. = %1"), Math.Sqrt(x.s2 / ((count_L - 1.0) * count_L)), 7610);
+                    ce.xo.packager.FPrintMacro1(seNode, rr.xr("47_S. e. = %1"), Math.Sqrt(x.s2 / ((x.n - 1.0) * x.n)), 7610);
                 }
                 else
                 { ce.xo.packager.Sprint(MyrowNode, "", 0); }
-                pow_L = x.step;
-                ce.xo.packager.FPrint(MyrowNode, x.start + pow_L * 0.5 + (i) * pow_L, 0);
+                ce.xo.packager.FPrint(MyrowNode, x.start + x.step * 0.5 + i * x.step, 0);
                 ce.xo.packager.SprintLeft(MyrowNode, bar.Substring(0, (x.count[i]) + 1), 0);
                 i = i + (1);
             }
@@ -881,7 +866,6 @@ internal partial class Module1
     }
     unsafe static internal model model_create(string stringCand_L, CEngine ce)
     {
-        model result;
         model ptr2_L;
         model last_model;
         ptr2_L = new model();
@@ -909,20 +893,17 @@ internal partial class Module1
         ptr2_L.is_defined = 0;
         ptr2_L.AddinFitMeasures = (double*)malloc((uint)(NAddinFitMeasures << 3));
         anz(ptr2_L);
-        result = ptr2_L;
-        return result;
+        return ptr2_L;
     }
     static internal model aoa(string cand_L, CEngine ce)
     {
-        model result;
         model ptr2_L;
         ptr2_L = anx(cand_L, ce);
         if (ptr2_L == null)
         {
             ptr2_L = model_create(cand_L, ce);
         }
-        result = ptr2_L;
-        return result;
+        return ptr2_L;
     }
     unsafe static internal void aod(char* s)
     {
