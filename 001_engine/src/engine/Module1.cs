@@ -449,7 +449,6 @@ partial class Module1
             } while (lu <= nsigma);
         }
         *nunobs = ich;
-        //end AUG
     }
     internal static unsafe void auh(int* k_L, int n)
     {
@@ -509,7 +508,6 @@ partial class Module1
             }
             r++;
         } while (r <= nobsvm);
-        //end AUI
     }
     internal static unsafe void auj(int nobsvm, int nsigma, double* deriv_L, double* gamma_L, double* gpg_L, int ipl, int ipr)
     {
