@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
-using System.Windows.Forms;
-using PXMLPackager3;
-using System.Reflection.Emit;
 using ClassLibrary1;
-using Feb;
 
 partial class Module1
 {                
@@ -85,8 +80,7 @@ partial class Module1
     }
     internal static double dbGetZenraraMissingValue()
     {
-        double x = 1.7E+308;
-        return (x);
+        return 1.7E+308;
     }
     internal static unsafe int spValidateVarname(sbyte* varName)
     {
@@ -168,7 +162,6 @@ partial class Module1
         long da; //delta(as pointer) between icovr and icovl
         int* icov_p;
         int* icovl_p, icovr_p, ithc_p, ipathr_p, ithp_p, iclass_p;
-        string d_l_t_a = "%";
         int indac;
         long n;
         int n1;
@@ -180,10 +173,10 @@ partial class Module1
         ithp_p = (ithp_L - 1);
         iclass_p = (iclass_L - 1);
         icov_p = (ithc_p + 1);
-        da = (long)(icovr_p - icovl_p);
-        n = (long)(icovl_p - ithc_p);
+        da = icovr_p - icovl_p;
+        n = icovl_p - ithc_p;
         n1 = ncov;
-        if (String.Equals(vnam_L[0].sname(), d_l_t_a, StringComparison.OrdinalIgnoreCase))
+        if (String.Equals(vnam_L[0].sname(), "%", StringComparison.OrdinalIgnoreCase))
         {
             indac = 1;
         }
@@ -210,7 +203,7 @@ partial class Module1
         if (npath >= 1)
         {
             i = npath;
-            j = (long)(ipathr_p - ithp_p);
+            j = ipathr_p - ithp_p;
             ithp_p++;
             do
             {
@@ -229,10 +222,7 @@ partial class Module1
     internal static void summa9(ref int longest_vname_length, ref int indac, ref List<ZenraraVariable> vnam_L, int nv)
     {
         longest_vname_length = 0;
-        int iv, jv, p, x;
-
-        string dlta;
-        string vname;
+        int iv, jv, x;
 
         if (nv >= 1)
         {
@@ -243,17 +233,14 @@ partial class Module1
                 if (varconst(vnam_L[iv]) == 0)
                 {
                     x = vnam_L[iv].sname().Length;
-                    p = longest_vname_length;
-                    longest_vname_length = Math.Max(p, x);
+                    longest_vname_length = Math.Max(longest_vname_length, x);
                 }
                 iv++;
             } while (--jv > 0);
         }
         longest_vname_length++;
 
-        dlta = "%";
-        vname = vnam_L[0].sname();
-        if (String.Equals(vname, dlta, StringComparison.OrdinalIgnoreCase))
+        if (String.Equals(vnam_L[0].sname(), "%", StringComparison.OrdinalIgnoreCase))
         {
             indac = 1;
         }
@@ -265,12 +252,10 @@ partial class Module1
     internal static unsafe int aue(double* b_KK, int n, double* theta_L, int* ipathl_L, int* ipathr_L, int* ithp_L, int npath, int nofset, double* work1_KK, ref List<ZenraraVariable> vnam_L, int printing, CEngine ce)
     {
         XmlOutputter xo; 
-        const string r_a_t_8 = " ";
         double rho;
         XmlElement nd;
 
-        int ind77, ipath, iv;
-        double* work1_KKfo;
+        int ind77, ipath;
         double* kb_K, ksave_K;
         int* indxfp_p, indxfr_p, inthp_p;
         int k1, ncoll, nerrel, nsemob;
@@ -278,7 +263,6 @@ partial class Module1
 
         xo = ce.xo;
         ind77 = 1;
-        work1_KKfo = (double*)work1_KK;
         if (n == 0)
         {
             return (1);
@@ -298,7 +282,7 @@ partial class Module1
                 nerrel = n;
                 do
                 {
-                    *kb_K = (double)(0.0);
+                    *kb_K = 0.0;
                     kb_K = kb_K + k1;
                 } while (--nerrel > 0);
                 ksave_K = ksave_K + 1;
@@ -311,11 +295,11 @@ partial class Module1
             for (ipath = 1; ipath <= npath; ipath++)
             {
                 kb_K = (b_KK + ((*(indxfr_p + ipath) - nofset - 1) * n + *(indxfp_p + ipath) - nofset - 1));
-                *kb_K = (double)(*(theta_LMFO + *(inthp_p + ipath)));
+                *kb_K = *(theta_LMFO + *(inthp_p + ipath));
             }
         }
 
-        rho = stability_index(n, b_KK, work1_KKfo);
+        rho = stability_index(n, b_KK, work1_KK);
 
         if (rho >= 1.0)
         {
@@ -330,7 +314,7 @@ partial class Module1
         {
             //Hanging print: Stability index for the following variables is %1
             
-            xo.packager.FPrintMacro1(xo.ModelGroupNote(r_a_t_8, 0), rr.xr("773_Stability index for the following variables is %1"), rho, 773);
+            xo.packager.FPrintMacro1(xo.ModelGroupNote(" ", 0), rr.xr("773_Stability index for the following variables is %1"), rho, 773);
             if (n >= 1)
             {
                 nsemob = 1;
@@ -353,7 +337,7 @@ partial class Module1
     }
     internal static unsafe void mvrdxs(double* x_KK, int n, int nbig, int* map_L, double* s_L)
     {
-        int ir, iq, i;
+        int ir, iq;
         int* map_p;
         int ka;
         double* ss_L;
@@ -378,7 +362,7 @@ partial class Module1
         double* aik_KK;
 
         kk = ((k - 1) * n);
-        akk_KK = (double*)(a_KK + ((kk + k) - 1));
+        akk_KK = a_KK + ((kk + k) - 1);
         if (*akk_KK < eps)
         {
             *ierr = 1;
@@ -465,7 +449,6 @@ partial class Module1
             } while (lu <= nsigma);
         }
         *nunobs = ich;
-        //end AUG
     }
     internal static unsafe void auh(int* k_L, int n)
     {
@@ -484,10 +467,10 @@ partial class Module1
     internal static unsafe void aui(int nobsvm, int nsigma, double* deriv_L, double* gamma_L, int icl, int icr)
     {
         int ic1, ic2, n;
-        int s, r, l;
+        int r, l;
 
         double* gr_p;
-        double* gl_p, gjr_p, gjl_p, gpl_p;
+        double* gl_p, gjr_p;
 
         //derm: derv(i) = gamma(i,ip)*gamma(i,is)
         //derp: derv(i) = gamma(i,ip)*gamma(i,is) + gamma(i,ips)*gamma(i,ib)
@@ -525,14 +508,13 @@ partial class Module1
             }
             r++;
         } while (r <= nobsvm);
-        //end AUI
     }
     internal static unsafe void auj(int nobsvm, int nsigma, double* deriv_L, double* gamma_L, double* gpg_L, int ipl, int ipr)
     {
         int ipl1, ipr1, r, r1, l;
 
         double* gr_p, gir_p;
-        double* gl_p, gil_p, gjr_p, gpgl_p, gpgjl_p1, gpgjr_p;
+        double* gl_p, gil_p;
 
         //der2m: derv(i) = gamma(i,ips)*gamgm(i,ib) + gpg(i,ips)*gamma(i,ib); ips,ib>0
         //der2p: derv(i) = gamma(i,ips)*gamma(i,ib) + gpg(i,ips)*gamma(i,ib)
@@ -569,10 +551,10 @@ partial class Module1
     {
         double* f_p;
         long k1;
-        double pro = (double)(0.0);
+        double pro = 0.0;
 
         f_p = y;
-        k1 = (long)(x - y);
+        k1 = x - y;
         if (0 < n)
         {
             do
@@ -640,11 +622,11 @@ partial class Module1
         int mtotal, i;
         int* RowMapping;
         int* ColumnMapping;
-        int ir, ic, ipath;
+        int ir, ic;
         int jr, jc;
 
-        RowMapping = (int*)(ayn((uint)((((nsigma + 1))) * 4)));
-        ColumnMapping = (int*)(ayn((uint)((((nsigma + 1))) * 4)));
+        RowMapping = (int*)ayn((uint)((nsigma + 1) * 4));
+        ColumnMapping = (int*)ayn((uint)((nsigma + 1) * 4));
         MakeVariableMapping(RowMapping, nsigma + 1, RowSubset, me);
         MakeVariableMapping(ColumnMapping, nsigma + 1, ColumnSubset, mf);
         mtotal = (me - 1) * mf + mf - 1 + 1;
@@ -685,7 +667,6 @@ partial class Module1
         int ir, jr;
         int ic, jc;
         int ise;
-        int kr, kc;
         double ratio;
         double denominator;
         ise = 0;
@@ -723,14 +704,14 @@ partial class Module1
         int i;
         double* indirect, temp;
         int ic, ir;
-        int jc, kr;
-        int jr, kc;
+        int jc;
+        int jr;
         int ise;
 
         mtotal = me * mf;
-        direct = (double*)(ayn((uint)((((mtotal))) * 8)));
-        indirect = (double*)(ayn((uint)((((mtotal))) * 8)));
-        temp = (double*)(ayn((uint)((((mtotal))) * 8)));
+        direct = (double*)ayn((uint)(mtotal * 8));
+        indirect = (double*)ayn((uint)(mtotal * 8));
+        temp = (double*)ayn((uint)(mtotal * 8));
         ise = 0;
         for (ir = 0; ir < me; ir++)
         {
@@ -749,7 +730,7 @@ partial class Module1
             i = 0;
             do
             {
-                indirect[i] = (double)(temp[i]) - (double)(direct[i]);
+                indirect[i] = temp[i] - direct[i];
                 i++;
             } while (i < mtotal);
 
@@ -856,9 +837,7 @@ partial class Module1
     {
         double* temp;
         double** vecp;
-        double* vecpos;
-        double dum;
-        int im1,ij;
+        int ij;
         int i, j;
         i=0;
         if (0<nvariables)
@@ -896,7 +875,7 @@ partial class Module1
     internal static unsafe void product_moment_correlation(int* ipick, double** x, int nvariables, int ncases, double* corr, double* means)
     {
         int ij, i, j;
-        double* diag, vecpos;        
+        double* diag;
         double dum1;
         double* covar, coveri, covark;
 
@@ -1010,11 +989,11 @@ partial class Module1
         temp = (double**)malloc((uint)((nvariables) * sizeof(double*)));
         if (0 < nvariables)
         {
-            x = (uint)((ncases) * 8);
+            x = (uint)(ncases * 8);
             i = 0;
             do
             {
-                temp[i] = (double*)(malloc(x));
+                temp[i] = (double*)malloc(x);
                 i++;
             } while (i < nvariables);
         }
