@@ -182,14 +182,14 @@ public class CArchivedMatrix : IDisposable
     }
     private unsafe void FreeBuffers()
     {
-        Module1.ayh((void*)m_estimates);
-        Module1.ayh((void*)m_StandardErrors);
-        Module1.ayh((void*)m_PCLowerBounds);
-        Module1.ayh((void*)m_PCUpperBounds);
-        Module1.ayh((void*)m_BCLowerBounds);
-        Module1.ayh((void*)m_BCUpperBounds);
-        Module1.ayh((void*)m_RowMap);
-        Module1.ayh((void*)m_ColumnMap);
+        Module1.ayh(m_estimates);
+        Module1.ayh(m_StandardErrors);
+        Module1.ayh(m_PCLowerBounds);
+        Module1.ayh(m_PCUpperBounds);
+        Module1.ayh(m_BCLowerBounds);
+        Module1.ayh(m_BCUpperBounds);
+        Module1.ayh(m_RowMap);
+        Module1.ayh(m_ColumnMap);
     }
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -550,7 +550,7 @@ public class group_record : IDisposable
             }
             finally
             {
-                ((IDisposable)marcher).Dispose();
+                marcher.Dispose();
             }
         }
     }
@@ -613,7 +613,7 @@ public class model : IDisposable
     }
     private unsafe void FreeResources()
     {
-        Module1.free((void*)AddinFitMeasures);
+        Module1.free(AddinFitMeasures);
         constraint current = first_constraint;
         if (current != null)
         {
