@@ -371,7 +371,7 @@ public class CMatrixArchiver : IDisposable
                         }
                         rowsLeft--;
                     }
-                    while ((uint)rowsLeft > 0u);
+                    while (rowsLeft != 0);
                 }
             }
             else if (0 < count)
@@ -385,7 +385,7 @@ public class CMatrixArchiver : IDisposable
                     dest++;
                     remaining--;
                 }
-                while ((uint)remaining > 0u);
+                while (remaining != 0);
             }
             switch (MatrixContents)
             {
