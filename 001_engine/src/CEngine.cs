@@ -2077,8 +2077,7 @@ public partial class CEngine : IDisposable
     public int StandarddeviationsCommand()
     {
         try {
-            int xx = Module1.aqw(6, this);
-            return xx;
+            return Module1.aqw(6, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -2087,8 +2086,7 @@ public partial class CEngine : IDisposable
     public int RawdataCommand()
     {
         try {
-            int xx = Module1.aqw(7, this);
-            return xx;
+            return Module1.aqw(7, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
