@@ -2176,18 +2176,13 @@ public partial class CEngine : IDisposable
 
 
     public void NewtResume(int intbool_x) {  // not in original DLL
-        int bxint;
-        if (0 == intbool_x) bxint = 0; else bxint = 1;
-        bool bx = (0 == bxint ? false : true);
-        bNewtResume = bx;
+        bNewtResume = (0 == intbool_x ? false : true);
     }
 
 
     public int GenerateDefaultCovariances(int tf) {   // not in original DLL
         try {
-            int tfint;
-            if (0 == tf) tfint = 0; else tfint = 1;
-            prep_GenerateDefaultCovariances = tfint;
+            if (0 == tf) prep_GenerateDefaultCovariances = 0; else prep_GenerateDefaultCovariances = 1;
             return 0;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -2196,9 +2191,7 @@ public partial class CEngine : IDisposable
 
     public int GenerateDefaultVariances(int tf) {   // not in original DLL
         try {
-            int tfint;
-            if (0 == tf) tfint = 0; else tfint = 1;
-            prep_GenerateDefaultVariances = tfint;
+            if (0 == tf) prep_GenerateDefaultVariances = 0; else prep_GenerateDefaultVariances = 1;
             return 0;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -2208,9 +2201,7 @@ public partial class CEngine : IDisposable
     /// These two methods allow the caller to replace the values normally calculated for these default models.
     public void SetSaturatedFit(int intbool_OK, double Fit) {    // not in original DLL
         try {
-            int intboolint;
-            if (0 == intbool_OK) intboolint = 0; else intboolint = 1;
-            PresetDefaultModelFits_SaturatedOK = (0 == intboolint ? false : true);
+            PresetDefaultModelFits_SaturatedOK = (0 == intbool_OK ? false : true);
             PresetDefaultModelFits_SaturatedFit = Fit;
         } catch (QError qe) {
             this.UsualCatch(qe);
@@ -2218,9 +2209,7 @@ public partial class CEngine : IDisposable
     }
     public void SetIndependenceFit(int intbool_OK, double Fit) { // not in original DLL
         try {
-            int intboolint;
-            if (0 == intbool_OK) intboolint = 0; else intboolint = 1;
-            PresetDefaultModelFits_IndependenceOK = (0 == intboolint ? false : true);
+            PresetDefaultModelFits_IndependenceOK = (0 == intbool_OK ? false : true);
             PresetDefaultModelFits_IndependenceFit = Fit;
         } catch (QError qe) {
             this.UsualCatch(qe);
