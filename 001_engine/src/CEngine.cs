@@ -1828,10 +1828,9 @@ public partial class CEngine : IDisposable
         try {
             model zi;
             int qErr = 0;
-            int nth = nth_baseline;
             for (zi = first_model; null != zi && zi != saturated_model && zi != null_model; zi = zi.next) {
                 MostRecentModel = zi;
-                qErr = Module1.aqd(zi, nth, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+                qErr = Module1.aqd(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
                 if (qErr == 5) break;
                 if (qErr == 7) break;
                 if (Module1.ZenraraKbdCheck() == 2) break; // 20130805
@@ -1874,7 +1873,6 @@ public partial class CEngine : IDisposable
         try {
             model zi;
             int qErr = 0;
-            int nth = nth_baseline;
             int modelIndexBeingConsidered = 0;
             for (zi = first_model; true; zi = zi.next) {
                 if (null == zi) throw new QError(1, ClassLibrary1.rr.xr("713_There is no model with this number."), xo);
@@ -1887,7 +1885,7 @@ public partial class CEngine : IDisposable
             }
 
             MostRecentModel = zi;
-            qErr = Module1.aqd(zi, nth, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            qErr = Module1.aqd(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
             return -qErr;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -1897,7 +1895,6 @@ public partial class CEngine : IDisposable
     public unsafe int FitModelByNameW(string sModelName, CEngine.FBootUserCallBack_InitializeDelegate BootUserCallBack_Initialize, CEngine.FBootUserCallBack_CalculateEstimandDelegate BootUserCallBack_CalculateEstimand, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, CEngine.F_PassValueDelegate passValue) {
         model zi;
         int qErr = 0;
-        int nth = nth_baseline;
         try {
             for (zi = first_model; true; zi = zi.next) {
                 if (null == zi) throw new QError(1, ClassLibrary1.rr.xr("712_There is no model with this name."), xo);
@@ -1909,7 +1906,7 @@ public partial class CEngine : IDisposable
             }
 
             MostRecentModel = zi;
-            qErr = Module1.aqd(zi, nth, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            qErr = Module1.aqd(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
             return -qErr;
         } catch (QError qe) {
             return this.UsualCatch(qe);
