@@ -320,12 +320,10 @@ public partial class CEngine : IDisposable
 
             ParameterVectorBaseline = Module1.CopyParameterVector(ParameterVector);   // parameter vector baseline
 
-            int qnpar = glo_ntheta;     // glo_ntheta does not depend on the data for the baseline. We can still just do fread
-            nth_baseline = qnpar;
-            uint thpLength = (uint)((glo_nconst + qnpar) * sizeof(double));
-            void *thpVoid = Module1.malloc(thpLength);
-            th_baseline = (double*)thpVoid;
-            Module1.memmove(thpVoid, theta_L_ForEngine, thpLength);
+            nth_baseline = glo_ntheta;     // glo_ntheta does not depend on the data for the baseline. We can still just do fread
+            uint thpLength = (uint)((glo_nconst + nth_baseline) * sizeof(double));
+            th_baseline = (double*)Module1.malloc(thpLength);
+            Module1.memmove(th_baseline, theta_L_ForEngine, thpLength);
 
 
             int total_npath_ncov = 0;
