@@ -1102,8 +1102,7 @@ public partial class CEngine : IDisposable
             if (null == specificGroup) throw new QError(2, ClassLibrary1.rr.xr("664_There is no group with this group number."), xo);
             /* Skip the % variable! */
             if (specificGroup.needmo != 0) ++VariableNumber;
-            string anItem = new string(specificGroup.VariableVector[VariableNumber-1].cname()); // variablegetaliasgeneral
-            sVname = anItem;
+            sVname = new string(specificGroup.VariableVector[VariableNumber-1].cname()); // variablegetaliasgeneral
             return 0;
         } catch (QError qe) {
             return this.UsualCatch(qe);
