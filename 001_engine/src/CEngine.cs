@@ -1043,13 +1043,11 @@ public partial class CEngine : IDisposable
                     if (Module1.IndependenceOK(this)) {
                         null_model.nparams = Module1.IndependenceNparams(this);
                         null_model.ndf = Module1.SaturatedNparams(this) - Module1.IndependenceNparams(this);
-                        model zi = null_model;
-                        zi.f = Module1.IndependenceFit(this) - Module1.SaturatedFit(this);
-                        int idf = zi.ndf;
-                        if (idf > 0) {
-                            null_model.probability = Module1.chi(zi.f, idf);
+                        null_model.f = Module1.IndependenceFit(this) - Module1.SaturatedFit(this);
+                        if (null_model.ndf > 0) {
+                            null_model.probability = Module1.chi(null_model.f, null_model.ndf);
                         } else {
-                            zi.probability = -1.0;
+                            null_model.probability = -1.0;
                         }
                     }
                 }
@@ -1380,12 +1378,10 @@ public partial class CEngine : IDisposable
     public double rmsea() {
         try {
             if (0 != Module1.CanTestModel(this)) {
-                model zi = MostRecentModel;
                 if (MostRecentModel.ndf != 0) // MostRecentModel.ndf is never negative for us
                 {
-                    Module1.ComputeNoncentrality(zi);
-                    double sqrtClosenessFit = System.Math.Sqrt(MostRecentModel.noncentrality / Module1.CorrectedSampleSize(this) / MostRecentModel.ndf);
-                    return sqrtClosenessFit;
+                    Module1.ComputeNoncentrality(MostRecentModel);
+                    return System.Math.Sqrt(MostRecentModel.noncentrality / Module1.CorrectedSampleSize(this) / MostRecentModel.ndf);
                 }
             }
             throw new QError(1, ClassLibrary1.rr.xr("714_RMSEA is not defined."), xo);
@@ -1397,9 +1393,8 @@ public partial class CEngine : IDisposable
     public double rmsealo() {
         try {
             if (0 != Module1.CanTestModel(this)) {
-                model zi = MostRecentModel;
                 if (MostRecentModel.ndf != 0) {
-                    Module1.ComputeNoncentrality(zi);
+                    Module1.ComputeNoncentrality(MostRecentModel);
                     return System.Math.Sqrt(MostRecentModel.noncentrality_lo / Module1.CorrectedSampleSize(this) / MostRecentModel.ndf);
                 }
             }
@@ -1412,9 +1407,8 @@ public partial class CEngine : IDisposable
     public double rmseahi() {
         try {
             if (0 != Module1.CanTestModel(this)) {
-                model zi = MostRecentModel;
                 if (MostRecentModel.ndf != 0) {
-                    Module1.ComputeNoncentrality(zi);
+                    Module1.ComputeNoncentrality(MostRecentModel);
                     return System.Math.Sqrt(MostRecentModel.noncentrality_hi / Module1.CorrectedSampleSize(this) / MostRecentModel.ndf);
                 }
             }
@@ -1429,9 +1423,8 @@ public partial class CEngine : IDisposable
 
             if (0 != Module1.CanTestModel(this)) {
                 if (MostRecentModel.ndf != 0) {
-                    model zi = MostRecentModel;
                     // 0.0025 = 0.05 * 0.05 = 0.05 squared
-                    return Module1.practicalChinRightTail(zi.f, zi.ndf, Module1.CorrectedSampleSize(this) * 0.0025 * zi.ndf);
+                    return Module1.practicalChinRightTail(MostRecentModel.f, MostRecentModel.ndf, Module1.CorrectedSampleSize(this) * 0.0025 * MostRecentModel.ndf);
                 }
             }
             throw new QError(1, ClassLibrary1.rr.xr("715_pclose is not defined."), xo);
