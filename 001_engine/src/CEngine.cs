@@ -505,7 +505,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Standardized(int intbool_tf) {
         try {
-            return DollarYesOrNo(32, intbool_tf);
+            return DollarYesOrNo((int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS, intbool_tf);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -1528,10 +1528,10 @@ public partial class CEngine : IDisposable
 
             switch (MatrixNumber) {
                 case 2:
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 3:
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 4:
                     got[47] = 1;
@@ -1549,7 +1549,7 @@ public partial class CEngine : IDisposable
                     break;
                 case 8:
                     got[50] = 1;
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 9:
                     got[50] = 1;
@@ -1559,7 +1559,7 @@ public partial class CEngine : IDisposable
                     break;
                 case 11:
                     got[33] = 1;
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 12:
                     got[33] = 1;
@@ -1569,14 +1569,14 @@ public partial class CEngine : IDisposable
                     break;
                 case 14:
                     got[24] = 1;
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 15:
                     goto case 13;
                 case 21:
                 case 22:
                 case 23:
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     got[51] = 1;
                     break;
 

@@ -342,7 +342,7 @@ partial class Module1
         }
 
         // standardized regression weights and correlations
-        if (ce.got[32] != 0)
+        if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
         {
             double* x = (double*)malloc((uint)((g.npath + g.ncov + 1) * 8));
             for (q = 0; q < g.npath; q++)
@@ -427,7 +427,7 @@ partial class Module1
                 }
             }
             aun((EMatrixType)7, g, ma, ma, pa, -1, ref vv, ref vv, la, la, 1, ce);
-            if (ce.got[32] != 0 && !ce.SkipStandardizedImpliedMoments)
+            if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && !ce.SkipStandardizedImpliedMoments)
             {
                 akf(ca, pa, ma);
                 aun((EMatrixType)8, g, ma, ma, ca, -1, ref vv, ref vv, la, la, 1, ce);
@@ -444,12 +444,12 @@ partial class Module1
         }
         if (ce.got[33] != 0 && mo > 0)
         {
-            moments_out(10, "Implied", g, sig, nobs, po, lo, mo, ce.got[32] != 0 && !ce.SkipStandardizedImpliedMoments, false, ref g.CouldntComputeImpliedCorrelation, ce);
+            moments_out(10, "Implied", g, sig, nobs, po, lo, mo, ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && !ce.SkipStandardizedImpliedMoments, false, ref g.CouldntComputeImpliedCorrelation, ce);
         }
         if (ce.got[24] != 0 && mo > 0)
         {
             int bad = 0;
-            moments_out(13, "Sample", g, g.scov, nobs, po, lo, mo, ce.got[32] != 0, true, ref bad, ce);
+            moments_out(13, "Sample", g, g.scov, nobs, po, lo, mo, ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0, true, ref bad, ce);
         }
         // residual moments: the sample less the implied covariances and means, as moments again
         if (ce.got[34] != 0 && mo > 0)
