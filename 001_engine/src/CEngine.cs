@@ -1536,9 +1536,9 @@ public partial class CEngine : IDisposable
                 case 4:
                     got[47] = 1;
                     break;
-                case 5:
-                case 19:
-                case 20:
+                case (int)EMatrixType.MDESkroneckerMtotalW1:
+                case (int)EMatrixType.MDESDirectW1:
+                case (int)EMatrixType.MDESIndirectW1:
                     got[51] = 1;
                     break;
                 case 6:
@@ -1573,9 +1573,9 @@ public partial class CEngine : IDisposable
                     break;
                 case 15:
                     goto case 13;
-                case 21:
-                case 22:
-                case 23:
+                case (int)EMatrixType.MDESkroneckerStandardizedMtotalW1:
+                case (int)EMatrixType.MDESStandardizedDirectW1:
+                case (int)EMatrixType.MDESStandardizedIndirectW1:
                     got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     got[51] = 1;
                     break;
