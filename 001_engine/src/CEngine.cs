@@ -1701,7 +1701,7 @@ public partial class CEngine : IDisposable
                 int zzrows = zi.m_nrows;
                 int zzcolumns = zi.m_ncolumns;
                 if (zzrows != 0 || zzcolumns != 0) {
-                    if (zi.m_shape == -1)  // QTSHAPE_SYMMETRIC
+                    if (zi.m_shape == CArchivedMatrix.ShapeSymmetric)  // QTSHAPE_SYMMETRIC
                     {
                             int nvar = zzrows;
 
@@ -1781,7 +1781,7 @@ public partial class CEngine : IDisposable
                 int zzrows = zi.m_nrows;
                 int zzcolumns = zi.m_ncolumns;
                 if (zzrows != 0 || zzcolumns != 0) {
-                    if (zi.m_shape == -1)  // QTSHAPE_SYMMETRIC
+                    if (zi.m_shape == CArchivedMatrix.ShapeSymmetric)  // QTSHAPE_SYMMETRIC
                     {
                         if (row > column) {
                             x = zz[((row + 1) * row / 2 + column)];

@@ -130,7 +130,7 @@ partial class Module1
         SymmetricMatrixOut(node, mo, cov, wsTypeOfMoments(sri, "Covariances"), "", lo, ce);
         if (kcov > 0)
         {
-            g.marcher.stow(kcov, CMatrixArchiver.xxtype.MC_ESTIMATES, -1, mo, mo, cov, lo, lo);
+            g.marcher.stow(kcov, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, cov, lo, lo);
         }
         if (eig)
         {
@@ -140,7 +140,7 @@ partial class Module1
         {
             akf(c, cov, mo);
             SymmetricMatrixOut(node, mo, c, wsTypeOfMoments(sri, "Correlations"), "", lo, ce);
-            g.marcher.stow(kcov + 1, CMatrixArchiver.xxtype.MC_ESTIMATES, -1, mo, mo, c, lo, lo);
+            g.marcher.stow(kcov + 1, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, c, lo, lo);
             if (eig)
             {
                 anh(node, mo, c, true, ce.xo);
@@ -155,7 +155,7 @@ partial class Module1
             ppml(node, 1, mo, c, wsTypeOfMoments(sri, "Means"), "", 0, ref vv, ref vv, lo, lo, 1, ce);
             if (kcov > 0)
             {
-                g.marcher.stow(kcov + 2, CMatrixArchiver.xxtype.MC_ESTIMATES, 0, 1, mo, c, lo, lo);
+                g.marcher.stow(kcov + 2, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mo, c, lo, lo);
             }
         }
         free(full);
@@ -359,7 +359,7 @@ partial class Module1
             std_table(sc, "813_Standardized Regression Weights:", mp, pl, pr, 1, x, g, ce);
             if (mp > 0)
             {
-                g.marcher.stow(2, CMatrixArchiver.xxtype.MC_ESTIMATES, 0, 1, mp, x, &one, px);
+                g.marcher.stow(2, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mp, x, &one, px);
             }
             for (q = 0; q < g.ncov; q++)
             {
@@ -380,7 +380,7 @@ partial class Module1
             std_table(sc, "574_Correlations:", mc, cl, cr, 2, x, g, ce);
             if (mc > 0)
             {
-                g.marcher.stow(3, CMatrixArchiver.xxtype.MC_ESTIMATES, 0, 1, mc, x, &one, px);
+                g.marcher.stow(3, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mc, x, &one, px);
             }
             free(x);
         }
@@ -390,7 +390,7 @@ partial class Module1
             double* x = (double*)malloc((uint)(me * 8));
             smc_values(g, theta_L, sd, le, me, uniq, x);
             std_table(sc, "576_Squared Multiple Correlations:", me, le, le, 3, x, g, ce);
-            g.marcher.stow(4, CMatrixArchiver.xxtype.MC_ESTIMATES, 0, 1, me, x, &one, le);
+            g.marcher.stow(4, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, me, x, &one, le);
             free(x);
         }
         // total, direct and indirect effects: total = Gamma - I, Gamma = (I - B)^-1

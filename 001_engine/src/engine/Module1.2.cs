@@ -329,7 +329,7 @@ public class CMatrixArchiver : IDisposable
                 buffer = matrix.m_BCUpperBounds;
                 break;
             }
-            if (shape == -1)
+            if (shape == CArchivedMatrix.ShapeSymmetric)
             {
                 count = (nrows + 1) * nrows / 2;
             }
@@ -350,7 +350,7 @@ public class CMatrixArchiver : IDisposable
                 }
                 buffer = (double*)Module1.ayn((uint)byteCount);
             }
-            if (shape != -1 && shape != 0)
+            if (shape != CArchivedMatrix.ShapeSymmetric && shape != CArchivedMatrix.ShapeRectangular)
             {
                 position = 0;
                 if (0 < nrows)
