@@ -301,7 +301,7 @@ partial class Module1
         List<ZenraraVariable> vv = g.VariableVector;
         XmlElement sc = ce.xo.Xml_ScalarsChildOf(ce.xo.Xml_EstimatesChildOf(ce.xo.Xml_CurrentSubmodelGroupNode()));
         int ns = g.nsigma, nv = g.nv, ac = g.indac, nobs = g.nobsvm;
-        int i, j, k, q, ierr = 0, one = 1;
+        int i, q, ierr = 0, one = 1;
         int me = 0, mf = 0, mo = 0, mu = 0, ma = 0, mp = 0, mc = 0;
         double* all = (double*)malloc((uint)((2 * ns * ns + (nobs + 1) * nobs / 2 + ns) * 8));
         double* work = all + ns * ns;
