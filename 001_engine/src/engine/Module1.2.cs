@@ -84,8 +84,7 @@ public class ZenraraVariable
     public int op_Equality(ZenraraVariable other)
     {
         int result;
-        String otherName = other.m_name;
-        if (String.Equals(m_name, otherName, StringComparison.OrdinalIgnoreCase) && m_role == other.m_role)
+        if (String.Equals(m_name, other.m_name, StringComparison.OrdinalIgnoreCase) && m_role == other.m_role)
         {
             result = 1;
         }
@@ -142,8 +141,7 @@ public class CParameter
     }
     public int op_Equality(CParameter other)
     {
-        String otherLabel = other.m_label;
-        return String.Equals(m_label, otherLabel, StringComparison.OrdinalIgnoreCase) ? 1 : 0;
+        return String.Equals(m_label, other.m_label, StringComparison.OrdinalIgnoreCase) ? 1 : 0;
     }
     public int op_LessThan(CParameter other)
     {
