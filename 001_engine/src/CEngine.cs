@@ -361,9 +361,8 @@ public partial class CEngine : IDisposable
 
         try {
             int qerr;
-            model zi = this.MostRecentModel;
-            if (null != zi) {
-                qerr = Module1.aqa(theta_L_ForEngine, zi, passValue, this);
+            if (null != MostRecentModel) {
+                qerr = Module1.aqa(theta_L_ForEngine, MostRecentModel, passValue, this);
             } else {
                 qerr = 99;  // QC 10585 #8
             }
