@@ -320,12 +320,10 @@ public partial class CEngine : IDisposable
 
             ParameterVectorBaseline = Module1.CopyParameterVector(ParameterVector);   // parameter vector baseline
 
-            int qnpar = glo_ntheta;     // glo_ntheta does not depend on the data for the baseline. We can still just do fread
-            nth_baseline = qnpar;
-            uint thpLength = (uint)((glo_nconst + qnpar) * sizeof(double));
-            void *thpVoid = Module1.malloc(thpLength);
-            th_baseline = (double*)thpVoid;
-            Module1.memmove(thpVoid, theta_L_ForEngine, thpLength);
+            nth_baseline = glo_ntheta;     // glo_ntheta does not depend on the data for the baseline. We can still just do fread
+            uint thpLength = (uint)((glo_nconst + nth_baseline) * sizeof(double));
+            th_baseline = (double*)Module1.malloc(thpLength);
+            Module1.memmove(th_baseline, theta_L_ForEngine, thpLength);
 
 
             int total_npath_ncov = 0;
@@ -363,9 +361,8 @@ public partial class CEngine : IDisposable
 
         try {
             int qerr;
-            model zi = this.MostRecentModel;
-            if (null != zi) {
-                qerr = Module1.aqa(theta_L_ForEngine, zi, passValue, this);
+            if (null != MostRecentModel) {
+                qerr = Module1.aqa(theta_L_ForEngine, MostRecentModel, passValue, this);
             } else {
                 qerr = 99;  // QC 10585 #8
             }
@@ -507,7 +504,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Standardized(int intbool_tf) {
         try {
-            return DollarYesOrNo(32, intbool_tf);
+            return DollarYesOrNo((int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS, intbool_tf);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -1045,13 +1042,11 @@ public partial class CEngine : IDisposable
                     if (Module1.IndependenceOK(this)) {
                         null_model.nparams = Module1.IndependenceNparams(this);
                         null_model.ndf = Module1.SaturatedNparams(this) - Module1.IndependenceNparams(this);
-                        model zi = null_model;
-                        zi.f = Module1.IndependenceFit(this) - Module1.SaturatedFit(this);
-                        int idf = zi.ndf;
-                        if (idf > 0) {
-                            null_model.probability = Module1.chi(zi.f, idf);
+                        null_model.f = Module1.IndependenceFit(this) - Module1.SaturatedFit(this);
+                        if (null_model.ndf > 0) {
+                            null_model.probability = Module1.chi(null_model.f, null_model.ndf);
                         } else {
-                            zi.probability = -1.0;
+                            null_model.probability = -1.0;
                         }
                     }
                 }
@@ -1104,8 +1099,7 @@ public partial class CEngine : IDisposable
             if (null == specificGroup) throw new QError(2, ClassLibrary1.rr.xr("664_There is no group with this group number."), xo);
             /* Skip the % variable! */
             if (specificGroup.needmo != 0) ++VariableNumber;
-            string anItem = new string(specificGroup.VariableVector[VariableNumber-1].cname()); // variablegetaliasgeneral
-            sVname = anItem;
+            sVname = new string(specificGroup.VariableVector[VariableNumber-1].cname()); // variablegetaliasgeneral
             return 0;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -1383,12 +1377,10 @@ public partial class CEngine : IDisposable
     public double rmsea() {
         try {
             if (0 != Module1.CanTestModel(this)) {
-                model zi = MostRecentModel;
                 if (MostRecentModel.ndf != 0) // MostRecentModel.ndf is never negative for us
                 {
-                    Module1.ComputeNoncentrality(zi);
-                    double sqrtClosenessFit = System.Math.Sqrt(MostRecentModel.noncentrality / Module1.CorrectedSampleSize(this) / MostRecentModel.ndf);
-                    return sqrtClosenessFit;
+                    Module1.ComputeNoncentrality(MostRecentModel);
+                    return System.Math.Sqrt(MostRecentModel.noncentrality / Module1.CorrectedSampleSize(this) / MostRecentModel.ndf);
                 }
             }
             throw new QError(1, ClassLibrary1.rr.xr("714_RMSEA is not defined."), xo);
@@ -1400,9 +1392,8 @@ public partial class CEngine : IDisposable
     public double rmsealo() {
         try {
             if (0 != Module1.CanTestModel(this)) {
-                model zi = MostRecentModel;
                 if (MostRecentModel.ndf != 0) {
-                    Module1.ComputeNoncentrality(zi);
+                    Module1.ComputeNoncentrality(MostRecentModel);
                     return System.Math.Sqrt(MostRecentModel.noncentrality_lo / Module1.CorrectedSampleSize(this) / MostRecentModel.ndf);
                 }
             }
@@ -1415,9 +1406,8 @@ public partial class CEngine : IDisposable
     public double rmseahi() {
         try {
             if (0 != Module1.CanTestModel(this)) {
-                model zi = MostRecentModel;
                 if (MostRecentModel.ndf != 0) {
-                    Module1.ComputeNoncentrality(zi);
+                    Module1.ComputeNoncentrality(MostRecentModel);
                     return System.Math.Sqrt(MostRecentModel.noncentrality_hi / Module1.CorrectedSampleSize(this) / MostRecentModel.ndf);
                 }
             }
@@ -1432,9 +1422,8 @@ public partial class CEngine : IDisposable
 
             if (0 != Module1.CanTestModel(this)) {
                 if (MostRecentModel.ndf != 0) {
-                    model zi = MostRecentModel;
                     // 0.0025 = 0.05 * 0.05 = 0.05 squared
-                    return Module1.practicalChinRightTail(zi.f, zi.ndf, Module1.CorrectedSampleSize(this) * 0.0025 * zi.ndf);
+                    return Module1.practicalChinRightTail(MostRecentModel.f, MostRecentModel.ndf, Module1.CorrectedSampleSize(this) * 0.0025 * MostRecentModel.ndf);
                 }
             }
             throw new QError(1, ClassLibrary1.rr.xr("715_pclose is not defined."), xo);
@@ -1538,17 +1527,17 @@ public partial class CEngine : IDisposable
 
             switch (MatrixNumber) {
                 case 2:
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 3:
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 4:
                     got[47] = 1;
                     break;
-                case 5:
-                case 19:
-                case 20:
+                case (int)EMatrixType.MDESkroneckerMtotalW1:
+                case (int)EMatrixType.MDESDirectW1:
+                case (int)EMatrixType.MDESIndirectW1:
                     got[51] = 1;
                     break;
                 case 6:
@@ -1559,7 +1548,7 @@ public partial class CEngine : IDisposable
                     break;
                 case 8:
                     got[50] = 1;
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 9:
                     got[50] = 1;
@@ -1569,7 +1558,7 @@ public partial class CEngine : IDisposable
                     break;
                 case 11:
                     got[33] = 1;
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 12:
                     got[33] = 1;
@@ -1579,14 +1568,14 @@ public partial class CEngine : IDisposable
                     break;
                 case 14:
                     got[24] = 1;
-                    got[32] = 1;
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     break;
                 case 15:
                     goto case 13;
-                case 21:
-                case 22:
-                case 23:
-                    got[32] = 1;
+                case (int)EMatrixType.MDESkroneckerStandardizedMtotalW1:
+                case (int)EMatrixType.MDESStandardizedDirectW1:
+                case (int)EMatrixType.MDESStandardizedIndirectW1:
+                    got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] = 1;
                     got[51] = 1;
                     break;
 
@@ -1711,7 +1700,7 @@ public partial class CEngine : IDisposable
                 int zzrows = zi.m_nrows;
                 int zzcolumns = zi.m_ncolumns;
                 if (zzrows != 0 || zzcolumns != 0) {
-                    if (zi.m_shape == -1)  // QTSHAPE_SYMMETRIC
+                    if (zi.m_shape == CArchivedMatrix.ShapeSymmetric)  // QTSHAPE_SYMMETRIC
                     {
                             int nvar = zzrows;
 
@@ -1791,7 +1780,7 @@ public partial class CEngine : IDisposable
                 int zzrows = zi.m_nrows;
                 int zzcolumns = zi.m_ncolumns;
                 if (zzrows != 0 || zzcolumns != 0) {
-                    if (zi.m_shape == -1)  // QTSHAPE_SYMMETRIC
+                    if (zi.m_shape == CArchivedMatrix.ShapeSymmetric)  // QTSHAPE_SYMMETRIC
                     {
                         if (row > column) {
                             x = zz[((row + 1) * row / 2 + column)];
@@ -1828,10 +1817,9 @@ public partial class CEngine : IDisposable
         try {
             model zi;
             int qErr = 0;
-            int nth = nth_baseline;
             for (zi = first_model; null != zi && zi != saturated_model && zi != null_model; zi = zi.next) {
                 MostRecentModel = zi;
-                qErr = Module1.aqd(zi, nth, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+                qErr = Module1.aqd(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
                 if (qErr == 5) break;
                 if (qErr == 7) break;
                 if (Module1.ZenraraKbdCheck() == 2) break; // 20130805
@@ -1874,7 +1862,6 @@ public partial class CEngine : IDisposable
         try {
             model zi;
             int qErr = 0;
-            int nth = nth_baseline;
             int modelIndexBeingConsidered = 0;
             for (zi = first_model; true; zi = zi.next) {
                 if (null == zi) throw new QError(1, ClassLibrary1.rr.xr("713_There is no model with this number."), xo);
@@ -1887,7 +1874,7 @@ public partial class CEngine : IDisposable
             }
 
             MostRecentModel = zi;
-            qErr = Module1.aqd(zi, nth, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            qErr = Module1.aqd(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
             return -qErr;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -1897,7 +1884,6 @@ public partial class CEngine : IDisposable
     public unsafe int FitModelByNameW(string sModelName, CEngine.FBootUserCallBack_InitializeDelegate BootUserCallBack_Initialize, CEngine.FBootUserCallBack_CalculateEstimandDelegate BootUserCallBack_CalculateEstimand, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, CEngine.F_PassValueDelegate passValue) {
         model zi;
         int qErr = 0;
-        int nth = nth_baseline;
         try {
             for (zi = first_model; true; zi = zi.next) {
                 if (null == zi) throw new QError(1, ClassLibrary1.rr.xr("712_There is no model with this name."), xo);
@@ -1909,7 +1895,7 @@ public partial class CEngine : IDisposable
             }
 
             MostRecentModel = zi;
-            qErr = Module1.aqd(zi, nth, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            qErr = Module1.aqd(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
             return -qErr;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -2077,8 +2063,7 @@ public partial class CEngine : IDisposable
     public int StandarddeviationsCommand()
     {
         try {
-            int xx = Module1.aqw(6, this);
-            return xx;
+            return Module1.aqw(6, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -2087,8 +2072,7 @@ public partial class CEngine : IDisposable
     public int RawdataCommand()
     {
         try {
-            int xx = Module1.aqw(7, this);
-            return xx;
+            return Module1.aqw(7, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -2178,18 +2162,13 @@ public partial class CEngine : IDisposable
 
 
     public void NewtResume(int intbool_x) {  // not in original DLL
-        int bxint;
-        if (0 == intbool_x) bxint = 0; else bxint = 1;
-        bool bx = (0 == bxint ? false : true);
-        bNewtResume = bx;
+        bNewtResume = (0 == intbool_x ? false : true);
     }
 
 
     public int GenerateDefaultCovariances(int tf) {   // not in original DLL
         try {
-            int tfint;
-            if (0 == tf) tfint = 0; else tfint = 1;
-            prep_GenerateDefaultCovariances = tfint;
+            if (0 == tf) prep_GenerateDefaultCovariances = 0; else prep_GenerateDefaultCovariances = 1;
             return 0;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -2198,9 +2177,7 @@ public partial class CEngine : IDisposable
 
     public int GenerateDefaultVariances(int tf) {   // not in original DLL
         try {
-            int tfint;
-            if (0 == tf) tfint = 0; else tfint = 1;
-            prep_GenerateDefaultVariances = tfint;
+            if (0 == tf) prep_GenerateDefaultVariances = 0; else prep_GenerateDefaultVariances = 1;
             return 0;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -2210,9 +2187,7 @@ public partial class CEngine : IDisposable
     /// These two methods allow the caller to replace the values normally calculated for these default models.
     public void SetSaturatedFit(int intbool_OK, double Fit) {    // not in original DLL
         try {
-            int intboolint;
-            if (0 == intbool_OK) intboolint = 0; else intboolint = 1;
-            PresetDefaultModelFits_SaturatedOK = (0 == intboolint ? false : true);
+            PresetDefaultModelFits_SaturatedOK = (0 == intbool_OK ? false : true);
             PresetDefaultModelFits_SaturatedFit = Fit;
         } catch (QError qe) {
             this.UsualCatch(qe);
@@ -2220,9 +2195,7 @@ public partial class CEngine : IDisposable
     }
     public void SetIndependenceFit(int intbool_OK, double Fit) { // not in original DLL
         try {
-            int intboolint;
-            if (0 == intbool_OK) intboolint = 0; else intboolint = 1;
-            PresetDefaultModelFits_IndependenceOK = (0 == intboolint ? false : true);
+            PresetDefaultModelFits_IndependenceOK = (0 == intbool_OK ? false : true);
             PresetDefaultModelFits_IndependenceFit = Fit;
         } catch (QError qe) {
             this.UsualCatch(qe);

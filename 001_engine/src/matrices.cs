@@ -1,8 +1,7 @@
-// The estimate matrices of a fitted model (issue "Estimate matrices"): standardized estimates (2, 3),
+// The estimate matrices of a fitted model: standardized estimates (2, 3),
 // squared multiple correlations (4), effects (5, 19-23), factor score weights (6), implied moments
 // of all variables (7-9) and of the observed ones (10-12), sample moments (13-15), each printed and
 // stowed in the group's archive when its got[] flag asks for it. ppml prints one matrix.
-using System;
 using System.Collections.Generic;
 using System.Xml;
 using ClassLibrary1;
@@ -130,7 +129,7 @@ partial class Module1
         SymmetricMatrixOut(node, mo, cov, wsTypeOfMoments(sri, "Covariances"), "", lo, ce);
         if (kcov > 0)
         {
-            g.marcher.stow(kcov, CMatrixArchiver.xxtype.MC_ESTIMATES, -1, mo, mo, cov, lo, lo);
+            g.marcher.stow(kcov, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, cov, lo, lo);
         }
         if (eig)
         {
@@ -140,7 +139,7 @@ partial class Module1
         {
             akf(c, cov, mo);
             SymmetricMatrixOut(node, mo, c, wsTypeOfMoments(sri, "Correlations"), "", lo, ce);
-            g.marcher.stow(kcov + 1, CMatrixArchiver.xxtype.MC_ESTIMATES, -1, mo, mo, c, lo, lo);
+            g.marcher.stow(kcov + 1, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, c, lo, lo);
             if (eig)
             {
                 anh(node, mo, c, true, ce.xo);
@@ -155,7 +154,7 @@ partial class Module1
             ppml(node, 1, mo, c, wsTypeOfMoments(sri, "Means"), "", 0, ref vv, ref vv, lo, lo, 1, ce);
             if (kcov > 0)
             {
-                g.marcher.stow(kcov + 2, CMatrixArchiver.xxtype.MC_ESTIMATES, 0, 1, mo, c, lo, lo);
+                g.marcher.stow(kcov + 2, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mo, c, lo, lo);
             }
         }
         free(full);
@@ -302,7 +301,7 @@ partial class Module1
         List<ZenraraVariable> vv = g.VariableVector;
         XmlElement sc = ce.xo.Xml_ScalarsChildOf(ce.xo.Xml_EstimatesChildOf(ce.xo.Xml_CurrentSubmodelGroupNode()));
         int ns = g.nsigma, nv = g.nv, ac = g.indac, nobs = g.nobsvm;
-        int i, j, k, q, ierr = 0, one = 1;
+        int i, q, ierr = 0, one = 1;
         int me = 0, mf = 0, mo = 0, mu = 0, ma = 0, mp = 0, mc = 0;
         double* all = (double*)malloc((uint)((2 * ns * ns + (nobs + 1) * nobs / 2 + ns) * 8));
         double* work = all + ns * ns;
@@ -342,7 +341,7 @@ partial class Module1
         }
 
         // standardized regression weights and correlations
-        if (ce.got[32] != 0)
+        if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
         {
             double* x = (double*)malloc((uint)((g.npath + g.ncov + 1) * 8));
             for (q = 0; q < g.npath; q++)
@@ -359,7 +358,7 @@ partial class Module1
             std_table(sc, "813_Standardized Regression Weights:", mp, pl, pr, 1, x, g, ce);
             if (mp > 0)
             {
-                g.marcher.stow(2, CMatrixArchiver.xxtype.MC_ESTIMATES, 0, 1, mp, x, &one, px);
+                g.marcher.stow(2, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mp, x, &one, px);
             }
             for (q = 0; q < g.ncov; q++)
             {
@@ -380,7 +379,7 @@ partial class Module1
             std_table(sc, "574_Correlations:", mc, cl, cr, 2, x, g, ce);
             if (mc > 0)
             {
-                g.marcher.stow(3, CMatrixArchiver.xxtype.MC_ESTIMATES, 0, 1, mc, x, &one, px);
+                g.marcher.stow(3, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mc, x, &one, px);
             }
             free(x);
         }
@@ -390,7 +389,7 @@ partial class Module1
             double* x = (double*)malloc((uint)(me * 8));
             smc_values(g, theta_L, sd, le, me, uniq, x);
             std_table(sc, "576_Squared Multiple Correlations:", me, le, le, 3, x, g, ce);
-            g.marcher.stow(4, CMatrixArchiver.xxtype.MC_ESTIMATES, 0, 1, me, x, &one, le);
+            g.marcher.stow(4, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, me, x, &one, le);
             free(x);
         }
         // total, direct and indirect effects: total = Gamma - I, Gamma = (I - B)^-1
@@ -427,7 +426,7 @@ partial class Module1
                 }
             }
             aun((EMatrixType)7, g, ma, ma, pa, -1, ref vv, ref vv, la, la, 1, ce);
-            if (ce.got[32] != 0 && !ce.SkipStandardizedImpliedMoments)
+            if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && !ce.SkipStandardizedImpliedMoments)
             {
                 akf(ca, pa, ma);
                 aun((EMatrixType)8, g, ma, ma, ca, -1, ref vv, ref vv, la, la, 1, ce);
@@ -444,12 +443,12 @@ partial class Module1
         }
         if (ce.got[33] != 0 && mo > 0)
         {
-            moments_out(10, "Implied", g, sig, nobs, po, lo, mo, ce.got[32] != 0 && !ce.SkipStandardizedImpliedMoments, false, ref g.CouldntComputeImpliedCorrelation, ce);
+            moments_out(10, "Implied", g, sig, nobs, po, lo, mo, ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && !ce.SkipStandardizedImpliedMoments, false, ref g.CouldntComputeImpliedCorrelation, ce);
         }
         if (ce.got[24] != 0 && mo > 0)
         {
             int bad = 0;
-            moments_out(13, "Sample", g, g.scov, nobs, po, lo, mo, ce.got[32] != 0, true, ref bad, ce);
+            moments_out(13, "Sample", g, g.scov, nobs, po, lo, mo, ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0, true, ref bad, ce);
         }
         // residual moments: the sample less the implied covariances and means, as moments again
         if (ce.got[34] != 0 && mo > 0)

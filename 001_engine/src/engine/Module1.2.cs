@@ -84,8 +84,7 @@ public class ZenraraVariable
     public int op_Equality(ZenraraVariable other)
     {
         int result;
-        String otherName = other.m_name;
-        if (String.Equals(m_name, otherName, StringComparison.OrdinalIgnoreCase) && m_role == other.m_role)
+        if (String.Equals(m_name, other.m_name, StringComparison.OrdinalIgnoreCase) && m_role == other.m_role)
         {
             result = 1;
         }
@@ -142,8 +141,7 @@ public class CParameter
     }
     public int op_Equality(CParameter other)
     {
-        String otherLabel = other.m_label;
-        return String.Equals(m_label, otherLabel, StringComparison.OrdinalIgnoreCase) ? 1 : 0;
+        return String.Equals(m_label, other.m_label, StringComparison.OrdinalIgnoreCase) ? 1 : 0;
     }
     public int op_LessThan(CParameter other)
     {
@@ -182,14 +180,14 @@ public class CArchivedMatrix : IDisposable
     }
     private unsafe void FreeBuffers()
     {
-        Module1.ayh((void*)m_estimates);
-        Module1.ayh((void*)m_StandardErrors);
-        Module1.ayh((void*)m_PCLowerBounds);
-        Module1.ayh((void*)m_PCUpperBounds);
-        Module1.ayh((void*)m_BCLowerBounds);
-        Module1.ayh((void*)m_BCUpperBounds);
-        Module1.ayh((void*)m_RowMap);
-        Module1.ayh((void*)m_ColumnMap);
+        Module1.ayh(m_estimates);
+        Module1.ayh(m_StandardErrors);
+        Module1.ayh(m_PCLowerBounds);
+        Module1.ayh(m_PCUpperBounds);
+        Module1.ayh(m_BCLowerBounds);
+        Module1.ayh(m_BCUpperBounds);
+        Module1.ayh(m_RowMap);
+        Module1.ayh(m_ColumnMap);
     }
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -329,7 +327,7 @@ public class CMatrixArchiver : IDisposable
                 buffer = matrix.m_BCUpperBounds;
                 break;
             }
-            if (shape == -1)
+            if (shape == CArchivedMatrix.ShapeSymmetric)
             {
                 count = (nrows + 1) * nrows / 2;
             }
@@ -350,7 +348,7 @@ public class CMatrixArchiver : IDisposable
                 }
                 buffer = (double*)Module1.ayn((uint)byteCount);
             }
-            if (shape != -1 && shape != 0)
+            if (shape != CArchivedMatrix.ShapeSymmetric && shape != CArchivedMatrix.ShapeRectangular)
             {
                 position = 0;
                 if (0 < nrows)
@@ -371,7 +369,7 @@ public class CMatrixArchiver : IDisposable
                         }
                         rowsLeft--;
                     }
-                    while ((uint)rowsLeft > 0u);
+                    while (rowsLeft != 0);
                 }
             }
             else if (0 < count)
@@ -385,7 +383,7 @@ public class CMatrixArchiver : IDisposable
                     dest++;
                     remaining--;
                 }
-                while ((uint)remaining > 0u);
+                while (remaining != 0);
             }
             switch (MatrixContents)
             {
@@ -550,7 +548,7 @@ public class group_record : IDisposable
             }
             finally
             {
-                ((IDisposable)marcher).Dispose();
+                marcher.Dispose();
             }
         }
     }
@@ -613,7 +611,7 @@ public class model : IDisposable
     }
     private unsafe void FreeResources()
     {
-        Module1.free((void*)AddinFitMeasures);
+        Module1.free(AddinFitMeasures);
         constraint current = first_constraint;
         if (current != null)
         {
