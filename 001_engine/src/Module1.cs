@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
-using System.Security;
 using System.Windows.Forms;
 
 
-using System.ComponentModel.Design;
 using PXMLPackager3;
 using ClassLibrary1;
 using Feb;

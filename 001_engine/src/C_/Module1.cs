@@ -4,11 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
-using System.Security;
-using System.Windows.Forms;
 using System.Xml;
-using System.Xml.Schema;
 using ClassLibrary1;
 using PXMLPackager3;
 
