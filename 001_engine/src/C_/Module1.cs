@@ -137,8 +137,7 @@ internal partial class Module1
 		int result;
 		if (FitFunctionHasChiSquare(ce) != 0)
 		{
-			int[] got = ce.got;
-			if (got[23] == 0 || (got[60] != 0 && SaturatedOK(ce)))
+			if (ce.got[23] == 0 || (ce.got[60] != 0 && SaturatedOK(ce)))
 			{
 				result = 1;
 			}
@@ -242,10 +241,9 @@ internal partial class Module1
 
 	internal static void SetCommandDefault(int CommandNumber, int value, CEngine ce)
 	{
-		int[] got = ce.got;
-		if (got[CommandNumber] == 0)
+		if (ce.got[CommandNumber] == 0)
 		{
-			got[CommandNumber] = 1;
+			ce.got[CommandNumber] = 1;
 			ce.igot[CommandNumber] = value;
 			ce.fgot[CommandNumber] = value;
 		}

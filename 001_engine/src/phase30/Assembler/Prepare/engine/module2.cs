@@ -192,17 +192,14 @@ internal partial class Module1
 		if (ce.glo_kftype != 0)
 		{
 			int num = ce.glo_kftype;
-			int[] got = ce.got;
-			int num2 = got[48];
+			int num2 = ce.got[48];
 			if (num2 == 0 || ce.igot[48] > 1)
 			{
-				int[] got2 = ce.got;
-				int[] igot = ce.igot;
-				int num4 = igot[48];
-				int num5 = got2[56];
-				int num6 = igot[56];
+				int num4 = ce.igot[48];
+				int num5 = ce.got[56];
+				int num6 = ce.igot[56];
 				ce.glo_kftype = 0;
-				got2[48] = 1;
+				ce.got[48] = 1;
 				ce.igot[48] = 100;
 				ce.got[56] = 0;
 				ce.igot[56] = 0;
@@ -726,11 +723,10 @@ internal partial class Module1
 	internal static int ArgumentsPart1(int DollarCommandIndex, CEngine ce)
 	{
 		ce.Arguments0_KeepDollarCommandIndex = DollarCommandIndex;
-		int[] got = ce.got;
-		ce.Arguments0_KeepGot = got[DollarCommandIndex];
+		ce.Arguments0_KeepGot = ce.got[DollarCommandIndex];
 		ce.Arguments0_KeepIgot = ce.igot[DollarCommandIndex];
 		ce.Arguments0_KeepFgot = ce.fgot[DollarCommandIndex];
-		got[DollarCommandIndex] = 1;
+		ce.got[DollarCommandIndex] = 1;
 		ce.igot[DollarCommandIndex] = 0;
 		ce.fgot[DollarCommandIndex] = 0.0;
 		return 0;
@@ -738,12 +734,9 @@ internal partial class Module1
 
 	internal static void ArgumentsPart2(CEngine ce)
 	{
-		ref int reference = ref ce.got[ce.Arguments0_KeepDollarCommandIndex];
-		reference = ce.Arguments0_KeepGot;
-		ref int reference2 = ref ce.igot[ce.Arguments0_KeepDollarCommandIndex];
-		reference2 = ce.Arguments0_KeepIgot;
-		ref double reference3 = ref ce.fgot[ce.Arguments0_KeepDollarCommandIndex];
-		reference3 = ce.Arguments0_KeepFgot;
+		ce.got[ce.Arguments0_KeepDollarCommandIndex] = ce.Arguments0_KeepGot;
+		ce.igot[ce.Arguments0_KeepDollarCommandIndex] = ce.Arguments0_KeepIgot;
+		ce.fgot[ce.Arguments0_KeepDollarCommandIndex] = ce.Arguments0_KeepFgot;
 	}
 
 	internal static unsafe void alphan(int* itype, double* farg, char* x)
@@ -794,10 +787,9 @@ internal partial class Module1
 
 	internal static void aflag(CEngine ce)
 	{
-		int[] got = ce.got;
-		if (got[49] != 0 && ce.igot[49] != 1 && (got[82] != 0 || got[83] != 0))
+		if (ce.got[49] != 0 && ce.igot[49] != 1 && (ce.got[82] != 0 || ce.got[83] != 0))
 		{
-			got[82] = 0;
+			ce.got[82] = 0;
 			ce.got[83] = 0;
 			ce.xo.GlobalNote(ClassLibrary1.rr.xr("11391_Bootstrap confidence intervals are not reported because you specified a bootfactor value greater than 1."), 0);
 		}
@@ -805,10 +797,9 @@ internal partial class Module1
 		{
 			return;
 		}
-		int[] got2 = ce.got;
-		if (got2[42] != 0)
+		if (ce.got[42] != 0)
 		{
-			got2[42] = 0;
+			ce.got[42] = 0;
 			ce.xo.GlobalNote(ClassLibrary1.rr.xr("744_You requested bootstrap sampling, but Zenrara does not allow bootstrapping together with WLS estimation."), 0);
 		}
 	}
