@@ -111,8 +111,7 @@ internal partial class Module1
 			do
 			{
 				int num2 = group_record2.nobsvm;
-				int num3 = num2 + 1;
-				num = num3 * num2 / 2 + num;
+				num = (num2 + 1) * num2 / 2 + num;
 				ce.newta_NBackedUpMoments = num;
 				group_record2 = group_record2.next;
 			}
@@ -126,8 +125,7 @@ internal partial class Module1
 			do
 			{
 				int num5 = group_record3.nobsvm;
-				int num6 = num5 + 1;
-				int num7 = num6 * num5 / 2;
+				int num7 = (num5 + 1) * num5 / 2;
 				int num8 = 0;
 				if (num8 < num7)
 				{
@@ -158,8 +156,7 @@ internal partial class Module1
 			do
 			{
 				int num = group_record.nobsvm;
-				int num2 = num + 1;
-				int num3 = num2 * num / 2;
+				int num3 = (num + 1) * num / 2;
 				int num4 = 0;
 				if (num4 < num3)
 				{
@@ -248,9 +245,7 @@ internal partial class Module1
 						num3 = num;
 					}
 					num5 = num3;
-					double num6 = ptr[0];
-					double num7 = e_L[(num4 - 1) * num4 / 2 + num5 - 1];
-					ptr[0] = num6 - num7 * g_L[num2 - 1];
+					ptr[0] = ptr[0] - e_L[(num4 - 1) * num4 / 2 + num5 - 1] * g_L[num2 - 1];
 					num2++;
 				}
 				while (num2 <= n);
@@ -524,24 +519,21 @@ internal partial class Module1
 			return null;
 		}
 		int num = 0;
-		group_record first_group = ce.first_group;
-		group_record group_record = first_group;
+		group_record group_record = ce.first_group;
 		if (group_record != null)
 		{
 			do
 			{
 				int nobsvm = group_record.nobsvm;
-				int num2 = ((num > nobsvm) ? num : nobsvm);
-				num = num2;
+				num = ((num > nobsvm) ? num : nobsvm);
 				group_record = group_record.next;
 			}
 			while (group_record != null);
 		}
 		double* ptr = (double*)malloc((uint)(num * 8));
 		double* ptr2 = (double*)malloc((uint)((num + 1) * num / 2 * 8));
-		int glo_kftype = ce.glo_kftype;
 		model result = default(model);
-		switch (glo_kftype)
+		switch (ce.glo_kftype)
 		{
 		case 0:
 		{
@@ -594,8 +586,7 @@ internal partial class Module1
 			do
 			{
 				SetExportCurrentGroup(group_record, ce);
-				double* num = group_record.scov;
-				fit_measures(model, group_record.weight, num, num, group_record.nobsvm, gfactfun(group_record, ce), ce);
+				fit_measures(model, group_record.weight, group_record.scov, group_record.scov, group_record.nobsvm, gfactfun(group_record, ce), ce);
 				group_record = group_record.next;
 			}
 			while (group_record != null);
@@ -820,8 +811,7 @@ internal partial class Module1
 		int num = ArgumentInteger(DollarCommandIndex, x, ce);
 		if (num < 1)
 		{
-			int num2 = ((x > 0) ? num : 1);
-			num = num2;
+			num = ((x > 0) ? num : 1);
 		}
 		scopyint(DollarCommandIndex, num, ClassLibrary1.rr.xr("746_Argument must be positive."), ce);
 		return num;
@@ -832,8 +822,7 @@ internal partial class Module1
 		int num = ArgumentInteger(DollarCommandIndex, x, ce);
 		if (num < 1)
 		{
-			int num2 = ((x >= 0) ? num : 1);
-			num = num2;
+			num = ((x >= 0) ? num : 1);
 		}
 		scopyint(DollarCommandIndex, num, ClassLibrary1.rr.xr("747_Argument must be non-negative."), ce);
 		return num;
@@ -870,9 +859,7 @@ internal partial class Module1
 			ce.parse1_this_group = ce.parse1_this_group.next;
 		}
 		ce.parse1_this_group.next = null;
-		group_record parse1_this_group = ce.parse1_this_group;
-		int num = ce.glo_ngroup - 1;
-		parse1_this_group.index = num;
+		ce.parse1_this_group.index = ce.glo_ngroup - 1;
 		ce.parse1_nv = 0;
 		ce.parse1_npath = 0;
 		ce.parse1_ncov = 0;
