@@ -121,7 +121,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)allocated);
+                delete(allocated);
             }
         }
 
@@ -303,7 +303,7 @@ internal partial class Module1
 
     internal static unsafe double* NoSampleMomentsEnd()
     {
-        return (double*)0;
+        return null;
     }
     internal static unsafe double* KeptImpliedMoments(CEngine ce)
     {
@@ -311,7 +311,7 @@ internal partial class Module1
     }
     internal static unsafe double* NoImpliedMomentsEnd()
     {
-        return (double*)0;
+        return null;
     }
     unsafe internal static double* KeptWeightMatrix(CEngine ce)
     {

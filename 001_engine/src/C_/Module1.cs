@@ -221,7 +221,7 @@ internal partial class Module1
 		while (current != null)
 		{
 			dubl* next = current->next;
-			delete((void*)current);
+			delete(current);
 			current = next;
 		}
 	}
@@ -1044,15 +1044,15 @@ internal partial class Module1
 
 	internal static unsafe void FreeFitWorkspace(CEngine ce)
 	{
-		free((void*)ce.fw_bwork_L);
-		free((void*)ce.fw_bbb_L);
-		free((void*)ce.fw_zscal_L);
-		free((void*)ce.fw_zb_L);
-		free((void*)ce.fw_za_L);
-		free((void*)ce.fw_w3_L);
-		free((void*)ce.fw_w2_L);
-		free((void*)ce.fw_w1_L);
-		free((void*)ce.fw_g_L);
+		free(ce.fw_bwork_L);
+		free(ce.fw_bbb_L);
+		free(ce.fw_zscal_L);
+		free(ce.fw_zb_L);
+		free(ce.fw_za_L);
+		free(ce.fw_w3_L);
+		free(ce.fw_w2_L);
+		free(ce.fw_w1_L);
+		free(ce.fw_g_L);
 	}
 
 	internal static List<CParameter> CopyParameterVector(List<CParameter> oldParameterVector)

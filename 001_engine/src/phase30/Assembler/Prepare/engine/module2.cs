@@ -74,7 +74,7 @@ internal partial class Module1
 					double num14 = *(double*)((byte*)ptr + num13) * num12 + ptr[0];
 					ptr[0] = num14;
 					num4 = num14 * num14 + num4;
-					ptr = (double*)((byte*)ptr + 8);
+					ptr += 1;
 					num6 -= 1.0;
 				}
 				while (num6 > 0.0);
@@ -165,7 +165,7 @@ internal partial class Module1
 					do
 					{
 						group_record.scov[num4] = ptr[0];
-						ptr = (double*)((byte*)ptr + 8);
+						ptr += 1;
 						num4++;
 					}
 					while (num4 < num3);
@@ -542,26 +542,26 @@ internal partial class Module1
 		}
 		case 2:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VuncorrelatedNoMeanStructure), ptr, ptr2, ce);
-			null_model(ClassLibrary1.rr.xr("728_Zero model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VzeroNoMeanStructure), ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VuncorrelatedNoMeanStructure, ptr, ptr2, ce);
+			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, ptr, ptr2, ce);
 			break;
 		}
 		case 3:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VautoregressiveNoMeanStructure), ptr, ptr2, ce);
-			null_model(ClassLibrary1.rr.xr("728_Zero model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VzeroNoMeanStructure), ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VautoregressiveNoMeanStructure, ptr, ptr2, ce);
+			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, ptr, ptr2, ce);
 			break;
 		}
 		case 4:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VgaussianNullNoMeanStructure), ptr, ptr2, ce);
-			null_model(ClassLibrary1.rr.xr("728_Zero model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VzeroNoMeanStructure), ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VgaussianNullNoMeanStructure, ptr, ptr2, ce);
+			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, ptr, ptr2, ce);
 			break;
 		}
 		case 6:
 		case 5:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VgaussianNullWithMeanstructure), ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VgaussianNullWithMeanstructure, ptr, ptr2, ce);
 			break;
 		}
 		case 1:
@@ -648,7 +648,7 @@ internal partial class Module1
 					packager.SprintLeft(xmlElement, parnamString(ith, ce), 0);
 					packager.SprintLeft(xmlElement, groupname, 0);
 				}
-				ptr2 = (int*)((byte*)ptr2 + 4);
+				ptr2 += 1;
 				num4--;
 			}
 			while (num4 > 0);
@@ -682,7 +682,7 @@ internal partial class Module1
 				packager.SprintLeft(xmlElement2, parnamString(ith, ce), 0);
 				packager.SprintLeft(xmlElement2, groupname, 0);
 			}
-			ptr3 = (int*)((byte*)ptr3 + 4);
+			ptr3 += 1;
 			num7--;
 		}
 		while (num7 > 0);
@@ -934,7 +934,7 @@ internal partial class Module1
 		}
 		finally
 		{
-			((IDisposable)anyWidthString).Dispose();
+			anyWidthString.Dispose();
 		}
 	}
 
@@ -978,7 +978,7 @@ internal partial class Module1
 	{
 		for (group_record group_record = ce.first_group; group_record != null; group_record = group_record.next)
 		{
-			if ((object)group_record != (object)ce.parse1_this_group && string.Equals(group_record.name, sGroupName, StringComparison.OrdinalIgnoreCase))
+			if (group_record != ce.parse1_this_group && string.Equals(group_record.name, sGroupName, StringComparison.OrdinalIgnoreCase))
 			{
 				return group_record;
 			}
