@@ -607,7 +607,7 @@ internal partial class Module1
             case 7:
             case 8:
                 {
-                    if (msgbox(ClassLibrary1.rr.xr("833_You have interrupted estimation method 1 for a bootstrap sample. Do you want to try the more effective method 2 on the same bootstrap sample? If you answer 'No', no more bootstrap samples will be generated."), 36u) == (int)DialogResult.Yes)
+                    if (msgbox(ClassLibrary1.rr.xr("833_You have interrupted estimation method 1 for a bootstrap sample. Do you want to try the more effective method 2 on the same bootstrap sample? If you answer 'No', no more bootstrap samples will be generated."), (uint)MessageBoxButtons.YesNo | (uint)MessageBoxIcon.Question) == (int)DialogResult.Yes)
                         return 8;
                     else
                         return 7;
@@ -625,7 +625,7 @@ internal partial class Module1
             case 7:
             case 8:
                 {
-                    if (msgbox(ClassLibrary1.rr.xr("834_You have interrupted estimation method 2 for a bootstrap sample. After abandoning the current bootstrap sample, do you want to continue with any remaining bootstrap samples?"), 36u) == (int)DialogResult.Yes)
+                    if (msgbox(ClassLibrary1.rr.xr("834_You have interrupted estimation method 2 for a bootstrap sample. After abandoning the current bootstrap sample, do you want to continue with any remaining bootstrap samples?"), (uint)MessageBoxButtons.YesNo | (uint)MessageBoxIcon.Question) == (int)DialogResult.Yes)
                         return 8;
                     else
                         return 7;
