@@ -104,9 +104,8 @@ internal partial class Module1
 
 	internal static int FitFunctionHasChiSquare(CEngine ce)
 	{
-		int kfType = ce.glo_kftype;
 		int result;
-		switch (kfType)
+		switch (ce.glo_kftype)
 		{
 		case 0:
 		case 1:
@@ -210,8 +209,7 @@ internal partial class Module1
 		model nextModel = ce.first_model;
 		while (nextModel != null)
 		{
-			model next_model = nextModel.next;
-			nextModel = next_model;
+			nextModel = nextModel.next;
 		}
 	}
 
@@ -372,10 +370,9 @@ internal partial class Module1
 
 	internal static void ResolveNegativeIndex(ref int i, CEngine ce)
 	{
-		int value = i;
-		if (value < 0)
+		if (i < 0)
 		{
-			i = ce.glo_ntheta - value;
+			i = ce.glo_ntheta - i;
 		}
 	}
 
@@ -415,8 +412,7 @@ internal partial class Module1
 				{
 					do
 					{
-						int element_type = nextConstraint.element_type;
-						switch (element_type)
+						switch (nextConstraint.element_type)
 						{
 						case 1:
 							apb(nextModel, nextConstraint.equal_pair.left, ce);
@@ -492,8 +488,7 @@ internal partial class Module1
 		{
 			do
 			{
-				int element_type = nextConstraint.element_type;
-				switch (element_type)
+				switch (nextConstraint.element_type)
 				{
 				case 1:
 					count = count + 1;
@@ -516,8 +511,7 @@ internal partial class Module1
 		{
 			do
 			{
-				int element_type = nextConstraint.element_type;
-				switch (element_type)
+				switch (nextConstraint.element_type)
 				{
 				case 1:
 					*xtrain = nextConstraint.equal_pair.left;
@@ -1022,9 +1016,8 @@ internal partial class Module1
 		{
 			summa(theta_L, m, true, ref ce.MostRecentModel_AdmissResult, ref ce.MostRecentModel_StabilityResult, passValue, ce);
 		}
-		int kfType = ce.glo_kftype;
 		bool hasChiSquare;
-		switch (kfType)
+		switch (ce.glo_kftype)
 		{
 		case 0:
 		case 1:
