@@ -696,15 +696,15 @@ internal partial class Module1
 	internal static unsafe void istextEmptyCheck(char* s, XmlOutputter xo)
 	{
 		char* ptr = s;
-		if (*(short*)s != 0)
+		if (*s != 0)
 		{
 			do
 			{
 				ptr++;
 			}
-			while (*(short*)ptr != 0);
+			while (*ptr != 0);
 		}
-		if ((nint)ptr - (nint)s >> 1 != 0)
+		if (ptr - s != 0)
 		{
 			return;
 		}
@@ -733,20 +733,20 @@ internal partial class Module1
 	internal static unsafe void alphan(int* itype, double* farg, char* x)
 	{
 		char* ptr = x;
-		if (*(short*)x != 0)
+		if (*x != 0)
 		{
 			do
 			{
 				ptr++;
 			}
-			while (*(short*)ptr != 0);
+			while (*ptr != 0);
 		}
-		alphan_current_locale(x, farg, itype, (int)((nint)ptr - (nint)x >> 1));
+		alphan_current_locale(x, farg, itype, (int)(ptr - x));
 	}
 
 	internal static unsafe void alphan2(int* key, double* farg, char* x3)
 	{
-		if (*(ushort*)x3 == 0)
+		if (*x3 == 0)
 		{
 			key[0] = 0;
 			farg[0] = 0.0;
@@ -757,13 +757,13 @@ internal partial class Module1
 		{
 			ptr++;
 		}
-		while (*(short*)ptr != 0);
-		int num = (int)((nint)ptr - (nint)x3 >> 1) - 1;
+		while (*ptr != 0);
+		int num = (int)(ptr - x3) - 1;
 		int num3;
-		if (*(ushort*)(x3 + num) == 63)
+		if (x3[num] == 63)
 		{
 			num3 = 1;
-			*(short*)(x3 + num) = 0;
+			x3[num] = '\0';
 		}
 		else
 		{
@@ -877,23 +877,23 @@ internal partial class Module1
 	{
 		int num = 0;
 		char* ptr = y;
-		if (*(short*)y != 0)
+		if (*y != 0)
 		{
 			do
 			{
 				ptr++;
 			}
-			while (*(short*)ptr != 0);
+			while (*ptr != 0);
 		}
-		int num2 = (int)((nint)ptr - (nint)y >> 1);
+		int num2 = (int)(ptr - y);
 		int num3 = 0;
 		if (num3 < num2)
 		{
 			do
 			{
-				if (wcschr(SpecialCh, (char)(*(ushort*)(num3 * 2 + (nint)y))) != null && num > 0)
+				if (wcschr(SpecialCh, y[num3]) != null && num > 0)
 				{
-					for (char* ptr2 = (char*)(num * 2 + (nint)x - 2); *(ushort*)ptr2 == 32; ptr2--)
+					for (char* ptr2 = x + num - 1; *ptr2 == 32; ptr2--)
 					{
 						num--;
 						if (num <= 0)
@@ -902,9 +902,9 @@ internal partial class Module1
 						}
 					}
 				}
-				if (*(ushort*)(num3 * 2 + (nint)y) != 32 || (num > 0 && wcschr(SpecialCh, (char)(*(ushort*)(num * 2 + (nint)x - 2))) == null))
+				if (y[num3] != 32 || (num > 0 && wcschr(SpecialCh, x[num - 1]) == null))
 				{
-					*(ushort*)(num * 2 + (nint)x) = *(ushort*)(num3 * 2 + (nint)y);
+					x[num] = y[num3];
 					num++;
 				}
 				num3++;
@@ -912,7 +912,7 @@ internal partial class Module1
 			while (num3 < num2);
 			if (num > 0)
 			{
-				for (char* ptr3 = (char*)(num * 2 + (nint)x - 2); *(ushort*)ptr3 == 32; ptr3--)
+				for (char* ptr3 = x + num - 1; *ptr3 == 32; ptr3--)
 				{
 					num--;
 					if (num <= 0)
@@ -922,7 +922,7 @@ internal partial class Module1
 				}
 			}
 		}
-		((ushort*)x)[num] = 0;
+		x[num] = '\0';
 	}
 
 	internal static unsafe int validVariableName(char* variableName, XmlOutputter xo)
@@ -957,15 +957,15 @@ internal partial class Module1
 		default:
 		{
 			char* ptr = variableName;
-			if (*(short*)variableName != 0)
+			if (*variableName != 0)
 			{
 				do
 				{
 					ptr++;
 				}
-				while (*(short*)ptr != 0);
+				while (*ptr != 0);
 			}
-			if ((nint)ptr - (nint)variableName >> 1 == 0)
+			if (ptr - variableName == 0)
 			{
 				throw new QError(1, ClassLibrary1.rr.xr("749_An empty string cannot be used as a variable name."), xo);
 			}
