@@ -4,11 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
-using System.Security;
-using System.Windows.Forms;
 using System.Xml;
-using System.Xml.Schema;
 using ClassLibrary1;
 using PXMLPackager3;
 
@@ -108,9 +104,8 @@ internal partial class Module1
 
 	internal static int FitFunctionHasChiSquare(CEngine ce)
 	{
-		int kfType = ce.glo_kftype;
 		int result;
-		switch (kfType)
+		switch (ce.glo_kftype)
 		{
 		case 0:
 		case 1:
@@ -141,8 +136,7 @@ internal partial class Module1
 		int result;
 		if (FitFunctionHasChiSquare(ce) != 0)
 		{
-			int[] got = ce.got;
-			if (got[23] == 0 || (got[60] != 0 && SaturatedOK(ce)))
+			if (ce.got[23] == 0 || (ce.got[60] != 0 && SaturatedOK(ce)))
 			{
 				result = 1;
 			}
@@ -215,8 +209,7 @@ internal partial class Module1
 		model nextModel = ce.first_model;
 		while (nextModel != null)
 		{
-			model next_model = nextModel.next;
-			nextModel = next_model;
+			nextModel = nextModel.next;
 		}
 	}
 
@@ -226,7 +219,7 @@ internal partial class Module1
 		while (current != null)
 		{
 			dubl* next = current->next;
-			delete((void*)current);
+			delete(current);
 			current = next;
 		}
 	}
@@ -246,10 +239,9 @@ internal partial class Module1
 
 	internal static void SetCommandDefault(int CommandNumber, int value, CEngine ce)
 	{
-		int[] got = ce.got;
-		if (got[CommandNumber] == 0)
+		if (ce.got[CommandNumber] == 0)
 		{
-			got[CommandNumber] = 1;
+			ce.got[CommandNumber] = 1;
 			ce.igot[CommandNumber] = value;
 			ce.fgot[CommandNumber] = value;
 		}
@@ -378,10 +370,9 @@ internal partial class Module1
 
 	internal static void ResolveNegativeIndex(ref int i, CEngine ce)
 	{
-		int value = i;
-		if (value < 0)
+		if (i < 0)
 		{
-			i = ce.glo_ntheta - value;
+			i = ce.glo_ntheta - i;
 		}
 	}
 
@@ -421,8 +412,7 @@ internal partial class Module1
 				{
 					do
 					{
-						int element_type = nextConstraint.element_type;
-						switch (element_type)
+						switch (nextConstraint.element_type)
 						{
 						case 1:
 							apb(nextModel, nextConstraint.equal_pair.left, ce);
@@ -498,8 +488,7 @@ internal partial class Module1
 		{
 			do
 			{
-				int element_type = nextConstraint.element_type;
-				switch (element_type)
+				switch (nextConstraint.element_type)
 				{
 				case 1:
 					count = count + 1;
@@ -522,8 +511,7 @@ internal partial class Module1
 		{
 			do
 			{
-				int element_type = nextConstraint.element_type;
-				switch (element_type)
+				switch (nextConstraint.element_type)
 				{
 				case 1:
 					*xtrain = nextConstraint.equal_pair.left;
@@ -1028,9 +1016,8 @@ internal partial class Module1
 		{
 			summa(theta_L, m, true, ref ce.MostRecentModel_AdmissResult, ref ce.MostRecentModel_StabilityResult, passValue, ce);
 		}
-		int kfType = ce.glo_kftype;
 		bool hasChiSquare;
-		switch (kfType)
+		switch (ce.glo_kftype)
 		{
 		case 0:
 		case 1:
@@ -1050,15 +1037,15 @@ internal partial class Module1
 
 	internal static unsafe void FreeFitWorkspace(CEngine ce)
 	{
-		free((void*)ce.fw_bwork_L);
-		free((void*)ce.fw_bbb_L);
-		free((void*)ce.fw_zscal_L);
-		free((void*)ce.fw_zb_L);
-		free((void*)ce.fw_za_L);
-		free((void*)ce.fw_w3_L);
-		free((void*)ce.fw_w2_L);
-		free((void*)ce.fw_w1_L);
-		free((void*)ce.fw_g_L);
+		free(ce.fw_bwork_L);
+		free(ce.fw_bbb_L);
+		free(ce.fw_zscal_L);
+		free(ce.fw_zb_L);
+		free(ce.fw_za_L);
+		free(ce.fw_w3_L);
+		free(ce.fw_w2_L);
+		free(ce.fw_w1_L);
+		free(ce.fw_g_L);
 	}
 
 	internal static List<CParameter> CopyParameterVector(List<CParameter> oldParameterVector)

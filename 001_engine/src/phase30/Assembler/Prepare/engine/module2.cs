@@ -74,7 +74,7 @@ internal partial class Module1
 					double num14 = *(double*)((byte*)ptr + num13) * num12 + ptr[0];
 					ptr[0] = num14;
 					num4 = num14 * num14 + num4;
-					ptr = (double*)((byte*)ptr + 8);
+					ptr += 1;
 					num6 -= 1.0;
 				}
 				while (num6 > 0.0);
@@ -111,8 +111,7 @@ internal partial class Module1
 			do
 			{
 				int num2 = group_record2.nobsvm;
-				int num3 = num2 + 1;
-				num = num3 * num2 / 2 + num;
+				num = (num2 + 1) * num2 / 2 + num;
 				ce.newta_NBackedUpMoments = num;
 				group_record2 = group_record2.next;
 			}
@@ -126,8 +125,7 @@ internal partial class Module1
 			do
 			{
 				int num5 = group_record3.nobsvm;
-				int num6 = num5 + 1;
-				int num7 = num6 * num5 / 2;
+				int num7 = (num5 + 1) * num5 / 2;
 				int num8 = 0;
 				if (num8 < num7)
 				{
@@ -158,8 +156,7 @@ internal partial class Module1
 			do
 			{
 				int num = group_record.nobsvm;
-				int num2 = num + 1;
-				int num3 = num2 * num / 2;
+				int num3 = (num + 1) * num / 2;
 				int num4 = 0;
 				if (num4 < num3)
 				{
@@ -168,7 +165,7 @@ internal partial class Module1
 					do
 					{
 						group_record.scov[num4] = ptr[0];
-						ptr = (double*)((byte*)ptr + 8);
+						ptr += 1;
 						num4++;
 					}
 					while (num4 < num3);
@@ -192,17 +189,14 @@ internal partial class Module1
 		if (ce.glo_kftype != 0)
 		{
 			int num = ce.glo_kftype;
-			int[] got = ce.got;
-			int num2 = got[48];
+			int num2 = ce.got[48];
 			if (num2 == 0 || ce.igot[48] > 1)
 			{
-				int[] got2 = ce.got;
-				int[] igot = ce.igot;
-				int num4 = igot[48];
-				int num5 = got2[56];
-				int num6 = igot[56];
+				int num4 = ce.igot[48];
+				int num5 = ce.got[56];
+				int num6 = ce.igot[56];
 				ce.glo_kftype = 0;
-				got2[48] = 1;
+				ce.got[48] = 1;
 				ce.igot[48] = 100;
 				ce.got[56] = 0;
 				ce.igot[56] = 0;
@@ -251,9 +245,7 @@ internal partial class Module1
 						num3 = num;
 					}
 					num5 = num3;
-					double num6 = ptr[0];
-					double num7 = e_L[(num4 - 1) * num4 / 2 + num5 - 1];
-					ptr[0] = num6 - num7 * g_L[num2 - 1];
+					ptr[0] = ptr[0] - e_L[(num4 - 1) * num4 / 2 + num5 - 1] * g_L[num2 - 1];
 					num2++;
 				}
 				while (num2 <= n);
@@ -527,24 +519,21 @@ internal partial class Module1
 			return null;
 		}
 		int num = 0;
-		group_record first_group = ce.first_group;
-		group_record group_record = first_group;
+		group_record group_record = ce.first_group;
 		if (group_record != null)
 		{
 			do
 			{
 				int nobsvm = group_record.nobsvm;
-				int num2 = ((num > nobsvm) ? num : nobsvm);
-				num = num2;
+				num = ((num > nobsvm) ? num : nobsvm);
 				group_record = group_record.next;
 			}
 			while (group_record != null);
 		}
 		double* ptr = (double*)malloc((uint)(num * 8));
 		double* ptr2 = (double*)malloc((uint)((num + 1) * num / 2 * 8));
-		int glo_kftype = ce.glo_kftype;
 		model result = default(model);
-		switch (glo_kftype)
+		switch (ce.glo_kftype)
 		{
 		case 0:
 		{
@@ -553,26 +542,26 @@ internal partial class Module1
 		}
 		case 2:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VuncorrelatedNoMeanStructure), ptr, ptr2, ce);
-			null_model(ClassLibrary1.rr.xr("728_Zero model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VzeroNoMeanStructure), ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VuncorrelatedNoMeanStructure, ptr, ptr2, ce);
+			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, ptr, ptr2, ce);
 			break;
 		}
 		case 3:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VautoregressiveNoMeanStructure), ptr, ptr2, ce);
-			null_model(ClassLibrary1.rr.xr("728_Zero model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VzeroNoMeanStructure), ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VautoregressiveNoMeanStructure, ptr, ptr2, ce);
+			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, ptr, ptr2, ce);
 			break;
 		}
 		case 4:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VgaussianNullNoMeanStructure), ptr, ptr2, ce);
-			null_model(ClassLibrary1.rr.xr("728_Zero model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VzeroNoMeanStructure), ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VgaussianNullNoMeanStructure, ptr, ptr2, ce);
+			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, ptr, ptr2, ce);
 			break;
 		}
 		case 6:
 		case 5:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), (delegate*<int, double*, int*, double*, double*, CEngine, void>)(&VgaussianNullWithMeanstructure), ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VgaussianNullWithMeanstructure, ptr, ptr2, ce);
 			break;
 		}
 		case 1:
@@ -597,8 +586,7 @@ internal partial class Module1
 			do
 			{
 				SetExportCurrentGroup(group_record, ce);
-				double* num = group_record.scov;
-				fit_measures(model, group_record.weight, num, num, group_record.nobsvm, gfactfun(group_record, ce), ce);
+				fit_measures(model, group_record.weight, group_record.scov, group_record.scov, group_record.nobsvm, gfactfun(group_record, ce), ce);
 				group_record = group_record.next;
 			}
 			while (group_record != null);
@@ -660,7 +648,7 @@ internal partial class Module1
 					packager.SprintLeft(xmlElement, parnamString(ith, ce), 0);
 					packager.SprintLeft(xmlElement, groupname, 0);
 				}
-				ptr2 = (int*)((byte*)ptr2 + 4);
+				ptr2 += 1;
 				num4--;
 			}
 			while (num4 > 0);
@@ -694,7 +682,7 @@ internal partial class Module1
 				packager.SprintLeft(xmlElement2, parnamString(ith, ce), 0);
 				packager.SprintLeft(xmlElement2, groupname, 0);
 			}
-			ptr3 = (int*)((byte*)ptr3 + 4);
+			ptr3 += 1;
 			num7--;
 		}
 		while (num7 > 0);
@@ -708,15 +696,15 @@ internal partial class Module1
 	internal static unsafe void istextEmptyCheck(char* s, XmlOutputter xo)
 	{
 		char* ptr = s;
-		if (*(short*)s != 0)
+		if (*s != 0)
 		{
 			do
 			{
 				ptr++;
 			}
-			while (*(short*)ptr != 0);
+			while (*ptr != 0);
 		}
-		if ((nint)ptr - (nint)s >> 1 != 0)
+		if (ptr - s != 0)
 		{
 			return;
 		}
@@ -726,11 +714,10 @@ internal partial class Module1
 	internal static int ArgumentsPart1(int DollarCommandIndex, CEngine ce)
 	{
 		ce.Arguments0_KeepDollarCommandIndex = DollarCommandIndex;
-		int[] got = ce.got;
-		ce.Arguments0_KeepGot = got[DollarCommandIndex];
+		ce.Arguments0_KeepGot = ce.got[DollarCommandIndex];
 		ce.Arguments0_KeepIgot = ce.igot[DollarCommandIndex];
 		ce.Arguments0_KeepFgot = ce.fgot[DollarCommandIndex];
-		got[DollarCommandIndex] = 1;
+		ce.got[DollarCommandIndex] = 1;
 		ce.igot[DollarCommandIndex] = 0;
 		ce.fgot[DollarCommandIndex] = 0.0;
 		return 0;
@@ -738,31 +725,28 @@ internal partial class Module1
 
 	internal static void ArgumentsPart2(CEngine ce)
 	{
-		ref int reference = ref ce.got[ce.Arguments0_KeepDollarCommandIndex];
-		reference = ce.Arguments0_KeepGot;
-		ref int reference2 = ref ce.igot[ce.Arguments0_KeepDollarCommandIndex];
-		reference2 = ce.Arguments0_KeepIgot;
-		ref double reference3 = ref ce.fgot[ce.Arguments0_KeepDollarCommandIndex];
-		reference3 = ce.Arguments0_KeepFgot;
+		ce.got[ce.Arguments0_KeepDollarCommandIndex] = ce.Arguments0_KeepGot;
+		ce.igot[ce.Arguments0_KeepDollarCommandIndex] = ce.Arguments0_KeepIgot;
+		ce.fgot[ce.Arguments0_KeepDollarCommandIndex] = ce.Arguments0_KeepFgot;
 	}
 
 	internal static unsafe void alphan(int* itype, double* farg, char* x)
 	{
 		char* ptr = x;
-		if (*(short*)x != 0)
+		if (*x != 0)
 		{
 			do
 			{
 				ptr++;
 			}
-			while (*(short*)ptr != 0);
+			while (*ptr != 0);
 		}
-		alphan_current_locale(x, farg, itype, (int)((nint)ptr - (nint)x >> 1));
+		alphan_current_locale(x, farg, itype, (int)(ptr - x));
 	}
 
 	internal static unsafe void alphan2(int* key, double* farg, char* x3)
 	{
-		if (*(ushort*)x3 == 0)
+		if (*x3 == 0)
 		{
 			key[0] = 0;
 			farg[0] = 0.0;
@@ -773,13 +757,13 @@ internal partial class Module1
 		{
 			ptr++;
 		}
-		while (*(short*)ptr != 0);
-		int num = (int)((nint)ptr - (nint)x3 >> 1) - 1;
+		while (*ptr != 0);
+		int num = (int)(ptr - x3) - 1;
 		int num3;
-		if (*(ushort*)(x3 + num) == 63)
+		if (x3[num] == 63)
 		{
 			num3 = 1;
-			*(short*)(x3 + num) = 0;
+			x3[num] = '\0';
 		}
 		else
 		{
@@ -794,10 +778,9 @@ internal partial class Module1
 
 	internal static void aflag(CEngine ce)
 	{
-		int[] got = ce.got;
-		if (got[49] != 0 && ce.igot[49] != 1 && (got[82] != 0 || got[83] != 0))
+		if (ce.got[49] != 0 && ce.igot[49] != 1 && (ce.got[82] != 0 || ce.got[83] != 0))
 		{
-			got[82] = 0;
+			ce.got[82] = 0;
 			ce.got[83] = 0;
 			ce.xo.GlobalNote(ClassLibrary1.rr.xr("11391_Bootstrap confidence intervals are not reported because you specified a bootfactor value greater than 1."), 0);
 		}
@@ -805,10 +788,9 @@ internal partial class Module1
 		{
 			return;
 		}
-		int[] got2 = ce.got;
-		if (got2[42] != 0)
+		if (ce.got[42] != 0)
 		{
-			got2[42] = 0;
+			ce.got[42] = 0;
 			ce.xo.GlobalNote(ClassLibrary1.rr.xr("744_You requested bootstrap sampling, but Zenrara does not allow bootstrapping together with WLS estimation."), 0);
 		}
 	}
@@ -829,8 +811,7 @@ internal partial class Module1
 		int num = ArgumentInteger(DollarCommandIndex, x, ce);
 		if (num < 1)
 		{
-			int num2 = ((x > 0) ? num : 1);
-			num = num2;
+			num = ((x > 0) ? num : 1);
 		}
 		scopyint(DollarCommandIndex, num, ClassLibrary1.rr.xr("746_Argument must be positive."), ce);
 		return num;
@@ -841,8 +822,7 @@ internal partial class Module1
 		int num = ArgumentInteger(DollarCommandIndex, x, ce);
 		if (num < 1)
 		{
-			int num2 = ((x >= 0) ? num : 1);
-			num = num2;
+			num = ((x >= 0) ? num : 1);
 		}
 		scopyint(DollarCommandIndex, num, ClassLibrary1.rr.xr("747_Argument must be non-negative."), ce);
 		return num;
@@ -879,9 +859,7 @@ internal partial class Module1
 			ce.parse1_this_group = ce.parse1_this_group.next;
 		}
 		ce.parse1_this_group.next = null;
-		group_record parse1_this_group = ce.parse1_this_group;
-		int num = ce.glo_ngroup - 1;
-		parse1_this_group.index = num;
+		ce.parse1_this_group.index = ce.glo_ngroup - 1;
 		ce.parse1_nv = 0;
 		ce.parse1_npath = 0;
 		ce.parse1_ncov = 0;
@@ -899,23 +877,23 @@ internal partial class Module1
 	{
 		int num = 0;
 		char* ptr = y;
-		if (*(short*)y != 0)
+		if (*y != 0)
 		{
 			do
 			{
 				ptr++;
 			}
-			while (*(short*)ptr != 0);
+			while (*ptr != 0);
 		}
-		int num2 = (int)((nint)ptr - (nint)y >> 1);
+		int num2 = (int)(ptr - y);
 		int num3 = 0;
 		if (num3 < num2)
 		{
 			do
 			{
-				if (wcschr(SpecialCh, (char)(*(ushort*)(num3 * 2 + (nint)y))) != null && num > 0)
+				if (wcschr(SpecialCh, y[num3]) != null && num > 0)
 				{
-					for (char* ptr2 = (char*)(num * 2 + (nint)x - 2); *(ushort*)ptr2 == 32; ptr2--)
+					for (char* ptr2 = x + num - 1; *ptr2 == 32; ptr2--)
 					{
 						num--;
 						if (num <= 0)
@@ -924,9 +902,9 @@ internal partial class Module1
 						}
 					}
 				}
-				if (*(ushort*)(num3 * 2 + (nint)y) != 32 || (num > 0 && wcschr(SpecialCh, (char)(*(ushort*)(num * 2 + (nint)x - 2))) == null))
+				if (y[num3] != 32 || (num > 0 && wcschr(SpecialCh, x[num - 1]) == null))
 				{
-					*(ushort*)(num * 2 + (nint)x) = *(ushort*)(num3 * 2 + (nint)y);
+					x[num] = y[num3];
 					num++;
 				}
 				num3++;
@@ -934,7 +912,7 @@ internal partial class Module1
 			while (num3 < num2);
 			if (num > 0)
 			{
-				for (char* ptr3 = (char*)(num * 2 + (nint)x - 2); *(ushort*)ptr3 == 32; ptr3--)
+				for (char* ptr3 = x + num - 1; *ptr3 == 32; ptr3--)
 				{
 					num--;
 					if (num <= 0)
@@ -944,7 +922,7 @@ internal partial class Module1
 				}
 			}
 		}
-		((ushort*)x)[num] = 0;
+		x[num] = '\0';
 	}
 
 	internal static unsafe int validVariableName(char* variableName, XmlOutputter xo)
@@ -956,7 +934,7 @@ internal partial class Module1
 		}
 		finally
 		{
-			((IDisposable)anyWidthString).Dispose();
+			anyWidthString.Dispose();
 		}
 	}
 
@@ -979,15 +957,15 @@ internal partial class Module1
 		default:
 		{
 			char* ptr = variableName;
-			if (*(short*)variableName != 0)
+			if (*variableName != 0)
 			{
 				do
 				{
 					ptr++;
 				}
-				while (*(short*)ptr != 0);
+				while (*ptr != 0);
 			}
-			if ((nint)ptr - (nint)variableName >> 1 == 0)
+			if (ptr - variableName == 0)
 			{
 				throw new QError(1, ClassLibrary1.rr.xr("749_An empty string cannot be used as a variable name."), xo);
 			}
@@ -1000,7 +978,7 @@ internal partial class Module1
 	{
 		for (group_record group_record = ce.first_group; group_record != null; group_record = group_record.next)
 		{
-			if ((object)group_record != (object)ce.parse1_this_group && string.Equals(group_record.name, sGroupName, StringComparison.OrdinalIgnoreCase))
+			if (group_record != ce.parse1_this_group && string.Equals(group_record.name, sGroupName, StringComparison.OrdinalIgnoreCase))
 			{
 				return group_record;
 			}
