@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Windows;
 using System.Xml;
 using PXMLPackager3;
-using System.Windows.Forms;
 //       Program boot_main
 //     ***************************************************
 //      MAIN SUBROUTINE FOR ZENRARA BOOSTRAPPING AND POSTERIOR PREDICTIVE DISTRIBUTION ANALYSIS
