@@ -1,6 +1,3 @@
-using System;
-using System.Runtime.InteropServices;
-
 unsafe partial class Module1
 {
     static internal void prcoot(
