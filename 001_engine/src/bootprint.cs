@@ -58,14 +58,14 @@ partial class Module1
         int e = ttboots->e;
         double se = ttboots->values[indexp1 - 1];
         double mean = ttboots->values[e + indexp1 - 1];
-        double scale = Math.Sqrt((double)ce.igot[49]);
+        double scale = Math.Sqrt(ce.igot[49]);
         XmlElement row = packager.StartRow(TableBodyNode, "");
         boot_label(row, var1.sname(), var2.sname(), itype, packager);
         packager.FPrint(row, se * scale, 0);
         packager.FPrint(row, se * scale / Math.Sqrt(2.0 * (nrep - 1)), 0);
         packager.FPrint(row, mean, 0);
         packager.FPrint(row, mean - ttboots->values[2 * e + indexp1 - 1], 0);
-        packager.FPrint(row, se / Math.Sqrt((double)nrep), 0);
+        packager.FPrint(row, se / Math.Sqrt(nrep), 0);
     }
 
     // A user estimand and its sample estimate.

@@ -322,7 +322,7 @@ unsafe partial class Module1
         if (nsigma >= 1)
         {
             m = su_l + 1;
-            j = (long)(sipfrom_l - su_l);
+            j = sipfrom_l - su_l;
             i_1 = nsigma;
             do
             {

@@ -280,7 +280,7 @@ internal partial class Module1
 			if (isampliy > 0)
 			{
 				pd = covar;
-				long distanceFromPdToScov = (long)(scov_L - pd);
+				long distanceFromPdToScov = scov_L - pd;
 				jp = (uint)isampliy;
 				do
 				{
@@ -538,7 +538,7 @@ internal partial class Module1
 		if (bb->e > 0)
 		{
 			matrixName = CEngine.MatrixNames[MatrixType];
-			scale = Math.Sqrt((double)nbootf);
+			scale = Math.Sqrt(nbootf);
 			akr(bb->values, bb->e, scale, ce);
 			ppml(xo.Xml_MatricesChildOf(ParentNode), nrows, ncols, bb->values, matrixName, "641_Standard Errors", nbig, ref vnam_L, ref vnam_L, l1, l2, 1, ce);
 			ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_STANDARDERRORS, nbig, nrows, ncols, bb->values, l1, l2);
