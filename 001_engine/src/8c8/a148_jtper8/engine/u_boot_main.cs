@@ -19,20 +19,18 @@ internal partial class Module1
 		CXMLPackager3 packager;
 		XmlElement PageNode0 = default; 
 		XmlElement ScalarsNodeL12;
-		XmlOutputter xo1;
 		int* pint_x1, pint_x3, pint_x4, pint_x5;
 		XmlElement PageNode;
 		XmlElement TableBodyNode = default;
 		PageNode = null;
 
-		xo1 = ce.xo;
-		xo = xo1;
+		xo = ce.xo;
 		packager = xo.packager;
 		pint_x5 = lm_L - 1;
 		pint_x4 = lv_L - 1;
 		pint_x3 = lac_L - 1;
 		pint_x1 = lsmc_L - 1;
-		ScalarsNodeL12 = xo1.Xml_ScalarsChildOf(SectionNode);
+		ScalarsNodeL12 = xo.Xml_ScalarsChildOf(SectionNode);
 		//C     ..................parameters
 		if ((ttboots + 16)->e > 0)
 		{
@@ -264,9 +262,8 @@ internal partial class Module1
 		double* pd;
 		uint jp;
 		int par6;
-		List<ZenraraVariable> var_3, vnam_L;
+		List<ZenraraVariable> vnam_L;
 		vnam_L = new List<ZenraraVariable>();
-		var_3 = vnam_L;
 		if(ce.punch_point != null && ce.gotflags_BootMoments)
 		{
 			par6 = 1;
@@ -291,14 +288,14 @@ internal partial class Module1
 			}
 			if (par6 != 0)
 			{
-				puml(n, n, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+				puml(n, n, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 			}
 			if (ce.got[32] != 0)
 			{
 				akf(corr, covar, n);
 				if (par6 != 0)
 				{
-					puml(n, n, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+					puml(n, n, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 				}
 			}
 			return;
@@ -306,15 +303,15 @@ internal partial class Module1
 		mom_to_covmean(n, scov_L, mean, covar);
 		if (par6 != 0)
 		{
-			puml(n - 1, n - 1, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
-			puml(1, n - 1, mean, wsTypeOfMoments(text,                                "means"), "", 0, ref var_3, ref var_3, 0, 0, 0, ce);
+			puml(n - 1, n - 1, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
+			puml(1, n - 1, mean, wsTypeOfMoments(text,                                "means"), "", 0, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 		}
 		if (ce.got[32] != 0)
 		{
 			akf(corr, covar, n - 1);
 			if (par6 != 0)
 			{
-				puml(n - 1, n - 1, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+				puml(n - 1, n - 1, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 			}
 		}
 		return;
