@@ -68,7 +68,7 @@ unsafe partial class Module1
             } // i
         }
 
-        if (ce.got[32] != 0 && mp > 0)
+        if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && mp > 0)
         {
             tab = packager.StartTableH(
                 tabscalar, ref e, ref tab2, ref g,
@@ -135,7 +135,7 @@ unsafe partial class Module1
             } // i
         }
 
-        if (ce.got[32] != 0 && mc > 0)
+        if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && mc > 0)
         {
             tab = packager.StartTableH(
                 tabscalar, ref e, ref tab2, ref g,

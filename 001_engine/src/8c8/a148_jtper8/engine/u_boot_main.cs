@@ -52,7 +52,7 @@ internal partial class Module1
 				PrintVariablePair(xt, ipathl_L[jp - 1], ipathr_L[jp - 1], ref vnam_L, 1, longn, ttboots, j1, nrep, xo);
 			}
 		}
-		if (ce.got[32] != 0)
+		if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 		{
 			if (mp > 0)
 			{
@@ -99,7 +99,7 @@ internal partial class Module1
 				PrintVariablePair(xt, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 2/*type_of_stats*/, longn, ttboots + 1, j1, nrep, xo);
 			}
 		}
-		if (ce.got[32] != 0)
+		if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 		{
 			if (mc > 0)
 			{
@@ -290,7 +290,7 @@ internal partial class Module1
 			{
 				puml(n, n, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 			}
-			if (ce.got[32] != 0)
+			if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 			{
 				akf(corr, covar, n);
 				if (par6 != 0)
@@ -306,7 +306,7 @@ internal partial class Module1
 			puml(n - 1, n - 1, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 			puml(1, n - 1, mean, wsTypeOfMoments(text,                                "means"), "", 0, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 		}
-		if (ce.got[32] != 0)
+		if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 		{
 			akf(corr, covar, n - 1);
 			if (par6 != 0)
