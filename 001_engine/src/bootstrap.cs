@@ -268,22 +268,22 @@ unsafe partial class Module1
         aks(boot, ThisGroup, 6, ttboots + 6, mu, mo,
              ref vnam_L, lu_L, lo_L,
             ie6, 0, ce);
-        aks(boot, ThisGroup, 5, ttboots + 5, me, mf,
+        aks(boot, ThisGroup, (int)EMatrixType.MDESkroneckerMtotalW1, ttboots + 5, me, mf,
              ref vnam_L, le_L, lf_L,
             ie6, 0, ce);
-        aks(boot, ThisGroup, 21, ttboots + 21, me, mf,
+        aks(boot, ThisGroup, (int)EMatrixType.MDESkroneckerStandardizedMtotalW1, ttboots + 21, me, mf,
              ref vnam_L, le_L, lf_L,
             ie6, 0, ce);
-        aks(boot, ThisGroup, 19, ttboots + 19, me, mf,
+        aks(boot, ThisGroup, (int)EMatrixType.MDESDirectW1, ttboots + 19, me, mf,
              ref vnam_L, le_L, lf_L,
             ie6, 0, ce);
-        aks(boot, ThisGroup, 22, ttboots + 22, me, mf,
+        aks(boot, ThisGroup, (int)EMatrixType.MDESStandardizedDirectW1, ttboots + 22, me, mf,
              ref vnam_L, le_L, lf_L,
             ie6, 0, ce);
-        aks(boot, ThisGroup, 20, ttboots + 20, me, mf,
+        aks(boot, ThisGroup, (int)EMatrixType.MDESIndirectW1, ttboots + 20, me, mf,
              ref vnam_L, le_L, lf_L,
             ie6, 0, ce);
-        aks(boot, ThisGroup, 23, ttboots + 23, me, mf,
+        aks(boot, ThisGroup, (int)EMatrixType.MDESStandardizedIndirectW1, ttboots + 23, me, mf,
              ref vnam_L, le_L, lf_L,
             ie6, 0, ce);
     }

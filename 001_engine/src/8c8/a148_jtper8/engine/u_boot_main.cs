@@ -170,17 +170,17 @@ internal partial class Module1
 		//C       -------regrwts type ConfidenceIntervalType + inv inc means' type_of_stats
 		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 6, ConfidenceIntervalType, ttboots + 6, mu, mo, ref vnam_L, lu_L, lo_L, 0, ce);
 		//C       -------- cov, var, & resid covariances' type_of_stats
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 5, ConfidenceIntervalType, ttboots + 5, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESkroneckerMtotalW1, ConfidenceIntervalType, ttboots + 5, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- MI Value
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 21, ConfidenceIntervalType, ttboots + 21, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESkroneckerStandardizedMtotalW1, ConfidenceIntervalType, ttboots + 21, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- D
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 19, ConfidenceIntervalType, ttboots + 19, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESDirectW1, ConfidenceIntervalType, ttboots + 19, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- ppp
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 22, ConfidenceIntervalType, ttboots + 22, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESStandardizedDirectW1, ConfidenceIntervalType, ttboots + 22, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- EAPE
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 20, ConfidenceIntervalType, ttboots + 20, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESIndirectW1, ConfidenceIntervalType, ttboots + 20, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- skewness
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 23, ConfidenceIntervalType, ttboots + 23, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESStandardizedIndirectW1, ConfidenceIntervalType, ttboots + 23, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C     ------------------------------for user estimands as matrices
 		if (BootUserCallBack_EstimandLabel != null)
 		{
