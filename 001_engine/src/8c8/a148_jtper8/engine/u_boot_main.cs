@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Windows;
 using System.Xml;
 using PXMLPackager3;
-using System.Windows.Forms;
 //       Program boot_main
 //     ***************************************************
 //      MAIN SUBROUTINE FOR ZENRARA BOOSTRAPPING AND POSTERIOR PREDICTIVE DISTRIBUTION ANALYSIS
@@ -21,20 +19,18 @@ internal partial class Module1
 		CXMLPackager3 packager;
 		XmlElement PageNode0 = default; 
 		XmlElement ScalarsNodeL12;
-		XmlOutputter xo1;
 		int* pint_x1, pint_x3, pint_x4, pint_x5;
 		XmlElement PageNode;
 		XmlElement TableBodyNode = default;
 		PageNode = null;
 
-		xo1 = ce.xo;
-		xo = xo1;
+		xo = ce.xo;
 		packager = xo.packager;
 		pint_x5 = lm_L - 1;
 		pint_x4 = lv_L - 1;
 		pint_x3 = lac_L - 1;
 		pint_x1 = lsmc_L - 1;
-		ScalarsNodeL12 = xo1.Xml_ScalarsChildOf(SectionNode);
+		ScalarsNodeL12 = xo.Xml_ScalarsChildOf(SectionNode);
 		//C     ..................parameters
 		if ((ttboots + 16)->e > 0)
 		{
@@ -56,7 +52,7 @@ internal partial class Module1
 				PrintVariablePair(xt, ipathl_L[jp - 1], ipathr_L[jp - 1], ref vnam_L, 1, longn, ttboots, j1, nrep, xo);
 			}
 		}
-		if (ce.got[32] != 0)
+		if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 		{
 			if (mp > 0)
 			{
@@ -103,7 +99,7 @@ internal partial class Module1
 				PrintVariablePair(xt, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 2/*type_of_stats*/, longn, ttboots + 1, j1, nrep, xo);
 			}
 		}
-		if (ce.got[32] != 0)
+		if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 		{
 			if (mc > 0)
 			{
@@ -174,17 +170,17 @@ internal partial class Module1
 		//C       -------regrwts type ConfidenceIntervalType + inv inc means' type_of_stats
 		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 6, ConfidenceIntervalType, ttboots + 6, mu, mo, ref vnam_L, lu_L, lo_L, 0, ce);
 		//C       -------- cov, var, & resid covariances' type_of_stats
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 5, ConfidenceIntervalType, ttboots + 5, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESkroneckerMtotalW1, ConfidenceIntervalType, ttboots + 5, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- MI Value
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 21, ConfidenceIntervalType, ttboots + 21, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESkroneckerStandardizedMtotalW1, ConfidenceIntervalType, ttboots + 21, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- D
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 19, ConfidenceIntervalType, ttboots + 19, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESDirectW1, ConfidenceIntervalType, ttboots + 19, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- ppp
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 22, ConfidenceIntervalType, ttboots + 22, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESStandardizedDirectW1, ConfidenceIntervalType, ttboots + 22, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- EAPE
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 20, ConfidenceIntervalType, ttboots + 20, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESIndirectW1, ConfidenceIntervalType, ttboots + 20, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C       -------- skewness
-		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, 23, ConfidenceIntervalType, ttboots + 23, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
+		PrintBootstrapBounds(SectionNode, BiasCorrected, ThisGroup, (int)EMatrixType.MDESStandardizedIndirectW1, ConfidenceIntervalType, ttboots + 23, me, mf, ref vnam_L, le_L, lf_L, 0, ce);
 		//C     ------------------------------for user estimands as matrices
 		if (BootUserCallBack_EstimandLabel != null)
 		{
@@ -266,9 +262,8 @@ internal partial class Module1
 		double* pd;
 		uint jp;
 		int par6;
-		List<ZenraraVariable> var_3, vnam_L;
+		List<ZenraraVariable> vnam_L;
 		vnam_L = new List<ZenraraVariable>();
-		var_3 = vnam_L;
 		if(ce.punch_point != null && ce.gotflags_BootMoments)
 		{
 			par6 = 1;
@@ -282,7 +277,7 @@ internal partial class Module1
 			if (isampliy > 0)
 			{
 				pd = covar;
-				long distanceFromPdToScov = (long)(scov_L - pd);
+				long distanceFromPdToScov = scov_L - pd;
 				jp = (uint)isampliy;
 				do
 				{
@@ -293,14 +288,14 @@ internal partial class Module1
 			}
 			if (par6 != 0)
 			{
-				puml(n, n, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+				puml(n, n, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 			}
-			if (ce.got[32] != 0)
+			if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 			{
 				akf(corr, covar, n);
 				if (par6 != 0)
 				{
-					puml(n, n, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+					puml(n, n, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 				}
 			}
 			return;
@@ -308,15 +303,15 @@ internal partial class Module1
 		mom_to_covmean(n, scov_L, mean, covar);
 		if (par6 != 0)
 		{
-			puml(n - 1, n - 1, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
-			puml(1, n - 1, mean, wsTypeOfMoments(text,                                "means"), "", 0, ref var_3, ref var_3, 0, 0, 0, ce);
+			puml(n - 1, n - 1, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
+			puml(1, n - 1, mean, wsTypeOfMoments(text,                                "means"), "", 0, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 		}
-		if (ce.got[32] != 0)
+		if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 		{
 			akf(corr, covar, n - 1);
 			if (par6 != 0)
 			{
-				puml(n - 1, n - 1, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref var_3, ref var_3, 0, 0, 0, ce);
+				puml(n - 1, n - 1, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
 			}
 		}
 		return;
@@ -540,7 +535,7 @@ internal partial class Module1
 		if (bb->e > 0)
 		{
 			matrixName = CEngine.MatrixNames[MatrixType];
-			scale = Math.Sqrt((double)nbootf);
+			scale = Math.Sqrt(nbootf);
 			akr(bb->values, bb->e, scale, ce);
 			ppml(xo.Xml_MatricesChildOf(ParentNode), nrows, ncols, bb->values, matrixName, "641_Standard Errors", nbig, ref vnam_L, ref vnam_L, l1, l2, 1, ce);
 			ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_STANDARDERRORS, nbig, nrows, ncols, bb->values, l1, l2);
