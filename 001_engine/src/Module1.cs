@@ -827,7 +827,7 @@ internal partial class Module1
         Int32 nrep,
         XmlOutputter xo)
     {
-        ajs(TableBodyNode, vnam_L[ivn1 - 1], vnam_L[ivn2 - 1], itype, longn, ttboots, indexp1, nrep, xo);
+        boot_bounds_row(TableBodyNode, vnam_L[ivn1 - 1], vnam_L[ivn2 - 1], itype, longn, ttboots, indexp1, nrep, xo);
     }
     internal static string UpperBoundsLabel(bool BiasCorrected)
     {

@@ -20,9 +20,9 @@ partial class Module1
     }
 
     // Header of the 6-column table of confidence bounds.
-    internal static unsafe void ajy(XmlElement PageNode, XmlOutputter xo)
+    internal static unsafe void boot_bounds_header(XmlElement header, XmlOutputter xo)
     {
-        XmlElement row = xo.packager.StartRow(PageNode, "");
+        XmlElement row = xo.packager.StartRow(header, "");
         boot_label(row, "", "", 3, xo.packager);
         xo.packager.SprintClass(row, rr.xr("11800_Lower"), 0, "B2");
         xo.packager.SprintClass(row, rr.xr("11801_Upper"), 0, "B2");
@@ -30,7 +30,7 @@ partial class Module1
     }
 
     // One row of bounds: element indexp1 of ttboots (lower, upper, two-tailed p).
-    internal static unsafe void ajs(XmlElement TableBodyNode, ZenraraVariable var1, ZenraraVariable var2, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, XmlOutputter xo)
+    internal static unsafe void boot_bounds_row(XmlElement TableBodyNode, ZenraraVariable var1, ZenraraVariable var2, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, XmlOutputter xo)
     {
         XmlElement row = xo.packager.StartRow(TableBodyNode, "");
         boot_label(row, var1.sname(), var2.sname(), itype, xo.packager);
@@ -40,9 +40,9 @@ partial class Module1
     }
 
     // Header of the 8-column table of standard errors.
-    internal static unsafe void akp(XmlElement PageNode, XmlOutputter xo)
+    internal static unsafe void boot_standard_errors_header(XmlElement header, XmlOutputter xo)
     {
-        XmlElement row = xo.packager.StartRow(PageNode, "");
+        XmlElement row = xo.packager.StartRow(header, "");
         boot_label(row, "", "", 3, xo.packager);
         foreach (string s in new[] { "SE", "SE-SE", rr.xr("11802_Mean"), rr.xr("11803_Bias"), "SE-Bias" })
         {
@@ -52,7 +52,7 @@ partial class Module1
 
     // One row of standard errors. values holds e standard errors, then e means and e sample
     // estimates of the nrep samples; the standard error is scaled by the root of the bootfactor.
-    internal static unsafe void akn(XmlElement TableBodyNode, ZenraraVariable var1, ZenraraVariable var2, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, CEngine ce)
+    internal static unsafe void boot_standard_errors_row(XmlElement TableBodyNode, ZenraraVariable var1, ZenraraVariable var2, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, CEngine ce)
     {
         CXMLPackager3 packager = ce.xo.packager;
         int e = ttboots->e;
@@ -69,10 +69,10 @@ partial class Module1
     }
 
     // A user estimand and its sample estimate.
-    internal static unsafe void akq(XmlElement TableBodyNode, string outrs, string outc1, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, XmlOutputter xo)
+    internal static unsafe void boot_estimate_row(XmlElement TableBodyNode, string label1, string label2, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, XmlOutputter xo)
     {
         XmlElement row = xo.packager.StartRow(TableBodyNode, "");
-        boot_label(row, outrs, outc1, itype, xo.packager);
+        boot_label(row, label1, label2, itype, xo.packager);
         xo.packager.FPrint(row, ttboots->values[2 * ttboots->e + indexp1 - 1], 0);
     }
 
@@ -134,7 +134,7 @@ partial class Module1
     }
 
     // Reads the next nvars doubles of the KUCI file.
-    internal static unsafe void arp(_iobuf* fp, int nvars, double* x, XmlOutputter xo)
+    internal static unsafe void kuci_read(_iobuf* fp, int nvars, double* x, XmlOutputter xo)
     {
         byte[] b = new byte[nvars * 8];
         int got = 0, k;
@@ -153,7 +153,7 @@ partial class Module1
     }
 
     // Writes nvars doubles at the current position of the KUCI file.
-    internal static unsafe void arp_write(_iobuf* fp, int nvars, double* x)
+    internal static unsafe void kuci_write(_iobuf* fp, int nvars, double* x)
     {
         byte[] b = new byte[nvars * 8];
         for (int i = 0; i < nvars; i++)
@@ -165,7 +165,7 @@ partial class Module1
 
     // The wmi == 2 twin of permute0: the weight matrix (packed, order (n+1)n/2) of the moments,
     // whose rows and columns are pairs of variables, remapped through the 0-based map.
-    internal static unsafe void ary(double* weight, double* weight_p, int* maptemp, int nobsvm, XmlOutputter xo)
+    internal static unsafe void permute_adf_weight(double* weight, double* weight_p, int* maptemp, int nobsvm, XmlOutputter xo)
     {
         int ns = (nobsvm + 1) * nobsvm / 2;
         int* pair = (int*)malloc((uint)(ns * 4));
@@ -191,7 +191,7 @@ partial class Module1
     }
 
     // Normal theory covariances of the sample covariances: s_ik s_jl + s_il s_jk, over pairs (packed).
-    internal static unsafe void aus(int* ipick, double** x, int nvariables, int ncases, double* original_covar, double* original_means, double* covcov)
+    internal static unsafe void normal_theory_covcov(int* ipick, double** x, int nvariables, int ncases, double* original_covar, double* original_means, double* covcov)
     {
         int i, j, k, l, ls = 0;
         for (i = 0; i < nvariables; i++)
@@ -212,7 +212,7 @@ partial class Module1
 
     // Elliptical theory: (1 + kappa)(s_ik s_jl + s_il s_jk) + kappa s_ij s_kl, with Mardia's
     // kurtosis b2 of the ipick-weighted cases giving kappa = b2 / (p (p + 2)) - 1.
-    internal static unsafe void auy(int* ipick, double** x, int nvariables, int ncases, double* original_covar, int type_of_cov, double* covcov, int* ind, CEngine ce)
+    internal static unsafe void elliptical_theory_covcov(int* ipick, double** x, int nvariables, int ncases, double* original_covar, int type_of_cov, double* covcov, int* ind, CEngine ce)
     {
         int p = nvariables, h = (p + 1) * p / 2, i, j, k, l, ls = 0, kbad = 0;
         double* cov = (double*)malloc((uint)((2 * h + 3 * p + 1) * 8));
@@ -239,7 +239,7 @@ partial class Module1
             n += ipick[k];
         }
         double kappa = kbad == 0 ? b2 / n / (p * (p + 2.0)) - 1.0 : 0.0;
-        aus(ipick, x, p, ncases, original_covar, null, covcov);
+        normal_theory_covcov(ipick, x, p, ncases, original_covar, null, covcov);
         for (i = 0; i < p; i++)
         {
             for (j = 0; j <= i; j++)

@@ -17,35 +17,35 @@ unsafe partial class Module1
     {
         int i; 
         
-        System.Xml.XmlElement e, tab, g, tab2;
+        System.Xml.XmlElement page, tab, header, body;
         int k; 
-        System.Xml.XmlElement tabscalar; 
-        int ie6;
+        System.Xml.XmlElement scalars; 
+        int nbootf;
         XmlOutputter xo = ce.xo;
         PXMLPackager3.CXMLPackager3 packager = xo.packager;
 
-        e = null;
+        page = null;
         tab = null;
-        g = null;
-        tab2 = null;
+        header = null;
+        body = null;
         int* sm_l = lm_L - 1, sv_l = lv_L - 1,
               sac_l = lac_L - 1, ssmc_l = lsmc_L - 1;
-        ie6 = ce.igot[49];
+        nbootf = ce.igot[49];
         System.Xml.XmlElement boot = packager.StartSection(xo.Xml_BootstrapChildOf(xo.Xml_CurrentSubmodelGroupNode()), "bootstrapstandarderrors", ClassLibrary1.rr.xr("36_Bootstrap standard errors"), "same", 0);
-        tabscalar = xo.Xml_ScalarsChildOf(boot);
+        scalars = xo.Xml_ScalarsChildOf(boot);
 
         if (ttboots[16].rounded_K > 0)
         {
 
 
             tab = packager.StartTableH(
-                tabscalar, ref e, ref tab2, ref g,
+                scalars, ref page, ref body, ref header,
                 8, // cols
                 ClassLibrary1.rr.xr("642_Model parameters:"), "same", 642);
-            akp(g, xo);
+            boot_standard_errors_header(header, xo);
             for (i = 1; i <= ttboots[16].rounded_K; i++)
             {
-                akn(tab, new ZenraraVariable(make_label(ClassLibrary1.rr.xr("643_Parameter"), i)),
+                boot_standard_errors_row(tab, new ZenraraVariable(make_label(ClassLibrary1.rr.xr("643_Parameter"), i)),
                     new ZenraraVariable(""), 3, longn, ttboots + 16, i, nrep, ce);
             } // i
         }
@@ -54,15 +54,15 @@ unsafe partial class Module1
         {
 
             tab = packager.StartTableH(
-                tabscalar, ref e, ref tab2, ref g,
+                scalars, ref page, ref body, ref header,
                 8, // cols
                 ClassLibrary1.rr.xr("569_Regression Weights:"), "same", 569);
-            akp(g, xo);
+            boot_standard_errors_header(header, xo);
 
             for (i = 1; i <= mp; i++)
             {
                 k = lp_L[i - 1];
-                ako(tab, ipathl_L[k - 1], ipathr_L[k - 1],
+                PrintVariablePairStandardErrors(tab, ipathl_L[k - 1], ipathr_L[k - 1],
                     ref vnam_L, 1,
                     longn, ttboots, i, nrep, ce);
             } // i
@@ -71,14 +71,14 @@ unsafe partial class Module1
         if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && mp > 0)
         {
             tab = packager.StartTableH(
-                tabscalar, ref e, ref tab2, ref g,
+                scalars, ref page, ref body, ref header,
                 8, // cols
                 ClassLibrary1.rr.xr("813_Standardized Regression Weights:"), "same", 813);
-            akp(g, xo);
+            boot_standard_errors_header(header, xo);
             for (i = 1; i <= mp; i++)
             {
                 k = lp_L[i - 1];
-                ako(tab, ipathl_L[k - 1], ipathr_L[k - 1],
+                PrintVariablePairStandardErrors(tab, ipathl_L[k - 1], ipathr_L[k - 1],
                     ref vnam_L, 1, longn, ttboots + 2, i, nrep, ce);
             } // i
         }
@@ -88,14 +88,14 @@ unsafe partial class Module1
 
 
             tab = packager.StartTableH(
-                tabscalar, ref e, ref tab2, ref g,
+                scalars, ref page, ref body, ref header,
                 8, // cols
                 ClassLibrary1.rr.xr("571_Means:"), "same", 571);
-            akp(g, xo);
+            boot_standard_errors_header(header, xo);
             for (i = 1; i <= mm; i++)
             {
                 k = ipathl_L[sm_l[i] - 1];
-                ako(tab, k, k, ref vnam_L, 3,
+                PrintVariablePairStandardErrors(tab, k, k, ref vnam_L, 3,
                     longn, ttboots, i + mp, nrep, ce);
             } // i
         }
@@ -105,14 +105,14 @@ unsafe partial class Module1
 
 
             tab = packager.StartTableH(
-                tabscalar, ref e, ref tab2, ref g,
+                scalars, ref page, ref body, ref header,
                 8, // cols
                 ClassLibrary1.rr.xr("572_Intercepts:"), "same", 572);
-            akp(g, xo);
+            boot_standard_errors_header(header, xo);
             for (i = 1; i <= mac; i++)
             {
                 k = ipathl_L[sac_l[i] - 1];
-                ako(tab, k, k, ref vnam_L, 3,
+                PrintVariablePairStandardErrors(tab, k, k, ref vnam_L, 3,
                     longn, ttboots, mm + mp + i, nrep, ce);
             } // i
         }
@@ -122,14 +122,14 @@ unsafe partial class Module1
 
 
             tab = packager.StartTableH(
-                tabscalar, ref e, ref tab2, ref g,
+                scalars, ref page, ref body, ref header,
                 8, // cols
                 ClassLibrary1.rr.xr("573_Covariances:"), "same", 573);
-            akp(g, xo);
+            boot_standard_errors_header(header, xo);
             for (i = 1; i <= mc; i++)
             {
                 k = lc_L[i - 1];
-                ako(tab, icovl_L[k - 1], icovr_L[k - 1],
+                PrintVariablePairStandardErrors(tab, icovl_L[k - 1], icovr_L[k - 1],
                     ref vnam_L, 2,
                     longn, ttboots + 1, i, nrep, ce);
             } // i
@@ -138,14 +138,14 @@ unsafe partial class Module1
         if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && mc > 0)
         {
             tab = packager.StartTableH(
-                tabscalar, ref e, ref tab2, ref g,
+                scalars, ref page, ref body, ref header,
                 8, // cols
                 ClassLibrary1.rr.xr("574_Correlations:"), "same", 574);
-            akp(g, xo);
+            boot_standard_errors_header(header, xo);
             for (i = 1; i <= mc; i++)
             {
                 k = lc_L[i - 1];
-                ako(tab, icovl_L[k - 1], icovr_L[k - 1],
+                PrintVariablePairStandardErrors(tab, icovl_L[k - 1], icovr_L[k - 1],
                     ref vnam_L, 2, longn, ttboots + 3, i, nrep, ce);
             } // i
         }
@@ -155,14 +155,14 @@ unsafe partial class Module1
 
 
             tab = packager.StartTableH(
-                tabscalar, ref e, ref tab2, ref g,
+                scalars, ref page, ref body, ref header,
                 8, // cols
                 ClassLibrary1.rr.xr("575_Variances:"), "same", 575);
-            akp(g, xo);
+            boot_standard_errors_header(header, xo);
             for (i = 1; i <= mv; i++)
             {
                 k = sv_l[i];
-                ako(tab, icovl_L[k - 1], icovr_L[k - 1],
+                PrintVariablePairStandardErrors(tab, icovl_L[k - 1], icovr_L[k - 1],
                     ref vnam_L, 3,
                     longn, ttboots + 1, mc + i, nrep, ce);
             } // i
@@ -173,14 +173,14 @@ unsafe partial class Module1
         {
 
             tab = packager.StartTableH(
-                tabscalar, ref e, ref tab2, ref g,
+                scalars, ref page, ref body, ref header,
                 8, // cols
                 ClassLibrary1.rr.xr("576_Squared Multiple Correlations:"), "same", 576);
-            akp(g, xo);
+            boot_standard_errors_header(header, xo);
             for (i = 1; i <= msmc; i++)
             {
                 k = ssmc_l[i];
-                ako(tab, k, k, ref vnam_L, 3,
+                PrintVariablePairStandardErrors(tab, k, k, ref vnam_L, 3,
                     longn, ttboots + 4, i, nrep, ce);
             } // i
         }
@@ -205,7 +205,7 @@ unsafe partial class Module1
                     {
                         tab = xo.Xml_ScalarsChildOf(xo.Xml_EstimatesChildOf(xo.Xml_CurrentSubmodelGroupNode()));
                         tab = packager.StartTable(
-                            tab, ref e, ref tab2,
+                            tab, ref page, ref body,
                             8, // cols
                             UserEstimandName(BootUserCallBack_EstimandLabel), "same", 0);
                         for (int p1 = 1; p1 <= FirstCallToBootUser->WEK * FirstCallToBootUser->VAL; p1++)
@@ -213,21 +213,21 @@ unsafe partial class Module1
                             string est_name = xLabelForEstimandScalar(p1, groupNumber1, BootUserCallBack_EstimandLabel);
                             if (est_name.Length > 0)
                             {
-                                akq(tab, est_name /*outrs*/, "" /*outc1*/, 3 /*outnames_what_ColNameIs_number*/, longn /*outc1long*/, ttboots + 17, FirstCallToBootUser->NT1TI + p1, nrep, xo);
+                                boot_estimate_row(tab, est_name /*outrs*/, "" /*outc1*/, 3 /*outnames_what_ColNameIs_number*/, longn /*outc1long*/, ttboots + 17, FirstCallToBootUser->NT1TI + p1, nrep, xo);
                             }
                         }
                     }
                     tab = packager.StartTableH(
-                        tabscalar, ref e, ref tab2, ref g,
+                        scalars, ref page, ref body, ref header,
                         8, // cols
                         UserEstimandName(BootUserCallBack_EstimandLabel), "same", 577);
-                    akp(g, xo);
+                    boot_standard_errors_header(header, xo);
                     for (int p1 = 1; p1 <= FirstCallToBootUser->WEK * FirstCallToBootUser->VAL; p1++)
                     {
                         string est_name = xLabelForEstimandScalar(p1, groupNumber1, BootUserCallBack_EstimandLabel);
                         if (est_name.Length > 0)
                         {
-                            akn(tab, new ZenraraVariable(est_name), new ZenraraVariable(""), 3, longn, ttboots + 17, FirstCallToBootUser->NT1TI + p1, nrep, ce);
+                            boot_standard_errors_row(tab, new ZenraraVariable(est_name), new ZenraraVariable(""), 3, longn, ttboots + 17, FirstCallToBootUser->NT1TI + p1, nrep, ce);
                         }
                     }
                 }
@@ -238,54 +238,54 @@ unsafe partial class Module1
 
 
 
-        aks(boot, ThisGroup, 7, ttboots + 7, mo + mu, mo + mu,
+        PrintBootstrapStandardErrors(boot, ThisGroup, 7, ttboots + 7, mo + mu, mo + mu,
              ref vnam_L, lmumo_L, lmumo_L,
-            ie6, -1, ce);
-        aks(boot, ThisGroup, 8, ttboots + 8, mo + mu, mo + mu,
+            nbootf, -1, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, 8, ttboots + 8, mo + mu, mo + mu,
              ref vnam_L, lmumo_L, lmumo_L,
-            ie6, -1, ce);
-        aks(boot, ThisGroup, 9, ttboots + 9, 1, mo + mu,
+            nbootf, -1, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, 9, ttboots + 9, 1, mo + mu,
              ref vnam_L, lmumo_L, lmumo_L,
-            ie6, 0, ce);
-        aks(boot, ThisGroup, 10, ttboots + 10, mo, mo,
+            nbootf, 0, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, 10, ttboots + 10, mo, mo,
              ref vnam_L, lo_L, lo_L,
-            ie6, -1, ce);
-        aks(boot, ThisGroup, 11, ttboots + 11, mo, mo,
+            nbootf, -1, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, 11, ttboots + 11, mo, mo,
              ref vnam_L, lo_L, lo_L,
-            ie6, -1, ce);
-        aks(boot, ThisGroup, 12, ttboots + 12, 1, mo,
+            nbootf, -1, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, 12, ttboots + 12, 1, mo,
              ref vnam_L, lo_L, lo_L,
-            ie6, 0, ce);
-        aks(boot, ThisGroup, 13, ttboots + 13, mo, mo,
+            nbootf, 0, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, 13, ttboots + 13, mo, mo,
              ref vnam_L, lo_L, lo_L,
-            ie6, -1, ce);
-        aks(boot, ThisGroup, 14, ttboots + 14, mo, mo,
+            nbootf, -1, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, 14, ttboots + 14, mo, mo,
              ref vnam_L, lo_L, lo_L,
-            ie6, -1, ce);
-        aks(boot, ThisGroup, 15, ttboots + 15, 1, mo,
+            nbootf, -1, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, 15, ttboots + 15, 1, mo,
              ref vnam_L, lo_L, lo_L,
-            ie6, 0, ce);
-        aks(boot, ThisGroup, 6, ttboots + 6, mu, mo,
+            nbootf, 0, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, 6, ttboots + 6, mu, mo,
              ref vnam_L, lu_L, lo_L,
-            ie6, 0, ce);
-        aks(boot, ThisGroup, (int)EMatrixType.MDESkroneckerMtotalW1, ttboots + 5, me, mf,
+            nbootf, 0, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, (int)EMatrixType.MDESkroneckerMtotalW1, ttboots + 5, me, mf,
              ref vnam_L, le_L, lf_L,
-            ie6, 0, ce);
-        aks(boot, ThisGroup, (int)EMatrixType.MDESkroneckerStandardizedMtotalW1, ttboots + 21, me, mf,
+            nbootf, 0, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, (int)EMatrixType.MDESkroneckerStandardizedMtotalW1, ttboots + 21, me, mf,
              ref vnam_L, le_L, lf_L,
-            ie6, 0, ce);
-        aks(boot, ThisGroup, (int)EMatrixType.MDESDirectW1, ttboots + 19, me, mf,
+            nbootf, 0, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, (int)EMatrixType.MDESDirectW1, ttboots + 19, me, mf,
              ref vnam_L, le_L, lf_L,
-            ie6, 0, ce);
-        aks(boot, ThisGroup, (int)EMatrixType.MDESStandardizedDirectW1, ttboots + 22, me, mf,
+            nbootf, 0, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, (int)EMatrixType.MDESStandardizedDirectW1, ttboots + 22, me, mf,
              ref vnam_L, le_L, lf_L,
-            ie6, 0, ce);
-        aks(boot, ThisGroup, (int)EMatrixType.MDESIndirectW1, ttboots + 20, me, mf,
+            nbootf, 0, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, (int)EMatrixType.MDESIndirectW1, ttboots + 20, me, mf,
              ref vnam_L, le_L, lf_L,
-            ie6, 0, ce);
-        aks(boot, ThisGroup, (int)EMatrixType.MDESStandardizedIndirectW1, ttboots + 23, me, mf,
+            nbootf, 0, ce);
+        PrintBootstrapStandardErrors(boot, ThisGroup, (int)EMatrixType.MDESStandardizedIndirectW1, ttboots + 23, me, mf,
              ref vnam_L, le_L, lf_L,
-            ie6, 0, ce);
+            nbootf, 0, ce);
     }
 
     static internal void rclist(int* msmc, int* mu, int* mo, int* lmsmc_L,
@@ -299,7 +299,7 @@ unsafe partial class Module1
               so_l = lmo_L - 1, siu_l = iupnt_L - 1,
               sipfrom_l = ipfrom_L - 1, sivtype_l = ivtype_L - 1;
         int i;
-        int* m; long j; int i_1;
+        int* m; long offset; int remaining;
         // Compute number of possibly independent units
         *msmc = 0;
         for (i = 1; i <= nsigma; ++i)
@@ -322,17 +322,17 @@ unsafe partial class Module1
         if (nsigma >= 1)
         {
             m = su_l + 1;
-            j = sipfrom_l - su_l;
-            i_1 = nsigma;
+            offset = sipfrom_l - su_l;
+            remaining = nsigma;
             do
             {
-                if (m[j] > 0)
+                if (m[offset] > 0)
                 {
                     *m = 0;
                 }
                 ++m;
-                --i_1;
-            } while (i_1 > 0);
+                --remaining;
+            } while (remaining > 0);
         }
         *mu = 0;
         for (i = 1; i <= nsigma; ++i)
@@ -381,12 +381,12 @@ unsafe partial class Module1
         return ce.cclock_kold;
     }
 
-    static internal string akt(string s)
+    static internal string key_text(string s)
     {
-        int something = s.IndexOf('_');
-        if (something != -1)
+        int underscore = s.IndexOf('_');
+        if (underscore != -1)
         {
-            return s.Substring(something + 1);
+            return s.Substring(underscore + 1);
         }
         else
         {
@@ -394,33 +394,33 @@ unsafe partial class Module1
         }
     }
 
-    static internal string aku(string s)
+    static internal string strip_leading_space(string s)
     {
         if (s.StartsWith(" ")) { return s.Substring(1); }
         else { return s; }
     }
 
-    static internal int aky(string s)
+    static internal int key_number(string s)
     {
-        int i_1 = s.IndexOf('_');
-        if (i_1 == -1) { return 0; }
-        if (!int.TryParse(s.Substring(0, i_1), out int result))
+        int underscore = s.IndexOf('_');
+        if (underscore == -1) { return 0; }
+        if (!int.TryParse(s.Substring(0, underscore), out int result))
             return 0;
         else
             return result;
     }
-    static internal int akz(int StringNumber, int* x, int* y)
+    static internal int lookup_number(int StringNumber, int* x, int* y)
     {
-        int i_15;
+        int current;
         int i;
         i = 1;
-        i_15 = x[0];
-        while (i_15 != 0)
+        current = x[0];
+        while (current != 0)
         {
-            if (i_15 == StringNumber) { break; }
-            ++i; i_15 = x[i - 1];
+            if (current == StringNumber) { break; }
+            ++i; current = x[i - 1];
         }
-        if (i_15 != 0) { return (y[i - 1]); }
+        if (current != 0) { return (y[i - 1]); }
         else { return (0); }
     } // akz
 
@@ -470,19 +470,19 @@ unsafe partial class Module1
         return nsigma;
     } // nsigma_val
 
-    static internal group_record alc(int i, CEngine ce)
+    static internal group_record nth_group(int i, CEngine ce)
     {
 
-        group_record next_group_1 = null;
-        next_group_1 = ce.first_group;
+        group_record group = null;
+        group = ce.first_group;
         if (1 < i)
         {
-            for (int k_21 = 2; k_21 <= i; ++k_21)
+            for (int k = 2; k <= i; ++k)
             {
-                next_group_1 = next_group_1.next;
+                group = group.next;
             }
         }
-        return (next_group_1);
+        return (group);
     } // alc
 
     static internal unsafe double tr2x(double* x_KK, int n, int ia)
@@ -514,7 +514,7 @@ unsafe partial class Module1
         return t;
     }
 
-    static internal unsafe void ale(int doub, int ith, int jth, double t, double* grad2_L)
+    static internal unsafe void add_to_packed(int doub, int ith, int jth, double t, double* grad2_L)
     {
         int k;
         if (ith > jth)
@@ -564,16 +564,16 @@ unsafe partial class Module1
         }
     }
 
-    static internal unsafe void alf(double* x_KK, int n, int nbig, int* map_L)
+    static internal unsafe void reduce_rows(double* x_KK, int n, int nbig, int* map_L)
     {
-        int* k = map_L - 1;
+        int* pmap = map_L - 1;
         int i = 0;
         var xkk = x_KK;
         for (int j = 1; j <= nbig; ++j)
         {
             for (int m = 1; m <= n; ++m)
             {
-                xkk[m - 1] = x_KK[k[m] + i - 1];
+                xkk[m - 1] = x_KK[pmap[m] + i - 1];
             }
             xkk = xkk + nbig;
             i = nbig + i;
@@ -583,8 +583,8 @@ unsafe partial class Module1
     static internal unsafe void expanx(double* x_KK, int n, int nbig, int* map_L)
     {
         int i, j, k, ic, kc;
-        var adc = x_KK + (nbig * nbig - nbig);
-        var adx = x_KK + (n * nbig - nbig);
+        var dst_col = x_KK + (nbig * nbig - nbig);
+        var src_col = x_KK + (n * nbig - nbig);
         i = n;
         j = nbig;
         if (nbig >= 1)
@@ -595,15 +595,15 @@ unsafe partial class Module1
                 {
                     for (k = 1; k <= n; k++)
                     {
-                        adc[k - 1] = adx[k - 1];
+                        dst_col[k - 1] = src_col[k - 1];
                     }
-                    --i; adx = adx - nbig;
+                    --i; src_col = src_col - nbig;
                 }
                 else
                 {
-                    for (k = 1; k <= n; k++) adc[k - 1] = 0.0;
+                    for (k = 1; k <= n; k++) dst_col[k - 1] = 0.0;
                 }
-                --j; adc = adc - nbig;
+                --j; dst_col = dst_col - nbig;
                 if (j < 1) break;
             }
         }
@@ -611,24 +611,24 @@ unsafe partial class Module1
         kc = nbig;
         if (nbig >= 1)
         {
-            var adc2 = x_KK + (nbig - 1);
-            var adx2 = x_KK + (n - 1);
+            var dst_row = x_KK + (nbig - 1);
+            var src_row = x_KK + (n - 1);
             while (true)
             {
                 if (ic > 0 && map_L[ic - 1] == kc)
                 {
                     for (k = 1; k <= nbig; ++k)
                     {
-                        adc2[(k - 1) * nbig] = adx2[(k - 1) * nbig];
+                        dst_row[(k - 1) * nbig] = src_row[(k - 1) * nbig];
                     }
                     --ic;
-                    adx2 = adx2 - 1;
+                    src_row = src_row - 1;
                 }
                 else
                 {
-                    for (k = 1; k <= nbig; ++k) adc2[(k - 1) * nbig] = 0.0;
+                    for (k = 1; k <= nbig; ++k) dst_row[(k - 1) * nbig] = 0.0;
                 }
-                --kc; adc2 = adc2 - 1;
+                --kc; dst_row = dst_row - 1;
                 if (kc < 1) break;
             } // while true
         } // if nbig >= 1
@@ -643,22 +643,22 @@ unsafe partial class Module1
         int i = 0;
         if (1 <= n)
         {
-            var y_1 = y_KK;
-            int l_1 = n;
+            var ycol = y_KK;
+            int cols_left = n;
             while (true)
             {
-                var y_2 = y_1;
-                int i_1 = n;
+                var yz = ycol;
+                int rows_left = n;
                 while (true)
                 {
-                    *(y_2) = 0.0;
-                    y_2 = y_2 + 1;
-                    --i_1;
-                    if (i_1 <= 0) break;
+                    *(yz) = 0.0;
+                    yz = yz + 1;
+                    --rows_left;
+                    if (rows_left <= 0) break;
                 }
-                y_1 = y_1 + n;
-                --l_1;
-                if (l_1 <= 0) break;
+                ycol = ycol + n;
+                --cols_left;
+                if (cols_left <= 0) break;
             }
         }
         j = ncov;
@@ -667,34 +667,34 @@ unsafe partial class Module1
             while (true)
             {
                 var kl = icovl_L[i];
-                var k2 = icovr_L[i];
+                var kr = icovr_L[i];
                 var th = theta_s[ithc_L[i]];
                 if (1 <= n)
                 {
-                    var y2 = y_KK + (kl - 1) * n;
-                    var y1 = x_KK + (k2 - 1) * n;
-                    var ieta = n;
+                    var yp = y_KK + (kl - 1) * n;
+                    var xp = x_KK + (kr - 1) * n;
+                    var left = n;
                     while (true)
                     {
-                        *y2 = *y1 * th + *y2;
-                        y1 = y1 + 1;
-                        y2 = y2 + 1;
-                        --ieta;
-                        if (ieta <= 0) break;
+                        *yp = *xp * th + *yp;
+                        xp = xp + 1;
+                        yp = yp + 1;
+                        --left;
+                        if (left <= 0) break;
                     }
                 }
-                if (kl != k2 && 1 <= n)
+                if (kl != kr && 1 <= n)
                 {
-                    var y2 = y_KK + (k2 - 1) * n;
-                    var y1 = x_KK + (kl - 1) * n;
-                    var ieta = n;
+                    var yp = y_KK + (kr - 1) * n;
+                    var xp = x_KK + (kl - 1) * n;
+                    var left = n;
                     while (true)
                     {
-                        *y2 = *y1 * th + *y2;
-                        y1 = y1 + 1;
-                        y2 = y2 + 1;
-                        --ieta;
-                        if (ieta <= 0) break;
+                        *yp = *xp * th + *yp;
+                        xp = xp + 1;
+                        yp = yp + 1;
+                        --left;
+                        if (left <= 0) break;
                     }
                 }
                 ++i;
@@ -704,7 +704,7 @@ unsafe partial class Module1
         }
     }
 
-    static internal unsafe void alg(double* x_L, double *y_KK, int n,
+    static internal unsafe void phir_packed(double* x_L, double *y_KK, int n,
         int ncov, int* icovl_L, int* icovr_L, 
         int* ithc_L, double *theta_L)
     {
@@ -714,20 +714,20 @@ unsafe partial class Module1
         int l, m, i;
         if (1 <= n)
         {
-            var y_ = y_KK;
+            var ycol = y_KK;
             l = n;
             while (true)
             {
-                var y_2 = y_;
+                var yz = ycol;
                 m = n;
                 while (true)
                 {
-                    *(y_2) = 0.0;
-                    y_2 = y_2 + 1;
+                    *(yz) = 0.0;
+                    yz = yz + 1;
                     --m;
                     if (m <= 0) break;
                 }
-                y_ = y_ + n;
+                ycol = ycol + n;
                 --l;
                 if (l <= 0) break;
             }
@@ -739,61 +739,61 @@ unsafe partial class Module1
             while (true)
             {
                 var kl = icovl_L[i];
-                var k2 = icovr_L[i];
+                var kr = icovr_L[i];
                 var th = theta_s[ithc_L[i]];
-                ia = (k2 - 1) * k2 / 2;
-                if (1 <= k2)
+                ia = (kr - 1) * kr / 2;
+                if (1 <= kr)
                 {
-                    var y2 = y_KK + (kl - 1) * n;
-                    var lj = k2;
+                    var yp = y_KK + (kl - 1) * n;
+                    var left = kr;
                     while (true)
                     {
                         ia = ia + 1;
-                        *y2 = x_L[ia - 1] * th + *y2;
-                        y2 = y2 + 1;
-                        --lj;
-                        if (lj <= 0) break;
+                        *yp = x_L[ia - 1] * th + *yp;
+                        yp = yp + 1;
+                        --left;
+                        if (left <= 0) break;
                     }
                 }
-                j = k2 + 1;
+                j = kr + 1;
                 if (j <= n)
                 {
-                    var y2 = y_KK + (kl - 1) * n + j - 1;
+                    var yp = y_KK + (kl - 1) * n + j - 1;
                     while (true)
                     {
                         ia = j + ia - 1;
-                        *y2 = x_L[ia - 1] * th + *y2;
+                        *yp = x_L[ia - 1] * th + *yp;
                         ++j;
-                        y2 = y2 + 1;
+                        yp = yp + 1;
                         if (j > n) break;
                     }
                 }
-                if (kl != k2)
+                if (kl != kr)
                 {
                     ia = (kl - 1) * kl / 2;
                     if (1 <= kl)
                     {
-                        var y2 = y_KK + (k2 - 1) * n;
-                        var inc1 = kl;
+                        var yp = y_KK + (kr - 1) * n;
+                        var left = kl;
                         while (true)
                         {
                             ia = ia + 1;
-                            *y2 = x_L[ia - 1] * th + *y2;
-                            y2 = y2 + 1;
-                            --inc1;
-                            if (inc1 <= 0) break;
+                            *yp = x_L[ia - 1] * th + *yp;
+                            yp = yp + 1;
+                            --left;
+                            if (left <= 0) break;
                         }
                     }
                     j = kl + 1;
                     if (j <= n)
                     {
-                        var y2 = y_KK + (k2 - 1) * n + j - 1;
+                        var yp = y_KK + (kr - 1) * n + j - 1;
                         while (true)
                         {
                             ia = j + ia - 1;
-                            *y2 = x_L[ia - 1] * th + *y2;
+                            *yp = x_L[ia - 1] * th + *yp;
                             ++j;
-                            y2 = y2 + 1;
+                            yp = yp + 1;
                             if (j > n) break;
                         }
                     }
@@ -811,23 +811,23 @@ unsafe partial class Module1
     {
         int j, l, k;
         double* theta_s = theta_L - 1;
-        var y_ = y_KK;
+        var ycol = y_KK;
         int i;
         if (1 <= n)
         {
             l = n;
             while (true)
             {
-                var y_2 = y_;
+                var yz = ycol;
                 k = n;
                 while (true)
                 {
-                    *(y_2) = 0.0;
-                    y_2 = y_2 + 1;
+                    *(yz) = 0.0;
+                    yz = yz + 1;
                     --k;
                     if (k <= 0) break;
                 }
-                y_ = y_ + n;
+                ycol = ycol + n;
                 --l;
                 if (l <= 0) break;
             }
@@ -839,32 +839,32 @@ unsafe partial class Module1
             while (true)
             {
                 var kl = icovl_L[i];
-                var k2 = icovr_L[i];
+                var kr = icovr_L[i];
                 var th = theta_s[ithc_L[i]];
                 if (1 <= n)
                 {
-                    var y2 = y_KK + kl - 1;
-                    var iev = x_KK + k2 - 1;
+                    var yp = y_KK + kl - 1;
+                    var xp = x_KK + kr - 1;
                     l = n;
                     while (true)
                     {
-                        *y2 = *iev * th + *y2;
-                        iev = iev + n;
-                        y2 = y2 + n;
+                        *yp = *xp * th + *yp;
+                        xp = xp + n;
+                        yp = yp + n;
                         --l;
                         if (l <= 0) break;
                     }
                 }
-                if (kl != k2 && 1 <= n)
+                if (kl != kr && 1 <= n)
                 {
-                    var y2 = y_KK + k2 - 1;
-                    var iev = x_KK + kl - 1;
+                    var yp = y_KK + kr - 1;
+                    var xp = x_KK + kl - 1;
                     k = n;
                     while (true)
                     {
-                        *y2 = th * *iev + *y2;
-                        iev = iev + n;
-                        y2 = y2 + n;
+                        *yp = th * *xp + *yp;
+                        xp = xp + n;
+                        yp = yp + n;
                         --k;
                         if (k <= 0) break;
                     }

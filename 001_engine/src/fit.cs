@@ -350,7 +350,7 @@ partial class Module1
         }
         if (ce.got[36] != 0)
         {
-            akf(x, cov, n);
+            CorrelationsFromCovariances(x, cov, n);
             ppml(node, n, n, x, "11536_Correlations of Estimates", "", -1, ref names, ref names, lab, lab, 1, ce);
         }
         if (ce.got[37] != 0)

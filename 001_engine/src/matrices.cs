@@ -37,7 +37,7 @@ partial class Module1
         {
             caption = caption + " - " + rr.xr(UntranslatedTitle2);
         }
-        packager.StartTableH(ParentNode, ref page, ref body, ref header, n + 1, caption, "same", aky(UntranslatedTitle1));
+        packager.StartTableH(ParentNode, ref page, ref body, ref header, n + 1, caption, "same", key_number(UntranslatedTitle1));
         if (page == null)
         {
             return null;
@@ -83,7 +83,7 @@ partial class Module1
         {
             return;
         }
-        packager.StartTableH(parent, ref page, ref body, ref header, 2, rr.xr(caption), "same", aky(caption));
+        packager.StartTableH(parent, ref page, ref body, ref header, 2, rr.xr(caption), "same", key_number(caption));
         XmlElement head = packager.StartRow(header, "");
         packager.Sprint(head, "", 0);
         packager.SprintClass(head, rr.xr("11531_Estimate"), 0, "B2");
@@ -137,7 +137,7 @@ partial class Module1
         }
         if (corr)
         {
-            akf(c, cov, mo);
+            CorrelationsFromCovariances(c, cov, mo);
             SymmetricMatrixOut(node, mo, c, wsTypeOfMoments(sri, "Correlations"), "", lo, ce);
             g.marcher.stow(kcov + 1, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, c, lo, lo);
             if (eig)
@@ -428,7 +428,7 @@ partial class Module1
             aun((EMatrixType)7, g, ma, ma, pa, -1, ref vv, ref vv, la, la, 1, ce);
             if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && !ce.SkipStandardizedImpliedMoments)
             {
-                akf(ca, pa, ma);
+                CorrelationsFromCovariances(ca, pa, ma);
                 aun((EMatrixType)8, g, ma, ma, ca, -1, ref vv, ref vv, la, la, 1, ce);
             }
             if (ac != 0)

@@ -8,7 +8,7 @@ partial class Module1
     internal unsafe static void arq(_iobuf* fp, int KuciFilePosition, int n, int nvars, double* sample_est, int* nbelow, int* nabove, int* nbelow0, int* nabove0, double* pwork, double* pja0, double* pjb0, int* nabovepja0, int* nbelowpjb0, int* ntiespja0, int* ntiespjb0, int* nties0, double* maxdev, XmlOutputter xo)
     {
         fseek(fp, KuciFilePosition, 0);
-        Module1.arp(fp, nvars, sample_est, xo);
+        Module1.kuci_read(fp, nvars, sample_est, xo);
         {
             int ui = 1;
             int vi = nvars;
@@ -43,7 +43,7 @@ partial class Module1
             {
                 int group = ui;
                 {
-                    Module1.arp(fp, nvars, pwork, xo);
+                    Module1.kuci_read(fp, nvars, pwork, xo);
                     {
                         int uj = 1;
                         int vj = nvars;
@@ -211,7 +211,7 @@ partial class Module1
         }
         else if (wmi == 2)
         {
-            ary(g.weight, g.weight_p, maptemp, nobsvm, ce.xo);
+            permute_adf_weight(g.weight, g.weight_p, maptemp, nobsvm, ce.xo);
         }
     }
 

@@ -969,14 +969,14 @@ partial class Module1
             if (type_of_covcov == 2)
             {
                 //normal theory
-                aus(ipick, x, nvariables, ncases, original_covar, original_means, covcov);
+                normal_theory_covcov(ipick, x, nvariables, ncases, original_covar, original_means, covcov);
             }
             else
             {
                 if (type_of_covcov == 3)
                 {
                     //elliptical theory
-                    auy(ipick, x, nvariables, ncases, original_covar, type_of_cov, covcov, ind, ce);
+                    elliptical_theory_covcov(ipick, x, nvariables, ncases, original_covar, type_of_cov, covcov, ind, ce);
                 }
             }
         }

@@ -7,7 +7,7 @@ namespace ClassLibrary1
     {
         public static string xr(string key)
         {
-            return key == null ? null : Module1.akt(key);
+            return key == null ? null : Module1.key_text(key);
         }
 
         public static string xrMacro2(string key, int a1, int a2)

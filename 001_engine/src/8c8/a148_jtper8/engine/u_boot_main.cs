@@ -8,48 +8,48 @@ using PXMLPackager3;
 //     ***************************************************
 internal partial class Module1
 {
-	internal unsafe static void ajz(XmlElement SectionNode, bool BiasCorrected, group_record ThisGroup, int groupNumber1, int ConfidenceIntervalType, int nrep, int mp, int mm, int mac, int mc, int mv, int msmc, int me, int mf, int mu, int mo, thing_to_bootstrap* ttboots, int* lp_L, int* lm_L, int* lac_L, int* lc_L, int* lv_L, int* lsmc_L, int* le_L, int* lf_L, int* lu_L, int* lo_L, int* lmumo_L, int* ipathl_L, int* ipathr_L, int* icovl_L, int* icovr_L, ref List<ZenraraVariable> vnam_L, int longn, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, CEngine ce)
+	internal unsafe static void PrintGroupBootstrapBounds(XmlElement SectionNode, bool BiasCorrected, group_record ThisGroup, int groupNumber1, int ConfidenceIntervalType, int nrep, int mp, int mm, int mac, int mc, int mv, int msmc, int me, int mf, int mu, int mo, thing_to_bootstrap* ttboots, int* lp_L, int* lm_L, int* lac_L, int* lc_L, int* lv_L, int* lsmc_L, int* le_L, int* lf_L, int* lu_L, int* lo_L, int* lmumo_L, int* ipathl_L, int* ipathr_L, int* icovl_L, int* icovr_L, ref List<ZenraraVariable> vnam_L, int longn, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, CEngine ce)
 	{
 		int j;
 		//      BootstrapMeaningfulNumbers for individual  group ...
 		int j1;
-		XmlElement xt;
+		XmlElement tab;
 		XmlOutputter xo;
 		int jp;
 		CXMLPackager3 packager;
-		XmlElement PageNode0 = default; 
-		XmlElement ScalarsNodeL12;
-		int* pint_x1, pint_x3, pint_x4, pint_x5;
+		XmlElement HeaderNode = default; 
+		XmlElement ScalarsNode;
+		int* ssmc_l, sac_l, sv_l, sm_l;
 		XmlElement PageNode;
 		XmlElement TableBodyNode = default;
 		PageNode = null;
 
 		xo = ce.xo;
 		packager = xo.packager;
-		pint_x5 = lm_L - 1;
-		pint_x4 = lv_L - 1;
-		pint_x3 = lac_L - 1;
-		pint_x1 = lsmc_L - 1;
-		ScalarsNodeL12 = xo.Xml_ScalarsChildOf(SectionNode);
+		sm_l = lm_L - 1;
+		sv_l = lv_L - 1;
+		sac_l = lac_L - 1;
+		ssmc_l = lsmc_L - 1;
+		ScalarsNode = xo.Xml_ScalarsChildOf(SectionNode);
 		//C     ..................parameters
 		if ((ttboots + 16)->e > 0)
 		{
-			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("567_Model parameters:"), "same", 567);
-			ajy(PageNode0, xo);
+			tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("567_Model parameters:"), "same", 567);
+			boot_bounds_header(HeaderNode, xo);
 			for (j = 1; j <= (ttboots + 16)->e; j++)
 			{
-				ajs(xt, new ZenraraVariable(make_label(ClassLibrary1.rr.xr("568_Parameter"), j)), new ZenraraVariable(""), 3/*type_of_stats*/, longn, ttboots + 16, j, nrep, xo);
+				boot_bounds_row(tab, new ZenraraVariable(make_label(ClassLibrary1.rr.xr("568_Parameter"), j)), new ZenraraVariable(""), 3/*type_of_stats*/, longn, ttboots + 16, j, nrep, xo);
 			}
 		}
 		//C     ................... regression weights
 		if (mp > 0)
 		{
-			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("569_Regression Weights:"), "same", 569);
-			ajy(PageNode0, xo);
+			tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("569_Regression Weights:"), "same", 569);
+			boot_bounds_header(HeaderNode, xo);
 			for (j1 = 1; j1 <= mp; j1++)
 			{
 				jp = lp_L[j1 - 1];
-				PrintVariablePair(xt, ipathl_L[jp - 1], ipathr_L[jp - 1], ref vnam_L, 1, longn, ttboots, j1, nrep, xo);
+				PrintVariablePair(tab, ipathl_L[jp - 1], ipathr_L[jp - 1], ref vnam_L, 1, longn, ttboots, j1, nrep, xo);
 			}
 		}
 		if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
@@ -57,46 +57,46 @@ internal partial class Module1
 			if (mp > 0)
 			{
 				//C     -----------------------standardized weights-----------------------
-				xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("813_Standardized Regression Weights:"), "same", 813);
-				ajy(PageNode0, xo);
+				tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("813_Standardized Regression Weights:"), "same", 813);
+				boot_bounds_header(HeaderNode, xo);
 				for (j1 = 1; j1 <= mp; j1++)
 				{
 					jp = lp_L[j1 - 1];
-					PrintVariablePair(xt, ipathl_L[jp - 1], ipathr_L[jp - 1], ref vnam_L, 1, longn, ttboots + 2, j1, nrep, xo);
+					PrintVariablePair(tab, ipathl_L[jp - 1], ipathr_L[jp - 1], ref vnam_L, 1, longn, ttboots + 2, j1, nrep, xo);
 				}
 			}
 		}
 		//C     .............means
 		if (mm > 0)
 		{
-			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("571_Means:"), "same", 571);
-			ajy(PageNode0, xo);
+			tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("571_Means:"), "same", 571);
+			boot_bounds_header(HeaderNode, xo);
 			for (j1 = 1; j1 <= mm; j1++)
 			{
-				j = ipathl_L[pint_x5[j1] - 1];
-				PrintVariablePair(xt, j, j, ref vnam_L, 3/*type_of_stats*/, longn, ttboots, j1 + mp, nrep, xo);
+				j = ipathl_L[sm_l[j1] - 1];
+				PrintVariablePair(tab, j, j, ref vnam_L, 3/*type_of_stats*/, longn, ttboots, j1 + mp, nrep, xo);
 			}
 		}
 		//C     .............intercepts
 		if (mac > 0)
 		{
-			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("572_Intercepts:"), "same", 572);
-			ajy(PageNode0, xo);
+			tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("572_Intercepts:"), "same", 572);
+			boot_bounds_header(HeaderNode, xo);
 			for (j1 = 1; j1 <= mac; j1++)
 			{
-				j = ipathl_L[pint_x3[j1] - 1];
-				PrintVariablePair(xt, j, j, ref vnam_L, 3/*type_of_stats*/, longn, ttboots, j1 + mm + mp, nrep, xo);
+				j = ipathl_L[sac_l[j1] - 1];
+				PrintVariablePair(tab, j, j, ref vnam_L, 3/*type_of_stats*/, longn, ttboots, j1 + mm + mp, nrep, xo);
 			}
 		}
 		//C     -------------------------covariances
 		if (mc > 0)
 		{
-			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("573_Covariances:"), "same", 573);
-			ajy(PageNode0, xo);
+			tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("573_Covariances:"), "same", 573);
+			boot_bounds_header(HeaderNode, xo);
 			for (j1 = 1; j1 <= mc; j1++)
 			{
 				jp = lc_L[j1 - 1];
-				PrintVariablePair(xt, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 2/*type_of_stats*/, longn, ttboots + 1, j1, nrep, xo);
+				PrintVariablePair(tab, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 2/*type_of_stats*/, longn, ttboots + 1, j1, nrep, xo);
 			}
 		}
 		if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
@@ -104,35 +104,35 @@ internal partial class Module1
 			if (mc > 0)
 			{
 				//C     -------------------------correlations
-				xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("574_Correlations:"), "same", 574);
-				ajy(PageNode0, xo);
+				tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("574_Correlations:"), "same", 574);
+				boot_bounds_header(HeaderNode, xo);
 				for (j1 = 1; j1 <= mc; j1++)
 				{
 					jp = lc_L[j1 - 1];
-					PrintVariablePair(xt, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 2/*type_of_stats*/, longn, ttboots + 3, j1, nrep, xo);
+					PrintVariablePair(tab, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 2/*type_of_stats*/, longn, ttboots + 3, j1, nrep, xo);
 				}
 			}
 		}
 		//C     -------------------------variances
 		if (mv > 0)
 		{
-			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("575_Variances:"), "same", 575);
-			ajy(PageNode0, xo);
+			tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("575_Variances:"), "same", 575);
+			boot_bounds_header(HeaderNode, xo);
 			for (j1 = 1; j1 <= mv; j1++)
 			{
-				jp = pint_x4[j1];
-				PrintVariablePair(xt, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 3/*type_of_stats*/, longn, ttboots + 1, j1 + mc, nrep, xo);
+				jp = sv_l[j1];
+				PrintVariablePair(tab, icovl_L[jp - 1], icovr_L[jp - 1], ref vnam_L, 3/*type_of_stats*/, longn, ttboots + 1, j1 + mc, nrep, xo);
 			}
 		}
 		//C     ------------------------------squared multiple correlations
 		if (ce.got[47] != 0 && msmc > 0)
 		{
-			xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, ClassLibrary1.rr.xr("576_Squared Multiple Correlations:"), "same", 576);
-			ajy(PageNode0, xo);
+			tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("576_Squared Multiple Correlations:"), "same", 576);
+			boot_bounds_header(HeaderNode, xo);
 			for (j1 = 1; j1 <= msmc; j1++)
 			{
-				jp = pint_x1[j1];
-				PrintVariablePair(xt, jp, jp, ref vnam_L, 3/*type_of_stats*/, longn, ttboots + 4, j1, nrep, xo);
+				jp = ssmc_l[j1];
+				PrintVariablePair(tab, jp, jp, ref vnam_L, 3/*type_of_stats*/, longn, ttboots + 4, j1, nrep, xo);
 			}
 		}
 		//C     ------------------------------for user estimands as scalars
@@ -140,14 +140,14 @@ internal partial class Module1
 		{
 			if (BootUserCallBack_EstimandLabel != null)
 			{
-				xt = packager.StartTableH(ScalarsNodeL12, ref PageNode, ref TableBodyNode, ref PageNode0, 6, UserEstimandName(BootUserCallBack_EstimandLabel), "same", 577);
-				ajy(PageNode0, xo);
+				tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, UserEstimandName(BootUserCallBack_EstimandLabel), "same", 577);
+				boot_bounds_header(HeaderNode, xo);
 				for (j = 1; j <= FirstCallToBootUser->WEK * FirstCallToBootUser->VAL; j++)
 				{
 					string est_Label1 = xLabelForEstimandScalar(j, groupNumber1, BootUserCallBack_EstimandLabel);
 					if (est_Label1.Length > 0)
 					{
-						ajs(xt, new ZenraraVariable(est_Label1), new ZenraraVariable(""), 3/*type_of_stats*/, longn, ttboots + 17, FirstCallToBootUser->NT1TI + j, nrep, xo);
+						boot_bounds_row(tab, new ZenraraVariable(est_Label1), new ZenraraVariable(""), 3/*type_of_stats*/, longn, ttboots + 17, FirstCallToBootUser->NT1TI + j, nrep, xo);
 					}
 				}
 			}
@@ -188,43 +188,43 @@ internal partial class Module1
 			if (est_Label2.Length > 0)
 			{
 				SetCurrentCallToAddin((CAddins*)FirstCallToBootUser); // data for PrintEstimand_forDLL
-				XmlElement PageNode2 = ce.xo.Xml_MatricesChildOf(SectionNode);
-				PageNode2 = packager.StartSection(PageNode2, "matrix", est_Label2, "same", 0);
-				xDisplayEstimandMatrix(PageNode2, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->pointp, ClassLibrary1.rr.xr(LowerBoundsLabel(BiasCorrected)), ClassLibrary1.rr.xr(LowerBoundsLabel(BiasCorrected)), LowerBoundsLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
-				xDisplayEstimandMatrix(PageNode2, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->nrep, ClassLibrary1.rr.xr(UpperBoundsLabel(BiasCorrected)), ClassLibrary1.rr.xr(UpperBoundsLabel(BiasCorrected)), UpperBoundsLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
-				xDisplayEstimandMatrix(PageNode2, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->nsub, ClassLibrary1.rr.xr(SignificanceLabel(BiasCorrected)), ClassLibrary1.rr.xr(SignificanceLabel(BiasCorrected)), SignificanceLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
+				XmlElement EstimandSection = ce.xo.Xml_MatricesChildOf(SectionNode);
+				EstimandSection = packager.StartSection(EstimandSection, "matrix", est_Label2, "same", 0);
+				xDisplayEstimandMatrix(EstimandSection, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->pointp, ClassLibrary1.rr.xr(LowerBoundsLabel(BiasCorrected)), ClassLibrary1.rr.xr(LowerBoundsLabel(BiasCorrected)), LowerBoundsLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
+				xDisplayEstimandMatrix(EstimandSection, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->nrep, ClassLibrary1.rr.xr(UpperBoundsLabel(BiasCorrected)), ClassLibrary1.rr.xr(UpperBoundsLabel(BiasCorrected)), UpperBoundsLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
+				xDisplayEstimandMatrix(EstimandSection, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->nsub, ClassLibrary1.rr.xr(SignificanceLabel(BiasCorrected)), ClassLibrary1.rr.xr(SignificanceLabel(BiasCorrected)), SignificanceLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
 			}
 		}
 	}
-	internal unsafe static void akb(int k, thing_to_bootstrap* ttboots, thing_to_bootstrap* ttbootsPathDiagram, int mp, int mm, int mc)
+	internal unsafe static void SelectPathDiagramBounds(int whichBound, thing_to_bootstrap* ttboots, thing_to_bootstrap* ttbootsPathDiagram, int mp, int mm, int mc)
 	{
 		//   build bootstrap-relevant structures for drawing path diagram
 		int j;
-		if(k == 1)
+		if(whichBound == 1)
 		{
 			j = 0;
 			if(ttboots->e != -1)
             {
-				thing_to_bootstrap* pthingp2 = ttboots;
+				thing_to_bootstrap* entry = ttboots;
 				do
 				{
-					pthingp2->ccp = pthingp2->pointp;
+					entry->ccp = entry->pointp;
 					j = j + 1;
-					pthingp2 = ttboots + j;
-				} while(pthingp2->e != -1);
+					entry = ttboots + j;
+				} while(entry->e != -1);
 			}
-		} else if(k == 2)
+		} else if(whichBound == 2)
 		{
             j = 0;
 			if(ttboots->e != -1)
 			{
-				thing_to_bootstrap* pthingp1 = ttboots;
+				thing_to_bootstrap* entry = ttboots;
 				do
 				{
-					pthingp1->ccp = pthingp1->nrep;
+					entry->ccp = entry->nrep;
 					j = j + 1;
-					pthingp1 = ttboots + j;
-				} while(pthingp1->e != -1);
+					entry = ttboots + j;
+				} while(entry->e != -1);
 			}
 		}
 		ttbootsPathDiagram->ccp = ttboots->ccp;
@@ -233,85 +233,85 @@ internal partial class Module1
 		(ttbootsPathDiagram + 3)->ccp = (ttboots + 1)->ccp;
 		(ttbootsPathDiagram + 4)->ccp = mc * 8 + (ttboots + 1)->ccp;
 	}
-	internal unsafe static void akf(double* corr, double* covar, int n)
+	internal unsafe static void CorrelationsFromCovariances(double* corr, double* covar, int n)
 	{
 		int iup;
 		int j, i;
 		//        ...........................calculates the correlations from a covariance matrix
-		double* ftemp2vec = (double*)malloc((uint)n << 3);
-		int jp = 0;
+		double* inverseSds = (double*)malloc((uint)n << 3);
+		int diag = 0;
 		for(i = 0; i < n; i++)
 		{
-			ftemp2vec[i] = 1.0 / Math.Sqrt(covar[jp]);
-			jp = jp + i + 2;
+			inverseSds[i] = 1.0 / Math.Sqrt(covar[diag]);
+			diag = diag + i + 2;
 		}
 		iup = 0;
 		for(j = 0; j < n; j++)
 		{
 			for(i = 0; i <= j; i++)
 			{
-				*(corr + iup) = covar[iup] * ftemp2vec[j] * ftemp2vec[i];
+				*(corr + iup) = covar[iup] * inverseSds[j] * inverseSds[i];
 				iup++;
             }
 		}
-		free(ftemp2vec);
+		free(inverseSds);
 		return;
 	}
-	internal unsafe static void akg(string text, double* scov_L, int n, int dac, double* covar, double* mean, double* corr, CEngine ce)
+	internal unsafe static void SplitAndPunchMoments(string sampleOrImplied, double* moments_L, int n, int dac, double* covar, double* mean, double* corr, CEngine ce)
 	{
 		double* pd;
-		uint jp;
-		int par6;
-		List<ZenraraVariable> vnam_L;
-		vnam_L = new List<ZenraraVariable>();
+		uint remaining;
+		int punch;
+		List<ZenraraVariable> none;
+		none = new List<ZenraraVariable>();
 		if(ce.punch_point != null && ce.gotflags_BootMoments)
 		{
-			par6 = 1;
+			punch = 1;
 		} else
 		{
-			par6 = 0;
+			punch = 0;
 		}
 		if(dac == 0)
 		{
-			int isampliy = (n + 1) * n / 2;
-			if (isampliy > 0)
+			int npacked = (n + 1) * n / 2;
+			if (npacked > 0)
 			{
 				pd = covar;
-				long distanceFromPdToScov = scov_L - pd;
-				jp = (uint)isampliy;
+				long distanceToMoments = moments_L - pd;
+				remaining = (uint)npacked;
 				do
 				{
-					*pd = *(pd + distanceFromPdToScov);
+					*pd = *(pd + distanceToMoments);
 					pd += 1;
-					jp = jp - 1;
-				} while (jp > 0);
+					remaining = remaining - 1;
+				} while (remaining > 0);
 			}
-			if (par6 != 0)
+			if (punch != 0)
 			{
-				puml(n, n, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
+				puml(n, n, covar, wsTypeOfMoments(sampleOrImplied,                                "covariances"), "", -1, ref none, ref none, 0, 0, 0, ce);
 			}
 			if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 			{
-				akf(corr, covar, n);
-				if (par6 != 0)
+				CorrelationsFromCovariances(corr, covar, n);
+				if (punch != 0)
 				{
-					puml(n, n, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
+					puml(n, n, corr, wsTypeOfMoments(sampleOrImplied,                                "correlations"), "", -1, ref none, ref none, 0, 0, 0, ce);
 				}
 			}
 			return;
 		}
-		mom_to_covmean(n, scov_L, mean, covar);
-		if (par6 != 0)
+		mom_to_covmean(n, moments_L, mean, covar);
+		if (punch != 0)
 		{
-			puml(n - 1, n - 1, covar, wsTypeOfMoments(text,                                "covariances"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
-			puml(1, n - 1, mean, wsTypeOfMoments(text,                                "means"), "", 0, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
+			puml(n - 1, n - 1, covar, wsTypeOfMoments(sampleOrImplied,                                "covariances"), "", -1, ref none, ref none, 0, 0, 0, ce);
+			puml(1, n - 1, mean, wsTypeOfMoments(sampleOrImplied,                                "means"), "", 0, ref none, ref none, 0, 0, 0, ce);
 		}
 		if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
 		{
-			akf(corr, covar, n - 1);
-			if (par6 != 0)
+			CorrelationsFromCovariances(corr, covar, n - 1);
+			if (punch != 0)
 			{
-				puml(n - 1, n - 1, corr, wsTypeOfMoments(text,                                "correlations"), "", -1, ref vnam_L, ref vnam_L, 0, 0, 0, ce);
+				puml(n - 1, n - 1, corr, wsTypeOfMoments(sampleOrImplied,                                "correlations"), "", -1, ref none, ref none, 0, 0, 0, ce);
 			}
 		}
 		return;
@@ -320,59 +320,59 @@ internal partial class Module1
 	unsafe internal static void ClassifyCovariancesAndVariances(int ncov, int* icclas_L, int* icovl_L, int* icovr_L, int* mv, int* mc, int* ivtype_L)
 	{
 		int j;
-		int* piv, picov, picov2;
-		int* pickla;
-		int jp7, jp6;
-		int jp3;
-		int jend;
-		picov = icovl_L - 1;
-		pickla = icclas_L - 1;
-		piv = ivtype_L - 1;
-		picov2 = icovr_L - 1;
+		int* pivtype, picovl, picovr;
+		int* picclas;
+		int ivar, icov;
+		int jcov;
+		int rightOffset;
+		picovl = icovl_L - 1;
+		picclas = icclas_L - 1;
+		pivtype = ivtype_L - 1;
+		picovr = icovr_L - 1;
 		*mv = 0;
 		*mc = 0;
 		j = 0;
 		//....for covarinaces:
-		jp6 = 1;
+		icov = 1;
 		if (1 <= ncov)
 		{
-			int* pp1 = picov + 1;
-			jend = (int)(picov2 - picov);
+			int* pleft = picovl + 1;
+			rightOffset = (int)(picovr - picovl);
 			do
 			{
-				if (*pp1 != *(pp1 + jend))
+				if (*pleft != *(pleft + rightOffset))
 				{
 					j = j + 1;
-					pickla[j] = jp6;
+					picclas[j] = icov;
 				}
-				jp6 = jp6 + 1;
-				pp1 = pp1 + 1;
-			} while (jp6 <= ncov);
+				icov = icov + 1;
+				pleft = pleft + 1;
+			} while (icov <= ncov);
 		}
 		*mc = j;
-		jp3 = 1;
+		jcov = 1;
 		//....for Variances:
 		if (1 <= ncov)
 		{
-			int* pp2 = picov + 1;
-			jend = (int)(picov2 - picov);
+			int* pleft = picovl + 1;
+			rightOffset = (int)(picovr - picovl);
 			do
 			{
-				jp7 = *pp2;
-				if (jp7 == *(pp2 + jend) && piv[jp7] != 1)
+				ivar = *pleft;
+				if (ivar == *(pleft + rightOffset) && pivtype[ivar] != 1)
 				{
 					j = j + 1;
-					pickla[j] = jp3;
+					picclas[j] = jcov;
 				}
-				jp3 = jp3 + 1;
-				pp2 = pp2 + 1;
-			} while (jp3 <= ncov);
+				jcov = jcov + 1;
+				pleft = pleft + 1;
+			} while (jcov <= ncov);
 		}
 		*mv = j - *mc;
 		return;
 	}
 	//helper procedure to copy parameters to work array
-	unsafe internal static void akh(double* theta_L, int* ith_L, int* list_L, int nlist, double* xout_L)
+	unsafe internal static void CopyListedParameters(double* theta_L, int* ith_L, int* list_L, int nlist, double* xout_L)
 	{
 		int i;
 		double* ptheta, pout;
@@ -386,46 +386,46 @@ internal partial class Module1
 			pout[i] = ptheta[pith[plist[i]]];
 		}
 	}
-	unsafe internal static void akk(int nsigma, int nrow, int ncol, int* isel_L, int* jsel_L, double* vv2_KK, double* xout_KK)
+	unsafe internal static void SelectSubmatrix(int nsigma, int nrow, int ncol, int* isel_L, int* jsel_L, double* vv2_KK, double* xout_KK)
 	{
 		int i, j;
-		double* po, pov2;
-		int jend;
+		double* pcol, pcell;
+		int stride;
 		int* pjsel, pisel;
 		pjsel = jsel_L - 1;
 		pisel = isel_L - 1;
 		j = 1;
 		if (1 <= ncol)
 		{
-			po = xout_KK;
+			pcol = xout_KK;
 			do
 			{
 				i = 1;
 				if (1 <= nrow)
 				{
-					jend = ncol;
-					pov2 = po;
+					stride = ncol;
+					pcell = pcol;
 					do
 					{
-						*pov2 = *(vv2_KK + ((pisel[i] - 1) * nsigma + pjsel[j]) - 1);
+						*pcell = *(vv2_KK + ((pisel[i] - 1) * nsigma + pjsel[j]) - 1);
 						i = i + 1;
-						pov2 = pov2 + jend;
+						pcell = pcell + stride;
 					} while (i <= nrow);
 				}
 				j = j + 1;
-				po = po + 1;
+				pcol = pcol + 1;
 			} while (j <= ncol);
 		}
 		return;
 	}
 	//helper procedure to compute squared multiple correlagions, which are not calculated in the same procedure that calculates them for the sample.
-	unsafe internal static void akl(int* iupnt_L, double* theta_L, double* swork_L, int* ipathl_L, int* ipathr_L, int* ithp_L, int* ipfrom_L, int* list_L, int nlist, double* xout_L)
+	unsafe internal static void SquaredMultipleCorrelations(int* iupnt_L, double* theta_L, double* swork_L, int* ipathl_L, int* ipathr_L, int* ithp_L, int* ipfrom_L, int* list_L, int nlist, double* xout_L)
 	{
-		int i, j, k, num, np;
-		double pdouble_right, sum, pathvar;
+		int i, j, k, iup, ivar;
+		double loading, sum, pathvar;
 		int* pipath;
-		int* picto;
-		int* piright;
+		int* pipathr;
+		int* pipathl;
 		int* pifrom;
 		int* pilist;
 		int* piupnt;
@@ -433,8 +433,8 @@ internal partial class Module1
 		double* ptheta;
 		double* pswork;
 		double* pxout;
-		picto = ipathr_L - 1;
-		piright = ipathl_L - 1;
+		pipathr = ipathr_L - 1;
+		pipathl = ipathl_L - 1;
 		pifrom = ipfrom_L - 1;
 		pilist = list_L - 1;
 		piupnt = iupnt_L - 1;
@@ -445,33 +445,33 @@ internal partial class Module1
 		i = 1;
 		if (1 <= nlist)
 		{
-			int* pp1 = pilist + 1;
+			int* pentry = pilist + 1;
 			do
 			{
 				// find variable index (after reordering according to iupnt)
-				np = *pp1;
-				num = piupnt[np];
-				if (num > 0)
+				ivar = *pentry;
+				iup = piupnt[ivar];
+				if (iup > 0)
 				{
-					pathvar = ptheta[num];
+					pathvar = ptheta[iup];
 				} else
 				{
 					//find loading (only of exogenous vars)
-					k = -num;
-					pdouble_right = ptheta[pithp[k]];
-					pathvar = pswork[picto[k]] * (pdouble_right * pdouble_right);
+					k = -iup;
+					loading = ptheta[pithp[k]];
+					pathvar = pswork[pipathr[k]] * (loading * loading);
 					//find error term (which is "from" var for loading)
-					pipath = piright + k;
+					pipath = pipathl + k;
 					// find index for "from" variable (after reordering)
 					j = *pipath;
-					if (j != np)
+					if (j != ivar)
 					{
 						// multiply by error term
 						pathvar = ptheta[pithp[pifrom[j]]] * pathvar;
 					}
 				}
 				// r^2 = 1 - ss(&err.trms)/ss(total)
-				sum = pswork[np];
+				sum = pswork[ivar];
 				if (sum != 0)
 				{
 					pxout[i] = 1 - pathvar / sum;
@@ -480,12 +480,12 @@ internal partial class Module1
 					pxout[i] = 1;
 				}
 				i = i + 1;
-				pp1 = pp1 + 1;
+				pentry = pentry + 1;
 			} while (i <= nlist);
 		}
 	}
 	//helper procedure for calculating standardized estimates
-	unsafe internal static void akm(group_record ThisGroup, int me, int mf, int* RowSubset, int* ColumnSubset, double* sd, double* unstandardized, double* standardized)
+	unsafe internal static void CopyAndStandardizeWeights(group_record ThisGroup, int me, int mf, int* RowSubset, int* ColumnSubset, double* sd, double* unstandardized, double* standardized)
 	{
 		int i;
 		int count = me * mf;
@@ -514,12 +514,12 @@ internal partial class Module1
 			indirect[i] = total[i] - direct[i];
 		}
 	}
-	unsafe internal static void ako(XmlElement TableBodyNode, int ivn1, int ivn2, ref List<ZenraraVariable> vnam_L, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, CEngine ce)
+	unsafe internal static void PrintVariablePairStandardErrors(XmlElement TableBodyNode, int ivn1, int ivn2, ref List<ZenraraVariable> vnam_L, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, CEngine ce)
 	{
-		akn(TableBodyNode, vnam_L[ivn1 - 1], vnam_L[ivn2 - 1], itype, longn, ttboots, indexp1, nrep, ce);
+		boot_standard_errors_row(TableBodyNode, vnam_L[ivn1 - 1], vnam_L[ivn2 - 1], itype, longn, ttboots, indexp1, nrep, ce);
 	}
 	//helper procedure to scale an array by a factor
-	unsafe internal static void akr(double* x, int n, double f, CEngine ce)
+	unsafe internal static void ScaleArray(double* x, int n, double f, CEngine ce)
 	{
 		int i;
 		for (i = 0; i < n; i++)
@@ -527,7 +527,7 @@ internal partial class Module1
 			x[i] = x[i] * f;
 		}
 	}
-	unsafe internal static void aks(XmlElement ParentNode, group_record ThisGroup, int MatrixType, thing_to_bootstrap* bb, int nrows, int ncols, ref List<ZenraraVariable> vnam_L, int* l1, int* l2, int nbootf, int nbig, CEngine ce)
+	unsafe internal static void PrintBootstrapStandardErrors(XmlElement ParentNode, group_record ThisGroup, int MatrixType, thing_to_bootstrap* bb, int nrows, int ncols, ref List<ZenraraVariable> vnam_L, int* l1, int* l2, int nbootf, int nbig, CEngine ce)
 	{
 		double scale;
 		string matrixName;
@@ -536,10 +536,10 @@ internal partial class Module1
 		{
 			matrixName = CEngine.MatrixNames[MatrixType];
 			scale = Math.Sqrt(nbootf);
-			akr(bb->values, bb->e, scale, ce);
+			ScaleArray(bb->values, bb->e, scale, ce);
 			ppml(xo.Xml_MatricesChildOf(ParentNode), nrows, ncols, bb->values, matrixName, "641_Standard Errors", nbig, ref vnam_L, ref vnam_L, l1, l2, 1, ce);
 			ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_STANDARDERRORS, nbig, nrows, ncols, bb->values, l1, l2);
-			akr(bb->values, bb->e, 1.0 / scale, ce);
+			ScaleArray(bb->values, bb->e, 1.0 / scale, ce);
 		}
 	}
 }

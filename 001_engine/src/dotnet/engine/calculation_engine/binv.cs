@@ -986,9 +986,9 @@ internal partial class Module1
                  bwork_L,
                  theta_L);
 
-        alf(vv2_KK, nobsv, nsigma, indobs_L);
+        reduce_rows(vv2_KK, nobsv, nsigma, indobs_L);
 
-        alf(vv3_KK, nobsv, nsigma, indobs_L);
+        reduce_rows(vv3_KK, nobsv, nsigma, indobs_L);
         
         return;
     }
