@@ -198,7 +198,7 @@ public partial class CEngine
     // Adds a variable of a structure line ("%" is the constant) to the group's variables when it is new.
     private void StructureAdd(string name)
     {
-        if (name != "%" && 0 == Module1.chrls1Variables(name, parse1_this_group.VariableVector)) {
+        if (name != "%" && 0 == Module1.VariableIndex(name, parse1_this_group.VariableVector)) {
             ZenraraVariable v = new ZenraraVariable();
             v.setName(name);
             parse1_this_group.VariableVector.Add(v);

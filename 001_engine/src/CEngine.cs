@@ -1112,7 +1112,7 @@ public partial class CEngine : IDisposable
         try {
             specificGroup = Module1.GroupRecordFromGroupNumber(GroupNumber, this);
             if (null == specificGroup) throw new QError(2, ClassLibrary1.rr.xr("664_There is no group with this group number."), xo);
-            j = Module1.chrls1Variables(sVariableName, specificGroup.VariableVector);
+            j = Module1.VariableIndex(sVariableName, specificGroup.VariableVector);
             if (0 == j)
                 return 0;
             else return 1;
@@ -1127,7 +1127,7 @@ public partial class CEngine : IDisposable
         try {
             specificGroup = Module1.GroupRecordFromGroupNumber(GroupNumber, this);
             if (null == specificGroup) throw new QError(2, ClassLibrary1.rr.xr("664_There is no group with this group number."), xo);
-            j = Module1.chrls1Variables(sVariableName, specificGroup.VariableVector);
+            j = Module1.VariableIndex(sVariableName, specificGroup.VariableVector);
             if (specificGroup.needmo != 0) j = j - 1;
             return j;
         } catch (QError qe) {
@@ -1145,7 +1145,7 @@ public partial class CEngine : IDisposable
     }
 
     public unsafe double Ranf() {       // not in original DLL
-        return Module1.avk(wichmanRNG);
+        return Module1.WichmanUniform(wichmanRNG);
     }
 
     public int ntheta() {    // not in original DLL

@@ -10,8 +10,8 @@ public partial class CEngine
     internal class MissPattern
     {
         public int[] map;      // the observed rows of scov, 1-based and increasing ("%" = row 1 always)
-        public double[] s;     // the moments of (1, observed values) of those cases, packed
-        public double w;       // their share of the group's cases
+        public double[] moments;     // the moments of (1, observed values) of those cases, packed
+        public double share;       // their share of the group's cases
     }
 
     // The patterns of each group (by index), set by miss.
@@ -45,7 +45,7 @@ partial class Module1
             {
                 double[] all = new double[ns];
                 for (i = 0; i < ns; i++) all[i] = g.scov[i];
-                pats.Add(new CEngine.MissPattern { map = Enumerable.Range(1, p).ToArray(), s = all, w = 1.0 });
+                pats.Add(new CEngine.MissPattern { map = Enumerable.Range(1, p).ToArray(), moments = all, share = 1.0 });
                 continue;
             }
             double[] z = new double[p];
@@ -63,7 +63,7 @@ partial class Module1
                 CEngine.MissPattern pt = pats.Find(q => q.map.SequenceEqual(map));
                 if (pt == null)
                 {
-                    pt = new CEngine.MissPattern { map = map.ToArray(), s = new double[(map.Count + 1) * map.Count / 2] };
+                    pt = new CEngine.MissPattern { map = map.ToArray(), moments = new double[(map.Count + 1) * map.Count / 2] };
                     pats.Add(pt);
                 }
                 n[pats.IndexOf(pt)]++;
@@ -72,7 +72,7 @@ partial class Module1
                     for (j = 1; j <= i; j++, k++)
                     {
                         double zz = z[map[i - 1] - 1] * z[map[j - 1] - 1];
-                        pt.s[k] += zz;
+                        pt.moments[k] += zz;
                         sum[(map[i - 1] - 1) * map[i - 1] / 2 + map[j - 1] - 1] += zz;
                         cnt[(map[i - 1] - 1) * map[i - 1] / 2 + map[j - 1] - 1]++;
                     }
@@ -80,8 +80,8 @@ partial class Module1
             }
             for (k = 0; k < pats.Count; k++)
             {
-                for (i = 0; i < pats[k].s.Length; i++) pats[k].s[i] /= n[k];
-                pats[k].w = (double)n[k] / gi.Cases.Count;
+                for (i = 0; i < pats[k].moments.Length; i++) pats[k].moments[i] /= n[k];
+                pats[k].share = (double)n[k] / gi.Cases.Count;
             }
             for (i = 0; i < ns; i++)
             {
@@ -102,7 +102,7 @@ partial class Module1
         double* vk = sk + kt;
         double* sc = vk + kt;   // tr2 wants its two matrices in the same heap
         double fg;
-        *gf = *gf * pt.w;
+        *gf = *gf * pt.share;
         for (i = 1; i <= k; i++)
         {
             for (j = 1; j <= i; j++)
@@ -110,10 +110,10 @@ partial class Module1
                 a = pt.map[i - 1];
                 b = pt.map[j - 1];
                 sk[(i - 1) * i / 2 + j - 1] = sig[(a - 1) * a / 2 + b - 1];
-                sc[(i - 1) * i / 2 + j - 1] = pt.s[(i - 1) * i / 2 + j - 1];
+                sc[(i - 1) * i / 2 + j - 1] = pt.moments[(i - 1) * i / 2 + j - 1];
             }
         }
-        fg = atq(k, sc, sk, work, *gf, vk, ce);
+        fg = ml_kernel(k, sc, sk, work, *gf, vk, ce);
         for (i = 0; i < (g.nobsvm + 1) * g.nobsvm / 2; i++)
         {
             v[i] = 0.0;

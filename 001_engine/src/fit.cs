@@ -80,19 +80,19 @@ partial class Module1
         switch (ind)
         {
             case 0:
-                ali(rr.xr("11522_Minimum was achieved"), 0, ce);
+                add_result_note(rr.xr("11522_Minimum was achieved"), 0, ce);
                 break;
             case 1:
-                ali(rr.xr("11523_The iteration limit was reached."), 0, ce);
+                add_result_note(rr.xr("11523_The iteration limit was reached."), 0, ce);
                 break;
             case 2:
-                ali(rr.xr("11524_Minimization was unsuccessful: no smaller value of the discrepancy could be found."), 0, ce);
+                add_result_note(rr.xr("11524_Minimization was unsuccessful: no smaller value of the discrepancy could be found."), 0, ce);
                 break;
             case 3:
-                ali(rr.xr("11525_The start values give a model that cannot be evaluated."), 0, ce);
+                add_result_note(rr.xr("11525_The start values give a model that cannot be evaluated."), 0, ce);
                 break;
             default:
-                ali(rr.xr("11526_Minimization was interrupted."), 0, ce);
+                add_result_note(rr.xr("11526_Minimization was interrupted."), 0, ce);
                 break;
         }
         if (ind < 21)
@@ -370,7 +370,7 @@ partial class Module1
     // A line of the result notes; the remark level and the second text are not used.
     internal static unsafe void alj(int remark_level, string StringForAmo, string StringForAmp, int HelpID, CEngine ce)
     {
-        ali(StringForAmo, HelpID, ce);
+        add_result_note(StringForAmo, HelpID, ce);
     }
 
     // The punch file: the model name before a value, then the value with its label.

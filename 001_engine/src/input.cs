@@ -80,7 +80,7 @@ partial class Module1
             {
                 if (t.right != "%")
                 {
-                    vv[chrls1Variables(t.left, vv) - 1].setRole(2);
+                    vv[VariableIndex(t.left, vv) - 1].setRole(2);
                 }
             }
             // Unique variables: unobserved, exogenous, a single path out, fixed at 1.
@@ -131,7 +131,7 @@ partial class Module1
                 double x;
                 if (ParameterKey(t.par, out x) != 1) continue;
                 int idx;
-                chrls1Parameters(t.par, ref ce.ParameterVector, &idx);
+                ParameterLabelIndex(t.par, ref ce.ParameterVector, &idx);
                 if (idx == 0)
                 {
                     ce.ParameterVector.Add(new CParameter(t.par));
@@ -160,15 +160,15 @@ partial class Module1
             for (int i = 0; i < g.npath; i++)
             {
                 CEngine.StructureTerm t = gi.Paths[i];
-                g.ipathl[i] = chrls1Variables(t.left, vv);
-                g.ipathr[i] = chrls1Variables(t.right, vv);
+                g.ipathl[i] = VariableIndex(t.left, vv);
+                g.ipathr[i] = VariableIndex(t.right, vv);
                 g.ithp[i] = ParameterIndex(t.par, ref ntheta, ce);
             }
             for (int i = 0; i < g.ncov; i++)
             {
                 CEngine.StructureTerm t = gi.Covs[i];
-                g.icovl[i] = g.iicovl[i] = chrls1Variables(t.left, vv);
-                g.icovr[i] = g.iicovr[i] = chrls1Variables(t.right, vv);
+                g.icovl[i] = g.iicovl[i] = VariableIndex(t.left, vv);
+                g.icovr[i] = g.iicovr[i] = VariableIndex(t.right, vv);
                 g.ithc[i] = ParameterIndex(t.par, ref ntheta, ce);
             }
         }
@@ -185,7 +185,7 @@ partial class Module1
             if (g.needmo != 0) obs.Add(1);
             for (int c = 0; c < gi.InputNames.Count; c++)
             {
-                int k = chrls1Variables(gi.InputNames[c], g.VariableVector);
+                int k = VariableIndex(gi.InputNames[c], g.VariableVector);
                 if (k > 0)
                 {
                     obs.Add(k);
@@ -253,7 +253,7 @@ partial class Module1
         int idx = 0;
         if (key == 1)
         {
-            chrls1Parameters(s, ref ce.ParameterVector, &idx);
+            ParameterLabelIndex(s, ref ce.ParameterVector, &idx);
         }
         if (idx == 0)
         {

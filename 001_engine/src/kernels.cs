@@ -5,7 +5,7 @@ partial class Module1
 {
     // ML kernel: inverts sig into vvb (packed) and returns gfact*(log|sig| + tr(scov*sig^-1))/2.
     // Returns double.MaxValue when sig is not positive definite.
-    internal static unsafe double atq(int nobsvm, double* scov, double* sig, double* workn, double gfact, double* vvb_L, CEngine ce)
+    internal static unsafe double ml_kernel(int nobsvm, double* scov, double* sig, double* workn, double gfact, double* vvb_L, CEngine ce)
     {
         double det;
         int kbad = 0;
@@ -40,7 +40,7 @@ partial class Module1
     // One level of paths (ipathl = effect, ipathr = cause, B(l,r) = theta), applied to the
     // nx x nx column-major x. The index pointers address the level's first path.
     // alm (gaml, x := Gamma x): row l += theta * row r.
-    internal static unsafe void alm(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
+    internal static unsafe void gaml_paths(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
     {
         int q, c, l, r;
         double t;
@@ -57,7 +57,7 @@ partial class Module1
     }
 
     // aln (gampr, x := x Gamma'): column l += theta * column r.
-    internal static unsafe void aln(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
+    internal static unsafe void gampr_paths(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
     {
         int q, c;
         double* pl;
@@ -76,7 +76,7 @@ partial class Module1
     }
 
     // alo (gampl, x := Gamma' x): row r += theta * row l.
-    internal static unsafe void alo(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
+    internal static unsafe void gampl_paths(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
     {
         int q, c, l, r;
         double t;
@@ -93,7 +93,7 @@ partial class Module1
     }
 
     // alp (gamr, x := x Gamma): column r += theta * column l.
-    internal static unsafe void alp(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
+    internal static unsafe void gamr_paths(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
     {
         int q, c;
         double* pl;
@@ -119,7 +119,7 @@ partial class Module1
 
     // Scale factors of the glo_ntheta free parameters: their magnitudes
     // (mkscal falls back to 1 for all when any of them is about 0).
-    internal static unsafe void ang(double* theta_L, double* scale_L, int* w1, double* w2, CEngine ce)
+    internal static unsafe void magnitude_scales(double* theta_L, double* scale_L, int* w1, double* w2, CEngine ce)
     {
         int i;
         for (i = 0; i < ce.glo_ntheta; i++)

@@ -82,7 +82,7 @@ partial class Module1
                 }
                 if (kf_adf_wls(ce) != 0)
                 {
-                    alu(n, ns, gfact, g.icovl, g.icovr, g.ithc, g.ipathl, g.ipathr, g.ithp, g.indobs, g.nxsize, g.nxlow, g.nplow, g.npsize, g.nblow, g.scov, theta_L, h_L, h_L + n, ind, f, vva, vv2, vv3, ce.fw_bbb_L, ce.fw_bwork_L, g, g.weight, delta, passValue, ce);
+                    fctgr_adf(n, ns, gfact, g.icovl, g.icovr, g.ithc, g.ipathl, g.ipathr, g.ithp, g.indobs, g.nxsize, g.nxlow, g.nplow, g.npsize, g.nblow, g.scov, theta_L, h_L, h_L + n, ind, f, vva, vv2, vv3, ce.fw_bbb_L, ce.fw_bwork_L, g, g.weight, delta, passValue, ce);
                     continue;
                 }
                 interact_show_sig(sig, g, passValue, ce);
@@ -93,7 +93,7 @@ partial class Module1
                     double gf = gfact;
                     if (ce.glo_kftype == 0)
                     {
-                        double fg = ce.got[60] != 0 ? fiml_pattern(ce.MissPatterns[g.index][kp], g, sig, vva, v, &gf, ce) : atq(p, g.scov, sig, vva, gf, v, ce);
+                        double fg = ce.got[60] != 0 ? fiml_pattern(ce.MissPatterns[g.index][kp], g, sig, vva, v, &gf, ce) : ml_kernel(p, g.scov, sig, vva, gf, v, ce);
                         if (fg == double.MaxValue)
                         {
                             *ind = 1;
@@ -124,7 +124,7 @@ partial class Module1
                     multss(rf, mf, vf, p, p);
                     if (kp == 0)
                     {
-                        adf_steps_7_8(ns, g.ipathl, g.ipathr, g.ithp, g.indobs, g.nxsize, g.nxlow, g.nplow, g.npsize, g.nblow, theta_L, vv2, vv3, ce.fw_bbb_L, ce.fw_bwork_L, g);
+                        fctgr_gamma(ns, g.ipathl, g.ipathr, g.ithp, g.indobs, g.nxsize, g.nxlow, g.nplow, g.npsize, g.nblow, theta_L, vv2, vv3, ce.fw_bbb_L, ce.fw_bwork_L, g);
                         fctgr_delta(n, ns, g.icovl, g.icovr, g.ithc, g.ipathl, g.ipathr, g.ithp, vv2, vv3, g, delta);
                     }
                     for (t = 0; t < n; t++)

@@ -20,26 +20,26 @@ partial class Module1
             int nlevel, nxsiz0;
 
             ass(e, nv, g.ipathl, g.npath);
-            amf(nv, g.npath, g.ipathl, g.ipathr, g.ncov, g.icovl, g.icovr, map, &nlevel, nxsize, nesize, &nxsiz0, a, b, d, e, o, u, w);
-            ame(map, nxsiz0);   // the exogenous block in its first order, so that "%" stays first
+            order_by_level(nv, g.npath, g.ipathl, g.ipathr, g.ncov, g.icovl, g.icovr, map, &nlevel, nxsize, nesize, &nxsiz0, a, b, d, e, o, u, w);
+            reverse_ints(map, nxsiz0);   // the exogenous block in its first order, so that "%" stays first
             for (int i = 1; i <= nv; i++)
             {
                 inv[map[i - 1] - 1] = i;
             }
-            amh(inv, g.npath, g.ipathl);
-            amh(inv, g.npath, g.ipathr);
-            amh(inv, g.ncov, g.icovl);
-            amh(inv, g.ncov, g.icovr);
-            amh(inv, g.ncov, g.iicovl);
-            amh(inv, g.ncov, g.iicovr);
-            amh(inv, g.nobsvm, g.indobs);
+            renumber_indices(inv, g.npath, g.ipathl);
+            renumber_indices(inv, g.npath, g.ipathr);
+            renumber_indices(inv, g.ncov, g.icovl);
+            renumber_indices(inv, g.ncov, g.icovr);
+            renumber_indices(inv, g.ncov, g.iicovl);
+            renumber_indices(inv, g.ncov, g.iicovr);
+            renumber_indices(inv, g.nobsvm, g.indobs);
             // reducx, alf and expanx take indobs ascending: the observed variables (and their data columns) in the new order.
             int[] obs = new int[g.nobsvm], col = (int[])ce.GroupInputs[g.index].DataColumn.Clone();
             for (int i = 0; i < g.nobsvm; i++) obs[i] = g.indobs[i];
             int[] oorder = StableOrder(obs);
             Permute(g.indobs, oorder);
             for (int i = g.needmo; i < g.nobsvm; i++) ce.GroupInputs[g.index].DataColumn[i - g.needmo] = col[oorder[i] - g.needmo];
-            amg(ref g.VariableVector, map, nv);
+            permute_variables(ref g.VariableVector, map, nv);
 
             uint lsize = (uint)(Math.Max(nlevel, 1) * 4);
             g.nxsize = (int*)malloc(lsize);
@@ -60,7 +60,7 @@ partial class Module1
             ce.xo.Xml_SetCurrentGroup(g.index);
             int npath = g.npath;
             int ncsiz0;
-            amk(ce.glo_ntheta, &npath, g.ncov, g.icovl, g.icovr, g.icovx, g.ithc, g.iicovl, g.iicovr, g.ipathl, g.ipathr, g.ipathx, g.ithp, nlevel, nxsiz0, &ncsiz0, g.nxsize, g.ncsize, g.npsize, nesize, g.nxlow, g.nclow, g.nplow, g.nqlow, g.nqsize, g, ce);
+            level_structure(ce.glo_ntheta, &npath, g.ncov, g.icovl, g.icovr, g.icovx, g.ithc, g.iicovl, g.iicovr, g.ipathl, g.ipathr, g.ipathx, g.ithp, nlevel, nxsiz0, &ncsiz0, g.nxsize, g.ncsize, g.npsize, nesize, g.nxlow, g.nclow, g.nplow, g.nqlow, g.nqsize, g, ce);
             ComputeBlockSizes(nlevel, g.nblow, g.nxsize, g.nqsize, ce);
 
             free(a); free(b); free(d); free(e); free(o); free(u); free(w); free(map); free(inv); free(nxsize); free(nesize);
@@ -103,7 +103,7 @@ partial class Module1
     // One step of the level peeling: d marks the unassigned (u) endogenous (not e) variables
     // that no other unassigned variable depends on, except through a feedback loop with them;
     // a marks none, so every variable stays in the system.
-    internal static unsafe void ama(int nv, int* u_L, int* e_L, int* d_L, int* w_L, int* a_L, int npath, int* ipathl_L, int* ipathr_L)
+    internal static unsafe void peel_sinks(int nv, int* u_L, int* e_L, int* d_L, int* w_L, int* a_L, int npath, int* ipathl_L, int* ipathr_L)
     {
         int* reach = (int*)malloc((uint)(nv * nv * 4));
         for (int i = 0; i < nv * nv; i++) reach[i] = 0;
@@ -155,7 +155,7 @@ partial class Module1
 
     // The second step of the level peeling: no variable is put at the back (a stays zero), so
     // the unique variables stay in the system of variables.
-    internal static unsafe void amb(int nv, int* d_L, int* a_L, int* b_L, int* w_L, int* o_L, int npath, int* ipathl_L, int* ipathr_L)
+    internal static unsafe void peel_back(int nv, int* d_L, int* a_L, int* b_L, int* w_L, int* o_L, int npath, int* ipathl_L, int* ipathr_L)
     {
         for (int v = 0; v < nv; v++)
         {
@@ -172,7 +172,7 @@ partial class Module1
     // the level blocks), and fills the level tables: nxlow, nplow/npsize (paths into the level
     // from earlier variables), nqlow/nqsize (paths within the level), nclow/ncsize (covariances
     // of the level), ncsiz0 (covariances of the exogenous block). Positions are 1-based.
-    internal static unsafe void ami(int nlevel, int* nxsize_L, int* nesize_L, int* nxlow_L, int* x, int* npath, int* ipathl_L, int* ipathr_L, int* ithp_L, int ncov, int* icovl_L, int* icovr_L, int* ithc_L, int* iicovl_L, int* iicovr_L, int* nqlow_L, int* nqsize_L, int* nplow_L, int* npsize_L, int* nclow_L, int* ncsize_L, int* ncsiz0, int nxsiz0, CEngine ce)
+    internal static unsafe void sort_by_level(int nlevel, int* nxsize_L, int* nesize_L, int* nxlow_L, int* x, int* npath, int* ipathl_L, int* ipathr_L, int* ithp_L, int ncov, int* icovl_L, int* icovr_L, int* ithc_L, int* iicovl_L, int* iicovr_L, int* nqlow_L, int* nqsize_L, int* nplow_L, int* npsize_L, int* nclow_L, int* ncsize_L, int* ncsiz0, int nxsiz0, CEngine ce)
     {
         int low = nxsiz0 + 1;
         for (int m = 0; m < nlevel; m++)

@@ -5,7 +5,7 @@ partial class Module1
 {
     // Wichmann & Hill (1982), Applied Statistics 31, 188-190: three multiplicative congruential
     // generators summed modulo 1. The sum is never an integer (the moduli are prime), so u is in (0, 1).
-    internal static unsafe double avk(CWichmanRNG* rng)
+    internal static unsafe double WichmanUniform(CWichmanRNG* rng)
     {
         rng->s1 = 171 * rng->s1 % 30269;
         rng->s2 = 172 * rng->s2 % 30307;
@@ -25,6 +25,6 @@ partial class Module1
     // A standard normal deviate by inversion of one uniform; avk is inside (0, 1), so normdev1 never reports.
     internal static unsafe double g_sn_inverse(CWichmanRNG* rng)
     {
-        return normdev1(avk(rng), null);
+        return normdev1(WichmanUniform(rng), null);
     }
 }

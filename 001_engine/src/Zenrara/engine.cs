@@ -832,8 +832,8 @@ partial class Module1
     {
         double chi;
         double schi;
-        chi = Module1.atq(nobsvm, scov, sig, workn, gfact, vvb_L, ce);
-        schi = Module1.atq(nobsvm, scov, scov, workn, gfact, vvb_L, ce);
+        chi = Module1.ml_kernel(nobsvm, scov, sig, workn, gfact, vvb_L, ce);
+        schi = Module1.ml_kernel(nobsvm, scov, scov, workn, gfact, vvb_L, ce);
         return chi - schi;
     }
 
@@ -873,7 +873,7 @@ partial class Module1
         double f1 = 0;
         int nobsti = (nobsvm + 1) * nobsvm / 2;
         memmove(vva_L, sig, (uint)(nobsti << 3));
-        Module1.adf_steps_4_6(nsigma, indobs, scov, vva_L, vv2_L, vv3_L, g, weight, passValue, ce);
+        Module1.adf_residual(nsigma, indobs, scov, vva_L, vv2_L, vv3_L, g, weight, passValue, ce);
         for (i = 0; i < nobsti; i++)
         {
             f1 = vva_L[i] * vva_L[i] + f1;

@@ -345,7 +345,7 @@ internal partial class Module1
         }
         else
         {
-            ang(theta_L, scale_L, (int*)ce.fw_w1_L, ce.fw_w2_L, ce);
+            magnitude_scales(theta_L, scale_L, (int*)ce.fw_w1_L, ce.fw_w2_L, ce);
         }
         for (i = 0; i < n; i++)
         {

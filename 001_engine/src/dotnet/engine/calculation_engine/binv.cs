@@ -5,79 +5,79 @@ internal partial class Module1
     internal static unsafe void movsx(double* s_L, double* x_KK, int n, int ia)
     {
         int j;
-        int i2;
+        int r;
         int i;
-        double* p1;
-        double* p;
-        double* p2;
-        double* p3;
+        double* pr;
+        double* pc;
+        double* colstart;
+        double* rowstart;
 
         j = 0;
-        i2 = 1;
+        r = 1;
 
         if (1 <= n)
         {
-            p2 = x_KK;
-            p3 = x_KK;
+            colstart = x_KK;
+            rowstart = x_KK;
 
             do
             {
-                if (1 <= i2)
+                if (1 <= r)
                 {
-                    p = p2;
-                    p1 = p3;
-                    i = i2;
+                    pc = colstart;
+                    pr = rowstart;
+                    i = r;
                     do
                     {
                         j = j + 1;
-                        *p1 = *(s_L + j - 1);
-                        *p = *(s_L + j - 1);
-                        p1 = p1 + ia;
-                        p++;
+                        *pr = *(s_L + j - 1);
+                        *pc = *(s_L + j - 1);
+                        pr = pr + ia;
+                        pc++;
                         i = i - 1;
                     } while (i > 0);
                 }
 
-                i2 = i2 + 1;
-                p2 = p2 + ia;
-                p3++;
-            } while (i2 <= n);
+                r = r + 1;
+                colstart = colstart + ia;
+                rowstart++;
+            } while (r <= n);
         }
     }
 
     internal static unsafe void movxs(double* x_KK, double* s_L, int n, int ia)
     {
         int j;
-        int i2;
-        double* p;
-        double* p1;
+        int c;
+        double* pc;
+        double* colstart;
         int i;
 
         j = 0;
-        i2 = 1;
+        c = 1;
 
         if (1 <= n)
         {
-            p1 = x_KK;
+            colstart = x_KK;
 
             do
             {
-                if (1 <= i2)
+                if (1 <= c)
                 {
-                    p = p1;
-                    i = i2;
+                    pc = colstart;
+                    i = c;
                     do
                     {
                         j = j + 1;
-                        *(s_L + j - 1) = *p;
-                        p++;
+                        *(s_L + j - 1) = *pc;
+                        pc++;
                         i = i - 1;
                     } while (i > 0);
                 }
 
-                i2 = i2 + 1;
-                p1 = p1 + ia;
-            } while (i2 <= n);
+                c = c + 1;
+                colstart = colstart + ia;
+            } while (c <= n);
         }
     }
 
@@ -85,25 +85,25 @@ internal partial class Module1
     {
         int i;
         int j, l;
-        double* p;
-        double* p1;
-        double f;
+        double* pc;
+        double* colstart;
+        double value;
         int m;
-        double* pt;
+        double* theta;
 
-        pt = theta_L - 1;
+        theta = theta_L - 1;
         if (1 <= n)
         {
-            p1 = x_KK;
+            colstart = x_KK;
             for (l = n; l > 0; l--)
             {
-                p = p1;
+                pc = colstart;
                 for (j = n; j > 0; j--)
                 {
-                    *p = 0.0;
-                    p++;
+                    *pc = 0.0;
+                    pc++;
                 }
-                p1 += n;
+                colstart += n;
             }
         }
 
@@ -112,40 +112,40 @@ internal partial class Module1
             i = 0;
             do
             {
-                f = *(pt + *(ithc_L + i));
+                value = *(theta + *(ithc_L + i));
                 l = *(icovl_L + i);
                 m = *(icovr_L + i);
-                *(x_KK + (m - 1) * n + l - 1) = f;
-                *(x_KK + (l - 1) * n + m - 1) = f;
+                *(x_KK + (m - 1) * n + l - 1) = value;
+                *(x_KK + (l - 1) * n + m - 1) = value;
 
                 i++;
             } while (i < ncov);
         }
     }
 
-    internal static unsafe void alh(int n, double* x_KK, double* y_KK, int* kbad)
+    internal static unsafe void invert_full(int n, double* x_KK, double* y_KK, int* kbad)
     {
-        double f, f7;
+        double f, candidate;
         double* p;
         double* p1;
         double* p2;
-        double* p3;
-        double* p4;
-        double* p5;
+        double* rowj;
+        double* pivcol;
+        double* colj;
         double* p6;
         double* p8;
-        double* p9;
-        double* p16;
+        double* rowm;
+        double* rowstart;
         int i, j, k, l, m;
-        int l13, l14, l15;
+        int l13, l14, coloff;
 
         if (1 <= n)
         {
-            p16 = y_KK;
+            rowstart = y_KK;
             l14 = n;
             do
             {
-                p8 = p16;
+                p8 = rowstart;
                 l13 = n;
                 do
                 {
@@ -153,7 +153,7 @@ internal partial class Module1
                     p8 += n;
                     l13--;
                 } while (l13 > 0);
-                p16++;
+                rowstart++;
                 l14--;
             } while (l14 > 0);
         }
@@ -172,15 +172,15 @@ internal partial class Module1
             j = 1;
             if (1 <= n)
             {
-                l15 = 0;
-                p3 = y_KK;
-                p5 = y_KK;
-                p4 = x_KK + n;
+                coloff = 0;
+                rowj = y_KK;
+                colj = y_KK;
+                pivcol = x_KK + n;
                 do
                 {
                     *(x_KK + j - 1) = j;
-                    *p4 = j;
-                    p1 = y_KK + l15 + j - 1;
+                    *pivcol = j;
+                    p1 = y_KK + coloff + j - 1;
                     f = Math.Abs(*p1);
                     m = j;
                     if (j <= n)
@@ -192,12 +192,12 @@ internal partial class Module1
                             p2 = p6;
                             do
                             {
-                                f7 = Math.Abs(*p2);
-                                if (f < f7)
+                                candidate = Math.Abs(*p2);
+                                if (f < candidate)
                                 {
-                                    f = f7;
+                                    f = candidate;
                                     *(x_KK + j - 1) = m;
-                                    *p4 = i;
+                                    *pivcol = i;
                                 }
                                 i++;
                                 p2 += n;
@@ -214,9 +214,9 @@ internal partial class Module1
                     }
 
                     k = (int)*(x_KK + j - 1);
-                    i = (int)*p4;
+                    i = (int)*pivcol;
 
-                    p = p3;
+                    p = rowj;
                     p8 = y_KK + k - 1;
                     l = n;
                     do
@@ -229,7 +229,7 @@ internal partial class Module1
                         l--;
                     } while (l > 0);
 
-                    p = p5;
+                    p = colj;
                     p8 = y_KK + (i - 1) * n;
                     l = n;
                     do
@@ -244,29 +244,29 @@ internal partial class Module1
 
                     m = 1;
                     p = y_KK;
-                    p8 = p5;
+                    p8 = colj;
                     do
                     {
                         if (m != j)
                         {
                             f = *p8 / *p1;
                             i = 1;
-                            p9 = p;
-                            p2 = p3;
+                            rowm = p;
+                            p2 = rowj;
                             do
                             {
                                 if (i == j)
                                 {
-                                    *p9 = -f;
+                                    *rowm = -f;
                                 }
                                 else
                                 {
-                                    *p9 = *p9 - f * *p2;
+                                    *rowm = *rowm - f * *p2;
                                 }
 
                                 i++;
                                 p2 += n;
-                                p9 += n;
+                                rowm += n;
                             } while (i <= n);
                         }
 
@@ -277,7 +277,7 @@ internal partial class Module1
 
                     f = 1.0 / *p1;
                     *p1 = 1.0;
-                    p = p3;
+                    p = rowj;
                     l = n;
                     do
                     {
@@ -287,25 +287,25 @@ internal partial class Module1
                     } while (l > 0);
 
                     j++;
-                    p5 += n;
-                    l15 = n + l15;
-                    p4++;
-                    p3++;
+                    colj += n;
+                    coloff = n + coloff;
+                    pivcol++;
+                    rowj++;
                 }
                 while (j <= n);
 
-                p16 = y_KK + n - 1;
+                rowstart = y_KK + n - 1;
                 p6 = y_KK + (n - 1) * n;
-                p4 = x_KK + n * 2 - 1;
+                pivcol = x_KK + n * 2 - 1;
                 l14 = n;
                 do
                 {
-                    i = (int)*p4;
-                    k = (int)*(x_KK + (p16 - y_KK));
+                    i = (int)*pivcol;
+                    k = (int)*(x_KK + (rowstart - y_KK));
                     if (1 <= n)
                     {
                         p2 = y_KK + i - 1;
-                        p1 = p16;
+                        p1 = rowstart;
                         l = n;
                         do
                         {
@@ -332,8 +332,8 @@ internal partial class Module1
                     }
 
                     p6 -= n;
-                    p4--;
-                    p16--;
+                    pivcol--;
+                    rowstart--;
                     l14--;
                 } while (l14 > 0);
             }
@@ -365,12 +365,12 @@ internal partial class Module1
 
     internal static unsafe void binv(double* b_KK, int n, double* theta_L, int* ipathl_L, int* ipathr_L, int* ithp_L, int npath, double* bwork_KK, int nofset, int* ierr)
     {
-        int* p;
-        int j, j5;
-        long j4, j6;
-        double* p1;
-        double* p8;
-        int j9;
+        int* pr;
+        int j, coloff;
+        long lofs, thofs;
+        double* pc;
+        double* rowstart;
+        int cols;
 
         ipathl_L--;
         ipathr_L--;
@@ -378,58 +378,58 @@ internal partial class Module1
 
         if (1 <= n)
         {
-            p8 = b_KK;
-            for (int j1 = n; j1 > 0; j1--)
+            rowstart = b_KK;
+            for (int rows = n; rows > 0; rows--)
             {
-                p1 = p8;
-                for (j9 = n; j9 > 0; j9--)
+                pc = rowstart;
+                for (cols = n; cols > 0; cols--)
                 {
-                    *p1 = 0.0;
-                    p1 += n;
+                    *pc = 0.0;
+                    pc += n;
                 }
 
-                p8++;
+                rowstart++;
             }
         }
 
         j = 1;
         if (1 <= n)
         {
-            j5 = 0;
+            coloff = 0;
             do
             {
-                *(b_KK + j5 + j - 1) = 1.0;
+                *(b_KK + coloff + j - 1) = 1.0;
                 j++;
-                j5 += n;
+                coloff += n;
             } while (j <= n);
         }
 
         if (1 <= npath)
         {
-            p = ipathr_L + 1;
-            j6 = ithp_L - ipathr_L;
-            j4 = ipathl_L - ipathr_L;
+            pr = ipathr_L + 1;
+            thofs = ithp_L - ipathr_L;
+            lofs = ipathl_L - ipathr_L;
             j = npath;
             do
             {
-                *(b_KK + (*p - nofset - 1) * n + *(p + j4) - nofset - 1) = -(*(theta_L + *(p + j6) - 1));
-                p++;
+                *(b_KK + (*pr - nofset - 1) * n + *(pr + lofs) - nofset - 1) = -(*(theta_L + *(pr + thofs) - 1));
+                pr++;
                 j--;
             } while (j > 0);
         }
 
-        alh(n, b_KK, bwork_KK, ierr);
+        invert_full(n, b_KK, bwork_KK, ierr);
     }
 
-    internal static unsafe void ali(string aString, int HelpID, CEngine ce)
+    internal static unsafe void add_result_note(string text, int HelpID, CEngine ce)
     {
         System.Xml.XmlElement node;
 
         node = ce.xo.Xml_ResultChildOf(ce.xo.Xml_ModelNotesChildOf(ce.xo.Xml_CurrentSubmodelNode()));
-        ce.xo.packager.AddLine(node, aString, HelpID);
+        ce.xo.packager.AddLine(node, text, HelpID);
     }
 
-    internal static unsafe void alk(
+    internal static unsafe void remark_when_printing(
         int remark_level,
         int key,
         string StringForAmo,
@@ -442,251 +442,251 @@ internal partial class Module1
         return;
     }
 
-    internal static unsafe void alq(
+    internal static unsafe void gaml_block(
         double* x_KK,
         int nx,
         double* b_KK,
         int nb,
         double* bwork_L)
     {
-        int j, j1;
-        int j2;
-        double* p;
-        double* p1;
-        int j3;
-        double* p4;
-        double* p6;
-        double* p8;
+        int j, jout;
+        int terms;
+        double* px;
+        double* pb;
+        int cols;
+        double* xcol;
+        double* pout;
+        double* brow;
 
         bwork_L--;
 
-        p4 = x_KK;
-        for (j3 = nx; j3 > 0; j3--)
+        xcol = x_KK;
+        for (cols = nx; cols > 0; cols--)
         {
             j = 1;
             if (1 <= nb)
             {
-                p8 = b_KK;
+                brow = b_KK;
                 do
                 {
                     *(bwork_L + j) = 0.0;
-                    p = p4;
-                    p1 = p8;
-                    j2 = nb;
+                    px = xcol;
+                    pb = brow;
+                    terms = nb;
                     do
                     {
-                        *(bwork_L + j) = *p1 * *p + *(bwork_L + j);
-                        p++;
-                        p1 += nb;
-                        j2--;
-                    } while (j2 > 0);
+                        *(bwork_L + j) = *pb * *px + *(bwork_L + j);
+                        px++;
+                        pb += nb;
+                        terms--;
+                    } while (terms > 0);
 
-                    p8++;
+                    brow++;
                     j++;
                 }
                 while (j <= nb);
             }
 
-            j1 = 1;
+            jout = 1;
             if (1 <= nb)
             {
-                p6 = p4;
+                pout = xcol;
                 do
                 {
-                    *p6 = *(bwork_L + j1);
-                    p6++;
-                    j1++;
+                    *pout = *(bwork_L + jout);
+                    pout++;
+                    jout++;
                 }
-                while (j1 <= nb);
+                while (jout <= nb);
             }
 
-            p4 += nx;
+            xcol += nx;
         }
 
         return;
     }
 
-    internal static unsafe void alr(
+    internal static unsafe void gampr_block(
         double* x_KK,
         int nx,
         double* b_KK,
         int nb,
         double* bwork_L)
     {
-        int j, j1;
-        int j2;
-        double* p;
-        double* p1;
-        int j3;
-        double* p5;
-        double* p6;
-        double* p7;
+        int j, jout;
+        int terms;
+        double* px;
+        double* pb;
+        int rows;
+        double* xrow;
+        double* pout;
+        double* brow;
 
         bwork_L--;
-        p5 = x_KK;
-        for (j3 = nx; j3 > 0; j3--)
+        xrow = x_KK;
+        for (rows = nx; rows > 0; rows--)
         {
             j = 1;
             if (1 <= nb)
             {
-                p7 = b_KK;
+                brow = b_KK;
                 do
                 {
                     *(bwork_L + j) = 0.0;
-                    p1 = p7;
-                    p = p5;
-                    j2 = nb;
+                    pb = brow;
+                    px = xrow;
+                    terms = nb;
                     do
                     {
-                        *(bwork_L + j) = *p1 * *p + *(bwork_L + j);
-                        p += nx;
-                        p1 += nb;
-                        j2--;
-                    } while (j2 > 0);
+                        *(bwork_L + j) = *pb * *px + *(bwork_L + j);
+                        px += nx;
+                        pb += nb;
+                        terms--;
+                    } while (terms > 0);
 
                     j++;
-                    p7++;
+                    brow++;
                 }
                 while (j <= nb);
             }
 
-            j1 = 1;
+            jout = 1;
             if (1 <= nb)
             {
-                p6 = p5;
+                pout = xrow;
                 do
                 {
-                    *p6 = *(bwork_L + j1);
-                    j1++;
-                    p6 = p6 + nx;
+                    *pout = *(bwork_L + jout);
+                    jout++;
+                    pout = pout + nx;
                 }
-                while (j1 <= nb);
+                while (jout <= nb);
             }
 
-            p5++;
+            xrow++;
         }
     }
 
-    internal static unsafe void als(
+    internal static unsafe void gampl_block(
         double* x_KK,
         int nx,
         double* b_KK,
         int nb,
         double* bwork_L)
     {
-        int j, j1;
-        int j2;
-        double* p;
-        double* p2;
-        double* p3;
+        int j, jout;
+        int terms;
+        double* px;
+        double* bcol;
+        double* xcol;
         double* p4;
-        int j3;
+        int cols;
 
         bwork_L--;
 
-        p3 = x_KK;
-        for (j3 = nx; j3 > 0; j3--)
+        xcol = x_KK;
+        for (cols = nx; cols > 0; cols--)
         {
             j = 1;
             if (1 <= nb)
             {
-                p2 = b_KK;
+                bcol = b_KK;
                 do
                 {
                     *(bwork_L + j) = 0.0;
-                    p = p3;
-                    p4 = p2;
-                    j2 = nb;
+                    px = xcol;
+                    p4 = bcol;
+                    terms = nb;
                     do
                     {
-                        *(bwork_L + j) = *p4 * *p + *(bwork_L + j);
-                        p++;
+                        *(bwork_L + j) = *p4 * *px + *(bwork_L + j);
+                        px++;
                         p4++;
-                        j2--;
-                    } while (j2 > 0);
+                        terms--;
+                    } while (terms > 0);
 
                     j++;
-                    p2 = p2 + nb;
+                    bcol = bcol + nb;
                 }
                 while (j <= nb);
             }
 
-            j1 = 1;
+            jout = 1;
             if (nb >= 1)
             {
-                p4 = p3;
+                p4 = xcol;
                 do
                 {
-                    *p4 = *(bwork_L + j1);
-                    j1++;
+                    *p4 = *(bwork_L + jout);
+                    jout++;
                     p4++;
-                } while (j1 <= nb);
+                } while (jout <= nb);
             }
 
-            p3 += nx;
+            xcol += nx;
         }
 
         return;
     }
 
-    internal static unsafe void alt(
+    internal static unsafe void gamr_block(
         double* x_KK,
         int nx,
         double* b_KK,
         int nb,
         double* bwork_L)
     {
-        int j, j1;
-        int j2;
-        double* p;
-        double* p1;
-        double* p2;
-        int j3;
-        double* p6;
-        double* p7;
+        int j, jout;
+        int terms;
+        double* pb;
+        double* px;
+        double* pout;
+        int rows;
+        double* xrow;
+        double* bcol;
 
         bwork_L--;
-        p6 = x_KK;
-        for (j3 = nx; j3 > 0; j3--)
+        xrow = x_KK;
+        for (rows = nx; rows > 0; rows--)
         {
             j = 1;
             if (1 <= nb)
             {
-                p7 = b_KK;
+                bcol = b_KK;
                 do
                 {
                     *(bwork_L + j) = 0.0;
-                    p = p7;
-                    p1 = p6;
-                    j2 = nb;
+                    pb = bcol;
+                    px = xrow;
+                    terms = nb;
                     do
                     {
-                        *(bwork_L + j) = *p * *p1 + *(bwork_L + j);
-                        p++;
-                        p1 = p1 + nx;
-                        j2--;
-                    } while (j2 > 0);
+                        *(bwork_L + j) = *pb * *px + *(bwork_L + j);
+                        pb++;
+                        px = px + nx;
+                        terms--;
+                    } while (terms > 0);
 
                     j++;
-                    p7 = p7 + nb;
+                    bcol = bcol + nb;
                 }
                 while (j <= nb);
             }
 
-            j1 = 1;
+            jout = 1;
             if (1 <= nb)
             {
-                p2 = p6;
+                pout = xrow;
                 do
                 {
-                    *p2 = *(bwork_L + j1);
-                    j1++;
-                    p2 = p2 + nx;
+                    *pout = *(bwork_L + jout);
+                    jout++;
+                    pout = pout + nx;
                 }
-                while (j1 <= nb);
+                while (jout <= nb);
             }
 
-            p6 = p6 + 1;
+            xrow = xrow + 1;
 
         }
 
@@ -711,7 +711,7 @@ internal partial class Module1
     {
         int k;
         int m;
-        int l9;
+        int blow;
 
         ipathl_L--;
         ipathr_L--;
@@ -724,11 +724,11 @@ internal partial class Module1
             for (int j = nlevel; j > 0; j--)
             {
                 k = *(nplow_L + m - 1);
-                alm(x_KK, nx, *(npsize_L + m - 1), ipathl_L + k, ipathr_L + k, ithp_L + k, theta_L);
-                l9 = *(nblow_L + m - 1);
-                if (l9 > 0)
+                gaml_paths(x_KK, nx, *(npsize_L + m - 1), ipathl_L + k, ipathr_L + k, ithp_L + k, theta_L);
+                blow = *(nblow_L + m - 1);
+                if (blow > 0)
                 {
-                    alq(x_KK + *(nxlow_L + m - 1) - 1, nx, bbb_L + l9, *(nxsize_L + m - 1), bwork_L);
+                    gaml_block(x_KK + *(nxlow_L + m - 1) - 1, nx, bbb_L + blow, *(nxsize_L + m - 1), bwork_L);
                 }
 
                 m++;
@@ -742,7 +742,7 @@ internal partial class Module1
     {
         int k;
         int m;
-        int l9;
+        int blow;
 
         ipathl_L--;
         ipathr_L--;
@@ -755,11 +755,11 @@ internal partial class Module1
             for (int j = nlevel; j > 0; j--)
             {
                 k = *(nplow_L + m - 1);
-                aln(x_KK, nx, *(npsize_L + m - 1), ipathl_L + k, ipathr_L + k, ithp_L + k, theta_L);
-                l9 = *(nblow_L + m - 1);
-                if (l9 > 0)
+                gampr_paths(x_KK, nx, *(npsize_L + m - 1), ipathl_L + k, ipathr_L + k, ithp_L + k, theta_L);
+                blow = *(nblow_L + m - 1);
+                if (blow > 0)
                 {
-                    alr(x_KK + (*(nxlow_L + m - 1) - 1) * nx, nx, bbb_L + l9, *(nxsize_L + m - 1), bwork_L);
+                    gampr_block(x_KK + (*(nxlow_L + m - 1) - 1) * nx, nx, bbb_L + blow, *(nxsize_L + m - 1), bwork_L);
                 }
 
                 m++;
@@ -787,7 +787,7 @@ internal partial class Module1
     {
         int k;
         int m;
-        int l9;
+        int blow;
 
         ipathl_L--;
         ipathr_L--;
@@ -799,14 +799,14 @@ internal partial class Module1
             m = nlevel;
             for (int j = nlevel; j > 0; j--)
             {
-                l9 = *(nblow_L + m - 1);
-                if (l9 > 0)
+                blow = *(nblow_L + m - 1);
+                if (blow > 0)
                 {
-                    alt(x_KK + (*(nxlow_L + m - 1) - 1) * nx, nx, bbb_L + l9, *(nxsize_L + m - 1), bwork_L);
+                    gamr_block(x_KK + (*(nxlow_L + m - 1) - 1) * nx, nx, bbb_L + blow, *(nxsize_L + m - 1), bwork_L);
                 }
 
                 k = *(nplow_L + m - 1);
-                alp(x_KK, nx, *(npsize_L + m - 1), ipathl_L + k, ipathr_L + k, ithp_L + k, theta_L);
+                gamr_paths(x_KK, nx, *(npsize_L + m - 1), ipathl_L + k, ipathr_L + k, ithp_L + k, theta_L);
                 m--;
             }
         }
@@ -832,7 +832,7 @@ internal partial class Module1
     {
         int k;
         int m;
-        int l9;
+        int blow;
 
         ipathl_L--;
         ipathr_L--;
@@ -844,14 +844,14 @@ internal partial class Module1
             m = nlevel;
             for (int j = nlevel; j > 0; j--)
             {
-                l9 = *(nblow_L + m - 1);
-                if (l9 > 0)
+                blow = *(nblow_L + m - 1);
+                if (blow > 0)
                 {
-                    als(x_KK + *(nxlow_L + m - 1) - 1, nx, bbb_L + l9, *(nxsize_L + m - 1), bwork_L);
+                    gampl_block(x_KK + *(nxlow_L + m - 1) - 1, nx, bbb_L + blow, *(nxsize_L + m - 1), bwork_L);
                 }
                 
                 k = *(nplow_L + m - 1);
-                alo(x_KK, nx, *(npsize_L + m - 1), ipathl_L + k, ipathr_L + k, ithp_L + k, theta_L);
+                gampl_paths(x_KK, nx, *(npsize_L + m - 1), ipathl_L + k, ipathr_L + k, ithp_L + k, theta_L);
                 m--;
             }
         }
@@ -859,7 +859,7 @@ internal partial class Module1
         return;
     }
 
-    internal static unsafe void adf_steps_4_6(
+    internal static unsafe void adf_residual(
         int nsigma,
         int* indobs_L,
         double* scov_L,
@@ -871,8 +871,8 @@ internal partial class Module1
         CEngine.F_PassValueDelegate passValue,
         CEngine ce)
     {
-        double* scov_L_1 = scov_L - 1;
-        double* vva_L_1 = vva_L - 1;
+        double* scov = scov_L - 1;
+        double* vva = vva_L - 1;
 
         int ntri = this_group.nobsvm * (this_group.nobsvm + 1) / 2;
 
@@ -884,16 +884,16 @@ internal partial class Module1
 
         if (nsigma2 > 0)
         {
-            double* p1 = vv3_KK;
-            long i0 = vv2_KK - vv3_KK;
-            uint j0 = (uint)nsigma2;
+            double* p = vv3_KK;
+            long offset = vv2_KK - vv3_KK;
+            uint count = (uint)nsigma2;
 
             do
             {
-                *(p1) = *(p1 + i0);
-                p1++;
-                j0--;
-            } while (j0 > 0);
+                *(p) = *(p + offset);
+                p++;
+                count--;
+            } while (count > 0);
         }
 
 
@@ -905,7 +905,7 @@ internal partial class Module1
 
         for (int i = 1; i <= (this_group.nobsvm + 1) * this_group.nobsvm / 2; i++)
         {
-            *(vva_L_1 + i) -= *(scov_L_1 + i);
+            *(vva + i) -= *(scov + i);
         }
 
         ltrivec(ntri, weight_L, vva_L);
@@ -914,7 +914,7 @@ internal partial class Module1
     }
 
 
-    internal static unsafe void adf_steps_7_8(
+    internal static unsafe void fctgr_gamma(
         int nsigma,
         int* ipathl_L,
         int* ipathr_L,
@@ -937,11 +937,11 @@ internal partial class Module1
         // Clear vv3.
         if (1 <= nsigma)
         {
-            double* p1 = vv3_KK;
+            double* colstart = vv3_KK;
 
             for (int j1 = nsigma; j1 > 0; --j1)
             {
-                double* p = p1;
+                double* p = colstart;
 
                 for (int j0 = nsigma; j0 > 0; --j0) 
                 { 
@@ -949,7 +949,7 @@ internal partial class Module1
                     p++;
                 }
 
-                p1 += nsigma;
+                colstart += nsigma;
             }
         }
 
