@@ -276,7 +276,7 @@ public partial class CEngine : IDisposable
 
             Module1.SummarizeGroupVariables(this);                     //  clock_setup after fseek
                 
-            Module1.apr(this);     //    sideways apur to apr   2005/05/05
+            Module1.FinishInput(this);     //    sideways apur to apr   2005/05/05
             theta_L_ForEngine = (double*)Module1.malloc((uint)((glo_nconst + glo_ntheta)*sizeof(double)));
             Module1.start_clock(3, this);
 
@@ -310,7 +310,7 @@ public partial class CEngine : IDisposable
 
             Module1.covin(theta_L_ForEngine, this);
             if (0 != got[60]) Module1.miss(this);
-            Module1.apu(this);
+            Module1.check_student_limit(this);
             if (0 != got[86]) Module1.parmlist(this);
             if (null == first_model) Module1.model_create(ClassLibrary1.rr.xr("707_Default model"), this);
             Module1.ResolveAllConstraintIndices(this);
@@ -344,7 +344,7 @@ public partial class CEngine : IDisposable
 
             // Section main_loop
 
-            Module1.apt(this);     //       end of baseline_loop
+            Module1.prepare_fitting(this);     //       end of baseline_loop
 
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -362,7 +362,7 @@ public partial class CEngine : IDisposable
         try {
             int qerr;
             if (null != MostRecentModel) {
-                qerr = Module1.aqa(theta_L_ForEngine, MostRecentModel, passValue, this);
+                qerr = Module1.one_more_iteration(theta_L_ForEngine, MostRecentModel, passValue, this);
             } else {
                 qerr = 99;  // QC 10585 #8
             }
@@ -383,7 +383,7 @@ public partial class CEngine : IDisposable
     public int MeansAndIntercepts() {
         try {
             glo_gotac = 1;
-            Module1.arn(this);
+            Module1.add_mean_structure(this);
             return DollarYesOrNo(22, 1);
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -393,7 +393,7 @@ public partial class CEngine : IDisposable
     public void NextgroupCommand() {
         try {
             Module1.aqw(1, this);
-            Module1.arh(this);
+            Module1.close_group(this);
             Module1.newgroup(this);
         } catch (QError qe) {
             this.UsualCatch(qe);
@@ -1819,7 +1819,7 @@ public partial class CEngine : IDisposable
             int qErr = 0;
             for (zi = first_model; null != zi && zi != saturated_model && zi != null_model; zi = zi.next) {
                 MostRecentModel = zi;
-                qErr = Module1.aqd(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+                qErr = Module1.fit_model(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
                 if (qErr == 5) break;
                 if (qErr == 7) break;
                 if (Module1.ZenraraKbdCheck() == 2) break; // 20130805
@@ -1874,7 +1874,7 @@ public partial class CEngine : IDisposable
             }
 
             MostRecentModel = zi;
-            qErr = Module1.aqd(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            qErr = Module1.fit_model(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
             return -qErr;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -1895,7 +1895,7 @@ public partial class CEngine : IDisposable
             }
 
             MostRecentModel = zi;
-            qErr = Module1.aqd(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            qErr = Module1.fit_model(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
             return -qErr;
         } catch (QError qe) {
             return this.UsualCatch(qe);

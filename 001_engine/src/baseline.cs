@@ -6,7 +6,7 @@ using PXMLPackager3;
 partial class Module1
 {
     // After the data: the student limit on the number of parameters (set by nbc).
-    internal static void apu(CEngine ce)
+    internal static void check_student_limit(CEngine ce)
     {
         if (0 < ce.StudentMaxParam && ce.glo_ntheta > ce.StudentMaxParam)
         {
@@ -40,20 +40,20 @@ partial class Module1
     }
 
     // One side of a model's equality constraint: it must be a parameter or a fixed value.
-    internal static void apb(model m, int left, CEngine ce)
+    internal static void check_constraint_side(model m, int side, CEngine ce)
     {
-        if (left < 1 || left > ce.glo_ntheta + ce.glo_nconst)
+        if (side < 1 || side > ce.glo_ntheta + ce.glo_nconst)
         {
             throw new QError(1, su.Macro(rr.xr("11519_A constraint of model %1 refers to no parameter."), m.name), ce.xo);
         }
-        if (left <= ce.ParameterVector.Count)
+        if (side <= ce.ParameterVector.Count)
         {
-            ce.ParameterVector[left - 1].setUsed();
+            ce.ParameterVector[side - 1].setUsed();
         }
     }
 
     // Before the main loop: a report node for each model and group, the method heading, the parameter summary, the convergence criteria (Crit1, Crit2), and the fit workspace.
-    internal static unsafe void apt(CEngine ce)
+    internal static unsafe void prepare_fitting(CEngine ce)
     {
         CXMLPackager3 packager = ce.xo.packager;
         for (model m = ce.first_model; m != null; m = m.next)
@@ -61,7 +61,7 @@ partial class Module1
             ce.xo.Xml_NewSubmodelNode(m.name, "same");
         }
         ce.xo.Xml_CreateModelGroupNodes();
-        ati(ce.xo.Xml_GlobalSummaryNode(), ce);
+        method_heading(ce.xo.Xml_GlobalSummaryNode(), ce);
         XmlElement section = packager.StartSection(ce.xo.Xml_GlobalSummaryNode(), "parametersummary", rr.xr("11520_Parameter Summary"), "same", 0);
         XmlElement page = null, body = null, header = null;
         packager.StartTableH(section, ref page, ref body, ref header, 7, "", "", 0);
@@ -70,9 +70,9 @@ partial class Module1
         {
             packager.SprintLeft(row, s, 0);
         }
-        asj(body, "Fixed", 0, ce);
-        asj(body, "Labeled", 2, ce);
-        asj(body, "Unlabeled", 1, ce);
+        parameter_summary_row(body, "Fixed", 0, ce);
+        parameter_summary_row(body, "Labeled", 2, ce);
+        parameter_summary_row(body, "Unlabeled", 1, ce);
 
         if (ce.got[11] != 0) ce.setMtestEpsmt(ce.fgot[11]);
         if (ce.got[40] != 0) ce.setMtestDeltmt(ce.fgot[40]);
@@ -98,7 +98,7 @@ partial class Module1
 
     // Renumbers parameter indices after parameter upper is set equal to lower (or lower to the
     // fixed value upper): the removed one becomes the kept one, and the indices above it move down.
-    internal static unsafe void apd(int ntheta, int lower, int upper, int* list, int n, CEngine ce)
+    internal static unsafe void renumber_parameters(int ntheta, int lower, int upper, int* list, int n, CEngine ce)
     {
         int removed = upper <= ntheta ? upper : lower;
         int kept = upper <= ntheta ? lower : upper;
@@ -109,11 +109,11 @@ partial class Module1
         }
     }
 
-    internal static unsafe void apd(int ntheta, int lower, int upper, int[] list, int n, CEngine ce)
+    internal static unsafe void renumber_parameters(int ntheta, int lower, int upper, int[] list, int n, CEngine ce)
     {
         fixed (int* p = list)
         {
-            apd(ntheta, lower, upper, p, n, ce);
+            renumber_parameters(ntheta, lower, upper, p, n, ce);
         }
     }
 }

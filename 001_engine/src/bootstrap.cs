@@ -444,12 +444,12 @@ unsafe partial class Module1
     #region Rolled-up routines to give a formatted name for a single double.
     static internal unsafe void alphan_english(char* x, double* farg, int* key, int maxChars)
     {
-        alb(x, farg, key, maxChars, true);
+        ReadNumber(x, farg, key, maxChars, true);
     } // alphan
 
     static internal unsafe void alphan_current_locale(char* x, double* farg, int* key, int maxChars)
     {
-        alb(x, farg, key, maxChars, false);
+        ReadNumber(x, farg, key, maxChars, false);
     } // alphan
     #endregion
 

@@ -123,7 +123,7 @@ partial class Module1
     }
 
     // The ML independence model in closed form: Sigma = diag(S) (free means with a mean structure).
-    internal static unsafe model fit_null_model(int k, string name, double* a, double* b, CEngine ce)
+    internal static unsafe model fit_null_model(int k, string name, double* diagonal, double* sig, CEngine ce)
     {
         model m = model_create(name, ce);
         int np, nparams = 0;
@@ -133,10 +133,10 @@ partial class Module1
         {
             SetExportCurrentGroup(g, ce);
             double gfact = gfactfun(g, ce);
-            f = gfact * VgaussianWithMeanstructure(g.nobsvm, g.scov, &np, a, g.needmo) + f;
+            f = gfact * VgaussianWithMeanstructure(g.nobsvm, g.scov, &np, diagonal, g.needmo) + f;
             nparams += np;
-            null_sigma(g.nobsvm, g.needmo, g.scov, a, b);
-            fit_measures(m, g.weight, g.scov, b, g.nobsvm, gfact, ce);
+            null_sigma(g.nobsvm, g.needmo, g.scov, diagonal, sig);
+            fit_measures(m, g.weight, g.scov, sig, g.nobsvm, gfact, ce);
         }
         FitMakeAllPostCallsToAddin(m.AddinFitMeasures);
         null_store(m, f, nparams, ce);
@@ -146,7 +146,7 @@ partial class Module1
     // A null model of the least-squares and ADF/WLS methods: fn gives each group's diagonal, and the
     // discrepancy is the method's at that Sigma: 1/4 gfact tr[(W(S - Sigma))^2] or
     // 1/2 gfact |L(s - sigma)|^2.
-    internal static unsafe model null_model(string name, delegate*<int, double*, int*, double*, double*, CEngine, void> fn, double* a, double* b, CEngine ce)
+    internal static unsafe model null_model(string name, delegate*<int, double*, int*, double*, double*, CEngine, void> fn, double* diagonal, double* sig, CEngine ce)
     {
         model m = model_create(name, ce);
         int i, np, nparams = 0;
@@ -158,13 +158,13 @@ partial class Module1
             int nt = (p + 1) * p / 2;
             double gfact = gfactfun(g, ce);
             SetExportCurrentGroup(g, ce);
-            fn(p, g.scov, &np, a, b, ce);
+            fn(p, g.scov, &np, diagonal, sig, ce);
             nparams += np;
-            null_sigma(p, g.needmo, g.scov, a, b);
+            null_sigma(p, g.needmo, g.scov, diagonal, sig);
             double* r = (double*)malloc((uint)(nt * 8));
             for (i = 0; i < nt; i++)
             {
-                r[i] = b[i] - g.scov[i];
+                r[i] = sig[i] - g.scov[i];
             }
             if (kf_adf_wls(ce) != 0)
             {
@@ -181,7 +181,7 @@ partial class Module1
                 f = ano(g.weight, r, p) * (gfact * 0.25) + f;
             }
             free(r);
-            fit_measures(m, g.weight, g.scov, b, p, gfact, ce);
+            fit_measures(m, g.weight, g.scov, sig, p, gfact, ce);
         }
         FitMakeAllPostCallsToAddin(m.AddinFitMeasures);
         null_store(m, f, nparams, ce);

@@ -41,7 +41,7 @@ partial class Module1
 
     // Fits model m: the baseline parameters with the model's equality constraints, then its output.
     // Returns the minimiser's ind (0 converged, 1 limit, 2 no decrease, 3 bad start, 7 stopped, 22 abandoned).
-    internal static unsafe int aqd(model m, int nth, List<CParameter> ParameterVectorBaseline, double* theta_L, double* th_baseline, int* int_baseline, CEngine.FBootUserCallBack_InitializeDelegate init, CEngine.FBootUserCallBack_CalculateEstimandDelegate calc, CEngine.FBootUserCallBack_EstimandLabelDelegate label, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    internal static unsafe int fit_model(model m, int nth, List<CParameter> ParameterVectorBaseline, double* theta_L, double* th_baseline, int* int_baseline, CEngine.FBootUserCallBack_InitializeDelegate init, CEngine.FBootUserCallBack_CalculateEstimandDelegate calc, CEngine.FBootUserCallBack_EstimandLabelDelegate label, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
         int i, k, ind, iterations = 0;
         double f = 0.0;
@@ -112,7 +112,7 @@ partial class Module1
 
     // One iteration of the minimiser on the most recent model, from the current parameters
     // (TutorNewParam); with NewtResume it goes on from the previous call's state. 0 when converged.
-    internal static unsafe int aqa(double* theta_L, model m, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    internal static unsafe int one_more_iteration(double* theta_L, model m, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
         int ind, iterations = 0;
         double f = 0.0;
@@ -203,7 +203,7 @@ partial class Module1
     // The estimates of each group; admissible when each group's covariance matrix of the exogenous
     // variables (those with a variance) is positive semidefinite, stable when the direct effects
     // of every non-recursive block have a stability index below 1 (aue).
-    internal static unsafe void summa(double* theta_L, model m, bool b, ref int AdmissResult, ref int StabilityResult, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    internal static unsafe void summa(double* theta_L, model m, bool print, ref int AdmissResult, ref int StabilityResult, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
         XmlOutputter xo = ce.xo;
         int i, j, lev;
@@ -212,7 +212,7 @@ partial class Module1
         for (group_record g = ce.first_group; g != null; g = g.next)
         {
             xo.Xml_SetCurrentGroup(g.index);
-            if (b)
+            if (print)
             {
                 XmlElement sc = xo.Xml_ScalarsChildOf(xo.Xml_EstimatesChildOf(xo.Xml_CurrentSubmodelGroupNode()));
                 summa_table(sc, rr.xr("569_Regression Weights:"), 1, g, theta_L, ce);
@@ -249,7 +249,7 @@ partial class Module1
                 if (eig[0] < -1E-12 * Math.Max(1.0, Math.Abs(eig[np - 1])))
                 {
                     AdmissResult = 0;
-                    if (b)
+                    if (print)
                     {
                         xo.ModelGroupNote(rr.xr("11533_This solution is not admissible."), 0);
                     }
@@ -268,7 +268,7 @@ partial class Module1
                 }
                 double* bmat = (double*)malloc((uint)(nx * nx * 8));
                 double* work = (double*)malloc((uint)(2 * nx * 8));
-                if (aue(bmat, nx, theta_L, g.ipathl + g.nqlow[lev - 1] - 1, g.ipathr + g.nqlow[lev - 1] - 1, g.ithp + g.nqlow[lev - 1] - 1, g.nqsize[lev - 1], g.nxlow[lev - 1] - 1, work, ref g.VariableVector, b ? 1 : 0, ce) == 0)
+                if (aue(bmat, nx, theta_L, g.ipathl + g.nqlow[lev - 1] - 1, g.ipathr + g.nqlow[lev - 1] - 1, g.ithp + g.nqlow[lev - 1] - 1, g.nqsize[lev - 1], g.nxlow[lev - 1] - 1, work, ref g.VariableVector, print ? 1 : 0, ce) == 0)
                 {
                     StabilityResult = 0;
                 }
@@ -287,7 +287,7 @@ partial class Module1
         CXMLPackager3 packager = xo.packager;
         int n = ntheta, k, kbad = 0;
         double det;
-        if (n < 1 || ath(ce) == 0)
+        if (n < 1 || CanComputeStandardErrors(ce) == 0)
         {
             return;
         }
@@ -313,7 +313,7 @@ partial class Module1
                 packager.FPrint(row, theta_L[k - 1], 0);
                 packager.FPrint(row, se, 0);
                 packager.FPrint(row, theta_L[k - 1] / se, 0);
-                packager.FPrint(row, ate(theta_L[k - 1] / se), 0);
+                packager.FPrint(row, two_sided_p(theta_L[k - 1] / se), 0);
                 packager.SprintLeft(row, parnam(k, ce), 0);
             }
             if (ce.got[35] != 0 || ce.got[36] != 0 || ce.got[37] != 0)
@@ -368,13 +368,13 @@ partial class Module1
     }
 
     // A line of the result notes; the remark level and the second text are not used.
-    internal static unsafe void alj(int remark_level, string StringForAmo, string StringForAmp, int HelpID, CEngine ce)
+    internal static unsafe void result_remark(int remark_level, string StringForAmo, string StringForAmp, int HelpID, CEngine ce)
     {
         add_result_note(StringForAmo, HelpID, ce);
     }
 
     // The punch file: the model name before a value, then the value with its label.
-    internal static unsafe void aot(model m, CEngine ce)
+    internal static unsafe void punch_model_name(model m, CEngine ce)
     {
         punch_write(m.name + "\t", ce);
     }
@@ -385,7 +385,7 @@ partial class Module1
     }
 
     // One element (i, j) of a pattern matrix in the punch file.
-    internal static unsafe void asq(int i, int j, int k, CEngine ce)
+    internal static unsafe void punch_pattern_element(int i, int j, int k, CEngine ce)
     {
         punch_write(i.ToString(CultureInfo.InvariantCulture) + "\t" + j.ToString(CultureInfo.InvariantCulture) + "\t" + k.ToString(CultureInfo.InvariantCulture) + "\n", ce);
     }

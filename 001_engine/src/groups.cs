@@ -9,13 +9,13 @@ partial class Module1
         ce.GroupInputs.Add(new CEngine.GroupInput());
         if (ce.got[22] != 0)
         {
-            arn(ce);
+            add_mean_structure(ce);
         }
     }
 
     // Closes the current group: it keeps its counts and sample size (raw data give their number
     // of cases when no sample size was stated), and the data-form commands start afresh.
-    internal static void arh(CEngine ce)
+    internal static void close_group(CEngine ce)
     {
         group_record g = ce.parse1_this_group;
         CEngine.GroupInput gi = ce.CurrentInput();
@@ -43,7 +43,7 @@ partial class Module1
     }
 
     // The mean structure for the current group: the constant "%" is its first variable.
-    internal static void arn(CEngine ce)
+    internal static void add_mean_structure(CEngine ce)
     {
         group_record g = ce.parse1_this_group;
         if (g.VariableVector.Count == 0 || !eqi(g.VariableVector[0].sname(), "%"))

@@ -5,7 +5,7 @@ using ClassLibrary1;
 partial class Module1
 {
     // Reads a number from the first maxChars characters of x. key: 0 empty, 1 not a number, 2 a number.
-    internal static unsafe void alb(char* x, double* farg, int* key, int maxChars, bool english)
+    internal static unsafe void ReadNumber(char* x, double* farg, int* key, int maxChars, bool english)
     {
         int n = 0;
         while (n < maxChars && x[n] != '\0') n++;
@@ -47,9 +47,9 @@ partial class Module1
     // Finishes the input: closes the last group, adds the default variances and covariances,
     // numbers the parameters of all groups (labelled first, then unlabelled, then the fixed
     // values as ntheta + k), finds the observed variables, and resolves the model constraints.
-    internal static unsafe void apr(CEngine ce)
+    internal static unsafe void FinishInput(CEngine ce)
     {
-        arh(ce);
+        close_group(ce);
         ce.flst(1.0);   // constant 1 is the value 1
 
         for (group_record g = ce.first_group; g != null; g = g.next)

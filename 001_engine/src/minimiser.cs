@@ -103,7 +103,7 @@ partial class Module1
                     }
                     else
                     {
-                        ats(ns, p, g.scov, sig, g.weight, gfact, vva, vv3, vv4, f);
+                        ls_discrepancy(ns, p, g.scov, sig, g.weight, gfact, vva, vv3, vv4, f);
                         memmove(v, g.weight, (uint)(pt * 8));
                     }
                     if (ce.glo_iorder < 1)

@@ -19,7 +19,7 @@ partial class Module1
             int* inv = (int*)malloc(size), nxsize = (int*)malloc(size), nesize = (int*)malloc(size);
             int nlevel, nxsiz0;
 
-            ass(e, nv, g.ipathl, g.npath);
+            mark_exogenous(e, nv, g.ipathl, g.npath);
             order_by_level(nv, g.npath, g.ipathl, g.ipathr, g.ncov, g.icovl, g.icovr, map, &nlevel, nxsize, nesize, &nxsiz0, a, b, d, e, o, u, w);
             reverse_ints(map, nxsiz0);   // the exogenous block in its first order, so that "%" stays first
             for (int i = 1; i <= nv; i++)

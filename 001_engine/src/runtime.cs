@@ -118,7 +118,7 @@ partial class Module1
     // fileName in the folder path, with the extension when it has none.
     internal static string ase(string fileName, string path, string extension, XmlOutputter xo)
     {
-        return asd(System.IO.Path.Combine(path ?? "", fileName), extension, xo);
+        return with_default_extension(System.IO.Path.Combine(path ?? "", fileName), extension, xo);
     }
 
     // 1 when the file (in folder s) exists, else 0.

@@ -307,7 +307,7 @@ internal partial class Module1
 	internal static unsafe void OutputValue(XmlElement RowNode, model m, char* label, double x, int HelpID, CEngine ce)
 	{
 		dout123(RowNode, x, HelpID, ce.xo.packager);
-		aot(m, ce);
+		punch_model_name(m, ce);
 		punchout(label, x, ce);
 	}
 
@@ -322,7 +322,7 @@ internal partial class Module1
 		{
 			xo.packager.IPrint(RowNode, (int)(x + 0.01), HelpID);
 		}
-		aot(m, ce);
+		punch_model_name(m, ce);
 		punchout(label, x, ce);
 	}
 
@@ -415,8 +415,8 @@ internal partial class Module1
 						switch (nextConstraint.element_type)
 						{
 						case 1:
-							apb(nextModel, nextConstraint.equal_pair.left, ce);
-							apb(nextModel, nextConstraint.equal_pair.right, ce);
+							check_constraint_side(nextModel, nextConstraint.equal_pair.left, ce);
+							check_constraint_side(nextModel, nextConstraint.equal_pair.right, ce);
 							break;
 						}
 						nextConstraint = nextConstraint.next;
@@ -449,14 +449,14 @@ internal partial class Module1
 					{
 						do
 						{
-							apd(*ntheta, lower, upper, nextGroup.ithp, nextGroup.npath, ce);
-							apd(*ntheta, lower, upper, nextGroup.ithc, nextGroup.ncov, ce);
+							renumber_parameters(*ntheta, lower, upper, nextGroup.ithp, nextGroup.npath, ce);
+							renumber_parameters(*ntheta, lower, upper, nextGroup.ithc, nextGroup.ncov, ce);
 							nextGroup = nextGroup.next;
 						}
 						while (nextGroup != null);
 					}
-					apd(*ntheta, lower, upper, pair + 1, (ntrain << 1) - offset - 2, ce);
-					apd(*ntheta, lower, upper, mapOldParameterIndexToNewParameterIndex, nOldParameters, ce);
+					renumber_parameters(*ntheta, lower, upper, pair + 1, (ntrain << 1) - offset - 2, ce);
+					renumber_parameters(*ntheta, lower, upper, mapOldParameterIndexToNewParameterIndex, nOldParameters, ce);
 					int thetaCount = *ntheta;
 					int removed = (upper <= thetaCount) ? upper : lower;
 					int index = removed;

@@ -5,17 +5,17 @@ using ClassLibrary1;
 partial class Module1
 {
 // Subroutine
-    internal unsafe static void arq(_iobuf* fp, int KuciFilePosition, int n, int nvars, double* sample_est, int* nbelow, int* nabove, int* nbelow0, int* nabove0, double* pwork, double* pja0, double* pjb0, int* nabovepja0, int* nbelowpjb0, int* ntiespja0, int* ntiespjb0, int* nties0, double* maxdev, XmlOutputter xo)
+    internal unsafe static void boot_tail_counts(_iobuf* fp, int KuciFilePosition, int n, int nvars, double* sample_est, int* nbelow, int* nabove, int* nbelow0, int* nabove0, double* pwork, double* pja0, double* pjb0, int* nabovepja0, int* nbelowpjb0, int* ntiespja0, int* ntiespjb0, int* nties0, double* maxdev, XmlOutputter xo)
     {
         fseek(fp, KuciFilePosition, 0);
         Module1.kuci_read(fp, nvars, sample_est, xo);
         {
-            int ui = 1;
-            int vi = nvars;
-            int di = 1;
-            while ((di > 0 && ui <= vi) || (di < 0 && ui >= vi))
+            int outer = 1;
+            int outer_last = nvars;
+            int outer_step = 1;
+            while ((outer_step > 0 && outer <= outer_last) || (outer_step < 0 && outer >= outer_last))
             {
-                int i = ui;
+                int i = outer;
                 {
                     nabove[i - 1] = 0;
                     nbelow[i - 1] = 0;
@@ -32,25 +32,25 @@ partial class Module1
                     nties0[i - 1] = 0;
                     maxdev[i - 1] = 0e0;
                 }
-                ui += di;
+                outer += outer_step;
             }
         }
         {
-            int ui = 1;
-            int vi = n;
-            int di = 1;
-            while ((di > 0 && ui <= vi) || (di < 0 && ui >= vi))
+            int outer = 1;
+            int outer_last = n;
+            int outer_step = 1;
+            while ((outer_step > 0 && outer <= outer_last) || (outer_step < 0 && outer >= outer_last))
             {
-                int group = ui;
+                int replicate = outer;
                 {
                     Module1.kuci_read(fp, nvars, pwork, xo);
                     {
-                        int uj = 1;
-                        int vj = nvars;
-                        int dj = 1;
-                        while ((dj > 0 && uj <= vj) || (dj < 0 && uj >= vj))
+                        int inner = 1;
+                        int inner_last = nvars;
+                        int inner_step = 1;
+                        while ((inner_step > 0 && inner <= inner_last) || (inner_step < 0 && inner >= inner_last))
                         {
-                            int i = uj;
+                            int i = inner;
                             {
                                 double deviate = pwork[i - 1] - sample_est[i - 1];
                                 if (System.Math.Abs(deviate) > maxdev[i - 1])
@@ -90,23 +90,23 @@ partial class Module1
                                     ntiespja0[i - 1] = 1;
                                 }
                             }
-                            uj += dj;
+                            inner += inner_step;
                         }
                     }
                 }
-                ui += di;
+                outer += outer_step;
             }
         }
     }
 
-    internal static double arr(double x1, double n1, double x2, double n2, double ntarg)
+    internal static double interpolate(double x1, double n1, double x2, double n2, double ntarg)
     {
         /* C ========================== INTERPOLAR ======= 11 UGRM 2003 ==== */
         return (ntarg - n1) / (n2 - n1) * (x2 - x1) + x1;
     }
 
 // Subroutine
-    internal unsafe static void ars(double pbelow, double confidence, double* pleft, double* pright, XmlOutputter xo)
+    internal unsafe static void boot_bc_tails(double pbelow, double confidence, double* pleft, double* pright, XmlOutputter xo)
     {
         double mean = normdev1(pbelow, xo) * 2.0, dev = -normdev1((100.0 - confidence) * .005, xo);
         *pleft = darea(mean - dev);
@@ -114,13 +114,13 @@ partial class Module1
     }
 
 // Subroutine
-    internal unsafe static void art(double confidence, double* pleft, double* pright)
+    internal unsafe static void boot_pc_tails(double confidence, double* pleft, double* pright)
     {
 /* C ===================================================== 4 JUN 1992 == */
         *pleft = *pright = (100.0 - confidence) * 0.005 + 1e-12;
     }
 
-    internal static double arv(int n, int nties0, int nbelow0, int nabovepja0, int ntiespja0, double pja0, int nbelowpjb0, double pjb0)
+    internal static double boot_zero_tail_share(int n, int nties0, int nbelow0, int nabovepja0, int ntiespja0, double pja0, int nbelowpjb0, double pjb0)
     {
         double p;
         if (nties0 > 0) /* That is, there is a dedicated 0 on the x-axis */
@@ -130,15 +130,15 @@ partial class Module1
         else if (nbelowpjb0 == 0)
             p = nbelow0 / Convert.ToDouble(n);
         else
-            p = arr(n - nabovepja0 + ntiespja0, pja0, nbelowpjb0, pjb0, 0) / n;
+            p = interpolate(n - nabovepja0 + ntiespja0, pja0, nbelowpjb0, pjb0, 0) / n;
         return p;
     }
 
-    internal static double arw(int nbelow0, int nabove0, double pja0, double pjb0, int nabovepja0, int nbelowpjb0, int ntiespja0, int ntiespjb0, int nties0, int n)
+    internal static double boot_pc_significance(int nbelow0, int nabove0, double pja0, double pjb0, int nabovepja0, int nbelowpjb0, int ntiespja0, int ntiespjb0, int nties0, int n)
     {
         double tpar, ppa, ppb, pparb;
-        ppa = arv(n, nties0, nbelow0, nabovepja0, ntiespja0, pja0, nbelowpjb0, pjb0);
-        pparb = arv(n, nties0, nabove0, nbelowpjb0, ntiespjb0, pjb0, nabovepja0, pja0);
+        ppa = boot_zero_tail_share(n, nties0, nbelow0, nabovepja0, ntiespja0, pja0, nbelowpjb0, pjb0);
+        pparb = boot_zero_tail_share(n, nties0, nabove0, nbelowpjb0, ntiespjb0, pjb0, nabovepja0, pja0);
         ppb = ppa < pparb ? ppa : pparb;
         tpar = ppb * 2;
         if (tpar > 1)
@@ -150,14 +150,14 @@ partial class Module1
         return ppa;
     }
 
-    internal static double arx(int nbelow, int nbelow0, int nabove0, double pja0, double pjb0, int nabovepja0, int nbelowpjb0, int ntiespja0, int ntiespjb0, int nties0, int n, XmlOutputter xo)
+    internal static double boot_bc_significance(int nbelow, int nbelow0, int nabove0, double pja0, double pjb0, int nabovepja0, int nbelowpjb0, int ntiespja0, int ntiespjb0, int nties0, int n, XmlOutputter xo)
     {
 /* C======================================================== 23 OCT 2003 == */
         double dpar, ppa, ppb, ppbar;
         double xpar;
         xpar = normdev1((double)nbelow / (double)n, xo);
-        ppb = arv(n, nties0, nbelow0, nabovepja0, ntiespja0, pja0, nbelowpjb0, pjb0);
-        ppbar = arv(n, nties0, nabove0, nbelowpjb0, ntiespjb0, pjb0, nabovepja0, pja0);
+        ppb = boot_zero_tail_share(n, nties0, nbelow0, nabovepja0, ntiespja0, pja0, nbelowpjb0, pjb0);
+        ppbar = boot_zero_tail_share(n, nties0, nabove0, nbelowpjb0, ntiespjb0, pjb0, nabovepja0, pja0);
         if (0 < ppb && ppb < 1)
             ppb = 1.0 - darea(xpar * 2 - normdev1(ppb, xo));
         if (0 < ppbar && ppbar < 1)
@@ -202,7 +202,7 @@ partial class Module1
 
 
 // Subroutine
-    internal unsafe static void arz(int wmi, group_record g, int* maptemp, int nobsvm, CEngine ce)
+    internal unsafe static void permute_moments(int wmi, group_record g, int* maptemp, int nobsvm, CEngine ce)
     {
         permute0(g.scov, g.scov_p, maptemp, nobsvm);
         if (wmi == 1)
@@ -215,7 +215,7 @@ partial class Module1
         }
     }
 
-    internal unsafe static int asa(double* theta_L, double* f, int* iterations, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    internal unsafe static int covan_quiet(double* theta_L, double* f, int* iterations, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
         int Ind;
         bool hold_remarks;
@@ -231,7 +231,7 @@ partial class Module1
     }
 
 
-    internal static void asb(System.Xml.XmlElement ParentNode,  int ind, double f, int admiss_result, int stability_result, int iterations, CEngine ce)
+    internal static void permutation_detail_result(System.Xml.XmlElement ParentNode,  int ind, double f, int admiss_result, int stability_result, int iterations, CEngine ce)
     {
         PXMLPackager3.CXMLPackager3 packager;
         XmlOutputter xo = ce.xo;
@@ -259,7 +259,7 @@ partial class Module1
     }
 
 
-    internal unsafe static void asc(System.Xml.XmlElement ParentNode, int iperm, int group_number, int* maptemp, int nobsvm, int needmo, CEngine ce)
+    internal unsafe static void permutation_detail_map(System.Xml.XmlElement ParentNode, int iperm, int group_number, int* maptemp, int nobsvm, int needmo, CEngine ce)
     {
         int ks;
         int ib;
@@ -282,7 +282,7 @@ partial class Module1
 
 
 
-    internal static string asd(string pathName, string extension, XmlOutputter xo)
+    internal static string with_default_extension(string pathName, string extension, XmlOutputter xo)
     {
         string a;
         if (System.IO.Path.HasExtension(pathName))
@@ -325,7 +325,7 @@ partial class Module1
 
 
 
-    internal static string asf(string path)
+    internal static string with_trailing_backslash(string path)
     {
         string a;
         if (path.Length>0 && !path.EndsWith("\\"))
@@ -341,29 +341,29 @@ partial class Module1
 
 
 
-    internal static int ash(XmlOutputter xo)
+    internal static int amosem_file_exists(XmlOutputter xo)
     {
         return Module1.asg(xo.AmosemFileName, "", xo);
     }
 
 // Subroutine
-    internal unsafe static void asi(System.Collections.Generic.List<ZenraraVariable> vnames_L, int nv, int* icovl_L, int* icovr_L, int ncov)
+    internal unsafe static void move_error_covariances(System.Collections.Generic.List<ZenraraVariable> vnames_L, int nv, int* icovl_L, int* icovr_L, int ncov)
     {
-        int ik;
+        int next_eps;
         int k; int marker;
         int kv;
 
-        ik = nv + 1;
+        next_eps = nv + 1;
         for (marker = 1; marker <= nv; marker++)
         {
             if (vnames_L[marker - 1].role() == 6 /*eps*/ )
             {
-                ik = marker;
+                next_eps = marker;
                 break;
             }
         }
-        int hold = ik - 1;
-        for (kv = 1; kv <= hold; kv++)
+        int last_before_eps = next_eps - 1;
+        for (kv = 1; kv <= last_before_eps; kv++)
         {
             if (vnames_L[kv - 1].role() == 4 /*err*/  || vnames_L[kv - 1].role() == 1 /*dsturb*/ )
             {
@@ -371,14 +371,14 @@ partial class Module1
                 {
                     if (icovl_L[k-1] == kv)
                     {
-                        icovl_L[k - 1] = ik;
+                        icovl_L[k - 1] = next_eps;
                     }
                     if (icovr_L[k-1] == kv)
                     {
-                        icovr_L[k - 1] = ik;
+                        icovr_L[k - 1] = next_eps;
                     }
                 }
-                ik = ik + 1;
+                next_eps = next_eps + 1;
             }
         }
     }
@@ -463,35 +463,35 @@ partial class Module1
 
 
 
-    internal static void asj(System.Xml.XmlElement TableBodyNode, string aString, int column, CEngine ce)
+    internal static void parameter_summary_row(System.Xml.XmlElement TableBodyNode, string label, int column, CEngine ce)
     {
-        int Total_vars = 0, i;
+        int total = 0, i;
         PXMLPackager3.CXMLPackager3 packager = ce.xo.packager;
         System.Xml.XmlElement TableBodyRow = packager.StartRow(TableBodyNode, "");
-        for (i = 0; i <= 4; Total_vars = Total_vars + ce.isumf[i, column], i++)
+        for (i = 0; i <= 4; total = total + ce.isumf[i, column], i++)
         {
         }
-        packager.SprintClass(TableBodyRow, aString, 0, "B3");
+        packager.SprintClass(TableBodyRow, label, 0, "B3");
         packager.IPrint(TableBodyRow, ce.isumf[0, column], 0);
         packager.IPrint(TableBodyRow, ce.isumf[1, column], 0);
         packager.IPrint(TableBodyRow, ce.isumf[2, column], 0);
         packager.IPrint(TableBodyRow, ce.isumf[3, column], 0);
         packager.IPrint(TableBodyRow, ce.isumf[4, column], 0);
-        packager.IPrint(TableBodyRow, Total_vars, 0);
+        packager.IPrint(TableBodyRow, total, 0);
     }
 
 
 // Subroutine
-    internal unsafe static void aso(System.Xml.XmlElement TBodyNode, char* @string, int k, PXMLPackager3.CXMLPackager3 packager)
+    internal unsafe static void label_count_row(System.Xml.XmlElement TBodyNode, char* label, int k, PXMLPackager3.CXMLPackager3 packager)
     {
         System.Xml.XmlElement TBodyRow = packager.StartRow(TBodyNode, "");
-        packager.SprintLeft(TBodyRow, rr.xr(uu.StringConvert(@string)), 0);
+        packager.SprintLeft(TBodyRow, rr.xr(uu.StringConvert(label)), 0);
         packager.IPrint(TBodyRow, k, 0);
     }
 
 
 // Subroutine
-    internal unsafe static void asr(int nv, int* lwork_L, CEngine ce)
+    internal unsafe static void punch_nonzero_pattern(int nv, int* lwork_L, CEngine ce)
     {
         int i, j, k;
         for (i = 1; i <= nv; i++)
@@ -500,34 +500,34 @@ partial class Module1
             {
                 k = i * (i - 1) / 2 + j;
                 if (lwork_L[k - 1] != 0)
-                    asq(i, j, -1, ce); // emit a "1" for non-zero lwork_L elements
+                    punch_pattern_element(i, j, -1, ce); // emit a "1" for non-zero lwork_L elements
             }
         }
     }
 
 
 // Subroutine
-    internal unsafe static void ass(int* e_L, int nv, int* ipathl_L, int npath)
+    internal unsafe static void mark_exogenous(int* exogenous, int nv, int* ipathl_L, int npath)
     {
         int j, i;
         for (i = 1; i <= nv; i++)
         {
-            e_L[i - 1] = 1;
+            exogenous[i - 1] = 1;
         }
         for (j = 1; j <= npath; j++)
         {
-            e_L[ipathl_L[j - 1] - 1] = 0;
+            exogenous[ipathl_L[j - 1] - 1] = 0;
         }
     }
 
 // Function
-    internal static int asu(ref System.Collections.Generic.List<ZenraraVariable> array, int k)
+    internal static int appears_earlier(ref System.Collections.Generic.List<ZenraraVariable> names, int k)
     {
 /* C	CHECKS IF STRING(K) APPEARS EARLIER IN STRING.	17 JUL 1991 */
         int i;
         for (i = 0; i < k; i++)
         {
-            if (array[i].sname() == array[k].sname())
+            if (names[i].sname() == names[k].sname())
                 return 1; // LTRUE (as opposed to 0 for LFALSE
         }
         return 0;
@@ -586,7 +586,7 @@ partial class Module1
         return dof;
     }
 
-    internal unsafe static int atb(double* e_L, int k)
+    internal unsafe static int diagonal_is_zero(double* e_L, int k)
     {
         if (e_L[(k + 1) * k / 2 - 1] == 0)
             return 1;
@@ -595,7 +595,7 @@ partial class Module1
     }
 
 
-    internal static double ate(double X)
+    internal static double two_sided_p(double X)
     {
         double FArg;
         if (X < 0)
@@ -610,7 +610,7 @@ partial class Module1
     }
 
 // Function
-    internal static int ath(CEngine ce)
+    internal static int CanComputeStandardErrors(CEngine ce)
     {
         if (ce.glo_ModelIsIdentified == 0 || ce.got[30] != 0)
         {
@@ -635,7 +635,7 @@ partial class Module1
         return 0;
     }
 
-    internal static void ati(System.Xml.XmlElement SectionNode, CEngine ce)
+    internal static void method_heading(System.Xml.XmlElement SectionNode, CEngine ce)
     {
         PXMLPackager3.CXMLPackager3 packager = ce.xo.packager;
         if (ce.glo_kftype == 2)
@@ -735,11 +735,11 @@ partial class Module1
 
 
 
-    internal unsafe static void atj(char* s, int AdvanceLevel, CEngine.F_ListboxReplaceTextStringDelegate LRT)
+    internal unsafe static void listbox_replace_text(char* s, int AdvanceLevel, CEngine.F_ListboxReplaceTextStringDelegate ListboxReplaceText)
     {
         string ns = new String(s);
-        if (LRT != null)
-            LRT(AdvanceLevel, ns);
+        if (ListboxReplaceText != null)
+            ListboxReplaceText(AdvanceLevel, ns);
     }
 
 
@@ -751,7 +751,7 @@ partial class Module1
                 ce.second_remark_level = 1;
             else
                 ce.second_remark_level = ce.second_remark_level + advance_level;
-            Module1.atj(theMessage, advance_level, ListboxReplaceText);
+            Module1.listbox_replace_text(theMessage, advance_level, ListboxReplaceText);
             doevents();
         }
     }
@@ -806,7 +806,7 @@ partial class Module1
         return temp;
     }
 
-    internal static double atm(group_record g, CEngine ce)
+    internal static double group_cmin_factor(group_record g, CEngine ce)
     {
         /* C	combinatorial factor for fitting discrepancy function */
         double nsm1_or_sum_nsj;
@@ -822,24 +822,24 @@ partial class Module1
 
 
     // Function
-    internal static double gfact_val1(group_record g, int __unnamed001, CEngine ce)
+    internal static double gfact_val1(group_record g, int unused, CEngine ce)
     {
-        return Module1.atm(g, ce);
+        return Module1.group_cmin_factor(g, ce);
     }
 
 
-    internal unsafe static double atr(int nobsvm, double* scov, double* sig, double* workn, double gfact, double* vvb_L, CEngine ce)
+    internal unsafe static double ml_discrepancy(int nobsvm, double* scov, double* sig, double* workn, double gfact, double* vvb_L, CEngine ce)
     {
-        double chi;
-        double schi;
-        chi = Module1.ml_kernel(nobsvm, scov, sig, workn, gfact, vvb_L, ce);
-        schi = Module1.ml_kernel(nobsvm, scov, scov, workn, gfact, vvb_L, ce);
-        return chi - schi;
+        double f_sig;
+        double f_sat;
+        f_sig = Module1.ml_kernel(nobsvm, scov, sig, workn, gfact, vvb_L, ce);
+        f_sat = Module1.ml_kernel(nobsvm, scov, scov, workn, gfact, vvb_L, ce);
+        return f_sig - f_sat;
     }
 
 
 
-    internal static unsafe void ats(int nsigma, int nobsvm, double* scov, double* sig, double* weight, double gfact, double* vva_L, double* vv2_L, double* vv3_L, double* f)
+    internal static unsafe void ls_discrepancy(int nsigma, int nobsvm, double* scov, double* sig, double* weight, double gfact, double* vva_L, double* vv2_L, double* vv3_L, double* f)
     {
         double* pVA;
         double* pS;
@@ -867,7 +867,7 @@ partial class Module1
     }
 
 
-    internal static unsafe void att(int nsigma, int nobsvm, int* indobs, double* scov, double* sig, double gfact, double* f, double* weight, double* vva_L, double* vv2_L, double* vv3_L, group_record g, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    internal static unsafe void adf_discrepancy(int nsigma, int nobsvm, int* indobs, double* scov, double* sig, double gfact, double* f, double* weight, double* vva_L, double* vv2_L, double* vv3_L, group_record g, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
         int i;
         double f1 = 0;
@@ -911,7 +911,7 @@ partial class Module1
         return 0;
     }
 
-    internal static unsafe int atu(int error, sbyte* filename, int lineno)
+    internal static unsafe int spCheckError(int error, sbyte* filename, int lineno)
     {
         return error;
     }

@@ -438,7 +438,7 @@ internal partial class Module1
         CEngine ce)
     {
         if (UtilitySubroutines.gPhysicalPrint)
-            alj(remark_level, StringForAmo, StringForAmp, HelpID, ce);
+            result_remark(remark_level, StringForAmo, StringForAmp, HelpID, ce);
         return;
     }
 
