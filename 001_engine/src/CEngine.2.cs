@@ -46,7 +46,7 @@ public partial class CEngine
         mtest_deltmt = 1e-3;
         prep_GenerateDefaultCovariances = 1;
         prep_GenerateDefaultVariances = 1;
-        Module1.tt = 0;
+        Module1.KbdStopRequest = 0;
 
         xo = new XmlOutputter(amosemFilePath);
         xo.Xml_Open();

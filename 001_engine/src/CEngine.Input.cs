@@ -212,12 +212,12 @@ public partial class CEngine
     {
         try {
             fixed (char* p = modelName) Module1.istextEmptyCheck(p, xo);
-            model m = Module1.aoa(modelName, this);
+            model m = Module1.model_find_or_create(modelName, this);
             if (!string.IsNullOrEmpty(constraint)) {
                 char* s = stackalloc char[constraint.Length + 1];
                 for (int i = 0; i < constraint.Length; i++) s[i] = constraint[i];
                 s[constraint.Length] = '\0';
-                Module1.aod(s);
+                Module1.trim_blanks_around_equals(s);
                 string c = new string(s);
                 int eq = c.IndexOf('=');
                 if (eq <= 0 || eq == c.Length - 1)

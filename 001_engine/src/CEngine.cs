@@ -305,7 +305,7 @@ public partial class CEngine : IDisposable
             Module1.remark(ListboxReplaceText, 1, ClassLibrary1.rr.xr("709_Reading data"), this);
 
             if (0 != got[87]) {
-                Module1.wls_write(this);
+                Module1.wls_open_for_write(this);
             }
 
             Module1.covin(theta_L_ForEngine, this);
@@ -392,7 +392,7 @@ public partial class CEngine : IDisposable
 
     public void NextgroupCommand() {
         try {
-            Module1.aqw(1, this);
+            Module1.ArgumentNone(1, this);
             Module1.close_group(this);
             Module1.newgroup(this);
         } catch (QError qe) {
@@ -436,7 +436,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Uls() {
         try {
-            int args = Module1.aqw(12, this);
+            int args = Module1.ArgumentNone(12, this);
             if (0 == args) glo_kftype = 2;
             return args;
         } catch (QError qe) {
@@ -446,7 +446,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Gls() {
         try {
-            int args = Module1.aqw(13, this);
+            int args = Module1.ArgumentNone(13, this);
             if (0 == args) glo_kftype = 4;   // GLS_TYPE
             return args;
         } catch (QError qe) {
@@ -555,7 +555,7 @@ public partial class CEngine : IDisposable
             if (0 == got[62])
                 return 0;
             else
-                return Module1.aqw(38, this);
+                return Module1.ArgumentNone(38, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -566,7 +566,7 @@ public partial class CEngine : IDisposable
             if (0 == got[62])
                 return 0;
             else
-                return Module1.aqw(39, this);
+                return Module1.ArgumentNone(39, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -582,7 +582,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Sls() {
         try {
-            int args = Module1.aqw(41, this);
+            int args = Module1.ArgumentNone(41, this);
             if (0 == args) glo_kftype = 3;
             return args;
         } catch (QError qe) {
@@ -728,7 +728,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Fyckma() {
         try {
-            return Module1.aqw(62, this);
+            return Module1.ArgumentNone(62, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -771,7 +771,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Ml() {
         try {
-            int args = Module1.aqw(66, this);
+            int args = Module1.ArgumentNone(66, this);
             if (0 == args) glo_kftype = 0;
             return args;
         } catch (QError qe) {
@@ -781,7 +781,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Irls() {
         try {
-            int args = Module1.aqw(68, this);
+            int args = Module1.ArgumentNone(68, this);
             if (0 == args) glo_kftype = 1;
             return args;
         } catch (QError qe) {
@@ -791,7 +791,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Adf() {
         try {
-            int args = Module1.aqw(69, this);
+            int args = Module1.ArgumentNone(69, this);
             if (0 == args) glo_kftype = 5;   // ADF_TYPE
             return args;
         } catch (QError qe) {
@@ -945,7 +945,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Parmlist() {
         try {
-            return Module1.aqw(86, this);
+            return Module1.ArgumentNone(86, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -1007,7 +1007,7 @@ public partial class CEngine : IDisposable
 
     public int zz_Missing() {
         try {
-            return Module1.aqw(60, this);
+            return Module1.ArgumentNone(60, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -1137,7 +1137,7 @@ public partial class CEngine : IDisposable
 
     public double ChiSquareProbability(double ChiSquare, double df) {   // not in original DLL
         try {
-            Module1.ann(df, ClassLibrary1.rr.xr("673_Degrees of freedom"), this);
+            Module1.check_positive(df, ClassLibrary1.rr.xr("673_Degrees of freedom"), this);
             return Module1.chi(ChiSquare, df);
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -2038,7 +2038,7 @@ public partial class CEngine : IDisposable
 
     public int Covariances() {
         try {
-            return Module1.aqw(3, this);
+            return Module1.ArgumentNone(3, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -2046,7 +2046,7 @@ public partial class CEngine : IDisposable
 
     public int Correlations() {
         try {
-            return Module1.aqw(4, this);
+            return Module1.ArgumentNone(4, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -2054,7 +2054,7 @@ public partial class CEngine : IDisposable
 
     public int Means() {
         try {
-            return Module1.aqw(5, this);
+            return Module1.ArgumentNone(5, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -2063,7 +2063,7 @@ public partial class CEngine : IDisposable
     public int StandarddeviationsCommand()
     {
         try {
-            return Module1.aqw(6, this);
+            return Module1.ArgumentNone(6, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }
@@ -2072,7 +2072,7 @@ public partial class CEngine : IDisposable
     public int RawdataCommand()
     {
         try {
-            return Module1.aqw(7, this);
+            return Module1.ArgumentNone(7, this);
         } catch (QError qe) {
             return this.UsualCatch(qe);
         }

@@ -487,7 +487,7 @@ internal partial class Module1
             num = uint.MaxValue;
         }
 
-        self->ptr = ayn(num);
+        self->ptr = heap_alloc(num);
 
         return self;
     }
@@ -495,7 +495,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyAutoDouble(CAutoDouble* self)
     {
-        ayh(self->ptr);
+        heap_free(self->ptr);
     }
     internal static unsafe void RestoreBackupMoments(CEngine ce)
     {

@@ -8,7 +8,7 @@ partial class Module1
     internal static unsafe _iobuf* wls_fp;
 
     // zz_WlsnewW: opens the file that covin writes the WLS weight matrices to.
-    internal static unsafe void wls_write(CEngine ce)
+    internal static unsafe void wls_open_for_write(CEngine ce)
     {
         wls_fp = fopen(ce.wls_filename, "w");
         if (wls_fp == null)

@@ -48,8 +48,8 @@ partial class Module1
             }
             if (kbad == 0)
             {
-                num = ano(k, r, nobsvm);
-                den = ano(k, scov, nobsvm);
+                num = trace_product_squared(k, r, nobsvm);
+                den = trace_product_squared(k, scov, nobsvm);
             }
         }
         m.gfi_n = gfact * num + m.gfi_n;
@@ -178,7 +178,7 @@ partial class Module1
             }
             else
             {
-                f = ano(g.weight, r, p) * (gfact * 0.25) + f;
+                f = trace_product_squared(g.weight, r, p) * (gfact * 0.25) + f;
             }
             free(r);
             fit_measures(m, g.weight, g.scov, sig, p, gfact, ce);

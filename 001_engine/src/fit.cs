@@ -35,7 +35,7 @@ partial class Module1
         m.nparams = ce.glo_ntheta;
         m.ndf = ce.glo_ndfm - ce.glo_ntheta;
         m.probability = m.ndf > 0 && CanComputePValues(ce) != 0 ? chi(m.f, m.ndf) : -1.0;
-        anz(m);
+        noncentrality_reset(m);
         if (CanTestModel(ce) != 0) ComputeNoncentrality(m);
     }
 
@@ -268,7 +268,7 @@ partial class Module1
                 }
                 double* bmat = (double*)malloc((uint)(nx * nx * 8));
                 double* work = (double*)malloc((uint)(2 * nx * 8));
-                if (aue(bmat, nx, theta_L, g.ipathl + g.nqlow[lev - 1] - 1, g.ipathr + g.nqlow[lev - 1] - 1, g.ithp + g.nqlow[lev - 1] - 1, g.nqsize[lev - 1], g.nxlow[lev - 1] - 1, work, ref g.VariableVector, print ? 1 : 0, ce) == 0)
+                if (stability_check(bmat, nx, theta_L, g.ipathl + g.nqlow[lev - 1] - 1, g.ipathr + g.nqlow[lev - 1] - 1, g.ithp + g.nqlow[lev - 1] - 1, g.nqsize[lev - 1], g.nxlow[lev - 1] - 1, work, ref g.VariableVector, print ? 1 : 0, ce) == 0)
                 {
                     StabilityResult = 0;
                 }

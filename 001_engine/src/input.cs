@@ -208,7 +208,7 @@ partial class Module1
         // Model constraints: label = label, or label = number.
         foreach (CEngine.PendingConstraint pc in ce.PendingConstraints)
         {
-            constraint c = any(pc.m);
+            constraint c = constraint_create(pc.m);
             c.element_type = 1;
             c.equal_pair.left = ConstraintSide(pc.left, false, ce);
             c.equal_pair.right = ConstraintSide(pc.right, true, ce);

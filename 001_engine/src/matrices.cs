@@ -133,7 +133,7 @@ partial class Module1
         }
         if (eig)
         {
-            anh(node, mo, cov, false, ce.xo);
+            EigenvaluesOut(node, mo, cov, false, ce.xo);
         }
         if (corr)
         {
@@ -142,7 +142,7 @@ partial class Module1
             g.marcher.stow(kcov + 1, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, c, lo, lo);
             if (eig)
             {
-                anh(node, mo, c, true, ce.xo);
+                EigenvaluesOut(node, mo, c, true, ce.xo);
             }
         }
         if (g.indac != 0)
@@ -397,7 +397,7 @@ partial class Module1
         {
             double* total = (double*)malloc((uint)(ns * ns * 8));
             total_effects(g, theta_L, total, ce);
-            auo(g, ac, me, mf, total, ns, ref vv, le, lf, g.ipathl, g.ipathr, g.ithp, g.npath, theta_L, sd, ce);
+            EffectsOut(g, ac, me, mf, total, ns, ref vv, le, lf, g.ipathl, g.ipathr, g.ithp, g.npath, theta_L, sd, ce);
             free(total);
         }
         // covariances of all variables (moments less the products of the means)
@@ -408,7 +408,7 @@ partial class Module1
             double* w = (double*)malloc((uint)(mu * mo * 8));
             if (factor_score_weights(work, ns, lu, mu, lo, mo, w) == 0)
             {
-                aun((EMatrixType)6, g, mu, mo, w, 0, ref vv, ref vv, lu, lo, 1, ce);
+                EstimatesMatrixOut((EMatrixType)6, g, mu, mo, w, 0, ref vv, ref vv, lu, lo, 1, ce);
             }
             free(w);
         }
@@ -425,11 +425,11 @@ partial class Module1
                     g.CouldntComputeAllImpliedCorrelation = 1;
                 }
             }
-            aun((EMatrixType)7, g, ma, ma, pa, -1, ref vv, ref vv, la, la, 1, ce);
+            EstimatesMatrixOut((EMatrixType)7, g, ma, ma, pa, -1, ref vv, ref vv, la, la, 1, ce);
             if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0 && !ce.SkipStandardizedImpliedMoments)
             {
                 CorrelationsFromCovariances(ca, pa, ma);
-                aun((EMatrixType)8, g, ma, ma, ca, -1, ref vv, ref vv, la, la, 1, ce);
+                EstimatesMatrixOut((EMatrixType)8, g, ma, ma, ca, -1, ref vv, ref vv, la, la, 1, ce);
             }
             if (ac != 0)
             {
@@ -437,7 +437,7 @@ partial class Module1
                 {
                     ca[i] = all[(la[i] - 1) * ns + ac - 1];
                 }
-                aun((EMatrixType)9, g, 1, ma, ca, 0, ref vv, ref vv, la, la, 1, ce);
+                EstimatesMatrixOut((EMatrixType)9, g, 1, ma, ca, 0, ref vv, ref vv, la, la, 1, ce);
             }
             free(pa);
         }

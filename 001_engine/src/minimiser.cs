@@ -312,7 +312,7 @@ partial class Module1
         scalit(zscal, x_L, n);
         method = forced >= 0 ? forced : (ce.got[56] != 0 && ce.igot[56] > 0 ? 2 : 1);
         ce.glo_iorder = forced == 1 || forced == 0 || (resume && method == 1) ? 1 : 2;
-        ank(zscal, n, x_L, f, g_L, &lind, passValue, ce);
+        fctgr_scaled(zscal, n, x_L, f, g_L, &lind, passValue, ce);
         if (lind != 0)
         {
             *ind = 3;
@@ -434,7 +434,7 @@ partial class Module1
                 }
                 method = failures == 1 && forced < 0 ? 2 : 0;
                 ce.glo_iorder = 2;
-                ank(zscal, n, x_L, f, g_L, &lind, passValue, ce);
+                fctgr_scaled(zscal, n, x_L, f, g_L, &lind, passValue, ce);
                 continue;
             }
             for (i = 0; i < n; i++)
@@ -456,7 +456,7 @@ partial class Module1
             // next method, and the derivatives it needs at the new point
             method = forced >= 0 ? forced : (ce.got[56] != 0 && *iter < ce.igot[56] ? 2 : 1);
             ce.glo_iorder = method == 2 ? 2 : 1;
-            ank(zscal, n, x_L, f, g_L, &lind, passValue, ce);
+            fctgr_scaled(zscal, n, x_L, f, g_L, &lind, passValue, ce);
             if (lind != 0)
             {
                 *ind = 2;

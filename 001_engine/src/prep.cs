@@ -72,7 +72,7 @@ partial class Module1
         int* iclass = (int*)malloc((uint)((ntheta + ce.glo_nconst + 1) * 4));
         for (group_record g = ce.first_group; g != null; g = g.next)
         {
-            aub(g.ncov, g.icovl, g.icovr, g.ithc, g.npath, g.ipathr, g.ithp, iclass, g.VariableVector);
+            ClassifyParameters(g.ncov, g.icovl, g.icovr, g.ithc, g.npath, g.ipathr, g.ithp, iclass, g.VariableVector);
         }
         InsertStartValuesInTheta(ntheta, iclass, theta_L, ce);
         free(iclass);

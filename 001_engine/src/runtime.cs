@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 partial class Module1
 {
-    internal static int tt;                  // pending stop request (set_windows_kbd_stop)
+    internal static int KbdStopRequest;                  // pending stop request (set_windows_kbd_stop)
     internal static bool gPhysicalPrint = true;
     internal static int wd;
     internal static int fu, fv, gc, gd;
@@ -18,12 +18,12 @@ partial class Module1
     internal static int[] ismj = new int[1];
     internal static ushort[] stv = new ushort[1000];
 
-    internal static unsafe void* ayn(uint size)
+    internal static unsafe void* heap_alloc(uint size)
     {
         return malloc(size);
     }
 
-    internal static unsafe void ayh(void* p)
+    internal static unsafe void heap_free(void* p)
     {
         free(p);
     }
@@ -61,8 +61,8 @@ partial class Module1
     // 0: go on; 1: interrupt (Stop, TutorAbortModel); 2: abandon all (TutorAbort). Reading clears the request.
     internal static int ZenraraKbdCheck()
     {
-        int k = KbdStopCode = tt;
-        tt = 0;
+        int k = KbdStopCode = KbdStopRequest;
+        KbdStopRequest = 0;
         return k == 0 ? 0 : k == 22 ? 2 : 1;
     }
 
@@ -72,18 +72,18 @@ partial class Module1
     }
 
     // A command without arguments: marks it as given.
-    internal static int aqw(int k, CEngine ce)
+    internal static int ArgumentNone(int DollarCommandIndex, CEngine ce)
     {
-        return ArgumentsPart1(k, ce);
+        return ArgumentsPart1(DollarCommandIndex, ce);
     }
 
     // An invalid argument: restore the command's earlier state and report the message.
-    internal static void scopyint(int DollarCommandIndex, int num, string message, CEngine ce)
+    internal static void ArgumentError(int DollarCommandIndex, int status, string message, CEngine ce)
     {
-        if (num != 0)
+        if (status != 0)
         {
             ArgumentsPart2(ce);
-            throw new QError(num, message, ce.xo);
+            throw new QError(status, message, ce.xo);
         }
     }
 }
@@ -116,14 +116,14 @@ partial class Module1
 partial class Module1
 {
     // fileName in the folder path, with the extension when it has none.
-    internal static string ase(string fileName, string path, string extension, XmlOutputter xo)
+    internal static string folder_prefix(string fileName, string path, string extension, XmlOutputter xo)
     {
         return with_default_extension(System.IO.Path.Combine(path ?? "", fileName), extension, xo);
     }
 
     // 1 when the file (in folder s) exists, else 0.
-    internal static int asg(string fileName, string s, XmlOutputter xo)
+    internal static int file_exists_in_folder(string fileName, string path, XmlOutputter xo)
     {
-        return System.IO.File.Exists(ase(fileName, s, "", xo)) ? 1 : 0;
+        return System.IO.File.Exists(folder_prefix(fileName, path, "", xo)) ? 1 : 0;
     }
 }

@@ -942,7 +942,7 @@ internal partial class Module1
 		{
 			do
 			{
-				summa9(ref nextGroup.longest_vname_length, ref nextGroup.indac, ref nextGroup.VariableVector, nextGroup.nv);
+				summarize_variable_names(ref nextGroup.longest_vname_length, ref nextGroup.indac, ref nextGroup.VariableVector, nextGroup.nv);
 				nextGroup = nextGroup.next;
 			}
 			while (nextGroup != null);

@@ -299,19 +299,19 @@ partial class Module1
 
     internal static string aprefix(string fileName, string extension, XmlOutputter xo)
     {
-        return Module1.ase(fileName, xo.zenraraPath, extension, xo);
+        return Module1.folder_prefix(fileName, xo.zenraraPath, extension, xo);
     }
 
 
     internal static string dprefix(string fileName, string extension, XmlOutputter xo)
     {
-        return Module1.ase(fileName, xo.dataPath, extension, xo);
+        return Module1.folder_prefix(fileName, xo.dataPath, extension, xo);
     }
 
 
     internal static string tprefix(string fileName, string extension, XmlOutputter xo)
     {
-        return Module1.ase(fileName, xo.tempPath, extension, xo);
+        return Module1.folder_prefix(fileName, xo.tempPath, extension, xo);
     }
 
 
@@ -343,7 +343,7 @@ partial class Module1
 
     internal static int amosem_file_exists(XmlOutputter xo)
     {
-        return Module1.asg(xo.AmosemFileName, "", xo);
+        return Module1.file_exists_in_folder(xo.AmosemFileName, "", xo);
     }
 
 // Subroutine

@@ -180,14 +180,14 @@ public class CArchivedMatrix : IDisposable
     }
     private unsafe void FreeBuffers()
     {
-        Module1.ayh(m_estimates);
-        Module1.ayh(m_StandardErrors);
-        Module1.ayh(m_PCLowerBounds);
-        Module1.ayh(m_PCUpperBounds);
-        Module1.ayh(m_BCLowerBounds);
-        Module1.ayh(m_BCUpperBounds);
-        Module1.ayh(m_RowMap);
-        Module1.ayh(m_ColumnMap);
+        Module1.heap_free(m_estimates);
+        Module1.heap_free(m_StandardErrors);
+        Module1.heap_free(m_PCLowerBounds);
+        Module1.heap_free(m_PCUpperBounds);
+        Module1.heap_free(m_BCLowerBounds);
+        Module1.heap_free(m_BCUpperBounds);
+        Module1.heap_free(m_RowMap);
+        Module1.heap_free(m_ColumnMap);
     }
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
@@ -271,7 +271,7 @@ public class CMatrixArchiver : IDisposable
                 {
                     rowBytes = uint.MaxValue;
                 }
-                matrix.m_RowMap = (int*)Module1.ayn(rowBytes);
+                matrix.m_RowMap = (int*)Module1.heap_alloc(rowBytes);
                 rowIndex = 0;
                 if (0 < nrows)
                 {
@@ -293,7 +293,7 @@ public class CMatrixArchiver : IDisposable
                 {
                     columnBytes = uint.MaxValue;
                 }
-                matrix.m_ColumnMap = (int*)Module1.ayn(columnBytes);
+                matrix.m_ColumnMap = (int*)Module1.heap_alloc(columnBytes);
                 columnIndex = 0;
                 if (0 < ncolumns)
                 {
@@ -346,7 +346,7 @@ public class CMatrixArchiver : IDisposable
                 {
                     byteCount = -1;
                 }
-                buffer = (double*)Module1.ayn((uint)byteCount);
+                buffer = (double*)Module1.heap_alloc((uint)byteCount);
             }
             if (shape != CArchivedMatrix.ShapeSymmetric && shape != CArchivedMatrix.ShapeRectangular)
             {

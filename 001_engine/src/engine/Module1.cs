@@ -5,7 +5,7 @@ using ClassLibrary1;
 
 partial class Module1
 {                
-    internal static unsafe double atw(int variableIndex, double x)
+    internal static unsafe double spRecodeMissingValue(int variableIndex, double x)
     {
         int missingFormat = xmissingFormat[variableIndex];
         double missingNumber1 = xmissingNumber1[variableIndex];
@@ -92,79 +92,79 @@ partial class Module1
     internal static unsafe void InsertStartValuesInTheta(int n, int* iclass_L, double* theta_L, CEngine ce)
     {
         int i, j;
-        bool flag;
+        bool newStart;
 
-        int* class_L;
-        double* new_theta_L;
-        class_L = (iclass_L - 1);
-        new_theta_L = (theta_L - 1);
+        int* iclass_p;
+        double* theta_p;
+        iclass_p = (iclass_L - 1);
+        theta_p = (theta_L - 1);
 
         //flag=False -- previous start values
-        flag = !(SpecialContains("-oldstart-", ce));
+        newStart = !(SpecialContains("-oldstart-", ce));
         for (i = 1; i <= n; i++)
         {
-            j = System.Math.Abs(class_L[i]);
+            j = System.Math.Abs(iclass_p[i]);
             if (j < 1) //free parameter
             {
-                new_theta_L[i] = 0.000000001;
+                theta_p[i] = 0.000000001;
                 continue;
             }
             else if (j == 1) //fixed 1
             {
-                if (flag == true)
+                if (newStart == true)
                 {
-                    new_theta_L[i] = 1.0;
+                    theta_p[i] = 1.0;
                 }
                 else
                 {
-                    new_theta_L[i] = 0.000000001;
+                    theta_p[i] = 0.000000001;
                 }
                 continue;
             }
             else if (j == 2) //fixed to 0.0
             {
-                new_theta_L[i] = 0.0;
+                theta_p[i] = 0.0;
                 continue;
             }
             else if (j == 3) //both free and equal constrained
             {
-                new_theta_L[i] = 0.1;
+                theta_p[i] = 0.1;
                 continue;
             }
             else //fixed 1
             {
-                new_theta_L[i] = 1.0;
+                theta_p[i] = 1.0;
                 continue;
             }
         }
         return;
     }
-    internal static unsafe void aua(int* iclass, int k)
+    internal static unsafe void MergeParameterClass(int* iclass, int k)
     {
-        int mix;
-        mix = *iclass;
-        if (mix == 0)
+        int current;
+        current = *iclass;
+        if (current == 0)
         {
             *iclass = k;
         }
         else
         {
-            if (mix != k)
+            if (current != k)
             {
-                *iclass = -(Math.Max(Math.Abs(mix), k));
+                *iclass = -(Math.Max(Math.Abs(current), k));
             }
         }
     }
-    internal static unsafe void aub(int ncov, int* icovl_L, int* icovr_L, int* ithc_L, int npath, int* ipathr_L, int* ithp_L, int* iclass_L, List<ZenraraVariable> vnam_L)
+    internal static unsafe void ClassifyParameters(int ncov, int* icovl_L, int* icovr_L, int* ithc_L, int npath, int* ipathr_L, int* ithp_L, int* iclass_L, List<ZenraraVariable> vnam_L)
     {
         int i;
-        long j;
-        long da; //delta(as pointer) between icovr and icovl
+        long ipathr_offset;
+        long icovr_offset; //delta(as pointer) between icovr and icovl
         int* icov_p;
         int* icovl_p, icovr_p, ithc_p, ipathr_p, ithp_p, iclass_p;
         int indac;
-        long n;
-        int n1;
+        long icovl_offset;
+        int count;
 
         icovl_p = (icovl_L - 1);
         icovr_p = (icovr_L - 1);
@@ -173,9 +173,9 @@ partial class Module1
         ithp_p = (ithp_L - 1);
         iclass_p = (iclass_L - 1);
         icov_p = (ithc_p + 1);
-        da = icovr_p - icovl_p;
-        n = icovl_p - ithc_p;
-        n1 = ncov;
+        icovr_offset = icovr_p - icovl_p;
+        icovl_offset = icovl_p - ithc_p;
+        count = ncov;
         if (String.Equals(vnam_L[0].sname(), "%", StringComparison.OrdinalIgnoreCase))
         {
             indac = 1;
@@ -185,44 +185,44 @@ partial class Module1
             indac = 0;
         }
 
-        if (n1 >= 1)
+        if (count >= 1)
         {
             do
             {
-                if (*(icov_p + n) == *(icov_p + n + da))
+                if (*(icov_p + icovl_offset) == *(icov_p + icovl_offset + icovr_offset))
                 {
-                    aua((iclass_p + *icov_p), 4);
+                    MergeParameterClass((iclass_p + *icov_p), 4);
                 }
                 else
                 {
-                    aua((iclass_p + *icov_p), 2);
+                    MergeParameterClass((iclass_p + *icov_p), 2);
                 }
                 icov_p++;
-            } while (--n1 > 0);
+            } while (--count > 0);
         }
         if (npath >= 1)
         {
             i = npath;
-            j = ipathr_p - ithp_p;
+            ipathr_offset = ipathr_p - ithp_p;
             ithp_p++;
             do
             {
-                if (*(ithp_p + j) == indac)
+                if (*(ithp_p + ipathr_offset) == indac)
                 {
-                    aua((iclass_p + *ithp_p), 1);
+                    MergeParameterClass((iclass_p + *ithp_p), 1);
                 }
                 else
                 {
-                    aua((iclass_p + *ithp_p), 3);
+                    MergeParameterClass((iclass_p + *ithp_p), 3);
                 }
                 ithp_p++;
             } while (--i > 0);
         }
     }
-    internal static void summa9(ref int longest_vname_length, ref int indac, ref List<ZenraraVariable> vnam_L, int nv)
+    internal static void summarize_variable_names(ref int longest_vname_length, ref int indac, ref List<ZenraraVariable> vnam_L, int nv)
     {
         longest_vname_length = 0;
-        int iv, jv, x;
+        int iv, jv, length;
 
         if (nv >= 1)
         {
@@ -232,8 +232,8 @@ partial class Module1
             {
                 if (varconst(vnam_L[iv]) == 0)
                 {
-                    x = vnam_L[iv].sname().Length;
-                    longest_vname_length = Math.Max(longest_vname_length, x);
+                    length = vnam_L[iv].sname().Length;
+                    longest_vname_length = Math.Max(longest_vname_length, length);
                 }
                 iv++;
             } while (--jv > 0);
@@ -249,44 +249,44 @@ partial class Module1
             indac = 0;
         }
     }
-    internal static unsafe int aue(double* b_KK, int n, double* theta_L, int* ipathl_L, int* ipathr_L, int* ithp_L, int npath, int nofset, double* work1_KK, ref List<ZenraraVariable> vnam_L, int printing, CEngine ce)
+    internal static unsafe int stability_check(double* b_KK, int n, double* theta_L, int* ipathl_L, int* ipathr_L, int* ithp_L, int npath, int nofset, double* work1_KK, ref List<ZenraraVariable> vnam_L, int printing, CEngine ce)
     {
         XmlOutputter xo; 
         double rho;
-        XmlElement nd;
+        XmlElement node;
 
-        int ind77, ipath;
-        double* kb_K, ksave_K;
-        int* indxfp_p, indxfr_p, inthp_p;
-        int k1, ncoll, nerrel, nsemob;
-        double* theta_LMFO;
+        int stable, ipath;
+        double* b_p, bcol_p;
+        int* ipathl_p, ipathr_p, ithp_p;
+        int stride, cols, k, iv;
+        double* theta_p;
 
         xo = ce.xo;
-        ind77 = 1;
+        stable = 1;
         if (n == 0)
         {
             return (1);
         }
-        indxfp_p = (ipathl_L - 1);
-        indxfr_p = (ipathr_L - 1);
-        inthp_p = (ithp_L - 1);
-        theta_LMFO = (theta_L - 1);
+        ipathl_p = (ipathl_L - 1);
+        ipathr_p = (ipathr_L - 1);
+        ithp_p = (ithp_L - 1);
+        theta_p = (theta_L - 1);
         if (n >= 1)
         {
-            k1 = n;
-            ksave_K = b_KK;
-            ncoll = n;
+            stride = n;
+            bcol_p = b_KK;
+            cols = n;
             do
             {
-                kb_K = (ksave_K);
-                nerrel = n;
+                b_p = (bcol_p);
+                k = n;
                 do
                 {
-                    *kb_K = 0.0;
-                    kb_K = kb_K + k1;
-                } while (--nerrel > 0);
-                ksave_K = ksave_K + 1;
-            } while (--ncoll > 0);
+                    *b_p = 0.0;
+                    b_p = b_p + stride;
+                } while (--k > 0);
+                bcol_p = bcol_p + 1;
+            } while (--cols > 0);
         }
 
         //aggregate loading-----------------------------------------------------
@@ -294,8 +294,8 @@ partial class Module1
         {
             for (ipath = 1; ipath <= npath; ipath++)
             {
-                kb_K = (b_KK + ((*(indxfr_p + ipath) - nofset - 1) * n + *(indxfp_p + ipath) - nofset - 1));
-                *kb_K = *(theta_LMFO + *(inthp_p + ipath));
+                b_p = (b_KK + ((*(ipathr_p + ipath) - nofset - 1) * n + *(ipathl_p + ipath) - nofset - 1));
+                *b_p = *(theta_p + *(ithp_p + ipath));
             }
         }
 
@@ -303,12 +303,12 @@ partial class Module1
 
         if (rho >= 1.0)
         {
-            ind77 = 0;
+            stable = 0;
         }
         if (rho < 0.0)
         {
             //attempt to compute stability index failed
-            return (ind77);
+            return (stable);
         }
         if (printing != 0)
         {
@@ -317,39 +317,39 @@ partial class Module1
             xo.packager.FPrintMacro1(xo.ModelGroupNote(" ", 0), rr.xr("773_Stability index for the following variables is %1"), rho, 773);
             if (n >= 1)
             {
-                nsemob = 1;
-                nerrel = nofset - 1;
+                iv = 1;
+                k = nofset - 1;
                 do
                 {
-                    nd = xo.ModelGroupNote(vnam_L[nerrel + nsemob].sname(), 0);
-                    if (nsemob == 1)
+                    node = xo.ModelGroupNote(vnam_L[k + iv].sname(), 0);
+                    if (iv == 1)
                     {
-                        xo.Xml_SpaceVerticalAndHorizontal(nd);
+                        xo.Xml_SpaceVerticalAndHorizontal(node);
                     }
                     else
                     {
-                        xo.Xml_SpaceHorizontal(nd);
+                        xo.Xml_SpaceHorizontal(node);
                     }
-                } while (nsemob++ < n);
+                } while (iv++ < n);
             }
         }
-        return (ind77);
+        return (stable);
     }
     internal static unsafe void mvrdxs(double* x_KK, int n, int nbig, int* map_L, double* s_L)
     {
         int ir, iq;
         int* map_p;
         int ka;
-        double* ss_L;
+        double* s_p;
         map_p = (map_L - 1);
-        ss_L = (s_L - 1);
+        s_p = (s_L - 1);
         ka = 0;
         for (ir = 1; ir <= n; ir++)
         {
             for (iq = 1; iq <= ir; iq++)
             {
                 ka++;
-                ss_L[ka] = *((x_KK + ((*(map_p + iq) - 1) * nbig + *(map_p + ir)) - 1));
+                s_p[ka] = *((x_KK + ((*(map_p + iq) - 1) * nbig + *(map_p + ir)) - 1));
             }
         }
     }
@@ -400,15 +400,15 @@ partial class Module1
             }
         }
     }
-    internal static unsafe void aug(int nobsvm, int* nunobs, int nsigma, int* indobs_L, int* induno_L, int nuniq0, int* kulist_L)
+    internal static unsafe void list_unobserved(int nobsvm, int* nunobs, int nsigma, int* indobs_L, int* induno_L, int nuniq0, int* kulist_L)
     {
         int i, j;
-        int l, lu, ich;
+        int l, lu, count;
 
-        int* induno_LFO;
+        int* induno_p;
         int* kulist_p, indobs_p;
 
-        induno_LFO = (induno_L - 1);
+        induno_p = (induno_L - 1);
         kulist_p = (kulist_L - 1);
         indobs_p = (indobs_L - 1);
         j = 1;
@@ -416,7 +416,7 @@ partial class Module1
         {
             do
             {
-                *(induno_LFO + j) = j;
+                *(induno_p + j) = j;
             } while (j++ < nsigma);
         }
         i = 1;
@@ -424,7 +424,7 @@ partial class Module1
         {
             do
             {
-                *(induno_LFO + *(indobs_p + i)) = 0;
+                *(induno_p + *(indobs_p + i)) = 0;
             } while (i++ < nobsvm);
         }
         l = 1;
@@ -432,41 +432,41 @@ partial class Module1
         {
             do
             {
-                *(induno_LFO + *(kulist_p + l)) = 0;
+                *(induno_p + *(kulist_p + l)) = 0;
             } while (l++ < nuniq0);
         }
-        ich = 0;
+        count = 0;
         lu = 1;
         if (lu <= nsigma)
         {
             do
             {
-                if (*(induno_LFO + lu) != 0)
+                if (*(induno_p + lu) != 0)
                 {
-                    *(induno_LFO + ++ich) = *(induno_LFO + lu);
+                    *(induno_p + ++count) = *(induno_p + lu);
                 }
                 lu++;
             } while (lu <= nsigma);
         }
-        *nunobs = ich;
+        *nunobs = count;
     }
-    internal static unsafe void auh(int* k_L, int n)
+    internal static unsafe void vector_one_to_n(int* k_L, int n)
     {
         int i;
-        int* kfo_K;
-        kfo_K = (k_L - 1);
+        int* k_p;
+        k_p = (k_L - 1);
         i = 1;
         if (i <= n)
         {
             do
             {
-                *(kfo_K + i) = i;
+                *(k_p + i) = i;
             } while (i++ < n);
         }
     }
-    internal static unsafe void aui(int nobsvm, int nsigma, double* deriv_L, double* gamma_L, int icl, int icr)
+    internal static unsafe void sigma_derivative_covariance(int nobsvm, int nsigma, double* deriv_L, double* gamma_L, int icl, int icr)
     {
-        int ic1, ic2, n;
+        int rcol, count, lcol;
         int r, l;
 
         double* gr_p;
@@ -482,14 +482,14 @@ partial class Module1
         }
         do
         {
-            n = (icl - 1) * nsigma;
-            gjr_p = (gamma_L + ((n + r) - 1));
-            ic1 = (icr - 1) * nsigma;
+            lcol = (icl - 1) * nsigma;
+            gjr_p = (gamma_L + ((lcol + r) - 1));
+            rcol = (icr - 1) * nsigma;
             if (r >= 1)
             {
-                gl_p = (gamma_L + n);
-                gr_p = (gamma_L + ic1);
-                ic2 = r;
+                gl_p = (gamma_L + lcol);
+                gr_p = (gamma_L + rcol);
+                count = r;
                 do
                 {
                     if (icl == icr)
@@ -499,19 +499,19 @@ partial class Module1
                     }
                     else
                     {
-                        deriv_L[l] = (*(gamma_L + ((ic1 + r) - 1)) * (*gl_p) + (*gr_p) * (*gjr_p));
+                        deriv_L[l] = (*(gamma_L + ((rcol + r) - 1)) * (*gl_p) + (*gr_p) * (*gjr_p));
                         l++;
                     }
                     gr_p = (gr_p + 1);
                     gl_p = (gl_p + 1);
-                } while (--ic2 > 0);
+                } while (--count > 0);
             }
             r++;
         } while (r <= nobsvm);
     }
-    internal static unsafe void auj(int nobsvm, int nsigma, double* deriv_L, double* gamma_L, double* gpg_L, int ipl, int ipr)
+    internal static unsafe void sigma_derivative_path(int nobsvm, int nsigma, double* deriv_L, double* gamma_L, double* gpg_L, int ipl, int ipr)
     {
-        int ipl1, ipr1, r, r1, l;
+        int lcol, rcol, r, count, l;
 
         double* gr_p, gir_p;
         double* gl_p, gil_p;
@@ -527,43 +527,43 @@ partial class Module1
         }
         do
         {
-            ipl1 = (ipl - 1) * nsigma;
-            gil_p = (gamma_L + ((ipl1 + r) - 1));
-            ipr1 = (ipr - 1) * nsigma;
-            gir_p = (gpg_L + ((ipr1 + r) - 1));
+            lcol = (ipl - 1) * nsigma;
+            gil_p = (gamma_L + ((lcol + r) - 1));
+            rcol = (ipr - 1) * nsigma;
+            gir_p = (gpg_L + ((rcol + r) - 1));
             if (r >= 1)
             {
-                gl_p = (gamma_L + ipl1);
-                gr_p = (gpg_L + ipr1);
-                r1 = r;
+                gl_p = (gamma_L + lcol);
+                gr_p = (gpg_L + rcol);
+                count = r;
                 do
                 {
                     deriv_L[l] = ((*gil_p) * (*gr_p) + (*gir_p) * (*gl_p));
                     l++;
                     gr_p = (gr_p + 1);
                     gl_p = (gl_p + 1);
-                } while (--r1 > 0);
+                } while (--count > 0);
             }
             r++;
         } while (r <= nobsvm);
     }
-    internal static unsafe double auk(int n, double* x, double* y)
+    internal static unsafe double dot_product(int n, double* x, double* y)
     {
-        double* f_p;
-        long k1;
-        double pro = 0.0;
+        double* y_p;
+        long offset;
+        double sum = 0.0;
 
-        f_p = y;
-        k1 = x - y;
+        y_p = y;
+        offset = x - y;
         if (0 < n)
         {
             do
             {
-                pro = (*(f_p + k1) * (*f_p) + pro);
-                f_p = ((f_p) + 1);
+                sum = (*(y_p + offset) * (*y_p) + sum);
+                y_p = ((y_p) + 1);
             } while (--n > 0);
         }
-        return pro;
+        return sum;
     }
     internal static unsafe void SdsFromMomentMatrix(int indac, int n, double* moment, double* sd)
     {
@@ -608,7 +608,7 @@ partial class Module1
         }
     }
 
-    internal static unsafe void aun(EMatrixType MatrixType, group_record ThisGroup, int m, int n, double* x_L, int nbig, ref List<ZenraraVariable> labr_L, ref List<ZenraraVariable> labc_L, int* indobr_L, int* indobc_L, int labfl, CEngine ce)
+    internal static unsafe void EstimatesMatrixOut(EMatrixType MatrixType, group_record ThisGroup, int m, int n, double* x_L, int nbig, ref List<ZenraraVariable> labr_L, ref List<ZenraraVariable> labc_L, int* indobr_L, int* indobc_L, int labfl, CEngine ce)
     {
         XmlOutputter xo = ce.xo;
         ppml(xo.Xml_MatricesChildOf(xo.Xml_EstimatesChildOf(xo.Xml_CurrentSubmodelGroupNode())), m, n, x_L, CEngine.MatrixNames[(int)MatrixType], "", nbig, ref labr_L, ref labc_L, indobr_L, indobc_L, labfl, ce);
@@ -618,15 +618,15 @@ partial class Module1
     internal static unsafe void DirectEffectsFromPaths(int nsigma, int me, int mf, int* RowSubset,int* ColumnSubset,
         int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L, int npath, int indac, double* direct)
     {
-        int* inthp_p;
+        int* ithp_p;
         int mtotal, i;
         int* RowMapping;
         int* ColumnMapping;
         int ir, ic;
         int jr, jc;
 
-        RowMapping = (int*)ayn((uint)((nsigma + 1) * 4));
-        ColumnMapping = (int*)ayn((uint)((nsigma + 1) * 4));
+        RowMapping = (int*)heap_alloc((uint)((nsigma + 1) * 4));
+        ColumnMapping = (int*)heap_alloc((uint)((nsigma + 1) * 4));
         MakeVariableMapping(RowMapping, nsigma + 1, RowSubset, me);
         MakeVariableMapping(ColumnMapping, nsigma + 1, ColumnSubset, mf);
         mtotal = (me - 1) * mf + mf - 1 + 1;
@@ -640,26 +640,26 @@ partial class Module1
         }
         if (0 < npath)
         {
-            inthp_p = (ithp_L);
+            ithp_p = (ithp_L);
             do
             {
-                jc = *(ipathr_L + (inthp_p - ithp_L));
+                jc = *(ipathr_L + (ithp_p - ithp_L));
                 if (jc != indac)
                 {
                     ic = *(ColumnMapping + jc - 1) - 1;
                     if (ic >= 0)
                     {
-                        jr = *(RowMapping + *(ipathl_L + (inthp_p - ithp_L)) - 1);
+                        jr = *(RowMapping + *(ipathl_L + (ithp_p - ithp_L)) - 1);
                         ir = jr - 1;
-                        direct[(ir * mf + ic)] = *(theta_L + *inthp_p - 1);
+                        direct[(ir * mf + ic)] = *(theta_L + *ithp_p - 1);
                     }
                 }
-                inthp_p++;
+                ithp_p++;
             } while (--npath > 0);
 
         }
-        ayh(RowMapping);
-        ayh(ColumnMapping);
+        heap_free(RowMapping);
+        heap_free(ColumnMapping);
     }
     internal static unsafe void StandardizeWeights(group_record ThisGroup,int me, int mf, int* RowSubset, int* ColumnSubset,
         double* sd, double* effect)
@@ -695,23 +695,23 @@ partial class Module1
             }
         }
     }
-    internal static unsafe void auo(group_record ThisGroup, int indac, int me, int mf, double* fortran_total, int nsigma, 
+    internal static unsafe void EffectsOut(group_record ThisGroup, int indac, int me, int mf, double* fortran_total, int nsigma, 
         ref List<ZenraraVariable> vname_L, int* RowSubset, int* ColumnSubset, int* ipathl_L, int* ipathr_L, int* ithp_L,
         int npath, double* theta_L, double* sd, CEngine ce)
     {
         double* direct;
         int mtotal;
         int i;
-        double* indirect, temp;
+        double* indirect, total;
         int ic, ir;
         int jc;
         int jr;
         int ise;
 
         mtotal = me * mf;
-        direct = (double*)ayn((uint)(mtotal * 8));
-        indirect = (double*)ayn((uint)(mtotal * 8));
-        temp = (double*)ayn((uint)(mtotal * 8));
+        direct = (double*)heap_alloc((uint)(mtotal * 8));
+        indirect = (double*)heap_alloc((uint)(mtotal * 8));
+        total = (double*)heap_alloc((uint)(mtotal * 8));
         ise = 0;
         for (ir = 0; ir < me; ir++)
         {
@@ -719,7 +719,7 @@ partial class Module1
             for (ic = 0; ic < mf; ic++)
             {
                 jc = ColumnSubset[ic] - 1;
-                temp[ise] = *(fortran_total + (jr * nsigma + jc));
+                total[ise] = *(fortran_total + (jr * nsigma + jc));
                 ise++;
             }
         }
@@ -730,32 +730,32 @@ partial class Module1
             i = 0;
             do
             {
-                indirect[i] = temp[i] - direct[i];
+                indirect[i] = total[i] - direct[i];
                 i++;
             } while (i < mtotal);
 
         }
-        aun(EMatrixType.MDESkroneckerMtotalW1, ThisGroup, me, mf, temp, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
+        EstimatesMatrixOut(EMatrixType.MDESkroneckerMtotalW1, ThisGroup, me, mf, total, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
         if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
         {
-            StandardizeWeights(ThisGroup,me, mf, RowSubset, ColumnSubset, sd, temp);
-            aun(EMatrixType.MDESkroneckerStandardizedMtotalW1, ThisGroup, me, mf, temp, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
+            StandardizeWeights(ThisGroup,me, mf, RowSubset, ColumnSubset, sd, total);
+            EstimatesMatrixOut(EMatrixType.MDESkroneckerStandardizedMtotalW1, ThisGroup, me, mf, total, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
         }
-        aun(EMatrixType.MDESDirectW1, ThisGroup, me, mf, direct, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
+        EstimatesMatrixOut(EMatrixType.MDESDirectW1, ThisGroup, me, mf, direct, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
         if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
         {
             StandardizeWeights(ThisGroup,me, mf, RowSubset, ColumnSubset, sd, direct);
-            aun(EMatrixType.MDESStandardizedDirectW1, ThisGroup, me, mf, direct, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
+            EstimatesMatrixOut(EMatrixType.MDESStandardizedDirectW1, ThisGroup, me, mf, direct, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
         }
-        aun(EMatrixType.MDESIndirectW1, ThisGroup, me, mf, indirect, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
+        EstimatesMatrixOut(EMatrixType.MDESIndirectW1, ThisGroup, me, mf, indirect, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
         if (ce.got[(int)UnknownStrings.xZ_ZenraraDSTANDARDIZEDWEIGHTS] != 0)
         {
             StandardizeWeights(ThisGroup,me, mf, RowSubset, ColumnSubset, sd, indirect);
-            aun(EMatrixType.MDESStandardizedIndirectW1, ThisGroup, me, mf, indirect, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
+            EstimatesMatrixOut(EMatrixType.MDESStandardizedIndirectW1, ThisGroup, me, mf, indirect, 0, ref vname_L, ref vname_L, RowSubset, ColumnSubset, 1, ce);
         }
-        ayh(temp);
-        ayh(direct);
-        ayh(indirect);
+        heap_free(total);
+        heap_free(direct);
+        heap_free(indirect);
     }
     internal static unsafe void vector_all_ones(int* k, int n)
     {
@@ -768,13 +768,13 @@ partial class Module1
             } while (++i < n);
         }
     }
-    internal static unsafe void aut(int nvariables, double* covcov)
+    internal static unsafe void covcov_identity(int nvariables, double* covcov)
     {
-        int h1, ls, i, j;
-        h1 = (nvariables + 1) * nvariables / 2;
-        if (0<h1)
+        int ns, ij, i, j;
+        ns = (nvariables + 1) * nvariables / 2;
+        if (0<ns)
         {
-            ls=0;
+            ij=0;
             i=0;
             do
             {
@@ -785,22 +785,22 @@ partial class Module1
                     {
                         if (i==j)
                         {
-                            covcov[ls]=1.0;
-                            ls++;
+                            covcov[ij]=1.0;
+                            ij++;
                         }
                         else
                         {
-                            covcov[ls]=0.0;
-                            ls++;
+                            covcov[ij]=0.0;
+                            ij++;
                         }
                         j++;
                     } while (j <= i);
                 }
                 i++;
-            } while (i < h1);
+            } while (i < ns);
         }
     }
-    internal static unsafe double auv(int* ipick, double* x, int n)
+    internal static unsafe double picked_mean(int* ipick, double* x, int n)
     {
         int i;
         double mean;
@@ -816,7 +816,7 @@ partial class Module1
         }
         return (mean/n);        
     }
-    internal static unsafe double auw(int* ipick, double* x, double xmean, double* y, double ymean ,int n)
+    internal static unsafe double picked_covariance(int* ipick, double* x, double xmean, double* y, double ymean ,int n)
     {
         int i;
         double covx;
@@ -835,8 +835,8 @@ partial class Module1
     }
     internal static unsafe void product_moment_covariance(int* ipick, double** x, int nvariables, int ncases, double* covar, double* means)
     {
-        double* temp;
-        double** vecp;
+        double* mean_p;
+        double** x_p;
         int ij;
         int i, j;
         i=0;
@@ -844,7 +844,7 @@ partial class Module1
         {
             do
             {
-                means[i]=auv(ipick, x[i], ncases);
+                means[i]=picked_mean(ipick, x[i], ncases);
                 i++;
             }while (i<nvariables);
         }
@@ -852,8 +852,8 @@ partial class Module1
         i=0;
         if (0<nvariables)
         {
-            vecp=x;
-            temp=means;
+            x_p=x;
+            mean_p=means;
             do
             {
                 j =0;
@@ -861,13 +861,13 @@ partial class Module1
                 {
                     do
                     {
-                        covar[ij]=auw(ipick, vecp[0], *temp, x[j], means[j],ncases);
+                        covar[ij]=picked_covariance(ipick, x_p[0], *mean_p, x[j], means[j],ncases);
                         ij++;
                         j++;
                     } while (j <= i);
                 }
-                vecp=vecp+1;
-                temp=temp+1;
+                x_p=x_p+1;
+                mean_p=mean_p+1;
                 i++;
             } while (i < nvariables);
         }
@@ -875,12 +875,12 @@ partial class Module1
     internal static unsafe void product_moment_correlation(int* ipick, double** x, int nvariables, int ncases, double* corr, double* means)
     {
         int ij, i, j;
-        double* diag;
-        double dum1;
-        double* covar, coveri, covark;
+        double* inv_sd;
+        double inv_sd_i;
+        double* covar, corr_p, covar_p;
 
         covar = (double*)malloc((uint)((nvariables + 1) * nvariables / 2 * 8));
-        diag = (double*)malloc((uint)(nvariables * 8));
+        inv_sd = (double*)malloc((uint)(nvariables * 8));
         product_moment_covariance(ipick, x, nvariables, ncases, covar, means);
         i=0;
         j=0;
@@ -888,7 +888,7 @@ partial class Module1
         {
             do
             {
-                diag[i] = 1.0 / Math.Sqrt(covar[j]);
+                inv_sd[i] = 1.0 / Math.Sqrt(covar[j]);
                 j=i+j+2;
                 i=i+1;
             } while (i < nvariables);
@@ -902,37 +902,37 @@ partial class Module1
                 j=0;
                 if (0 <= i)
                 {
-                    dum1 = diag[i];
-                    coveri = corr+ij;
-                    covark = covar+ij;
+                    inv_sd_i = inv_sd[i];
+                    corr_p = corr+ij;
+                    covar_p = covar+ij;
                     ij = i + ij+1;
                     do
                     {
-                        *coveri=covark[0]*dum1*diag[j];
-                        coveri++;
-                        covark++;
+                        *corr_p=covar_p[0]*inv_sd_i*inv_sd[j];
+                        corr_p++;
+                        covar_p++;
                         j++;
                     } while (j <= i);
                 }
                 i = i + 1;
             } while (i < nvariables);
         }
-        free(diag);
+        free(inv_sd);
         free(covar);
     }
     internal static unsafe void covariance_compute(int* ipick, double** x, int nvariables, int ncases, double* covar, double* means, 
         int type_of_covariance, int* ind)
     {
-        int ind1;
+        int stop;
         *ind=0;
-        ind1 = ZenraraKbdCheck();
-        if (ind1 == 1)
+        stop = ZenraraKbdCheck();
+        if (stop == 1)
         {
             *ind=7;
         }
         else
         {
-            if (ind1 == 2)
+            if (stop == 2)
             {
                 *ind=8;
             }
@@ -951,18 +951,18 @@ partial class Module1
             }
         }
     }
-    internal static int aux(int nvariables)
+    internal static int packed_size(int nvariables)
     {
         return ((nvariables + 1) * nvariables / 2);
     }
-    internal static unsafe void auz(int* ipick, double** x, int nvariables, int ncases, double* original_covar, double* original_means, 
+    internal static unsafe void covcov_compute(int* ipick, double** x, int nvariables, int ncases, double* original_covar, double* original_means, 
         int type_of_cov, int type_of_covcov, double* covcov, int* ind, CEngine ce)
     {
         *ind =0;
         if (type_of_covcov == 1)
         {
             //identity matrix
-            aut(nvariables, covcov);
+            covcov_identity(nvariables, covcov);
         }
         else
         {
@@ -983,23 +983,23 @@ partial class Module1
     }
     internal static unsafe double** make_array(int nvariables, int ncases)
     {
-        double** temp;
+        double** rows;
         int i;
-        uint x;
-        temp = (double**)malloc((uint)((nvariables) * sizeof(double*)));
+        uint bytes;
+        rows = (double**)malloc((uint)((nvariables) * sizeof(double*)));
         if (0 < nvariables)
         {
-            x = (uint)(ncases * 8);
+            bytes = (uint)(ncases * 8);
             i = 0;
             do
             {
-                temp[i] = (double*)malloc(x);
+                rows[i] = (double*)malloc(bytes);
                 i++;
             } while (i < nvariables);
         }
-        return temp;
+        return rows;
     }
-    internal static unsafe void destroy_array(double** tempp, int nvariables)
+    internal static unsafe void destroy_array(double** rows, int nvariables)
     {
         int i;
         if (0 < nvariables)
@@ -1007,10 +1007,10 @@ partial class Module1
             i = 0;
             do
             {
-                free(tempp[i]);
+                free(rows[i]);
             } while (++i < nvariables);
         }
-        free(tempp);
+        free(rows);
     }
     internal static unsafe void wls_read_cleanup(_iobuf* fp_wls)
     {

@@ -147,7 +147,7 @@ internal partial class Module1
         }
         return result;
     }
-    unsafe static internal void anb(int nsigma, int* nleft, int ndone, int* iwork_L, double* work_L, int itarg, double targ)
+    unsafe static internal void append_new_target(int nsigma, int* nleft, int ndone, int* iwork_L, double* work_L, int itarg, double targ)
     {
         int i;
         for (i = ndone; i <= nsigma; i++)
@@ -168,7 +168,7 @@ internal partial class Module1
         iwork_L[*nleft - 1] = itarg;
         work_L[*nleft - 1] = targ;
     }
-    unsafe static internal void anf(double* scov_L, int ns, double* wmeans_L, double* work_L, System.Collections.Generic.List<ZenraraVariable> vnam_L)
+    unsafe static internal void mom_to_means_variances(double* scov_L, int ns, double* wmeans_L, double* work_L, System.Collections.Generic.List<ZenraraVariable> vnam_L)
     {
         int i;
         int k;
@@ -196,7 +196,7 @@ internal partial class Module1
             }
         }
     }
-    unsafe static internal void anh(XmlElement ParentNode, int n, double* s, bool bStandardized, XmlOutputter xo)
+    unsafe static internal void EigenvaluesOut(XmlElement ParentNode, int n, double* s, bool bStandardized, XmlOutputter xo)
     {
         XmlElement lineNode = null;
         CXMLPackager3 packager = xo.packager;
@@ -294,7 +294,7 @@ internal partial class Module1
             }
         }
     }
-    unsafe static internal void ank(double* scale_L, int n, double* x_L, double* f, double* g_L, int* ind, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    unsafe static internal void fctgr_scaled(double* scale_L, int n, double* x_L, double* f, double* g_L, int* ind, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
         int i;
         int j;
@@ -328,9 +328,9 @@ internal partial class Module1
             }
         }
     }
-    unsafe static internal void anl(double* scale_L, int n, double* x_L, double* f, double* g_L, int* ind, CEngine.F_PassValueDelegate passValue, CEngine ce)
+    unsafe static internal void fctgr_scaled_call(double* scale_L, int n, double* x_L, double* f, double* g_L, int* ind, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
-        ank(scale_L, n, x_L, f, g_L, ind, passValue, ce);
+        fctgr_scaled(scale_L, n, x_L, f, g_L, ind, passValue, ce);
     }
     unsafe static internal void mkscal(double* theta_L, double* scale_L, int n, CEngine ce)
     {
@@ -384,7 +384,7 @@ internal partial class Module1
         return ce.stringSpecial1.Contains(s);
     }
 
-    unsafe static internal void anm(char* TempPath, char* FileName, char* Prefix)
+    unsafe static internal void temp_file_name(char* TempPath, char* FileName, char* Prefix)
     {
         GetTempFileNameW(TempPath, Prefix, 0, FileName);
     }
@@ -402,16 +402,16 @@ internal partial class Module1
     }
     unsafe internal static int MatrixOut(XmlElement SectionNode, int NRows, int NColumns, double* matrix, string untranslatedTitle1, string untranslatedTitle2, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, int groupNumber1, CEngine ce)
     {
-        System.Collections.Generic.List<ZenraraVariable> ar = null;
-        ar = ce.currentGroup.VariableVector;
-        ppml(SectionNode, NRows, NColumns, matrix, untranslatedTitle1, untranslatedTitle2, 0, ref ar, ref ar, null, null, 1, BootUserCallBack_EstimandLabel, groupNumber1, ce);
+        System.Collections.Generic.List<ZenraraVariable> variables = null;
+        variables = ce.currentGroup.VariableVector;
+        ppml(SectionNode, NRows, NColumns, matrix, untranslatedTitle1, untranslatedTitle2, 0, ref variables, ref variables, null, null, 1, BootUserCallBack_EstimandLabel, groupNumber1, ce);
         return 0;
     }
     unsafe internal static int SymmetricMatrixOut(XmlElement SectionNode, int n, double* matrix, string untranslatedTitle1, string untranslatedTitle2, int* labels, CEngine ce)
     {
-        System.Collections.Generic.List<ZenraraVariable> ar = null;
-        ar = ce.currentGroup.VariableVector;
-        ppml(SectionNode, n, n, matrix, untranslatedTitle1, untranslatedTitle2, -1, ref ar, ref ar, labels, labels, 1, ce);
+        System.Collections.Generic.List<ZenraraVariable> variables = null;
+        variables = ce.currentGroup.VariableVector;
+        ppml(SectionNode, n, n, matrix, untranslatedTitle1, untranslatedTitle2, -1, ref variables, ref variables, labels, labels, 1, ce);
         return 0;
     }
 
@@ -439,7 +439,7 @@ internal partial class Module1
         }
         return g;
     }
-    static internal void ann(double Value, string Message, CEngine ce)
+    static internal void check_positive(double Value, string Message, CEngine ce)
     {
         try
         {
@@ -451,25 +451,25 @@ internal partial class Module1
         catch (QError) { }
     }
 
-    unsafe static internal double ano(double* a, double* b, int n)
+    unsafe static internal double trace_product_squared(double* a, double* b, int n)
     {
         int j;
         int k;
         int i;
-        double capaalpha_L;
-        double suml1_L;
-        double sum_L;
-        double sum2_L;
-        double sum1_L;
+        double offDiagonal;
+        double diagonal;
+        double abik;
+        double baik;
+        double abii;
         double aValue_L;
         double bValue_L;
-        capaalpha_L = 0.0;
-        suml1_L = 0.0;
+        offDiagonal = 0.0;
+        diagonal = 0.0;
         for (i = 0; i < n; i++)
         {
             for (k = 0; k < i; k++)
             {
-                sum_L = 0.0;
+                abik = 0.0;
                 for (j = 0; j < n; j++)
                 {
                     if (i > j)
@@ -488,9 +488,9 @@ internal partial class Module1
                     {
                         bValue_L = b[(k + 1) * k / 2 + j];
                     }
-                    sum_L = bValue_L * aValue_L + sum_L;
+                    abik = bValue_L * aValue_L + abik;
                 }
-                sum2_L = 0.0;
+                baik = 0.0;
                 for (j = 0; j < n; j++)
                 {
                     if (i > j)
@@ -509,11 +509,11 @@ internal partial class Module1
                     {
                         aValue_L = a[(k + 1) * k / 2 + j];
                     }
-                    sum2_L = aValue_L * bValue_L + sum2_L;
+                    baik = aValue_L * bValue_L + baik;
                 }
-                capaalpha_L = sum2_L * sum_L + capaalpha_L;
+                offDiagonal = baik * abik + offDiagonal;
             }
-            sum1_L = 0.0;
+            abii = 0.0;
             for (k = 0; k < n; k++)
             {
                 if (i > k)
@@ -532,11 +532,11 @@ internal partial class Module1
                 {
                     bValue_L = b[(i + 1) * i / 2 + k];
                 }
-                sum1_L = bValue_L * aValue_L + sum1_L;
+                abii = bValue_L * aValue_L + abii;
             }
-            suml1_L = sum1_L * sum1_L + suml1_L;
+            diagonal = abii * abii + diagonal;
         }
-        return capaalpha_L * 2.0 + suml1_L;
+        return offDiagonal * 2.0 + diagonal;
     }
     static internal void histogram_init(CHistogram x, double smallest, double largest)
     {
@@ -545,58 +545,58 @@ internal partial class Module1
         x.xbar = 0.0;
         x.d = 0.0;
         double smallish;
-        double range;
-        double case1;
+        double top;
+        double minTopRelative;
         smallish = 1.0E-06;
-        double case2;
-        case1 = Math.Abs(smallest) * smallish + smallest;
-        if (largest > case1)
+        double topRelative;
+        minTopRelative = Math.Abs(smallest) * smallish + smallest;
+        if (largest > minTopRelative)
         {
-            case2 = largest;
+            topRelative = largest;
         }
         else
         {
-            case2 = case1;
+            topRelative = minTopRelative;
         }
-        double k;
-        k = smallest + smallish;
-        if (case2 > k)
+        double minTopAbsolute;
+        minTopAbsolute = smallest + smallish;
+        if (topRelative > minTopAbsolute)
         {
-            range = case2;
+            top = topRelative;
         }
         else
         {
-            range = k;
+            top = minTopAbsolute;
         }
         double delta;
-        delta = (range - smallest) / (15 - 1);
+        delta = (top - smallest) / (15 - 1);
         x.step = delta;
         x.start = smallest - delta * 0.5;
-        int Station;
-        Station = 0;
+        int bin;
+        bin = 0;
         do
         {
-            x.count[Station] = 0;
-            Station = Station + 1;
+            x.count[bin] = 0;
+            bin = bin + 1;
         }
-        while (!(Station >= 15));
+        while (!(bin >= 15));
     }
     static internal void histogram_add(CHistogram x, double value)
     {
-        int Station;
+        int count;
         double delta;
         double newbar_L;
         double currentBar;
-        int pArrayAnonymous1Station;
+        int bin;
         double step_L;
         step_L = x.step;
         if (step_L != 0.0)
         {
-            pArrayAnonymous1Station = (int)((value - x.start) / step_L);
-            x.count[pArrayAnonymous1Station] = x.count[pArrayAnonymous1Station] + 1;
-            Station = x.n + 1;
-            x.n = Station;
-            if (Station == 1)
+            bin = (int)((value - x.start) / step_L);
+            x.count[bin] = x.count[bin] + 1;
+            count = x.n + 1;
+            x.n = count;
+            if (count == 1)
             {
                 x.xbar = value;
                 x.d = value;
@@ -607,85 +607,85 @@ internal partial class Module1
                 currentBar = x.xbar;
                 delta = value - currentBar;
                 x.d = delta;
-                newbar_L = delta / Station + currentBar;
+                newbar_L = delta / count + currentBar;
                 x.xbar = newbar_L;
                 x.s2 = x.d * (value - newbar_L) + x.s2;
             }
         }
     }
 
-    static internal void histogram_show(XmlElement ParentNode, CHistogram x, string stringTitle1, string stringTitle2, int helptitle, int helpuseit, CEngine ce)
+    static internal void histogram_show(XmlElement ParentNode, CHistogram x, string stringTitle1, string stringTitle2, int helptitle, int helpMean, CEngine ce)
     {
         int i;
-        int pArrayAnonymous1Station;
-        int pArrayAnonymous1Station2;
-        System.Xml.XmlElement MyrowNode;
+        int bin;
+        int k;
+        System.Xml.XmlElement rowNode;
         System.Xml.XmlElement seNode;
-        int maxcount_L;
-        int i2_L;
+        int maxCount;
+        int count;
         XmlElement tableNode;
-        int temp_L;
-        int uselevel_L;
-        XmlElement Mynode;
-        string stringtitle2;
+        int roundUp;
+        int perStar;
+        XmlElement meanNode;
+        string title;
         string bar;
         bar = "|*******************************************************";
-        stringtitle2 = stringTitle1 + " " + stringTitle2;
-        tableNode = (ce.xo.packager.LittleStartTable(ParentNode, 3, stringtitle2, stringtitle2, helptitle));
+        title = stringTitle1 + " " + stringTitle2;
+        tableNode = (ce.xo.packager.LittleStartTable(ParentNode, 3, title, title, helptitle));
         if (x.n != 0 && x.step != 0.0)
         {
-            maxcount_L = 0;
-            pArrayAnonymous1Station2 = 0;
+            maxCount = 0;
+            k = 0;
             do
             {
-                i2_L = x.count[pArrayAnonymous1Station2];
-                if (maxcount_L <= i2_L)
+                count = x.count[k];
+                if (maxCount <= count)
                 {
-                    maxcount_L = i2_L;
+                    maxCount = count;
                 }
-                pArrayAnonymous1Station2 = pArrayAnonymous1Station2 + (1);
+                k = k + (1);
             }
-            while (!(pArrayAnonymous1Station2 >= 15));
-            uselevel_L = (maxcount_L - 1) / 20 + 1;
-            pArrayAnonymous1Station = 0;
-            temp_L = uselevel_L - 1;
+            while (!(k >= 15));
+            perStar = (maxCount - 1) / 20 + 1;
+            bin = 0;
+            roundUp = perStar - 1;
             do
             {
-                x.count[pArrayAnonymous1Station] = (x.count[pArrayAnonymous1Station] + temp_L) / uselevel_L;
-                pArrayAnonymous1Station = pArrayAnonymous1Station + (1);
+                x.count[bin] = (x.count[bin] + roundUp) / perStar;
+                bin = bin + (1);
             }
-            while (!(pArrayAnonymous1Station >= 15));
-            MyrowNode = (ce.xo.packager.StartRow(tableNode, ""));
-            ce.xo.packager.Sprint(MyrowNode, "", 0);
-            ce.xo.packager.Sprint(MyrowNode, "", 0);
-            ce.xo.packager.SprintLeft(MyrowNode, "|--------------------", 0);
+            while (!(bin >= 15));
+            rowNode = (ce.xo.packager.StartRow(tableNode, ""));
+            ce.xo.packager.Sprint(rowNode, "", 0);
+            ce.xo.packager.Sprint(rowNode, "", 0);
+            ce.xo.packager.SprintLeft(rowNode, "|--------------------", 0);
             i = 0;
             do
             {
-                MyrowNode = (ce.xo.packager.StartRow(tableNode, ""));
+                rowNode = (ce.xo.packager.StartRow(tableNode, ""));
                 if (i == 7)
-                { ce.xo.packager.SprintLeft(MyrowNode, su.Macro("N = %1", x.n), 7609); }
+                { ce.xo.packager.SprintLeft(rowNode, su.Macro("N = %1", x.n), 7609); }
                 else if (i == 8)
                 {
-                    Mynode = (ce.xo.packager.SprintLeft(MyrowNode, "", 0));
-                    ce.xo.packager.FPrintMacro1(Mynode, rr.xr("46_Mean = %1"), x.xbar, helpuseit);
+                    meanNode = (ce.xo.packager.SprintLeft(rowNode, "", 0));
+                    ce.xo.packager.FPrintMacro1(meanNode, rr.xr("46_Mean = %1"), x.xbar, helpMean);
                 }
                 else if (i == 9)
                 {
-                    seNode = (ce.xo.packager.SprintLeft(MyrowNode, "", 0));
+                    seNode = (ce.xo.packager.SprintLeft(rowNode, "", 0));
                     ce.xo.packager.FPrintMacro1(seNode, rr.xr("47_S. e. = %1"), Math.Sqrt(x.s2 / ((x.n - 1.0) * x.n)), 7610);
                 }
                 else
-                { ce.xo.packager.Sprint(MyrowNode, "", 0); }
-                ce.xo.packager.FPrint(MyrowNode, x.start + x.step * 0.5 + i * x.step, 0);
-                ce.xo.packager.SprintLeft(MyrowNode, bar.Substring(0, (x.count[i]) + 1), 0);
+                { ce.xo.packager.Sprint(rowNode, "", 0); }
+                ce.xo.packager.FPrint(rowNode, x.start + x.step * 0.5 + i * x.step, 0);
+                ce.xo.packager.SprintLeft(rowNode, bar.Substring(0, (x.count[i]) + 1), 0);
                 i = i + (1);
             }
             while (!(i >= 15));
-            MyrowNode = (ce.xo.packager.StartRow(tableNode, ""));
-            ce.xo.packager.SprintLeft(MyrowNode, "", 0);
-            ce.xo.packager.SprintLeft(MyrowNode, "", 0);
-            ce.xo.packager.SprintLeft(MyrowNode, "|--------------------", 0);
+            rowNode = (ce.xo.packager.StartRow(tableNode, ""));
+            ce.xo.packager.SprintLeft(rowNode, "", 0);
+            ce.xo.packager.SprintLeft(rowNode, "", 0);
+            ce.xo.packager.SprintLeft(rowNode, "|--------------------", 0);
         }
     }
 
@@ -719,31 +719,31 @@ internal partial class Module1
         }
         return 0.0;
     }
-    unsafe static internal void dmom(double* s, group_record g, int GroupNumber, CEngine.F_PassValueDelegate passValue)
+    unsafe static internal void pass_moments(double* s, group_record g, int GroupNumber, CEngine.F_PassValueDelegate passValue)
     {
         if (passValue != null)
         {
             int j;
             int i;
-            double temp;
+            double value;
             int n;
             n = g.nobsvm;
-            int kind;
-            kind = g.needmo;
-            if (kind != 0)
+            int needmo;
+            needmo = g.needmo;
+            if (needmo != 0)
             {
                 for (j = 1; j <= n - 1; j++)
                 {
                     for (i = 1; i <= j; i++)
                     {
-                        temp = CovFromMom(kind, s, j, i);
-                        passValue(1, GroupNumber, j, i, temp);
+                        value = CovFromMom(needmo, s, j, i);
+                        passValue(1, GroupNumber, j, i, value);
                     }
                 }
                 for (i = 1; i <= n - 1; i++)
                 {
-                    temp = MeanFromMom(kind, s, i);
-                    passValue(2, GroupNumber, i, i, temp);
+                    value = MeanFromMom(needmo, s, i);
+                    passValue(2, GroupNumber, i, i, value);
                 }
             }
             else
@@ -752,20 +752,20 @@ internal partial class Module1
                 {
                     for (i = 1; i <= j; i++)
                     {
-                        temp = CovFromMom(0, s, j, i);
-                        passValue(1, GroupNumber, j, i, temp);
+                        value = CovFromMom(0, s, j, i);
+                        passValue(1, GroupNumber, j, i, value);
                     }
                 }
             }
         }
     }
-    unsafe static internal int anp(CEngine ce)
+    unsafe static internal int dde_in_use(CEngine ce)
     {
         return ce.use_dde;
     }
     unsafe static internal void interact_show_sig(double* sig, group_record agroup, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
-        if (anp(ce) != 0)
+        if (dde_in_use(ce) != 0)
         {
             group_record g;
             int GroupNumber;
@@ -776,7 +776,7 @@ internal partial class Module1
                 GroupNumber = GroupNumber + 1;
                 if (object.ReferenceEquals(g, agroup))
                 {
-                    dmom(sig, g, GroupNumber, passValue);
+                    pass_moments(sig, g, GroupNumber, passValue);
                     break;
                 }
                 g = g.next;
@@ -795,129 +795,129 @@ internal partial class Module1
 
     static internal void set_windows_kbd_stop(int k)
     {
-        tt = k;
+        KbdStopRequest = k;
     }
 
-    unsafe static internal CHugeBuffer* anv(CHugeBuffer* a, int size)
+    unsafe static internal CHugeBuffer* huge_buffer_create(CHugeBuffer* a, int size)
     {
-        uint i;
-        int k;
-        k = size + 5;
-        if ((uint)k <= 2147483647u)
+        uint bytes;
+        int count;
+        count = size + 5;
+        if ((uint)count <= 2147483647u)
         {
-            i = (uint)k << 1;
+            bytes = (uint)count << 1;
         }
         else
         {
-            i = uint.MaxValue;
+            bytes = uint.MaxValue;
         }
-        a->p = ayn(i);
+        a->p = heap_alloc(bytes);
         a->size = size;
         return a;
     }
-    unsafe static internal void anw(CHugeBuffer* a)
+    unsafe static internal void huge_buffer_free(CHugeBuffer* a)
     {
-        ayh(a->p);
+        heap_free(a->p);
     }
-    static internal model anx(string cand, CEngine ce)
+    static internal model model_find(string name, CEngine ce)
     {
-        model ptr2_L;
-        ptr2_L = ce.first_model;
-        while (ptr2_L != null)
+        model m;
+        m = ce.first_model;
+        while (m != null)
         {
-            if (string.Equals(ptr2_L.name, cand, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(m.name, name, StringComparison.OrdinalIgnoreCase))
             {
-                return ptr2_L;
+                return m;
             }
-            ptr2_L = ptr2_L.next;
+            m = m.next;
         }
         return null;
     }
 
-    static internal constraint any(model m)
+    static internal constraint constraint_create(model m)
     {
-        constraint ptr;
-        ptr = new constraint();
-        ptr.next = null;
+        constraint c;
+        c = new constraint();
+        c.next = null;
         constraint last_constraint = m.last_constraint;
         if (last_constraint == null)
         {
-            m.last_constraint = ptr;
-            m.first_constraint = ptr;
+            m.last_constraint = c;
+            m.first_constraint = c;
         }
         else
         {
-            last_constraint.next = ptr;
-            m.last_constraint = ptr;
+            last_constraint.next = c;
+            m.last_constraint = c;
         }
-        return ptr;
+        return c;
     }
 
-    static internal void rmsr_gfi_initialize(model ptr)
+    static internal void rmsr_gfi_initialize(model m)
     {
-        ptr.rmsr_n = 0.0;
-        ptr.rmsr_d = 0.0;
-        ptr.gfi_n = 0.0;
-        ptr.gfi_d = 0.0;
+        m.rmsr_n = 0.0;
+        m.rmsr_d = 0.0;
+        m.gfi_n = 0.0;
+        m.gfi_d = 0.0;
     }
-    static internal void anz(model m)
+    static internal void noncentrality_reset(model m)
     {
         m.NoncentralityHasBeenAttempted = 0;
     }
-    unsafe static internal model model_create(string stringCand_L, CEngine ce)
+    unsafe static internal model model_create(string name, CEngine ce)
     {
-        model ptr2_L;
+        model m;
         model last_model;
-        ptr2_L = new model();
-        ptr2_L.next = null;
-        ptr2_L.first_constraint = null;
-        ptr2_L.last_constraint = null;
+        m = new model();
+        m.next = null;
+        m.first_constraint = null;
+        m.last_constraint = null;
         last_model = ce.last_model;
         if (last_model == null)
         {
-            ptr2_L.index = 0;
-            ce.last_model = ptr2_L;
-            ce.first_model = ptr2_L;
+            m.index = 0;
+            ce.last_model = m;
+            ce.first_model = m;
         }
         else
         {
-            ptr2_L.index = last_model.index + 1;
-            ce.last_model.next = ptr2_L;
-            ce.last_model = ptr2_L;
+            m.index = last_model.index + 1;
+            ce.last_model.next = m;
+            ce.last_model = m;
         }
-        ptr2_L.name = string.Copy(stringCand_L);
-        rmsr_gfi_initialize(ptr2_L);
-        ptr2_L.probability = double.MinValue;
-        ptr2_L.nparams = -1;
-        ptr2_L.f = 0.0;
-        ptr2_L.is_defined = 0;
-        ptr2_L.AddinFitMeasures = (double*)malloc((uint)(NAddinFitMeasures << 3));
-        anz(ptr2_L);
-        return ptr2_L;
+        m.name = string.Copy(name);
+        rmsr_gfi_initialize(m);
+        m.probability = double.MinValue;
+        m.nparams = -1;
+        m.f = 0.0;
+        m.is_defined = 0;
+        m.AddinFitMeasures = (double*)malloc((uint)(NAddinFitMeasures << 3));
+        noncentrality_reset(m);
+        return m;
     }
-    static internal model aoa(string cand_L, CEngine ce)
+    static internal model model_find_or_create(string name, CEngine ce)
     {
-        model ptr2_L;
-        ptr2_L = anx(cand_L, ce);
-        if (ptr2_L == null)
+        model m;
+        m = model_find(name, ce);
+        if (m == null)
         {
-            ptr2_L = model_create(cand_L, ce);
+            m = model_create(name, ce);
         }
-        return ptr2_L;
+        return m;
     }
-    unsafe static internal void aod(char* s)
+    unsafe static internal void trim_blanks_around_equals(char* s)
     {
         char c;
         char* buf;
-        char* ptr2_L;
+        char* p;
         bool skip;
         buf = s;
-        ptr2_L = s;
+        p = s;
         if (*s != '\0')
         {
             do
             {
-                c = *ptr2_L;
+                c = *p;
                 skip = false;
                 if (c == ' ' || c == '\t')
                 {
@@ -927,7 +927,7 @@ internal partial class Module1
                     }
                     else
                     {
-                        char next = ptr2_L[1];
+                        char next = p[1];
                         if (next == '\0' || next == '=' || buf[-1] == '=')
                         {
                             do
@@ -949,9 +949,9 @@ internal partial class Module1
                     *buf = c;
                     buf = buf + 1;
                 }
-                ptr2_L = ptr2_L + 1;
+                p = p + 1;
             }
-            while (*ptr2_L != '\0');
+            while (*p != '\0');
         }
         *buf = '\0';
     }

@@ -813,7 +813,7 @@ internal partial class Module1
 		{
 			num = ((x > 0) ? num : 1);
 		}
-		scopyint(DollarCommandIndex, num, ClassLibrary1.rr.xr("746_Argument must be positive."), ce);
+		ArgumentError(DollarCommandIndex, num, ClassLibrary1.rr.xr("746_Argument must be positive."), ce);
 		return num;
 	}
 
@@ -824,7 +824,7 @@ internal partial class Module1
 		{
 			num = ((x >= 0) ? num : 1);
 		}
-		scopyint(DollarCommandIndex, num, ClassLibrary1.rr.xr("747_Argument must be non-negative."), ce);
+		ArgumentError(DollarCommandIndex, num, ClassLibrary1.rr.xr("747_Argument must be non-negative."), ce);
 		return num;
 	}
 
