@@ -156,13 +156,13 @@ internal partial class Module1
         }
         else
         {
-            sbyte* bPtr = _Ptr;
+            sbyte* end = _Ptr;
 
             do
             {
-                bPtr++;
-            } while (*bPtr != 0);
-            len = (uint)(bPtr - _Ptr);
+                end++;
+            } while (*end != 0);
+            len = (uint)(end - _Ptr);
         }
 
         ahq(self, _Ptr, len);
@@ -475,19 +475,19 @@ internal partial class Module1
 
     internal static unsafe CAutoDouble* ConstructAutoDouble(CAutoDouble* self, Int32 size)
     {
-    uint num;
+    uint bytes;
 
 
         if ((uint)size <= 536870911U)
         {
-            num = (uint)(size*8);
+            bytes = (uint)(size*8);
         }
         else
         {
-            num = uint.MaxValue;
+            bytes = uint.MaxValue;
         }
 
-        self->ptr = heap_alloc(num);
+        self->ptr = heap_alloc(bytes);
 
         return self;
     }
@@ -505,8 +505,8 @@ internal partial class Module1
             int weight_size;
             Int32 scov_size;
 
-            Int32 sizes = gr.nobsvm;
-            scov_size = (sizes + 1)*sizes/2;
+            Int32 nobsvm = gr.nobsvm;
+            scov_size = (nobsvm + 1)*nobsvm/2;
 
             memmove(gr.scov, gr.scov_b, (uint)(scov_size*8));
 
@@ -731,9 +731,9 @@ internal partial class Module1
         CEngine ce)
     {
         ce.resultMatrixTemp = resultMatrix;
-        Int32 getit = BootUserCallBack_CalculateEstimand(GetExportCurrentGroup(ce).index + 1, bootstrapSampleNumber, 0);
+        Int32 status = BootUserCallBack_CalculateEstimand(GetExportCurrentGroup(ce).index + 1, bootstrapSampleNumber, 0);
 
-        if (getit == -1)
+        if (status == -1)
         {
             throw new QError(2, "BOOT_ESTIMAND_ERROR", -1, ce.xo);
         }
@@ -748,13 +748,13 @@ internal partial class Module1
         CEngine ce)
     {
         ce.resultMatrixTemp = resultMatrix;
-        Int32 getit = BootUserCallBack_CalculateEstimand(GetExportCurrentGroup(ce).index + 1, bootstrapSampleNumber, -1);
-        if (getit == -1)
+        Int32 count = BootUserCallBack_CalculateEstimand(GetExportCurrentGroup(ce).index + 1, bootstrapSampleNumber, -1);
+        if (count == -1)
         {
             throw new QError(2, "BOOT_ESTIMAND_ERROR", 1, ce.xo);
         }
 
-        return getit;
+        return count;
 
     }
 
@@ -874,63 +874,63 @@ internal partial class Module1
         Int32 nrows,
         Int32 ncols,
         ref List<ZenraraVariable> vnam_L,
-        Int32* l1,
-        Int32* l2,
+        Int32* rowMap,
+        Int32* columnMap,
         Int32 nbig,
         CEngine ce)
     {
     PXMLPackager3.CXMLPackager3 packager;
-    int nbigish;
-    string key1;
-    XmlElement ComparisonResult;
+    int shape;
+    string matrixName;
+    XmlElement section;
     XmlElement tables;
-    key1 = CEngine.MatrixNames[MatrixType];
+    matrixName = CEngine.MatrixNames[MatrixType];
 
         if (bb->number_of_replications > 0)
         {
             tables = ce.xo.Xml_MatricesChildOf(ParentNode);
             packager = ce.xo.packager;
-            ComparisonResult = packager.StartSection(tables, "matrix", rr.xr(key1), "same", 0);
+            section = packager.StartSection(tables, "matrix", rr.xr(matrixName), "same", 0);
 
-            ppml(ComparisonResult, nrows, ncols,
-                bb->sample_estimates, key1,
-                LowerBoundsLabel(BiasCorrected), nbig, ref vnam_L, ref vnam_L, l1, l2, 1, ce);
+            ppml(section, nrows, ncols,
+                bb->sample_estimates, matrixName,
+                LowerBoundsLabel(BiasCorrected), nbig, ref vnam_L, ref vnam_L, rowMap, columnMap, 1, ce);
 
-            ppml(ComparisonResult, nrows, ncols,
+            ppml(section, nrows, ncols,
                 bb->bias_corrected,
-                key1,
-                UpperBoundsLabel(BiasCorrected), nbig, ref vnam_L, ref vnam_L, l1, l2, 1, ce);
+                matrixName,
+                UpperBoundsLabel(BiasCorrected), nbig, ref vnam_L, ref vnam_L, rowMap, columnMap, 1, ce);
 
-            ppml(ComparisonResult, nrows, ncols,
-                bb->two_tail_significance, key1,
-                SignificanceLabel(BiasCorrected), nbig, ref vnam_L, ref vnam_L, l1, l2, 1, ce);
+            ppml(section, nrows, ncols,
+                bb->two_tail_significance, matrixName,
+                SignificanceLabel(BiasCorrected), nbig, ref vnam_L, ref vnam_L, rowMap, columnMap, 1, ce);
 
-            nbigish = 0;
+            shape = 0;
 
             if(nbig != 0)
             {
-                nbigish = ~nbigish;
+                shape = ~shape;
             }
 
             if (ConfidenceIntervalType == 82)
             {
-                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_PCLOWERBOUNDS, nbigish, // Note: (nbig != 0) ---> -1, (nbig == 0) ---> 0, FWIW
+                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_PCLOWERBOUNDS, shape, // Note: (nbig != 0) ---> -1, (nbig == 0) ---> 0, FWIW
                     nrows, ncols, bb->sample_estimates,
-                    l1, l2);
+                    rowMap, columnMap);
 
-                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_PCUPPERBOUNDS, nbigish,
+                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_PCUPPERBOUNDS, shape,
                     nrows, ncols, bb->bias_corrected,
-                    l1, l2);
+                    rowMap, columnMap);
             }
             else
             {
-                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_BCLOWERBOUNDS, nbigish,
+                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_BCLOWERBOUNDS, shape,
                     nrows, ncols, bb->sample_estimates,
-                    l1, l2);
+                    rowMap, columnMap);
 
-                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_BCUPPERBOUNDS, nbigish,
+                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_BCUPPERBOUNDS, shape,
                     nrows, ncols, bb->bias_corrected,
-                    l1, l2);
+                    rowMap, columnMap);
             }
         }
     }

@@ -224,9 +224,9 @@ internal partial class Module1
 		}
 	}
 
-	internal static void DeleteFile(string ss)
+	internal static void DeleteFile(string fileName)
 	{
-		File.Delete(ss);
+		File.Delete(fileName);
 	}
 
 	internal static void CheckParameterNumber(int ParameterNumber, CEngine ce)

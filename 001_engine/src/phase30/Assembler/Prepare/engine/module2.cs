@@ -6,91 +6,91 @@ using PXMLPackager3;
 
 internal partial class Module1
 {
-	internal static unsafe void jiggle(int n, double* g, double* h, CEngine ce)
+	internal static unsafe void jiggle(int n, double* direction, double* noise, CEngine ce)
 	{
-		int num;
-		double num2 = default(double);
-		double num3 = 0.0;
-		double num4 = default(double);
-		double* ptr = default(double*);
-		int num5 = default(int);
-		double num6 = default(double);
-		int num7 = 0;
+		int k;
+		double noiseRms = default(double);
+		double rms = 0.0;
+		double sum = default(double);
+		double* d = default(double*);
+		int j = default(int);
+		double remaining = default(double);
+		int i = 0;
 		if (n > 0)
 		{
 			do
 			{
-				double num8 = g[num7];
-				num3 = num8 * num8 + num3;
-				num7++;
+				double component = direction[i];
+				rms = component * component + rms;
+				i++;
 			}
-			while (num7 < n);
+			while (i < n);
 		}
-		double num9 = n;
-		num3 = Math.Sqrt(num3 / num9);
-		if (num3 < 1E-05)
+		double count = n;
+		rms = Math.Sqrt(rms / count);
+		if (rms < 1E-05)
 		{
-			num3 = 1.0;
+			rms = 1.0;
 		}
-		num4 = 0.0;
-		num5 = 0;
+		sum = 0.0;
+		j = 0;
 		if (n > 0)
 		{
 			do
 			{
-				double num10 = g_sn_inverse(ce.wichmanRNG);
-				h[num5] = num10;
-				num4 = num10 + num4;
-				num5++;
+				double draw = g_sn_inverse(ce.wichmanRNG);
+				noise[j] = draw;
+				sum = draw + sum;
+				j++;
 			}
-			while (num5 < n);
+			while (j < n);
 		}
-		num4 /= num9;
-		num2 = 0.0;
-		num = 0;
+		sum /= count;
+		noiseRms = 0.0;
+		k = 0;
 		if (n > 0)
 		{
 			do
 			{
-				double num11 = h[num] - num4;
-				h[num] = num11;
-				num2 = num11 * num11 + num2;
-				num++;
+				double centered = noise[k] - sum;
+				noise[k] = centered;
+				noiseRms = centered * centered + noiseRms;
+				k++;
 			}
-			while (num < n);
+			while (k < n);
 		}
-		num2 = Math.Sqrt(num2 / num9);
-		if (num2 != 0.0)
+		noiseRms = Math.Sqrt(noiseRms / count);
+		if (noiseRms != 0.0)
 		{
-			double num12 = num3 * 0.05 / num2;
-			num4 = 0.0;
+			double noiseScale = rms * 0.05 / noiseRms;
+			sum = 0.0;
 			if (n > 0)
 			{
-				ptr = g;
-				long num13 = (long)((byte*)h - (byte*)g);
-				num6 = n;
+				d = direction;
+				long noiseOffset = (long)((byte*)noise - (byte*)direction);
+				remaining = n;
 				do
 				{
-					double num14 = *(double*)((byte*)ptr + num13) * num12 + ptr[0];
-					ptr[0] = num14;
-					num4 = num14 * num14 + num4;
-					ptr += 1;
-					num6 -= 1.0;
+					double jiggled = *(double*)((byte*)d + noiseOffset) * noiseScale + d[0];
+					d[0] = jiggled;
+					sum = jiggled * jiggled + sum;
+					d += 1;
+					remaining -= 1.0;
 				}
-				while (num6 > 0.0);
+				while (remaining > 0.0);
 			}
-			if (num4 != 0.0)
+			if (sum != 0.0)
 			{
-				num4 = Math.Sqrt(num9 / num4);
-				num = 0;
+				sum = Math.Sqrt(count / sum);
+				k = 0;
 				if (n > 0)
 				{
 					do
 					{
-						g[num] = g[num] * num4;
-						num++;
+						direction[k] = direction[k] * sum;
+						k++;
 					}
-					while (num < n);
+					while (k < n);
 				}
 			}
 		}
@@ -103,43 +103,43 @@ internal partial class Module1
 			return;
 		}
 		ce.newta_NBackedUpMoments = 0;
-		group_record group_record = ce.first_group;
-		group_record group_record2 = group_record;
-		if (group_record2 != null)
+		group_record firstGroup = ce.first_group;
+		group_record g = firstGroup;
+		if (g != null)
 		{
-			int num = 0;
+			int total = 0;
 			do
 			{
-				int num2 = group_record2.nobsvm;
-				num = (num2 + 1) * num2 / 2 + num;
-				ce.newta_NBackedUpMoments = num;
-				group_record2 = group_record2.next;
+				int nobsvm = g.nobsvm;
+				total = (nobsvm + 1) * nobsvm / 2 + total;
+				ce.newta_NBackedUpMoments = total;
+				g = g.next;
 			}
-			while (group_record2 != null);
+			while (g != null);
 		}
 		ce.newta_BackedUpMoments = (double*)malloc((uint)(ce.newta_NBackedUpMoments * 8));
-		int num4 = 0;
-		group_record group_record3 = group_record;
-		if (group_record3 != null)
+		int pos = 0;
+		group_record source = firstGroup;
+		if (source != null)
 		{
 			do
 			{
-				int num5 = group_record3.nobsvm;
-				int num7 = (num5 + 1) * num5 / 2;
-				int num8 = 0;
-				if (num8 < num7)
+				int nobsvm = source.nobsvm;
+				int size = (nobsvm + 1) * nobsvm / 2;
+				int i = 0;
+				if (i < size)
 				{
 					do
 					{
-						ce.newta_BackedUpMoments[num4] = group_record3.scov[num8];
-						num4++;
-						num8++;
+						ce.newta_BackedUpMoments[pos] = source.scov[i];
+						pos++;
+						i++;
 					}
-					while (num8 < num7);
+					while (i < size);
 				}
-				group_record3 = group_record3.next;
+				source = source.next;
 			}
-			while (group_record3 != null);
+			while (source != null);
 		}
 	}
 
@@ -149,30 +149,30 @@ internal partial class Module1
 		{
 			return;
 		}
-		int num5 = 0;
-		group_record group_record = ce.first_group;
-		if (group_record != null)
+		int pos = 0;
+		group_record target = ce.first_group;
+		if (target != null)
 		{
 			do
 			{
-				int num = group_record.nobsvm;
-				int num3 = (num + 1) * num / 2;
-				int num4 = 0;
-				if (num4 < num3)
+				int nobsvm = target.nobsvm;
+				int size = (nobsvm + 1) * nobsvm / 2;
+				int i = 0;
+				if (i < size)
 				{
-					double* ptr = ce.newta_BackedUpMoments + num5;
-					num5 = num3 + num5;
+					double* saved = ce.newta_BackedUpMoments + pos;
+					pos = size + pos;
 					do
 					{
-						group_record.scov[num4] = ptr[0];
-						ptr += 1;
-						num4++;
+						target.scov[i] = saved[0];
+						saved += 1;
+						i++;
 					}
-					while (num4 < num3);
+					while (i < size);
 				}
-				group_record = group_record.next;
+				target = target.next;
 			}
-			while (group_record != null);
+			while (target != null);
 		}
 		free(ce.newta_BackedUpMoments);
 	}
@@ -188,24 +188,24 @@ internal partial class Module1
 	{
 		if (ce.glo_kftype != 0)
 		{
-			int num = ce.glo_kftype;
-			int num2 = ce.got[48];
-			if (num2 == 0 || ce.igot[48] > 1)
+			int kftype = ce.glo_kftype;
+			int iterationsGiven = ce.got[48];
+			if (iterationsGiven == 0 || ce.igot[48] > 1)
 			{
-				int num4 = ce.igot[48];
-				int num5 = ce.got[56];
-				int num6 = ce.igot[56];
+				int iterationLimit = ce.igot[48];
+				int fisherGiven = ce.got[56];
+				int fisherIterations = ce.igot[56];
 				ce.glo_kftype = 0;
 				ce.got[48] = 1;
 				ce.igot[48] = 100;
 				ce.got[56] = 0;
 				ce.igot[56] = 0;
 				newt_killspread(n, x_L, y_L, g_L, h_L, d_L, e_L, f, ind, iter, passValue, ce);
-				ce.glo_kftype = num;
-				ce.got[48] = num2;
-				ce.igot[48] = num4;
-				ce.got[56] = num5;
-				ce.igot[56] = num6;
+				ce.glo_kftype = kftype;
+				ce.got[48] = iterationsGiven;
+				ce.igot[48] = iterationLimit;
+				ce.got[56] = fisherGiven;
+				ce.igot[56] = fisherIterations;
 				newt_killspread(n, x_L, y_L, g_L, h_L, d_L, e_L, f, ind, iter, passValue, ce);
 			}
 			else
@@ -221,38 +221,38 @@ internal partial class Module1
 
 	internal static unsafe void svmult(int n, double* e_L, double* g_L, double* d_L)
 	{
-		int num = 1;
+		int i = 1;
 		if (1 <= n)
 		{
-			double* ptr = d_L;
+			double* d = d_L;
 			do
 			{
-				ptr[0] = 0.0;
-				int num2 = 1;
-				int num4 = default(int);
-				int num5 = default(int);
+				d[0] = 0.0;
+				int j = 1;
+				int row = default(int);
+				int column = default(int);
 				do
 				{
-					int num3 = num2;
-					if (num > num3)
+					int bound = j;
+					if (i > bound)
 					{
-						num3 = num;
+						bound = i;
 					}
-					num4 = num3;
-					num3 = num2;
-					if (num < num2)
+					row = bound;
+					bound = j;
+					if (i < j)
 					{
-						num3 = num;
+						bound = i;
 					}
-					num5 = num3;
-					ptr[0] = ptr[0] - e_L[(num4 - 1) * num4 / 2 + num5 - 1] * g_L[num2 - 1];
-					num2++;
+					column = bound;
+					d[0] = d[0] - e_L[(row - 1) * row / 2 + column - 1] * g_L[j - 1];
+					j++;
 				}
-				while (num2 <= n);
-				num++;
-				ptr += 1;
+				while (j <= n);
+				i++;
+				d += 1;
 			}
-			while (num <= n);
+			while (i <= n);
 		}
 	}
 
@@ -350,59 +350,59 @@ internal partial class Module1
 
 	internal static unsafe double tr2(double* a_L, double* b_L, int n)
 	{
-		double num3 = default(double);
-		double num5 = default(double);
-		double num6 = 0.0;
-		int num7 = 0;
-		int num8 = 1;
+		double diagonalSum = default(double);
+		double product = default(double);
+		double sum = 0.0;
+		int rowStart = 0;
+		int row = 1;
 		if (1 <= n)
 		{
-			double* ptr = default(double*);
-			long num9 = default(long);
-			int num10 = default(int);
+			double* a = default(double*);
+			long bOffset = default(long);
+			int remaining = default(int);
 			do
 			{
-				if (1 <= num8)
+				if (1 <= row)
 				{
-					ptr = a_L + num7 - 1;
-					num9 = (long)((byte*)b_L - (byte*)a_L);
-					num10 = num8;
-					num7 += num8;
+					a = a_L + rowStart - 1;
+					bOffset = (long)((byte*)b_L - (byte*)a_L);
+					remaining = row;
+					rowStart += row;
 					do
 					{
-						ptr += 1;
-						num5 = *(double*)((byte*)ptr + num9) * ptr[0];
-						num6 = num5 + num6;
-						num10--;
+						a += 1;
+						product = *(double*)((byte*)a + bOffset) * a[0];
+						sum = product + sum;
+						remaining--;
 					}
-					while (num10 > 0);
+					while (remaining > 0);
 				}
-				num3 = num5 + num3;
-				num8++;
+				diagonalSum = product + diagonalSum;
+				row++;
 			}
-			while (num8 <= n);
+			while (row <= n);
 		}
-		return num6 + num6 - num3;
+		return sum + sum - diagonalSum;
 	}
 
 	internal static unsafe void unhide(int* indobs_L, int* indob1_L, ref int nobsvm, int* nobsv1)
 	{
-		int num = 1;
+		int i = 1;
 		if (1 <= nobsvm)
 		{
-			int* ptr = indobs_L;
-			long num2 = (long)((byte*)indob1_L - (byte*)indobs_L);
+			int* target = indobs_L;
+			long sourceOffset = (long)((byte*)indob1_L - (byte*)indobs_L);
 			do
 			{
-				ptr[0] = *(int*)((byte*)ptr + num2);
-				num++;
-				ptr += 1;
+				target[0] = *(int*)((byte*)target + sourceOffset);
+				i++;
+				target += 1;
 			}
-			while (num <= nobsvm);
+			while (i <= nobsvm);
 		}
-		int num3 = nobsvm;
+		int previous = nobsvm;
 		nobsvm = *nobsv1;
-		*nobsv1 = num3;
+		*nobsv1 = previous;
 	}
 
 	internal static double gfactfun(group_record G, CEngine ce)
@@ -416,23 +416,23 @@ internal partial class Module1
 
 	internal static unsafe double VgaussianNoMeanStructure(int n, double* s, int* nparams, double* diagonal, int needmo)
 	{
-		double num2 = 0.0;
-		double* ptr2 = s;
+		double sum = 0.0;
+		double* element = s;
 		if (0 < n)
 		{
-			int num3 = 16;
-			double* ptr3 = diagonal - 2;
-			int num4 = n;
+			int step = 16;
+			double* shifted = diagonal - 2;
+			int remaining = n;
 			do
 			{
-				double num5 = ptr2[0];
-				num2 = Math.Log(num5) + num2;
-				ptr3[(uint)num3 / 8u] = num5;
-				ptr2 = (double*)((byte*)ptr2 + num3);
-				num3 += 8;
-				num4--;
+				double variance = element[0];
+				sum = Math.Log(variance) + sum;
+				shifted[(uint)step / 8u] = variance;
+				element = (double*)((byte*)element + step);
+				step += 8;
+				remaining--;
 			}
-			while (num4 > 0);
+			while (remaining > 0);
 		}
 		if (needmo != 0)
 		{
@@ -442,7 +442,7 @@ internal partial class Module1
 		{
 			nparams[0] = n;
 		}
-		return ((double)n + num2) * 0.5;
+		return ((double)n + sum) * 0.5;
 	}
 
 	internal static unsafe double VgaussianWithMeanstructure(int n, double* s, int* nparams, double* diagonal, int needmo)
@@ -465,40 +465,40 @@ internal partial class Module1
 
 	internal static unsafe void VautoregressiveNoMeanStructure(int n, double* s, int* nparams, double* diagonal, double* dummy, CEngine ce)
 	{
-		double* ptr = s;
+		double* element = s;
 		if (0 < n)
 		{
-			int num3 = 16;
-			double* ptr2 = diagonal - 2;
-			int num4 = n;
+			int step = 16;
+			double* shifted = diagonal - 2;
+			int remaining = n;
 			do
 			{
-				ptr2[(uint)num3 / 8u] = ptr[0];
-				ptr = (double*)((byte*)ptr + num3);
-				num3 += 8;
-				num4--;
+				shifted[(uint)step / 8u] = element[0];
+				element = (double*)((byte*)element + step);
+				step += 8;
+				remaining--;
 			}
-			while (num4 > 0);
+			while (remaining > 0);
 		}
 		nparams[0] = n;
 	}
 
 	internal static unsafe void VuncorrelatedNoMeanStructure(int n, double* s, int* nparams, double* diagonal, double* dummy, CEngine ce)
 	{
-		double* ptr = s;
+		double* element = s;
 		if (0 < n)
 		{
-			int num3 = 16;
-			double* ptr2 = diagonal - 2;
-			int num4 = n;
+			int step = 16;
+			double* shifted = diagonal - 2;
+			int remaining = n;
 			do
 			{
-				ptr2[(uint)num3 / 8u] = ptr[0];
-				ptr = (double*)((byte*)ptr + num3);
-				num3 += 8;
-				num4--;
+				shifted[(uint)step / 8u] = element[0];
+				element = (double*)((byte*)element + step);
+				step += 8;
+				remaining--;
 			}
-			while (num4 > 0);
+			while (remaining > 0);
 		}
 		nparams[0] = n;
 	}
@@ -518,57 +518,57 @@ internal partial class Module1
 		{
 			return null;
 		}
-		int num = 0;
-		group_record group_record = ce.first_group;
-		if (group_record != null)
+		int maxNobsvm = 0;
+		group_record g = ce.first_group;
+		if (g != null)
 		{
 			do
 			{
-				int nobsvm = group_record.nobsvm;
-				num = ((num > nobsvm) ? num : nobsvm);
-				group_record = group_record.next;
+				int nobsvm = g.nobsvm;
+				maxNobsvm = ((maxNobsvm > nobsvm) ? maxNobsvm : nobsvm);
+				g = g.next;
 			}
-			while (group_record != null);
+			while (g != null);
 		}
-		double* ptr = (double*)malloc((uint)(num * 8));
-		double* ptr2 = (double*)malloc((uint)((num + 1) * num / 2 * 8));
+		double* diagonal = (double*)malloc((uint)(maxNobsvm * 8));
+		double* sigma = (double*)malloc((uint)((maxNobsvm + 1) * maxNobsvm / 2 * 8));
 		model result = default(model);
 		switch (ce.glo_kftype)
 		{
 		case 0:
 		{
-			result = fit_null_model(0, ClassLibrary1.rr.xr("727_Independence model"), ptr, ptr2, ce);
+			result = fit_null_model(0, ClassLibrary1.rr.xr("727_Independence model"), diagonal, sigma, ce);
 			break;
 		}
 		case 2:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VuncorrelatedNoMeanStructure, ptr, ptr2, ce);
-			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VuncorrelatedNoMeanStructure, diagonal, sigma, ce);
+			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, diagonal, sigma, ce);
 			break;
 		}
 		case 3:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VautoregressiveNoMeanStructure, ptr, ptr2, ce);
-			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VautoregressiveNoMeanStructure, diagonal, sigma, ce);
+			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, diagonal, sigma, ce);
 			break;
 		}
 		case 4:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VgaussianNullNoMeanStructure, ptr, ptr2, ce);
-			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VgaussianNullNoMeanStructure, diagonal, sigma, ce);
+			null_model(ClassLibrary1.rr.xr("728_Zero model"), &VzeroNoMeanStructure, diagonal, sigma, ce);
 			break;
 		}
 		case 6:
 		case 5:
 		{
-			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VgaussianNullWithMeanstructure, ptr, ptr2, ce);
+			result = null_model(ClassLibrary1.rr.xr("727_Independence model"), &VgaussianNullWithMeanstructure, diagonal, sigma, ce);
 			break;
 		}
 		case 1:
 			break;
 		}
-		free(ptr2);
-		free(ptr);
+		free(sigma);
+		free(diagonal);
 		return result;
 	}
 
@@ -578,25 +578,25 @@ internal partial class Module1
 		{
 			return null;
 		}
-		model model = model_create(stringModelName, ce);
-		FitMakeAllPreCallsToAddin(model.AddinFitMeasures);
-		group_record group_record = ce.first_group;
-		if (group_record != null)
+		model m = model_create(stringModelName, ce);
+		FitMakeAllPreCallsToAddin(m.AddinFitMeasures);
+		group_record g = ce.first_group;
+		if (g != null)
 		{
 			do
 			{
-				SetExportCurrentGroup(group_record, ce);
-				fit_measures(model, group_record.weight, group_record.scov, group_record.scov, group_record.nobsvm, gfactfun(group_record, ce), ce);
-				group_record = group_record.next;
+				SetExportCurrentGroup(g, ce);
+				fit_measures(m, g.weight, g.scov, g.scov, g.nobsvm, gfactfun(g, ce), ce);
+				g = g.next;
 			}
-			while (group_record != null);
+			while (g != null);
 		}
-		FitMakeAllPostCallsToAddin(model.AddinFitMeasures);
-		model.f = 0.0;
-		model.nparams = ce.glo_ndfm;
-		model.ndf = 0;
-		model.probability = -1.0;
-		return model;
+		FitMakeAllPostCallsToAddin(m.AddinFitMeasures);
+		m.f = 0.0;
+		m.nparams = ce.glo_ndfm;
+		m.ndf = 0;
+		m.probability = -1.0;
+		return m;
 	}
 
 	internal static int varconst(ZenraraVariable v)
@@ -614,78 +614,78 @@ internal partial class Module1
 		CXMLPackager3 packager = xo.packager;
 		if (0 < npath)
 		{
-			int* ptr2 = ipathl_L;
-			long num2 = (long)((byte*)ithp_L - (byte*)ipathl_L);
-			long num3 = (long)((byte*)ipathr_L - (byte*)ipathl_L);
-			int num4 = npath;
+			int* pathLeft = ipathl_L;
+			long ithpOffset = (long)((byte*)ithp_L - (byte*)ipathl_L);
+			long pathRightOffset = (long)((byte*)ipathr_L - (byte*)ipathl_L);
+			int remainingPaths = npath;
 			do
 			{
-				if (ptr2[num2 / 4] == ith)
+				if (pathLeft[ithpOffset / 4] == ith)
 				{
-					XmlElement xmlElement = packager.StartRow(TableBodyNode, "");
-					packager.IPrint(xmlElement, ith, 0);
-					ZenraraVariable zenraraVariable3 = vname_L[ptr2[0] - 1];
-					ZenraraVariable zenraraVariable = vname_L[ptr2[num3 / 4] - 1];
-					if (varconst(zenraraVariable) != 0)
+					XmlElement row = packager.StartRow(TableBodyNode, "");
+					packager.IPrint(row, ith, 0);
+					ZenraraVariable leftVariable = vname_L[pathLeft[0] - 1];
+					ZenraraVariable rightVariable = vname_L[pathLeft[pathRightOffset / 4] - 1];
+					if (varconst(rightVariable) != 0)
 					{
-						pictur(xmlElement, 32, zenraraVariable3, zenraraVariable3, 3, longn, xo);
-						switch (zenraraVariable3.role())
+						pictur(row, 32, leftVariable, leftVariable, 3, longn, xo);
+						switch (leftVariable.role())
 						{
 						case 1:
 						case 4:
-							packager.SprintLeft(xmlElement, "Mean", 0);
+							packager.SprintLeft(row, "Mean", 0);
 							break;
 						default:
-							packager.SprintLeft(xmlElement, "Icept", 0);
+							packager.SprintLeft(row, "Icept", 0);
 							break;
 						}
 					}
 					else
 					{
-						pictur(xmlElement, 32, zenraraVariable3, zenraraVariable, 1, longn, xo);
-						packager.SprintLeft(xmlElement, "Regr", 0);
+						pictur(row, 32, leftVariable, rightVariable, 1, longn, xo);
+						packager.SprintLeft(row, "Regr", 0);
 					}
-					packager.SprintLeft(xmlElement, parnamString(ith, ce), 0);
-					packager.SprintLeft(xmlElement, groupname, 0);
+					packager.SprintLeft(row, parnamString(ith, ce), 0);
+					packager.SprintLeft(row, groupname, 0);
 				}
-				ptr2 += 1;
-				num4--;
+				pathLeft += 1;
+				remainingPaths--;
 			}
-			while (num4 > 0);
+			while (remainingPaths > 0);
 		}
 		if (0 >= ncov)
 		{
 			return;
 		}
-		int* ptr3 = icovl_L;
-		long num5 = (long)((byte*)ithc_L - (byte*)icovl_L);
-		long num6 = (long)((byte*)icovr_L - (byte*)icovl_L);
-		int num7 = ncov;
+		int* covLeft = icovl_L;
+		long ithcOffset = (long)((byte*)ithc_L - (byte*)icovl_L);
+		long covRightOffset = (long)((byte*)icovr_L - (byte*)icovl_L);
+		int remainingCovs = ncov;
 		do
 		{
-			if (ptr3[num5 / 4] == ith)
+			if (covLeft[ithcOffset / 4] == ith)
 			{
-				XmlElement xmlElement2 = packager.StartRow(TableBodyNode, "");
-				packager.IPrint(xmlElement2, ith, 0);
-				ZenraraVariable zenraraVariable4 = vname_L[ptr3[0] - 1];
-				ZenraraVariable zenraraVariable5 = vname_L[ptr3[num6 / 4] - 1];
-				if (ptr3[0] == ptr3[num6 / 4])
+				XmlElement row = packager.StartRow(TableBodyNode, "");
+				packager.IPrint(row, ith, 0);
+				ZenraraVariable leftVariable = vname_L[covLeft[0] - 1];
+				ZenraraVariable rightVariable = vname_L[covLeft[covRightOffset / 4] - 1];
+				if (covLeft[0] == covLeft[covRightOffset / 4])
 				{
-					pictur(xmlElement2, 32, zenraraVariable4, zenraraVariable5, 3, longn, xo);
-					packager.SprintLeft(xmlElement2, "Var", 0);
+					pictur(row, 32, leftVariable, rightVariable, 3, longn, xo);
+					packager.SprintLeft(row, "Var", 0);
 				}
 				else
 				{
-					pictur(xmlElement2, 32, zenraraVariable4, zenraraVariable5, 2, longn, xo);
-					packager.SprintLeft(xmlElement2, "Cov", 0);
+					pictur(row, 32, leftVariable, rightVariable, 2, longn, xo);
+					packager.SprintLeft(row, "Cov", 0);
 				}
-				packager.SprintLeft(xmlElement2, parnamString(ith, ce), 0);
-				packager.SprintLeft(xmlElement2, groupname, 0);
+				packager.SprintLeft(row, parnamString(ith, ce), 0);
+				packager.SprintLeft(row, groupname, 0);
 			}
-			ptr3 += 1;
-			num7--;
+			covLeft += 1;
+			remainingCovs--;
 		}
-		while (num7 > 0);
+		while (remainingCovs > 0);
 	}
 
 	internal static unsafe char* wcsstr(char* _Str, char* _SubStr)
@@ -695,16 +695,16 @@ internal partial class Module1
 
 	internal static unsafe void istextEmptyCheck(char* s, XmlOutputter xo)
 	{
-		char* ptr = s;
+		char* end = s;
 		if (*s != 0)
 		{
 			do
 			{
-				ptr++;
+				end++;
 			}
-			while (*ptr != 0);
+			while (*end != 0);
 		}
-		if (ptr - s != 0)
+		if (end - s != 0)
 		{
 			return;
 		}
@@ -732,45 +732,45 @@ internal partial class Module1
 
 	internal static unsafe void alphan(int* itype, double* farg, char* x)
 	{
-		char* ptr = x;
+		char* end = x;
 		if (*x != 0)
 		{
 			do
 			{
-				ptr++;
+				end++;
 			}
-			while (*ptr != 0);
+			while (*end != 0);
 		}
-		alphan_current_locale(x, farg, itype, (int)(ptr - x));
+		alphan_current_locale(x, farg, itype, (int)(end - x));
 	}
 
-	internal static unsafe void alphan2(int* key, double* farg, char* x3)
+	internal static unsafe void alphan2(int* key, double* farg, char* x)
 	{
-		if (*x3 == 0)
+		if (*x == 0)
 		{
 			key[0] = 0;
 			farg[0] = 0.0;
 			return;
 		}
-		char* ptr = x3;
+		char* end = x;
 		do
 		{
-			ptr++;
+			end++;
 		}
-		while (*ptr != 0);
-		int num = (int)(ptr - x3) - 1;
-		int num3;
-		if (x3[num] == 63)
+		while (*end != 0);
+		int last = (int)(end - x) - 1;
+		int endsWithQuestionMark;
+		if (x[last] == 63)
 		{
-			num3 = 1;
-			x3[num] = '\0';
+			endsWithQuestionMark = 1;
+			x[last] = '\0';
 		}
 		else
 		{
-			num3 = 0;
+			endsWithQuestionMark = 0;
 		}
-		alphan(key, farg, x3);
-		if (key[0] == 2 && num3 == 0)
+		alphan(key, farg, x);
+		if (key[0] == 2 && endsWithQuestionMark == 0)
 		{
 			key[0] = 3;
 		}
@@ -797,46 +797,46 @@ internal partial class Module1
 
 	internal static int ArgumentInteger(int DollarCommandIndex, int x, CEngine ce)
 	{
-		int num = ArgumentsPart1(DollarCommandIndex, ce);
-		if (num == 0)
+		int status = ArgumentsPart1(DollarCommandIndex, ce);
+		if (status == 0)
 		{
 			ce.igot[DollarCommandIndex] = x;
 			ce.fgot[DollarCommandIndex] = x;
 		}
-		return num;
+		return status;
 	}
 
 	internal static int ArgumentPositiveInteger(int DollarCommandIndex, int x, CEngine ce)
 	{
-		int num = ArgumentInteger(DollarCommandIndex, x, ce);
-		if (num < 1)
+		int status = ArgumentInteger(DollarCommandIndex, x, ce);
+		if (status < 1)
 		{
-			num = ((x > 0) ? num : 1);
+			status = ((x > 0) ? status : 1);
 		}
-		ArgumentError(DollarCommandIndex, num, ClassLibrary1.rr.xr("746_Argument must be positive."), ce);
-		return num;
+		ArgumentError(DollarCommandIndex, status, ClassLibrary1.rr.xr("746_Argument must be positive."), ce);
+		return status;
 	}
 
 	internal static int ArgumentNonNegativeInteger(int DollarCommandIndex, int x, CEngine ce)
 	{
-		int num = ArgumentInteger(DollarCommandIndex, x, ce);
-		if (num < 1)
+		int status = ArgumentInteger(DollarCommandIndex, x, ce);
+		if (status < 1)
 		{
-			num = ((x >= 0) ? num : 1);
+			status = ((x >= 0) ? status : 1);
 		}
-		ArgumentError(DollarCommandIndex, num, ClassLibrary1.rr.xr("747_Argument must be non-negative."), ce);
-		return num;
+		ArgumentError(DollarCommandIndex, status, ClassLibrary1.rr.xr("747_Argument must be non-negative."), ce);
+		return status;
 	}
 
 	internal static int ArgumentDouble(int DollarCommandIndex, double x, CEngine ce)
 	{
-		int num = ArgumentsPart1(DollarCommandIndex, ce);
-		if (num == 0)
+		int status = ArgumentsPart1(DollarCommandIndex, ce);
+		if (status == 0)
 		{
 			ce.igot[DollarCommandIndex] = (int)x;
 			ce.fgot[DollarCommandIndex] = x;
 		}
-		return num;
+		return status;
 	}
 
 	internal static int ArgumentString(int DollarCommandIndex, CEngine ce)
@@ -868,61 +868,61 @@ internal partial class Module1
 		ce.parse1_n_observedvariables = 0;
 		ce.parse1_n_unobservedvariables = 0;
 		ce.glo_gotac = 0;
-		string text = (ce.parse1_this_group.name = ClassLibrary1.su.Macro(ClassLibrary1.rr.xr("123_Group Number %1"), ce.glo_ngroup));
-		ce.xo.Xml_NewGroupNode(text, text);
+		string groupName = (ce.parse1_this_group.name = ClassLibrary1.su.Macro(ClassLibrary1.rr.xr("123_Group Number %1"), ce.glo_ngroup));
+		ce.xo.Xml_NewGroupNode(groupName, groupName);
 		initgr(ce);
 	}
 
 	internal static unsafe void conden(char* x, char* y, char* SpecialCh)
 	{
-		int num = 0;
-		char* ptr = y;
+		int outputLength = 0;
+		char* end = y;
 		if (*y != 0)
 		{
 			do
 			{
-				ptr++;
+				end++;
 			}
-			while (*ptr != 0);
+			while (*end != 0);
 		}
-		int num2 = (int)(ptr - y);
-		int num3 = 0;
-		if (num3 < num2)
+		int inputLength = (int)(end - y);
+		int i = 0;
+		if (i < inputLength)
 		{
 			do
 			{
-				if (wcschr(SpecialCh, y[num3]) != null && num > 0)
+				if (wcschr(SpecialCh, y[i]) != null && outputLength > 0)
 				{
-					for (char* ptr2 = x + num - 1; *ptr2 == 32; ptr2--)
+					for (char* tail = x + outputLength - 1; *tail == 32; tail--)
 					{
-						num--;
-						if (num <= 0)
+						outputLength--;
+						if (outputLength <= 0)
 						{
 							break;
 						}
 					}
 				}
-				if (y[num3] != 32 || (num > 0 && wcschr(SpecialCh, x[num - 1]) == null))
+				if (y[i] != 32 || (outputLength > 0 && wcschr(SpecialCh, x[outputLength - 1]) == null))
 				{
-					x[num] = y[num3];
-					num++;
+					x[outputLength] = y[i];
+					outputLength++;
 				}
-				num3++;
+				i++;
 			}
-			while (num3 < num2);
-			if (num > 0)
+			while (i < inputLength);
+			if (outputLength > 0)
 			{
-				for (char* ptr3 = x + num - 1; *ptr3 == 32; ptr3--)
+				for (char* tail = x + outputLength - 1; *tail == 32; tail--)
 				{
-					num--;
-					if (num <= 0)
+					outputLength--;
+					if (outputLength <= 0)
 					{
 						break;
 					}
 				}
 			}
 		}
-		x[num] = '\0';
+		x[outputLength] = '\0';
 	}
 
 	internal static unsafe int validVariableName(char* variableName, XmlOutputter xo)
@@ -956,16 +956,16 @@ internal partial class Module1
 			throw new QError(2, su.Macro(ClassLibrary1.rr.xr("11354_The variable name '%1' is invalid because it begins with an invalid character."), uu.StringConvert(variableName)), 856, xo);
 		default:
 		{
-			char* ptr = variableName;
+			char* end = variableName;
 			if (*variableName != 0)
 			{
 				do
 				{
-					ptr++;
+					end++;
 				}
-				while (*ptr != 0);
+				while (*end != 0);
 			}
-			if (ptr - variableName == 0)
+			if (end - variableName == 0)
 			{
 				throw new QError(1, ClassLibrary1.rr.xr("749_An empty string cannot be used as a variable name."), xo);
 			}
@@ -976,11 +976,11 @@ internal partial class Module1
 
 	internal static group_record findothergroup(string sGroupName, CEngine ce)
 	{
-		for (group_record group_record = ce.first_group; group_record != null; group_record = group_record.next)
+		for (group_record g = ce.first_group; g != null; g = g.next)
 		{
-			if (group_record != ce.parse1_this_group && string.Equals(group_record.name, sGroupName, StringComparison.OrdinalIgnoreCase))
+			if (g != ce.parse1_this_group && string.Equals(g.name, sGroupName, StringComparison.OrdinalIgnoreCase))
 			{
-				return group_record;
+				return g;
 			}
 		}
 		return null;
