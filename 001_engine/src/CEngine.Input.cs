@@ -122,12 +122,12 @@ public partial class CEngine
     public unsafe int zz_StructureW(string line)
     {
         try {
-            char* x = stackalloc char[2 * line.Length + 2];
-            fixed (char* y = line) {
-                Module1.istextEmptyCheck(y, xo);
-                fixed (char* special = "=+()<>,") Module1.conden(x, y, special);
+            char* condensed = stackalloc char[2 * line.Length + 2];
+            fixed (char* raw = line) {
+                Module1.istextEmptyCheck(raw, xo);
+                fixed (char* special = "=+()<>,") Module1.conden(condensed, raw, special);
             }
-            string s = new string(x);
+            string s = new string(condensed);
             GroupInput gi = CurrentInput();
             string par;
             string name;

@@ -96,7 +96,7 @@ public partial class CEngine : IDisposable
 
     private unsafe double* theta_L_ForEngine;
     unsafe double* th_baseline;
-    unsafe int* int_baseline;
+    unsafe int* ith_baseline;
 
     model MostRecentModel;
 
@@ -211,33 +211,33 @@ public partial class CEngine : IDisposable
     public unsafe int flst(double x) {
         /* If this value of x is new, then add it to the (so far) unique list */
 
-        dubl* tmp, point;
+        dubl* node, first;
         int count;
 
-        if (null == (point = dubl_first))
-        {   tmp = (dubl*)Module1.malloc((uint)sizeof(dubl));
-            tmp->val = x;
-            tmp->next = null;
-            dubl_last  = tmp;
-            dubl_first = tmp;
+        if (null == (first = dubl_first))
+        {   node = (dubl*)Module1.malloc((uint)sizeof(dubl));
+            node->val = x;
+            node->next = null;
+            dubl_last  = node;
+            dubl_first = node;
             glo_nconst = 1;
             return 1;
         };
         
         count = 0;
-        tmp = point;
+        node = first;
         do
         {   
             ++count;
-            if (System.Math.Abs(tmp->val - x) < 1e-100) return count;
-            tmp = tmp->next;
-        } while (tmp != null);
+            if (System.Math.Abs(node->val - x) < 1e-100) return count;
+            node = node->next;
+        } while (node != null);
 
-        tmp = (dubl*)Module1.malloc((uint)sizeof(dubl));
-        tmp->val = x;
-        tmp->next = null;
-        dubl_last->next = tmp;
-        dubl_last = tmp;
+        node = (dubl*)Module1.malloc((uint)sizeof(dubl));
+        node->val = x;
+        node->next = null;
+        dubl_last->next = node;
+        dubl_last = node;
         ++glo_nconst;
         return count + 1;
     } /* flst()  aka: add_fixed_value_to_unique_list */
@@ -286,12 +286,12 @@ public partial class CEngine : IDisposable
             // we still need to call apr first to get the data to predict StudentMaxVar.
             int MaxObs = StudentMaxVar;
             if (0 < MaxObs) {
-                for (group_record jgrp = first_group; jgrp != null; jgrp = jgrp.next) {
-                    if (0 != jgrp.needmo) {
+                for (group_record g = first_group; g != null; g = g.next) {
+                    if (0 != g.needmo) {
                         // Allow one degree of freedom for the extra mean parameter
-                        if (jgrp.nobsvm > MaxObs + 1) throw new QError(2, "a", xo);
+                        if (g.nobsvm > MaxObs + 1) throw new QError(2, "a", xo);
                     } else {
-                        if (jgrp.nobsvm > MaxObs) throw new QError(2, "a", xo);
+                        if (g.nobsvm > MaxObs) throw new QError(2, "a", xo);
                     }
                 }
             }
@@ -327,18 +327,18 @@ public partial class CEngine : IDisposable
 
 
             int total_npath_ncov = 0;
-            for (group_record ijgrp = first_group; ijgrp != null; ijgrp = ijgrp.next) {
-                total_npath_ncov = ijgrp.npath + ijgrp.ncov + total_npath_ncov;
+            for (group_record g = first_group; g != null; g = g.next) {
+                total_npath_ncov = g.npath + g.ncov + total_npath_ncov;
             }
 
-            int_baseline = (int*)Module1.malloc((uint)(total_npath_ncov * sizeof(int)));
+            ith_baseline = (int*)Module1.malloc((uint)(total_npath_ncov * sizeof(int)));
 
             total_npath_ncov = 0;
-            for (group_record jgrp = first_group; jgrp != null; jgrp = jgrp.next) {
-                Module1.memmove(int_baseline + total_npath_ncov, jgrp.ithc, (uint)(jgrp.ncov * sizeof(int)));
-                total_npath_ncov = jgrp.ncov + total_npath_ncov;
-                Module1.memmove(int_baseline + total_npath_ncov, jgrp.ithp, (uint)(jgrp.npath * sizeof(int)));
-                total_npath_ncov = jgrp.npath + total_npath_ncov;
+            for (group_record g = first_group; g != null; g = g.next) {
+                Module1.memmove(ith_baseline + total_npath_ncov, g.ithc, (uint)(g.ncov * sizeof(int)));
+                total_npath_ncov = g.ncov + total_npath_ncov;
+                Module1.memmove(ith_baseline + total_npath_ncov, g.ithp, (uint)(g.npath * sizeof(int)));
+                total_npath_ncov = g.npath + total_npath_ncov;
             }
 
 
@@ -932,11 +932,11 @@ public partial class CEngine : IDisposable
     public int zz_UserW(string aString) {  // string
         try {
 
-            int t = Module1.ArgumentString(84, this);
-            if (0 == t) {
+            int args = Module1.ArgumentString(84, this);
+            if (0 == args) {
                 user_libname = aString;
             }
-            return t;
+            return args;
 
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -1483,20 +1483,20 @@ public partial class CEngine : IDisposable
     }
 
     public int GetShape(int GroupNumber, int MatrixNumber, ref int shape, ref int nrows, ref int ncolumns) {
-        CArchivedMatrix zi;
+        CArchivedMatrix matrix;
         group_record specificGroup;
         try {
             specificGroup = Module1.GroupRecordFromGroupNumber(GroupNumber, this);
             if (null == specificGroup) throw new QError(1, ClassLibrary1.rr.xr("718_There is no such group."), xo);
 
 
-            zi = specificGroup.marcher.mx(MatrixNumber);
-            if (0 == zi.m_nrows && 0 == zi.m_ncolumns) throw new QError(1, ClassLibrary1.rr.xr("719_This matrix is not available. Be sure to use the NeedEstimates method."), xo);
+            matrix = specificGroup.archiver.mx(MatrixNumber);
+            if (0 == matrix.m_nrows && 0 == matrix.m_ncolumns) throw new QError(1, ClassLibrary1.rr.xr("719_This matrix is not available. Be sure to use the NeedEstimates method."), xo);
 
 
-            shape = zi.m_shape;
-            nrows = zi.m_nrows;
-            ncolumns = zi.m_ncolumns;
+            shape = matrix.m_shape;
+            nrows = matrix.m_nrows;
+            ncolumns = matrix.m_ncolumns;
 
 
             return 0;
@@ -1508,7 +1508,7 @@ public partial class CEngine : IDisposable
     // hidden   int NeedMatrix(group_record group , int matrixnumber, xxtype matrixcontents)
     public int NeedMatrix(int MatrixNumber, CMatrixArchiver.xxtype MatrixContents) {
         try {
-            CMatrixArchiver cm = this.first_group.marcher;
+            CMatrixArchiver archiver = this.first_group.archiver;
             switch (MatrixContents){
                 case CMatrixArchiver.xxtype.MC_STANDARDERRORS:
                     Module1.SetCommandDefault(42, 1000, this);
@@ -1663,60 +1663,60 @@ public partial class CEngine : IDisposable
 
     // cgmxe
     public unsafe int GetMatrix(int GroupNumber, int MatrixNumber, CMatrixArchiver.xxtype MatrixContents, double* x, int PackSymmetric) {
-        double *zz = default(double*);   // int
+        double *values = default(double*);   // int
 
         try {
-            int i, j, k, kk;
+            int i, j, k, ij;
 
             group_record specificGroup = Module1.GroupRecordFromGroupNumber(GroupNumber, this);
             if (null == specificGroup)
                 throw new QError(2, ClassLibrary1.rr.xr("718_There is no such group."), xo);
 
-            CArchivedMatrix zi = specificGroup.marcher.mx(MatrixNumber);
+            CArchivedMatrix matrix = specificGroup.archiver.mx(MatrixNumber);
 
 
             switch (MatrixContents) {
                 case CMatrixArchiver.xxtype.MC_ESTIMATES:
-                    zz = zi.m_estimates;
+                    values = matrix.m_estimates;
                     break;
                 case CMatrixArchiver.xxtype.MC_STANDARDERRORS:
-                    zz = zi.m_StandardErrors;
+                    values = matrix.m_StandardErrors;
                     break;
                 case CMatrixArchiver.xxtype.MC_PCUPPERBOUNDS:
-                    zz = zi.m_PCUpperBounds;
+                    values = matrix.m_PCUpperBounds;
                     break;
                 case CMatrixArchiver.xxtype.MC_PCLOWERBOUNDS:
-                    zz = zi.m_PCLowerBounds;
+                    values = matrix.m_PCLowerBounds;
                     break;
                 case CMatrixArchiver.xxtype.MC_BCUPPERBOUNDS:
-                    zz = zi.m_BCUpperBounds;
+                    values = matrix.m_BCUpperBounds;
                     break;
                 case CMatrixArchiver.xxtype.MC_BCLOWERBOUNDS:
-                    zz = zi.m_BCLowerBounds;
+                    values = matrix.m_BCLowerBounds;
                     break;
             }
 
-            if (null != zz) {
-                int zzrows = zi.m_nrows;
-                int zzcolumns = zi.m_ncolumns;
-                if (zzrows != 0 || zzcolumns != 0) {
-                    if (zi.m_shape == CArchivedMatrix.ShapeSymmetric)  // QTSHAPE_SYMMETRIC
+            if (null != values) {
+                int nrows = matrix.m_nrows;
+                int ncolumns = matrix.m_ncolumns;
+                if (nrows != 0 || ncolumns != 0) {
+                    if (matrix.m_shape == CArchivedMatrix.ShapeSymmetric)  // QTSHAPE_SYMMETRIC
                     {
-                            int nvar = zzrows;
+                            int nvar = nrows;
 
                                 if (0 != PackSymmetric) {
                                     for (i = 0; i < (nvar + 1) * nvar / 2; i++)
-                                            x[i] = zz[i];
+                                            x[i] = values[i];
                                 } else {
 
                                     k = 0;
                                     for (i = 0; i < nvar; i++) {
                                         for (j = 0; j <= i; j++) {
-                                            kk = i * nvar + j;
-                                            int kkk = j * nvar + i;
-                                            double* val = &zz[k++];
-                                            x[kk] = *val;
-                                            x[kkk] = *val;
+                                            ij = i * nvar + j;
+                                            int ji = j * nvar + i;
+                                            double* val = &values[k++];
+                                            x[ij] = *val;
+                                            x[ji] = *val;
                                         }
                                     }
 
@@ -1724,9 +1724,9 @@ public partial class CEngine : IDisposable
                     }
                     else {
         
-                        int loopmax = zi.m_ncolumns * zi.m_nrows;
+                        int loopmax = matrix.m_ncolumns * matrix.m_nrows;
                         for (i = 0; i < loopmax; i++)
-                            x[i] = zz[i];
+                            x[i] = values[i];
                     }
 
                     return 0;
@@ -1745,7 +1745,7 @@ public partial class CEngine : IDisposable
 
     // cgsce
     public unsafe int GetMatrixElement(int GroupNumber, int MatrixNumber, CMatrixArchiver.xxtype MatrixContents, int row, int column, ref double x) {
-        double * zz = default(double *);   // int
+        double * values = default(double *);   // int
 
         try {
             group_record specificGroup = Module1.GroupRecordFromGroupNumber(GroupNumber, this);
@@ -1753,44 +1753,44 @@ public partial class CEngine : IDisposable
                 throw new QError(2, ClassLibrary1.rr.xr("718_There is no such group."), xo);
 
 
-            CArchivedMatrix zi = specificGroup.marcher.mx(MatrixNumber);
+            CArchivedMatrix matrix = specificGroup.archiver.mx(MatrixNumber);
 
             switch (MatrixContents) {
                 case CMatrixArchiver.xxtype.MC_ESTIMATES:
-                    zz = zi.m_estimates;
+                    values = matrix.m_estimates;
                     break;
                 case CMatrixArchiver.xxtype.MC_STANDARDERRORS:
-                    zz = zi.m_StandardErrors;
+                    values = matrix.m_StandardErrors;
                     break;
                 case CMatrixArchiver.xxtype.MC_PCUPPERBOUNDS:
-                    zz = zi.m_PCUpperBounds;
+                    values = matrix.m_PCUpperBounds;
                     break;
                 case CMatrixArchiver.xxtype.MC_PCLOWERBOUNDS:
-                    zz = zi.m_PCLowerBounds;
+                    values = matrix.m_PCLowerBounds;
                     break;
                 case CMatrixArchiver.xxtype.MC_BCUPPERBOUNDS:
-                    zz = zi.m_BCUpperBounds;
+                    values = matrix.m_BCUpperBounds;
                     break;
                 case CMatrixArchiver.xxtype.MC_BCLOWERBOUNDS:
-                    zz = zi.m_BCLowerBounds;
+                    values = matrix.m_BCLowerBounds;
                     break;
             }
 
-            if (null != zz) {
-                int zzrows = zi.m_nrows;
-                int zzcolumns = zi.m_ncolumns;
-                if (zzrows != 0 || zzcolumns != 0) {
-                    if (zi.m_shape == CArchivedMatrix.ShapeSymmetric)  // QTSHAPE_SYMMETRIC
+            if (null != values) {
+                int nrows = matrix.m_nrows;
+                int ncolumns = matrix.m_ncolumns;
+                if (nrows != 0 || ncolumns != 0) {
+                    if (matrix.m_shape == CArchivedMatrix.ShapeSymmetric)  // QTSHAPE_SYMMETRIC
                     {
                         if (row > column) {
-                            x = zz[((row + 1) * row / 2 + column)];
+                            x = values[((row + 1) * row / 2 + column)];
                         } else {
-                            x = zz[((column + 1) * column / 2 + row)];
+                            x = values[((column + 1) * column / 2 + row)];
                         }
 
                     } else {
 
-                        x = zz[(zi.m_ncolumns * row + column)];
+                        x = values[(matrix.m_ncolumns * row + column)];
                     }
                     return 0;
                 }
@@ -1815,11 +1815,11 @@ public partial class CEngine : IDisposable
 
     public unsafe int FitAllModels(CEngine.F_ListboxReplaceTextStringDelegate ListboxReplaceText, CEngine.FBootUserCallBack_InitializeDelegate BootUserCallBack_Initialize, CEngine.FBootUserCallBack_CalculateEstimandDelegate BootUserCallBack_CalculateEstimand, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, CEngine.F_PassValueDelegate passValue) {
         try {
-            model zi;
+            model m;
             int qErr = 0;
-            for (zi = first_model; null != zi && zi != saturated_model && zi != null_model; zi = zi.next) {
-                MostRecentModel = zi;
-                qErr = Module1.fit_model(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            for (m = first_model; null != m && m != saturated_model && m != null_model; m = m.next) {
+                MostRecentModel = m;
+                qErr = Module1.fit_model(m, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, ith_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
                 if (qErr == 5) break;
                 if (qErr == 7) break;
                 if (Module1.ZenraraKbdCheck() == 2) break; // 20130805
@@ -1860,12 +1860,12 @@ public partial class CEngine : IDisposable
     /// <param name="ListboxReplaceText">For error messages.</param>
     public unsafe int FitModelByNumber(CEngine.F_ListboxReplaceTextStringDelegate ListboxReplaceText, int ModelNumber, CEngine.FBootUserCallBack_InitializeDelegate BootUserCallBack_Initialize, CEngine.FBootUserCallBack_CalculateEstimandDelegate BootUserCallBack_CalculateEstimand, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, CEngine.F_PassValueDelegate passValue) {
         try {
-            model zi;
+            model m;
             int qErr = 0;
             int modelIndexBeingConsidered = 0;
-            for (zi = first_model; true; zi = zi.next) {
-                if (null == zi) throw new QError(1, ClassLibrary1.rr.xr("713_There is no model with this number."), xo);
-                if (zi != saturated_model && zi != null_model) {
+            for (m = first_model; true; m = m.next) {
+                if (null == m) throw new QError(1, ClassLibrary1.rr.xr("713_There is no model with this number."), xo);
+                if (m != saturated_model && m != null_model) {
                     ++modelIndexBeingConsidered;
                     if (modelIndexBeingConsidered == ModelNumber) {
                         break;
@@ -1873,8 +1873,8 @@ public partial class CEngine : IDisposable
                 }
             }
 
-            MostRecentModel = zi;
-            qErr = Module1.fit_model(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            MostRecentModel = m;
+            qErr = Module1.fit_model(m, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, ith_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
             return -qErr;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -1882,20 +1882,20 @@ public partial class CEngine : IDisposable
     }
 
     public unsafe int FitModelByNameW(string sModelName, CEngine.FBootUserCallBack_InitializeDelegate BootUserCallBack_Initialize, CEngine.FBootUserCallBack_CalculateEstimandDelegate BootUserCallBack_CalculateEstimand, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, CEngine.F_PassValueDelegate passValue) {
-        model zi;
+        model m;
         int qErr = 0;
         try {
-            for (zi = first_model; true; zi = zi.next) {
-                if (null == zi) throw new QError(1, ClassLibrary1.rr.xr("712_There is no model with this name."), xo);
-                if (zi != saturated_model && zi != null_model) {
-                    if (String.Equals(zi.name, sModelName, StringComparison.OrdinalIgnoreCase)) {
+            for (m = first_model; true; m = m.next) {
+                if (null == m) throw new QError(1, ClassLibrary1.rr.xr("712_There is no model with this name."), xo);
+                if (m != saturated_model && m != null_model) {
+                    if (String.Equals(m.name, sModelName, StringComparison.OrdinalIgnoreCase)) {
                         break;
                     }
                 }
             }
 
-            MostRecentModel = zi;
-            qErr = Module1.fit_model(zi, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, int_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
+            MostRecentModel = m;
+            qErr = Module1.fit_model(m, nth_baseline, ParameterVectorBaseline, theta_L_ForEngine, th_baseline, ith_baseline, BootUserCallBack_Initialize, BootUserCallBack_CalculateEstimand, BootUserCallBack_EstimandLabel, passValue, this);
             return -qErr;
         } catch (QError qe) {
             return this.UsualCatch(qe);
@@ -1945,47 +1945,47 @@ public partial class CEngine : IDisposable
     public unsafe void ParameterInfo(int ParameterNumber, ref int GroupNumber, ref int ParameterType, ref int LeftVariable, ref int RightVariable) {
        try {
             if (ParameterNumber >= 1 && ParameterNumber <= glo_ntheta) {
-                group_record zi;
+                group_record g;
                 int npath;
                 int* pipathl, pipathr, piicovl, piicovr, pithp, pithc;
-                List<ZenraraVariable> ks;
-                int b, c;
+                List<ZenraraVariable> vv;
+                int constant, covLeft;
                 int ncov;
                 int ipath_gnumber;
                 int l;
-                int v;
+                int covRight;
                 int icov_gnumber;
 
-                int T1 = 0;
-                int T2 = 0;
+                int pathLeft = 0;
+                int pathRight = 0;
 
                 GroupNumber = 0;   // Initialize it - MAY BE CHANGED
-                for (zi = this.first_group; null != zi; zi = zi.next) {
-                    npath = zi.npath;
-                    ncov = zi.ncov;  /* ipmnobst:0029 */
-                    pipathl = zi.ipathl - 1;  /* since pointer arithmetic, not
+                for (g = this.first_group; null != g; g = g.next) {
+                    npath = g.npath;
+                    ncov = g.ncov;  /* ipmnobst:0029 */
+                    pipathl = g.ipathl - 1;  /* since pointer arithmetic, not
                         index arithmetic, is used, these should be adjusted as follows. */
-                    pipathr = zi.ipathr - 1;
-                    piicovl = zi.iicovl - 1;
-                    piicovr = zi.iicovr - 1;
-                    pithp = zi.ithp - 1;
-                    pithc = zi.ithc - 1;
-                    ks = zi.VariableVector;
+                    pipathr = g.ipathr - 1;
+                    piicovl = g.iicovl - 1;
+                    piicovr = g.iicovr - 1;
+                    pithp = g.ithp - 1;
+                    pithc = g.ithc - 1;
+                    vv = g.VariableVector;
                     ++GroupNumber;
-                    b = (Module1.eqi(ks[0].sname(), "%") ? 1 : 0);   // c1_cn
+                    constant = (Module1.eqi(vv[0].sname(), "%") ? 1 : 0);   // c1_cn
 
                     for (ipath_gnumber = 1; ipath_gnumber <= npath; ++ipath_gnumber) {
-                        T1 = pipathl[ipath_gnumber];
-                        T2 = pipathr[ipath_gnumber];
+                        pathLeft = pipathl[ipath_gnumber];
+                        pathRight = pipathr[ipath_gnumber];
                         if (ParameterNumber == pithp[ipath_gnumber]) {
-                            LeftVariable = T1 - b;
-                            RightVariable = T2 - b;
-                            if (T2 == b) {  // variance or mean
-                                l = T1 - 1;
-                                if (ks[l].role() == 2) {
+                            LeftVariable = pathLeft - constant;
+                            RightVariable = pathRight - constant;
+                            if (pathRight == constant) {  // variance or mean
+                                l = pathLeft - 1;
+                                if (vv[l].role() == 2) {
                                     ParameterType = 3; // intercept
                                 }
-                                if (ks[l].role() != 2) {
+                                if (vv[l].role() != 2) {
                                     ParameterType = 2; // variance
                                 }
                             } else {  // regression weight
@@ -1996,16 +1996,16 @@ public partial class CEngine : IDisposable
                     }
 
                     for (icov_gnumber = 1; icov_gnumber <= ncov; ++icov_gnumber) {
-                        c = piicovl[icov_gnumber];
-                        v = piicovr[icov_gnumber];
+                        covLeft = piicovl[icov_gnumber];
+                        covRight = piicovr[icov_gnumber];
                         if (ParameterNumber == pithc[icov_gnumber]) {
-                            LeftVariable = c - b;
-                            RightVariable = v - b;
-                            if (c == v) { // not impossible, because two kinds of covariance: mean and obs
-                                if (c != b) {
+                            LeftVariable = covLeft - constant;
+                            RightVariable = covRight - constant;
+                            if (covLeft == covRight) { // not impossible, because two kinds of covariance: mean and obs
+                                if (covLeft != constant) {
                                     ParameterType = 5;
                                 }
-                            } else if (c != b && v != b) { // real covariance
+                            } else if (covLeft != constant && covRight != constant) { // real covariance
                                 ParameterType = 4;
                             }
                             return;
@@ -2081,8 +2081,8 @@ public partial class CEngine : IDisposable
 
     public void ShowTitleW(string aString) // wm
     {
-        System.Xml.XmlElement qmHolding1 = xo.packager.StartSection(xo.Xml_GlobalSummaryNode(), "", ClassLibrary1.rr.xr("348_Title"), "same", 348);
-        xo.packager.AddLine(qmHolding1, aString, 0);
+        System.Xml.XmlElement section = xo.packager.StartSection(xo.Xml_GlobalSummaryNode(), "", ClassLibrary1.rr.xr("348_Title"), "same", 348);
+        xo.packager.AddLine(section, aString, 0);
     }
 
     public string GetQErrorDescription() {

@@ -208,9 +208,9 @@ internal partial class Module1
             bb->number_of_replications = 0;
         }
 
-        matrix->model = bb;
+        matrix->entry = bb;
         matrix->known = known;
-        matrix->nreps = n;
+        matrix->count = n;
         matrix->NRows = NRows;
         matrix->NColumns = NColumns;
         matrix->RowVariable = RowVariable;
@@ -235,9 +235,9 @@ internal partial class Module1
                 bb->number_of_replications = 0;
         }
 
-        path->model = bb;
+        path->entry = bb;
         path->known = known;
-        path->nreps = n;
+        path->count = n;
         path->toVariable = toVariable;
         path->fromVariable = fromVariable;
         return path;
@@ -262,8 +262,8 @@ internal partial class Module1
             bb->number_of_replications = 0;
         }
 
-        cov->model = bb;
-        cov->nreps = n;
+        cov->entry = bb;
+        cov->count = n;
         cov->known = known;
         cov->VariableA = VariableA;
         cov->VariableB = VariableB;
@@ -289,9 +289,9 @@ internal partial class Module1
             bb->number_of_replications = 0;
         }
 
-        mvc->model = bb;
+        mvc->entry = bb;
         mvc->known = known;
-        mvc->nreps = n;
+        mvc->count = n;
         mvc->Variable = Variable;
         mvc->UVariable = UVariable;
         return mvc;
@@ -707,21 +707,21 @@ internal partial class Module1
         UBPath* aUBPath,
         int* nElements)
     {
-        nElements[0] = aUBPath->nreps;
+        nElements[0] = aUBPath->count;
     }
 
     internal static unsafe void GetCovarianceCount(
         UBCov* aUBCov,
         int* nCovs)
     {
-        nCovs[0] = aUBCov->nreps;
+        nCovs[0] = aUBCov->count;
 
     }
     unsafe internal static void GetMvcCount(
         UBmvc* aUBmvc,
         int* nElements)
     {
-        nElements[0] = aUBmvc->nreps;
+        nElements[0] = aUBmvc->count;
     }
 
     internal static unsafe int xCalculateEstimand(
@@ -892,16 +892,16 @@ internal partial class Module1
             packager = ce.xo.packager;
             section = packager.StartSection(tables, "matrix", rr.xr(matrixName), "same", 0);
 
-            ppml(section, nrows, ncols,
-                bb->sample_estimates, matrixName,
+            print_matrix(section, nrows, ncols,
+                bb->lower_bounds, matrixName,
                 LowerBoundsLabel(BiasCorrected), nbig, ref vnam_L, ref vnam_L, rowMap, columnMap, 1, ce);
 
-            ppml(section, nrows, ncols,
-                bb->bias_corrected,
+            print_matrix(section, nrows, ncols,
+                bb->upper_bounds,
                 matrixName,
                 UpperBoundsLabel(BiasCorrected), nbig, ref vnam_L, ref vnam_L, rowMap, columnMap, 1, ce);
 
-            ppml(section, nrows, ncols,
+            print_matrix(section, nrows, ncols,
                 bb->two_tail_significance, matrixName,
                 SignificanceLabel(BiasCorrected), nbig, ref vnam_L, ref vnam_L, rowMap, columnMap, 1, ce);
 
@@ -914,22 +914,22 @@ internal partial class Module1
 
             if (ConfidenceIntervalType == 82)
             {
-                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_PCLOWERBOUNDS, shape, // Note: (nbig != 0) ---> -1, (nbig == 0) ---> 0, FWIW
-                    nrows, ncols, bb->sample_estimates,
+                ThisGroup.archiver.stow(MatrixType, CMatrixArchiver.xxtype.MC_PCLOWERBOUNDS, shape, // Note: (nbig != 0) ---> -1, (nbig == 0) ---> 0, FWIW
+                    nrows, ncols, bb->lower_bounds,
                     rowMap, columnMap);
 
-                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_PCUPPERBOUNDS, shape,
-                    nrows, ncols, bb->bias_corrected,
+                ThisGroup.archiver.stow(MatrixType, CMatrixArchiver.xxtype.MC_PCUPPERBOUNDS, shape,
+                    nrows, ncols, bb->upper_bounds,
                     rowMap, columnMap);
             }
             else
             {
-                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_BCLOWERBOUNDS, shape,
-                    nrows, ncols, bb->sample_estimates,
+                ThisGroup.archiver.stow(MatrixType, CMatrixArchiver.xxtype.MC_BCLOWERBOUNDS, shape,
+                    nrows, ncols, bb->lower_bounds,
                     rowMap, columnMap);
 
-                ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_BCUPPERBOUNDS, shape,
-                    nrows, ncols, bb->bias_corrected,
+                ThisGroup.archiver.stow(MatrixType, CMatrixArchiver.xxtype.MC_BCUPPERBOUNDS, shape,
+                    nrows, ncols, bb->upper_bounds,
                     rowMap, columnMap);
             }
         }

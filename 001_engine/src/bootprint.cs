@@ -34,8 +34,8 @@ partial class Module1
     {
         XmlElement row = xo.packager.StartRow(TableBodyNode, "");
         boot_label(row, var1.sname(), var2.sname(), itype, xo.packager);
-        xo.packager.FPrint(row, ttboots->sample_estimates[indexp1 - 1], 0);
-        xo.packager.FPrint(row, ttboots->bias_corrected[indexp1 - 1], 0);
+        xo.packager.FPrint(row, ttboots->lower_bounds[indexp1 - 1], 0);
+        xo.packager.FPrint(row, ttboots->upper_bounds[indexp1 - 1], 0);
         PrintNumberOrEllipsis(row, ttboots->two_tail_significance[indexp1 - 1], xo.packager);
     }
 
@@ -55,7 +55,7 @@ partial class Module1
     internal static unsafe void boot_standard_errors_row(XmlElement TableBodyNode, ZenraraVariable var1, ZenraraVariable var2, int itype, int longn, thing_to_bootstrap* ttboots, int indexp1, int nrep, CEngine ce)
     {
         CXMLPackager3 packager = ce.xo.packager;
-        int e = ttboots->e;
+        int e = ttboots->count;
         double se = ttboots->values[indexp1 - 1];
         double mean = ttboots->values[e + indexp1 - 1];
         double scale = Math.Sqrt(ce.igot[49]);
@@ -73,7 +73,7 @@ partial class Module1
     {
         XmlElement row = xo.packager.StartRow(TableBodyNode, "");
         boot_label(row, label1, label2, itype, xo.packager);
-        xo.packager.FPrint(row, ttboots->values[2 * ttboots->e + indexp1 - 1], 0);
+        xo.packager.FPrint(row, ttboots->values[2 * ttboots->count + indexp1 - 1], 0);
     }
 
     // A label from the EstimandLabel callback, one character per call until 0.
@@ -102,7 +102,7 @@ partial class Module1
     {
         CBootstrapAddins* shape = (CBootstrapAddins*)CurrentCallToAddin;
         var matrixOut = (delegate*<XmlElement, int, int, double*, string, string, CEngine.FBootUserCallBack_EstimandLabelDelegate, int, CEngine, int>)arrays->calls.s2;
-        matrixOut(node, shape->VAL, shape->WEK, (double*)matrixAddress, key, "", BootUserCallBack_EstimandLabel, groupNumber1, ce);
+        matrixOut(node, shape->NRows, shape->NColumns, (double*)matrixAddress, key, "", BootUserCallBack_EstimandLabel, groupNumber1, ce);
     }
 
     // The built-in bootstrap add-in is the only one.

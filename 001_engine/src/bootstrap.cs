@@ -191,7 +191,7 @@ unsafe partial class Module1
             if (BootUserCallBack_EstimandLabel != null)
             {
                 i = 0;
-                for (int k1 = 1; k1 <= FirstCallToBootUser->WEK * FirstCallToBootUser->VAL; k1++)
+                for (int k1 = 1; k1 <= FirstCallToBootUser->NColumns * FirstCallToBootUser->NRows; k1++)
                 {
                     string est_name = xLabelForEstimandScalar(k1, groupNumber1, BootUserCallBack_EstimandLabel);
                     if (est_name.Length > 0)
@@ -208,12 +208,12 @@ unsafe partial class Module1
                             tab, ref page, ref body,
                             8, // cols
                             UserEstimandName(BootUserCallBack_EstimandLabel), "same", 0);
-                        for (int p1 = 1; p1 <= FirstCallToBootUser->WEK * FirstCallToBootUser->VAL; p1++)
+                        for (int p1 = 1; p1 <= FirstCallToBootUser->NColumns * FirstCallToBootUser->NRows; p1++)
                         {
                             string est_name = xLabelForEstimandScalar(p1, groupNumber1, BootUserCallBack_EstimandLabel);
                             if (est_name.Length > 0)
                             {
-                                boot_estimate_row(tab, est_name /*outrs*/, "" /*outc1*/, 3 /*outnames_what_ColNameIs_number*/, longn /*outc1long*/, ttboots + 17, FirstCallToBootUser->NT1TI + p1, nrep, xo);
+                                boot_estimate_row(tab, est_name /*outrs*/, "" /*outc1*/, 3 /*outnames_what_ColNameIs_number*/, longn /*outc1long*/, ttboots + 17, FirstCallToBootUser->GroupOffset + p1, nrep, xo);
                             }
                         }
                     }
@@ -222,12 +222,12 @@ unsafe partial class Module1
                         8, // cols
                         UserEstimandName(BootUserCallBack_EstimandLabel), "same", 577);
                     boot_standard_errors_header(header, xo);
-                    for (int p1 = 1; p1 <= FirstCallToBootUser->WEK * FirstCallToBootUser->VAL; p1++)
+                    for (int p1 = 1; p1 <= FirstCallToBootUser->NColumns * FirstCallToBootUser->NRows; p1++)
                     {
                         string est_name = xLabelForEstimandScalar(p1, groupNumber1, BootUserCallBack_EstimandLabel);
                         if (est_name.Length > 0)
                         {
-                            boot_standard_errors_row(tab, new ZenraraVariable(est_name), new ZenraraVariable(""), 3, longn, ttboots + 17, FirstCallToBootUser->NT1TI + p1, nrep, ce);
+                            boot_standard_errors_row(tab, new ZenraraVariable(est_name), new ZenraraVariable(""), 3, longn, ttboots + 17, FirstCallToBootUser->GroupOffset + p1, nrep, ce);
                         }
                     }
                 }
@@ -424,7 +424,7 @@ unsafe partial class Module1
         else { return (0); }
     } // akz
 
-    static internal System.Xml.XmlElement ppml(System.Xml.XmlElement ParentNode, int m, int n, double* x_L,
+    static internal System.Xml.XmlElement print_matrix(System.Xml.XmlElement ParentNode, int m, int n, double* x_L,
                       string UntranslatedTitle1,
                       string UntranslatedTitle2,
                       int nbig, ref System.Collections.Generic.List<ZenraraVariable> labr_L,
@@ -432,7 +432,7 @@ unsafe partial class Module1
                       int* indobr_L, int* indobc_L, int labfl,
                       CEngine ce)
     {
-        return ppml(ParentNode, m, n, x_L,
+        return print_matrix(ParentNode, m, n, x_L,
                       UntranslatedTitle1,
                       UntranslatedTitle2,
                       nbig, ref labr_L,

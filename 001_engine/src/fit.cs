@@ -346,12 +346,12 @@ partial class Module1
         }
         if (ce.got[35] != 0)
         {
-            ppml(node, n, n, cov, "11535_Covariances of Estimates", "", -1, ref names, ref names, lab, lab, 1, ce);
+            print_matrix(node, n, n, cov, "11535_Covariances of Estimates", "", -1, ref names, ref names, lab, lab, 1, ce);
         }
         if (ce.got[36] != 0)
         {
             CorrelationsFromCovariances(x, cov, n);
-            ppml(node, n, n, x, "11536_Correlations of Estimates", "", -1, ref names, ref names, lab, lab, 1, ce);
+            print_matrix(node, n, n, x, "11536_Correlations of Estimates", "", -1, ref names, ref names, lab, lab, 1, ce);
         }
         if (ce.got[37] != 0)
         {
@@ -362,7 +362,7 @@ partial class Module1
                     x[(i + 1) * i / 2 + j] = i == j ? 0.0 : (theta_L[i] - theta_L[j]) / Math.Sqrt(cov[(i + 3) * i / 2] + cov[(j + 3) * j / 2] - 2.0 * cov[(i + 1) * i / 2 + j]);
                 }
             }
-            ppml(node, n, n, x, "11537_Critical Ratios for Differences between Parameters", "", -1, ref names, ref names, lab, lab, 1, ce);
+            print_matrix(node, n, n, x, "11537_Critical Ratios for Differences between Parameters", "", -1, ref names, ref names, lab, lab, 1, ce);
         }
         free(cov);
     }

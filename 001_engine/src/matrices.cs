@@ -27,7 +27,7 @@ partial class Module1
     // triangle when nbig == -1, rectangular row by row when nbig == 0. Rows and columns are labelled
     // by the variables labr[indobr[i]-1], labc[indobc[j]-1], or by their numbers without indices;
     // the not-applicable value 1.7e307 prints as "...".
-    internal static unsafe XmlElement ppml(XmlElement ParentNode, int m, int n, double* x_L, string UntranslatedTitle1, string UntranslatedTitle2, int nbig, ref List<ZenraraVariable> labr_L, ref List<ZenraraVariable> labc_L, int* indobr_L, int* indobc_L, int labfl, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, int groupNumber1, CEngine ce)
+    internal static unsafe XmlElement print_matrix(XmlElement ParentNode, int m, int n, double* x_L, string UntranslatedTitle1, string UntranslatedTitle2, int nbig, ref List<ZenraraVariable> labr_L, ref List<ZenraraVariable> labc_L, int* indobr_L, int* indobc_L, int labfl, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, int groupNumber1, CEngine ce)
     {
         CXMLPackager3 packager = ce.xo.packager;
         XmlElement page = null, body = null, header = null;
@@ -99,7 +99,7 @@ partial class Module1
     // indac): prints and stows them as matrices kcov, kcov+1, kcov+2 over the variables lo[0..mo)
     // of s (positions pos[0..mo) in s). got[32] asks for the correlations; bad is set when a
     // variance is not positive. kcov 0 (the residuals) prints only.
-    internal static unsafe void moments_out(int kcov, string sri, group_record g, double* s, int n, int* pos, int* lo, int mo, bool corr, bool eig, ref int bad, CEngine ce)
+    internal static unsafe void moments_out(int kcov, string kind, group_record g, double* s, int n, int* pos, int* lo, int mo, bool corr, bool eig, ref int bad, CEngine ce)
     {
         List<ZenraraVariable> vv = g.VariableVector;
         XmlElement node = ce.xo.Xml_MatricesChildOf(ce.xo.Xml_EstimatesChildOf(ce.xo.Xml_CurrentSubmodelGroupNode()));
@@ -126,10 +126,10 @@ partial class Module1
                 bad = 1;
             }
         }
-        SymmetricMatrixOut(node, mo, cov, wsTypeOfMoments(sri, "Covariances"), "", lo, ce);
+        SymmetricMatrixOut(node, mo, cov, wsTypeOfMoments(kind, "Covariances"), "", lo, ce);
         if (kcov > 0)
         {
-            g.marcher.stow(kcov, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, cov, lo, lo);
+            g.archiver.stow(kcov, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, cov, lo, lo);
         }
         if (eig)
         {
@@ -138,8 +138,8 @@ partial class Module1
         if (corr)
         {
             CorrelationsFromCovariances(c, cov, mo);
-            SymmetricMatrixOut(node, mo, c, wsTypeOfMoments(sri, "Correlations"), "", lo, ce);
-            g.marcher.stow(kcov + 1, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, c, lo, lo);
+            SymmetricMatrixOut(node, mo, c, wsTypeOfMoments(kind, "Correlations"), "", lo, ce);
+            g.archiver.stow(kcov + 1, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeSymmetric, mo, mo, c, lo, lo);
             if (eig)
             {
                 EigenvaluesOut(node, mo, c, true, ce.xo);
@@ -151,10 +151,10 @@ partial class Module1
             {
                 c[i] = mean[pos[i] - 1];
             }
-            ppml(node, 1, mo, c, wsTypeOfMoments(sri, "Means"), "", 0, ref vv, ref vv, lo, lo, 1, ce);
+            print_matrix(node, 1, mo, c, wsTypeOfMoments(kind, "Means"), "", 0, ref vv, ref vv, lo, lo, 1, ce);
             if (kcov > 0)
             {
-                g.marcher.stow(kcov + 2, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mo, c, lo, lo);
+                g.archiver.stow(kcov + 2, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mo, c, lo, lo);
             }
         }
         free(full);
@@ -299,7 +299,7 @@ partial class Module1
     internal static unsafe void group_matrices(group_record g, double* theta_L, CEngine ce)
     {
         List<ZenraraVariable> vv = g.VariableVector;
-        XmlElement sc = ce.xo.Xml_ScalarsChildOf(ce.xo.Xml_EstimatesChildOf(ce.xo.Xml_CurrentSubmodelGroupNode()));
+        XmlElement scalars = ce.xo.Xml_ScalarsChildOf(ce.xo.Xml_EstimatesChildOf(ce.xo.Xml_CurrentSubmodelGroupNode()));
         int ns = g.nsigma, nv = g.nv, ac = g.indac, nobs = g.nobsvm;
         int i, q, ierr = 0, one = 1;
         int me = 0, mf = 0, mo = 0, mu = 0, ma = 0, mp = 0, mc = 0;
@@ -355,10 +355,10 @@ partial class Module1
                     px[mp++] = q + 1;
                 }
             }
-            std_table(sc, "813_Standardized Regression Weights:", mp, pl, pr, 1, x, g, ce);
+            std_table(scalars, "813_Standardized Regression Weights:", mp, pl, pr, 1, x, g, ce);
             if (mp > 0)
             {
-                g.marcher.stow(2, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mp, x, &one, px);
+                g.archiver.stow(2, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mp, x, &one, px);
             }
             for (q = 0; q < g.ncov; q++)
             {
@@ -376,10 +376,10 @@ partial class Module1
                     px[mc++] = q + 1;
                 }
             }
-            std_table(sc, "574_Correlations:", mc, cl, cr, 2, x, g, ce);
+            std_table(scalars, "574_Correlations:", mc, cl, cr, 2, x, g, ce);
             if (mc > 0)
             {
-                g.marcher.stow(3, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mc, x, &one, px);
+                g.archiver.stow(3, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, mc, x, &one, px);
             }
             free(x);
         }
@@ -388,8 +388,8 @@ partial class Module1
         {
             double* x = (double*)malloc((uint)(me * 8));
             smc_values(g, theta_L, sd, le, me, uniq, x);
-            std_table(sc, "576_Squared Multiple Correlations:", me, le, le, 3, x, g, ce);
-            g.marcher.stow(4, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, me, x, &one, le);
+            std_table(scalars, "576_Squared Multiple Correlations:", me, le, le, 3, x, g, ce);
+            g.archiver.stow(4, CMatrixArchiver.xxtype.MC_ESTIMATES, CArchivedMatrix.ShapeRectangular, 1, me, x, &one, le);
             free(x);
         }
         // total, direct and indirect effects: total = Gamma - I, Gamma = (I - B)^-1

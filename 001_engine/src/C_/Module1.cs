@@ -958,7 +958,7 @@ internal partial class Module1
 			{
 				throw new QError(2, rr.xr("718_There is no such group."), ce.xo);
 			}
-			CArchivedMatrix matrix = g.marcher.mx(MatrixNumber);
+			CArchivedMatrix matrix = g.archiver.mx(MatrixNumber);
 			if (matrix.m_RowMap == null && matrix.m_ColumnMap == null)
 			{
 				throw new QError(2, rr.xr("719_This matrix is not available. Be sure to use the NeedEstimates method."), ce.xo);

@@ -488,7 +488,7 @@ public class group_record : IDisposable
 
     public group_record next;
     public string name;
-    public readonly CMatrixArchiver marcher = new CMatrixArchiver();
+    public readonly CMatrixArchiver archiver = new CMatrixArchiver();
     public int  KuciFilePosition;
     public int KuciNValues;
     public int index;
@@ -533,7 +533,7 @@ public class group_record : IDisposable
         Module1.free(sig_chsqrt);
         Module1.free(ObservedPermute);
     }
-    public uint stopLNK2022()
+    public uint VariableCount()
     {
         return (uint)VariableVector.Count;
     }
@@ -548,7 +548,7 @@ public class group_record : IDisposable
             }
             finally
             {
-                marcher.Dispose();
+                archiver.Dispose();
             }
         }
     }
@@ -574,7 +574,7 @@ public class CHistogram
 }
 public class constraint
 {
-    public class DummyName1
+    public class EqualPair
     {
         public int left;
         public int right;
@@ -582,7 +582,7 @@ public class constraint
     public int element_type;
     public model other_model;
     public constraint next;
-    public readonly DummyName1 equal_pair = new DummyName1();
+    public readonly EqualPair equal_pair = new EqualPair();
 };
 public class model : IDisposable
 {

@@ -611,8 +611,8 @@ partial class Module1
     internal static unsafe void EstimatesMatrixOut(EMatrixType MatrixType, group_record ThisGroup, int m, int n, double* x_L, int nbig, ref List<ZenraraVariable> labr_L, ref List<ZenraraVariable> labc_L, int* indobr_L, int* indobc_L, int labfl, CEngine ce)
     {
         XmlOutputter xo = ce.xo;
-        ppml(xo.Xml_MatricesChildOf(xo.Xml_EstimatesChildOf(xo.Xml_CurrentSubmodelGroupNode())), m, n, x_L, CEngine.MatrixNames[(int)MatrixType], "", nbig, ref labr_L, ref labc_L, indobr_L, indobc_L, labfl, ce);
-        ThisGroup.marcher.stow((int)MatrixType, CMatrixArchiver.xxtype.MC_ESTIMATES, nbig, m, n, x_L, indobr_L, indobc_L);
+        print_matrix(xo.Xml_MatricesChildOf(xo.Xml_EstimatesChildOf(xo.Xml_CurrentSubmodelGroupNode())), m, n, x_L, CEngine.MatrixNames[(int)MatrixType], "", nbig, ref labr_L, ref labc_L, indobr_L, indobc_L, labfl, ce);
+        ThisGroup.archiver.stow((int)MatrixType, CMatrixArchiver.xxtype.MC_ESTIMATES, nbig, m, n, x_L, indobr_L, indobc_L);
     }
 
     internal static unsafe void DirectEffectsFromPaths(int nsigma, int me, int mf, int* RowSubset,int* ColumnSubset,

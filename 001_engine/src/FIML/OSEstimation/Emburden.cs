@@ -631,6 +631,6 @@ internal partial class Module1
     }
     internal static unsafe void DestroyAutoInt(CAutoInt* self)
     {
-        heap_free(self->xi1);
+        heap_free(self->ptr);
     }
 }

@@ -404,14 +404,14 @@ internal partial class Module1
     {
         System.Collections.Generic.List<ZenraraVariable> variables = null;
         variables = ce.currentGroup.VariableVector;
-        ppml(SectionNode, NRows, NColumns, matrix, untranslatedTitle1, untranslatedTitle2, 0, ref variables, ref variables, null, null, 1, BootUserCallBack_EstimandLabel, groupNumber1, ce);
+        print_matrix(SectionNode, NRows, NColumns, matrix, untranslatedTitle1, untranslatedTitle2, 0, ref variables, ref variables, null, null, 1, BootUserCallBack_EstimandLabel, groupNumber1, ce);
         return 0;
     }
     unsafe internal static int SymmetricMatrixOut(XmlElement SectionNode, int n, double* matrix, string untranslatedTitle1, string untranslatedTitle2, int* labels, CEngine ce)
     {
         System.Collections.Generic.List<ZenraraVariable> variables = null;
         variables = ce.currentGroup.VariableVector;
-        ppml(SectionNode, n, n, matrix, untranslatedTitle1, untranslatedTitle2, -1, ref variables, ref variables, labels, labels, 1, ce);
+        print_matrix(SectionNode, n, n, matrix, untranslatedTitle1, untranslatedTitle2, -1, ref variables, ref variables, labels, labels, 1, ce);
         return 0;
     }
 

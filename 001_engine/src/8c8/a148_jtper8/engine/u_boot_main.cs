@@ -32,11 +32,11 @@ internal partial class Module1
 		ssmc_l = lsmc_L - 1;
 		ScalarsNode = xo.Xml_ScalarsChildOf(SectionNode);
 		//C     ..................parameters
-		if ((ttboots + 16)->e > 0)
+		if ((ttboots + 16)->count > 0)
 		{
 			tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, ClassLibrary1.rr.xr("567_Model parameters:"), "same", 567);
 			boot_bounds_header(HeaderNode, xo);
-			for (j = 1; j <= (ttboots + 16)->e; j++)
+			for (j = 1; j <= (ttboots + 16)->count; j++)
 			{
 				boot_bounds_row(tab, new ZenraraVariable(make_label(ClassLibrary1.rr.xr("568_Parameter"), j)), new ZenraraVariable(""), 3/*type_of_stats*/, longn, ttboots + 16, j, nrep, xo);
 			}
@@ -136,18 +136,18 @@ internal partial class Module1
 			}
 		}
 		//C     ------------------------------for user estimands as scalars
-		if ((ttboots + 17)->e > 0)
+		if ((ttboots + 17)->count > 0)
 		{
 			if (BootUserCallBack_EstimandLabel != null)
 			{
 				tab = packager.StartTableH(ScalarsNode, ref PageNode, ref TableBodyNode, ref HeaderNode, 6, UserEstimandName(BootUserCallBack_EstimandLabel), "same", 577);
 				boot_bounds_header(HeaderNode, xo);
-				for (j = 1; j <= FirstCallToBootUser->WEK * FirstCallToBootUser->VAL; j++)
+				for (j = 1; j <= FirstCallToBootUser->NColumns * FirstCallToBootUser->NRows; j++)
 				{
 					string est_Label1 = xLabelForEstimandScalar(j, groupNumber1, BootUserCallBack_EstimandLabel);
 					if (est_Label1.Length > 0)
 					{
-						boot_bounds_row(tab, new ZenraraVariable(est_Label1), new ZenraraVariable(""), 3/*type_of_stats*/, longn, ttboots + 17, FirstCallToBootUser->NT1TI + j, nrep, xo);
+						boot_bounds_row(tab, new ZenraraVariable(est_Label1), new ZenraraVariable(""), 3/*type_of_stats*/, longn, ttboots + 17, FirstCallToBootUser->GroupOffset + j, nrep, xo);
 					}
 				}
 			}
@@ -190,9 +190,9 @@ internal partial class Module1
 				SetCurrentCallToAddin((CAddins*)FirstCallToBootUser); // data for PrintEstimand_forDLL
 				XmlElement EstimandSection = ce.xo.Xml_MatricesChildOf(SectionNode);
 				EstimandSection = packager.StartSection(EstimandSection, "matrix", est_Label2, "same", 0);
-				xDisplayEstimandMatrix(EstimandSection, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->pointp, ClassLibrary1.rr.xr(LowerBoundsLabel(BiasCorrected)), ClassLibrary1.rr.xr(LowerBoundsLabel(BiasCorrected)), LowerBoundsLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
-				xDisplayEstimandMatrix(EstimandSection, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->nrep, ClassLibrary1.rr.xr(UpperBoundsLabel(BiasCorrected)), ClassLibrary1.rr.xr(UpperBoundsLabel(BiasCorrected)), UpperBoundsLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
-				xDisplayEstimandMatrix(EstimandSection, lpMeaningfulBootstrapArrays, FirstCallToBootUser->NT1TI * 8 + (ttboots + 17)->nsub, ClassLibrary1.rr.xr(SignificanceLabel(BiasCorrected)), ClassLibrary1.rr.xr(SignificanceLabel(BiasCorrected)), SignificanceLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
+				xDisplayEstimandMatrix(EstimandSection, lpMeaningfulBootstrapArrays, FirstCallToBootUser->GroupOffset * 8 + (ttboots + 17)->lower_bounds_address, ClassLibrary1.rr.xr(LowerBoundsLabel(BiasCorrected)), ClassLibrary1.rr.xr(LowerBoundsLabel(BiasCorrected)), LowerBoundsLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
+				xDisplayEstimandMatrix(EstimandSection, lpMeaningfulBootstrapArrays, FirstCallToBootUser->GroupOffset * 8 + (ttboots + 17)->upper_bounds_address, ClassLibrary1.rr.xr(UpperBoundsLabel(BiasCorrected)), ClassLibrary1.rr.xr(UpperBoundsLabel(BiasCorrected)), UpperBoundsLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
+				xDisplayEstimandMatrix(EstimandSection, lpMeaningfulBootstrapArrays, FirstCallToBootUser->GroupOffset * 8 + (ttboots + 17)->significance_address, ClassLibrary1.rr.xr(SignificanceLabel(BiasCorrected)), ClassLibrary1.rr.xr(SignificanceLabel(BiasCorrected)), SignificanceLabel(BiasCorrected), BootUserCallBack_EstimandLabel, groupNumber1, ce);
 			}
 		}
 	}
@@ -203,35 +203,35 @@ internal partial class Module1
 		if(whichBound == 1)
 		{
 			j = 0;
-			if(ttboots->e != -1)
+			if(ttboots->count != -1)
             {
 				thing_to_bootstrap* entry = ttboots;
 				do
 				{
-					entry->ccp = entry->pointp;
+					entry->diagram_bounds_address = entry->lower_bounds_address;
 					j = j + 1;
 					entry = ttboots + j;
-				} while(entry->e != -1);
+				} while(entry->count != -1);
 			}
 		} else if(whichBound == 2)
 		{
             j = 0;
-			if(ttboots->e != -1)
+			if(ttboots->count != -1)
 			{
 				thing_to_bootstrap* entry = ttboots;
 				do
 				{
-					entry->ccp = entry->nrep;
+					entry->diagram_bounds_address = entry->upper_bounds_address;
 					j = j + 1;
 					entry = ttboots + j;
-				} while(entry->e != -1);
+				} while(entry->count != -1);
 			}
 		}
-		ttbootsPathDiagram->ccp = ttboots->ccp;
-		(ttbootsPathDiagram + 1)->ccp = mp * 8 + ttboots->ccp;
-		(ttbootsPathDiagram + 2)->ccp = (mp + mm) * 8 + ttboots->ccp;
-		(ttbootsPathDiagram + 3)->ccp = (ttboots + 1)->ccp;
-		(ttbootsPathDiagram + 4)->ccp = mc * 8 + (ttboots + 1)->ccp;
+		ttbootsPathDiagram->diagram_bounds_address = ttboots->diagram_bounds_address;
+		(ttbootsPathDiagram + 1)->diagram_bounds_address = mp * 8 + ttboots->diagram_bounds_address;
+		(ttbootsPathDiagram + 2)->diagram_bounds_address = (mp + mm) * 8 + ttboots->diagram_bounds_address;
+		(ttbootsPathDiagram + 3)->diagram_bounds_address = (ttboots + 1)->diagram_bounds_address;
+		(ttbootsPathDiagram + 4)->diagram_bounds_address = mc * 8 + (ttboots + 1)->diagram_bounds_address;
 	}
 	internal unsafe static void CorrelationsFromCovariances(double* corr, double* covar, int n)
 	{
@@ -532,14 +532,14 @@ internal partial class Module1
 		double scale;
 		string matrixName;
 		XmlOutputter xo = ce.xo;
-		if (bb->e > 0)
+		if (bb->count > 0)
 		{
 			matrixName = CEngine.MatrixNames[MatrixType];
 			scale = Math.Sqrt(nbootf);
-			ScaleArray(bb->values, bb->e, scale, ce);
-			ppml(xo.Xml_MatricesChildOf(ParentNode), nrows, ncols, bb->values, matrixName, "641_Standard Errors", nbig, ref vnam_L, ref vnam_L, l1, l2, 1, ce);
-			ThisGroup.marcher.stow(MatrixType, CMatrixArchiver.xxtype.MC_STANDARDERRORS, nbig, nrows, ncols, bb->values, l1, l2);
-			ScaleArray(bb->values, bb->e, 1.0 / scale, ce);
+			ScaleArray(bb->values, bb->count, scale, ce);
+			print_matrix(xo.Xml_MatricesChildOf(ParentNode), nrows, ncols, bb->values, matrixName, "641_Standard Errors", nbig, ref vnam_L, ref vnam_L, l1, l2, 1, ce);
+			ThisGroup.archiver.stow(MatrixType, CMatrixArchiver.xxtype.MC_STANDARDERRORS, nbig, nrows, ncols, bb->values, l1, l2);
+			ScaleArray(bb->values, bb->count, 1.0 / scale, ce);
 		}
 	}
 }
