@@ -28,7 +28,7 @@ partial class Module1
     }
 
     // Opens the file: 0 on success, 1 when it cannot be read.
-    internal static unsafe int atv(sbyte* filename, sbyte* password)
+    internal static unsafe int spssOpenRead(sbyte* filename, sbyte* password)
     {
         string[] lines;
         try

@@ -143,11 +143,11 @@ internal partial class Module1
     }
 
 
-    internal static unsafe std.ao* ConstructString(std.ao* self, sbyte* _Ptr)
+    internal static unsafe std.basic_string* ConstructString(std.basic_string* self, sbyte* _Ptr)
     {
         self->_Mysize = 0;
         self->_Myres = 0;
-        ahp(self, false, 0u);
+        TidyString(self, false, 0u);
         uint len;
 
         if(*_Ptr == 0)
@@ -165,13 +165,13 @@ internal partial class Module1
             len = (uint)(end - _Ptr);
         }
 
-        ahq(self, _Ptr, len);
+        AssignString(self, _Ptr, len);
         return self;
     }
 
-    internal static unsafe void DestroyString(std.ao* self)
+    internal static unsafe void DestroyString(std.basic_string* self)
     {
-        ahp(self, true, 0u);
+        TidyString(self, true, 0u);
     }
 
 

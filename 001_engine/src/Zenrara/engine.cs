@@ -919,7 +919,7 @@ partial class Module1
 
     internal unsafe static int spOpenReadEx(sbyte* filename, sbyte* password, int* SpssHandle)
     {
-        int retcode = atv(filename, password);
+        int retcode = spssOpenRead(filename, password);
         *SpssHandle = fH;
         return retcode;
     }

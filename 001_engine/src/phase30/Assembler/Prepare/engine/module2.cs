@@ -690,7 +690,7 @@ internal partial class Module1
 
 	internal static unsafe char* wcsstr(char* _Str, char* _SubStr)
 	{
-		return ayv(_Str, _SubStr);
+		return crt_wcsstr(_Str, _SubStr);
 	}
 
 	internal static unsafe void istextEmptyCheck(char* s, XmlOutputter xo)
