@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 // The input of a model: the observed variables and data of each group, its structure lines,
-// and the models with their constraints. SaveBaselineModel (apr, covin) turns it into the
+// and the models with their constraints. SaveBaselineModel (FinishInput, covin) turns it into the
 // group records.
 public partial class CEngine
 {

@@ -10,7 +10,7 @@ public partial class CEngine : IDisposable
 
     string user_libname;
     public Dictionary<string, int> ParameterLabelToIndex;
-    public int[] ParameterIndexMap;     // baseline parameter number -> its number in the model fitted last (aqd)
+    public int[] ParameterIndexMap;     // baseline parameter number -> its number in the model fitted last (fit_model)
 
     public int parse1_anym;
     public int parse1_anynom;
@@ -283,7 +283,7 @@ public partial class CEngine : IDisposable
             Module1.prep(theta_L_ForEngine, this);
 
             // Actually StudentMaxVar does not depend on the data, but StudentMaxParam does, and
-            // we still need to call apr first to get the data to predict StudentMaxVar.
+            // we still need to call FinishInput first to get the data to predict StudentMaxVar.
             int MaxObs = StudentMaxVar;
             if (0 < MaxObs) {
                 for (group_record g = first_group; g != null; g = g.next) {

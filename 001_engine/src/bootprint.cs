@@ -1,6 +1,6 @@
 // Printers of the bootstrap (standard errors, confidence bounds, user estimands), the punch file of
 // the bootstrap samples, and the small pieces that the bootstrap and the permutation test call:
-// arp (a KUCI record), ary (permuting an ADF weight matrix), aus/auy (moment covariances).
+// kuci_read (a KUCI record), permute_adf_weight (permuting an ADF weight matrix), normal_theory_covcov/elliptical_theory_covcov (moment covariances).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -96,7 +96,7 @@ partial class Module1
         return sb.ToString();
     }
 
-    // The matrix of user estimands at matrixAddress, shaped by the current add-in (VAL rows, WEK
+    // The matrix of user estimands at matrixAddress, shaped by the current add-in (NRows rows, NColumns
     // columns), through MatrixOut in the call table of the bootstrap arrays.
     internal static unsafe void xDisplayEstimandMatrix(XmlElement node, CMeaningfulBootstrapArrays* arrays, nint matrixAddress, string title1, string title2, string key, CEngine.FBootUserCallBack_EstimandLabelDelegate BootUserCallBack_EstimandLabel, int groupNumber1, CEngine ce)
     {

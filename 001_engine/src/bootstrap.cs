@@ -422,7 +422,7 @@ unsafe partial class Module1
         }
         if (current != 0) { return (y[i - 1]); }
         else { return (0); }
-    } // akz
+    } // lookup_number
 
     static internal System.Xml.XmlElement print_matrix(System.Xml.XmlElement ParentNode, int m, int n, double* x_L,
                       string UntranslatedTitle1,
@@ -483,7 +483,7 @@ unsafe partial class Module1
             }
         }
         return (group);
-    } // alc
+    } // nth_group
 
     static internal unsafe double tr2x(double* x_KK, int n, int ia)
     {
@@ -540,7 +540,7 @@ unsafe partial class Module1
                 grad2_L[k - 1] = t + grad2_L[k - 1];
             }
         }
-    } // ale
+    } // add_to_packed
     #endregion
 
     static internal unsafe void reducx(double* x_KK, int n, int nbig, int* map_L)
@@ -578,7 +578,7 @@ unsafe partial class Module1
             xkk = xkk + nbig;
             i = nbig + i;
         }
-    } // alf
+    } // reduce_rows
 
     static internal unsafe void expanx(double* x_KK, int n, int nbig, int* map_L)
     {
@@ -803,7 +803,7 @@ unsafe partial class Module1
                 if (k <= 0) break;
             }
         }
-    } // alg
+    } // phir_packed
 
 
     static internal unsafe void phil(double* x_KK, double* y_KK, int n, int ncov,

@@ -1,4 +1,4 @@
-// Fitting a model: aqd (FitAllModels, FitModelByNumber, FitModelByNameW), aqa (OneMoreIteration),
+// Fitting a model: fit_model (FitAllModels, FitModelByNumber, FitModelByNameW), one_more_iteration (OneMoreIteration),
 // covan (the minimiser on the current parameters), and the model output: resou (results),
 // summa (estimates, admissibility and stability), infout (standard errors), covest_out (covariances
 // of the estimates).
@@ -13,7 +13,7 @@ using PXMLPackager3;
 partial class Module1
 {
     // Fits the current parameter set theta[0..glo_ntheta) (the fixed tail after it) with the
-    // minimiser; flag 0 is a quiet fit (asa). The inverse-Hessian approximation is kept in
+    // minimiser; flag 0 is a quiet fit (covan_quiet). The inverse-Hessian approximation is kept in
     // fw_w3 so that a resumed call (NewtResume) goes on from it. Returns the minimiser's ind.
     internal static unsafe int covan(double* theta_L, double* f, int flag, int* iterations, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
@@ -202,7 +202,7 @@ partial class Module1
 
     // The estimates of each group; admissible when each group's covariance matrix of the exogenous
     // variables (those with a variance) is positive semidefinite, stable when the direct effects
-    // of every non-recursive block have a stability index below 1 (aue).
+    // of every non-recursive block have a stability index below 1 (stability_check).
     internal static unsafe void summa(double* theta_L, model m, bool print, ref int AdmissResult, ref int StabilityResult, CEngine.F_PassValueDelegate passValue, CEngine ce)
     {
         XmlOutputter xo = ce.xo;

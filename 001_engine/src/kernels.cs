@@ -39,7 +39,7 @@ partial class Module1
 
     // One level of paths (ipathl = effect, ipathr = cause, B(l,r) = theta), applied to the
     // nx x nx column-major x. The index pointers address the level's first path.
-    // alm (gaml, x := Gamma x): row l += theta * row r.
+    // gaml_paths (gaml, x := Gamma x): row l += theta * row r.
     internal static unsafe void gaml_paths(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
     {
         int q, c, l, r;
@@ -56,7 +56,7 @@ partial class Module1
         }
     }
 
-    // aln (gampr, x := x Gamma'): column l += theta * column r.
+    // gampr_paths (gampr, x := x Gamma'): column l += theta * column r.
     internal static unsafe void gampr_paths(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
     {
         int q, c;
@@ -75,7 +75,7 @@ partial class Module1
         }
     }
 
-    // alo (gampl, x := Gamma' x): row r += theta * row l.
+    // gampl_paths (gampl, x := Gamma' x): row r += theta * row l.
     internal static unsafe void gampl_paths(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
     {
         int q, c, l, r;
@@ -92,7 +92,7 @@ partial class Module1
         }
     }
 
-    // alp (gamr, x := x Gamma): column r += theta * column l.
+    // gamr_paths (gamr, x := x Gamma): column r += theta * column l.
     internal static unsafe void gamr_paths(double* x_KK, int nx, int npsize, int* ipathl_L, int* ipathr_L, int* ithp_L, double* theta_L)
     {
         int q, c;

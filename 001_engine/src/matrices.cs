@@ -1,7 +1,7 @@
 // The estimate matrices of a fitted model: standardized estimates (2, 3),
 // squared multiple correlations (4), effects (5, 19-23), factor score weights (6), implied moments
 // of all variables (7-9) and of the observed ones (10-12), sample moments (13-15), each printed and
-// stowed in the group's archive when its got[] flag asks for it. ppml prints one matrix.
+// stowed in the group's archive when its got[] flag asks for it. print_matrix prints one matrix.
 using System.Collections.Generic;
 using System.Xml;
 using ClassLibrary1;

@@ -33,7 +33,7 @@ partial class Module1
             renumber_indices(inv, g.ncov, g.iicovl);
             renumber_indices(inv, g.ncov, g.iicovr);
             renumber_indices(inv, g.nobsvm, g.indobs);
-            // reducx, alf and expanx take indobs ascending: the observed variables (and their data columns) in the new order.
+            // reducx, reduce_rows and expanx take indobs ascending: the observed variables (and their data columns) in the new order.
             int[] obs = new int[g.nobsvm], col = (int[])ce.GroupInputs[g.index].DataColumn.Clone();
             for (int i = 0; i < g.nobsvm; i++) obs[i] = g.indobs[i];
             int[] oorder = StableOrder(obs);
@@ -163,7 +163,7 @@ partial class Module1
         }
     }
 
-    // amd calls this only for nv == -1: there is nothing to do.
+    // peel_level calls this only for nv == -1: there is nothing to do.
     internal static unsafe void amc(int k, int* a_L, int* b_L, int ncov, int* icovl_L, int* icovr_L)
     {
     }

@@ -22,7 +22,7 @@ partial class Module1
         ce.wichmanRNG->s1 = ce.wichmanRNG->s2 = ce.wichmanRNG->s3 = seed;
     }
 
-    // A standard normal deviate by inversion of one uniform; avk is inside (0, 1), so normdev1 never reports.
+    // A standard normal deviate by inversion of one uniform; WichmanUniform is inside (0, 1), so normdev1 never reports.
     internal static unsafe double g_sn_inverse(CWichmanRNG* rng)
     {
         return normdev1(WichmanUniform(rng), null);
