@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using PXMLPackager3;
 using ClassLibrary1;
-using Feb;
 
 internal partial class Module1
 {

@@ -133,11 +133,6 @@ public unsafe struct permute_track
     public int* order;
 }
 
-// Scratch files of the engine (KUCI and the others) are C runtime files.
-public struct JFILE
-{
-}
-
 // Indices into CEngine.MatrixNames.
 public enum EMatrixType
 {
@@ -158,8 +153,4 @@ public enum UnknownStrings
 internal static class UtilitySubroutines
 {
     internal static bool gPhysicalPrint = true;
-}
-
-namespace Feb
-{
 }
