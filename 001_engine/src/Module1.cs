@@ -200,11 +200,11 @@ internal partial class Module1
     {
         if(known != 0)
         {
-            bb->number_of_replications = n;
+            bb->count = n;
         }
         else
         {
-            bb->number_of_replications = 0;
+            bb->count = 0;
         }
 
         matrix->entry = bb;
@@ -227,11 +227,11 @@ internal partial class Module1
     {
         if(known != 0)
         {
-            bb->number_of_replications = n;
+            bb->count = n;
         }
         else
         {
-                bb->number_of_replications = 0;
+                bb->count = 0;
         }
 
         path->entry = bb;
@@ -254,11 +254,11 @@ internal partial class Module1
     {
         if(known != 0)
         {
-            bb->number_of_replications = n;
+            bb->count = n;
         }
         else
         {
-            bb->number_of_replications = 0;
+            bb->count = 0;
         }
 
         cov->entry = bb;
@@ -281,11 +281,11 @@ internal partial class Module1
     {
         if(known != 0)
         {
-            bb->number_of_replications = n;
+            bb->count = n;
         }
         else
         {
-            bb->number_of_replications = 0;
+            bb->count = 0;
         }
 
         mvc->entry = bb;
@@ -885,7 +885,7 @@ internal partial class Module1
     XmlElement tables;
     matrixName = CEngine.MatrixNames[MatrixType];
 
-        if (bb->number_of_replications > 0)
+        if (bb->count > 0)
         {
             tables = ce.xo.Xml_MatricesChildOf(ParentNode);
             packager = ce.xo.packager;

@@ -34,7 +34,7 @@ unsafe partial class Module1
         System.Xml.XmlElement boot = packager.StartSection(xo.Xml_BootstrapChildOf(xo.Xml_CurrentSubmodelGroupNode()), "bootstrapstandarderrors", ClassLibrary1.rr.xr("36_Bootstrap standard errors"), "same", 0);
         scalars = xo.Xml_ScalarsChildOf(boot);
 
-        if (ttboots[16].rounded_K > 0)
+        if (ttboots[16].count > 0)
         {
 
 
@@ -43,7 +43,7 @@ unsafe partial class Module1
                 8, // cols
                 ClassLibrary1.rr.xr("642_Model parameters:"), "same", 642);
             boot_standard_errors_header(header, xo);
-            for (i = 1; i <= ttboots[16].rounded_K; i++)
+            for (i = 1; i <= ttboots[16].count; i++)
             {
                 boot_standard_errors_row(tab, new ZenraraVariable(make_label(ClassLibrary1.rr.xr("643_Parameter"), i)),
                     new ZenraraVariable(""), 3, longn, ttboots + 16, i, nrep, ce);
@@ -185,7 +185,7 @@ unsafe partial class Module1
             } // i
         }
 
-        if (ttboots[17].rounded_K > 0)
+        if (ttboots[17].count > 0)
         {
             #region Bootstrap of user-defined estimands
             if (BootUserCallBack_EstimandLabel != null)
